@@ -1,0 +1,24 @@
+using BrivoRo.Animo.Rewards;
+using BrivoRo.Animo.Objects;
+using BrivoRo.Animo.Objects.Character;
+
+using BrivoRo.Animo.Intents;
+using BrivoRo.Animo.Objects.Crystal;
+
+namespace BrivoRo.Animo.Objects.Crystal
+{
+	public class CollectCrystalReward : Reward
+	{
+		public CollectCrystalReward(string categoryId, string rewardId) : base(categoryId, rewardId)
+		{; }
+		
+		public override bool EvaluateOnIntentExecute(CharacterObject character, Intent intentCausedByCharacter, RewardTarget? target)
+		{
+			CollectCrystalIntent collectCrystalIntent = intentCausedByCharacter as CollectCrystalIntent;
+			// The object casts force reference identity, so only the character that is the
+			// collector gets the reward. An overloaded equality operator is skipped, and a null
+			// intent or other intent type yields false.
+			return collectCrystalIntent != null && (object)collectCrystalIntent.Collector == (object)character;
+		}
+	}
+}

@@ -1,0 +1,7 @@
+public enum AnalyticBoolParameterIds
+{
+	[AnalyticsParam("enabled")]
+	Enabled,
+	[AnalyticsParam("didSucceed")]
+	DidSucceed
+}

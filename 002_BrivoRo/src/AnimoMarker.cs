@@ -1,0 +1,18 @@
+using BrivoRo;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.Playables;
+using UnityEngine.Timeline;
+using UnityEngine.SceneManagement;
+
+public class AnimoMarker : Marker, INotification
+{
+    public AnimoTimelineActions Action;
+    public PropertyName id { get; private set; }
+
+    /// <summary>
+    /// The id is built from the Action chosen in the inspector, so markers with the same Action
+    /// share an id.
+    /// </summary>
+    private void Awake() => id = new PropertyName("AnimoMarker" + Action.ToString());
+}

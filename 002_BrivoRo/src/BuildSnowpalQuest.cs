@@ -1,0 +1,14 @@
+using BrivoRo.Animo;
+using BrivoRo.Animo.Objects.LargeSnowball;
+using BrivoRo.Animo.Objects.SnowPal;
+using BrivoRo.Animo.Tools;
+using UnityEngine;
+
+public class BuildSnowpalQuest : QuestAsset<BuildSnowpalQuestBehaviour>
+{
+    public GridObjectReferenceList<LargeSnowballObject> SelectedLargeSnowBalls = new();
+    /// <summary>
+    /// Each snow pal uses two large snowballs, so the default of 3 needs at least six.
+    /// </summary>
+    public int RequiredToBuild = 3;
+}

@@ -1,0 +1,20 @@
+using BrivoRo.Animo;
+using BrivoRo.Animo.Elements;
+using BrivoRo.Animo.Objects.Blossom;
+using BrivoRo.Animo.Objects.Crystal;
+using BrivoRo.Animo.Tools;
+using static BrivoRo.Animo.Tools.EnumerableExtensions;
+
+/// <summary>
+/// Collect crystals quest.
+/// </summary>
+public class CollectCrystalsQuest : QuestAsset<CrystalQuestBehaviour>
+{
+    public int LeewayCrystals;
+    /// <summary>
+    /// When set, a failed quest removes its remaining crystals.
+    /// </summary>
+    public bool
+        DeleteCrystalsUponFail;
+    public GridObjectReferenceList<CrystalObject> SelectedCrystals = new();
+}

@@ -1,0 +1,14 @@
+namespace I2.Loc.SimpleJSON
+{
+    public static class JSON
+    {
+        /// <summary>
+        /// Delegates to JSONNode.Parse.
+        /// </summary>
+        public static JSONNode Parse(string aJSON)
+        {
+            return JSONNode.Parse(aJSON);
+        }
+    }
+
+}

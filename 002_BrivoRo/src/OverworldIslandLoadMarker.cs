@@ -1,0 +1,20 @@
+using MicroMLA;
+using BrivoRo.Animo;
+using BrivoRo.Animo.Constants;
+using BrivoRo.Animo.Objects.Character;
+using BrivoRo.Animo.Structures;
+using BrivoRo.Animo.Tools;
+using BrivoRo.Animo.Unity;
+using UnityEngine;
+using UnityEngine.Playables;
+using UnityEngine.Timeline;
+
+public class OverworldIslandLoadMarker : Marker, INotification
+{
+    /// <summary>
+    /// The notification id is the island's save id, or an empty name when no island is assigned, so
+    /// receivers can tell which island to load.
+    /// </summary>
+    public PropertyName id => Island ? Island.SaveId : string.Empty;
+    public IslandAsset Island = null;
+}
