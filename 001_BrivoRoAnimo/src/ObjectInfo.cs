@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using BrivoRo.Animo.Config;
 using BrivoRo.Animo.Constants;
-using BrivoRo.Animo.Genetics;
-using BrivoRo.Animo.Interactables;
-using BrivoRo.Animo.Objects;
+using BrivoRo.Animo.Intents;
 using BrivoRo.Animo.Tools;
 
 namespace BrivoRo.Animo
