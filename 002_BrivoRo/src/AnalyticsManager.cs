@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using BrivoRo.Animo.Tools;
 using Unity.Services.Analytics;
 using Unity.Services.Core;
-using Unity.Services.Core.Environments;
 using UnityEngine;
 
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Audio;
 using UnityEngine.Playables;
 using UnityEngine.Timeline;
 using FMODUnity;

@@ -1,4 +1,3 @@
-using Febucci.UI.Utils;
 using UnityEngine;
 using static AnimoTimelineReceiver;
 

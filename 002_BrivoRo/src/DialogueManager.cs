@@ -1,7 +1,6 @@
 using FMODUnity;
 using System;
 using System.Linq;
-using Febucci.UI.Core;
 using JetBrains.Annotations;
 using TMPro;
 using UnityEngine;

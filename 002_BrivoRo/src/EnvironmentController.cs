@@ -1,4 +1,3 @@
-using Febucci.UI.Core.Parsing;
 using UnityEngine;
 
 /// <summary>

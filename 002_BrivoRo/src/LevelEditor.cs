@@ -5,14 +5,11 @@ using System.Threading.Tasks;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Unity.UI;
-using BrivoRo.Animo.Unity.UI.Dialogue;
-using BrivoRo.Animo.Unity.UI.Panels;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using UnityEngine.EventSystems;
-using UnityEngine.InputSystem.UI;
 
 public class LevelEditor : MonoBehaviour
 {

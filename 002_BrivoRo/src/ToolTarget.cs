@@ -1,4 +1,3 @@
-using Cinemachine.Utility;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Numerics;

@@ -1,0 +1,9 @@
+public enum AnalyticIntParameterIds
+{
+	[AnalyticsParam("characterIndex")]
+	CharacterIndex,
+	[AnalyticsParam("cloudNumber")]
+	CloudNumber,
+	[AnalyticsParam("typeId")]
+	TypeId
+}

@@ -1,0 +1,8 @@
+namespace BrivoRo.Animo.Unity.UI
+{
+    public enum Bars
+    {
+        Character,
+        Item
+    }
+}

@@ -1,0 +1,9 @@
+namespace BrivoRo.Animo.Unity.UI
+{
+    public enum CharacterPanelTabs
+    {
+        Nature,
+        Cosmetics,
+        Progress
+    }
+}

@@ -1,0 +1,11 @@
+namespace BrivoRo.Animo.Unity.UI
+{
+    public enum PhotoBoothStates
+    {
+        None,
+        Status,
+        NaturePanel,
+        CosmeticsPanel,
+        ProgressPanel
+    }
+}

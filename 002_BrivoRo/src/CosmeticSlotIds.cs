@@ -1,0 +1,8 @@
+public enum CosmeticSlotIds
+{
+    None,
+    Hat,
+    Cape,
+    Glove,
+    Shoe
+}

@@ -1,0 +1,11 @@
+public enum DialogueCategories
+{
+    Unused,
+    Incidental,
+    Tutorial,
+    Island,
+    Quest,
+    Cinematic,
+    StoryState,
+    Items
+}

@@ -1,0 +1,6 @@
+public enum GroundCoordinateTypes
+{
+    Raw,
+    Floor,
+    Object
+}

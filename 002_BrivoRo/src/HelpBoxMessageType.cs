@@ -1,0 +1,8 @@
+/// <summary>
+/// Info is what HelpBox shows when no type is given.
+/// </summary>
+public enum HelpBoxMessageType
+{
+    None,
+    Info
+}

@@ -1,0 +1,6 @@
+public enum HintDialogueStates
+{
+    Off,
+    Hint,
+    PendingCinematic
+}

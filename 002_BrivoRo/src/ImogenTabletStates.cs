@@ -1,0 +1,5 @@
+public enum ImogenTabletStates
+{
+    None,
+    Reading
+}

@@ -1,0 +1,6 @@
+public enum IslandTypes
+{
+    QuestIsland,
+    MainIsland,
+    AnimationPreview
+}

@@ -1,0 +1,6 @@
+public enum LevelEditorActions
+{
+    DeleteSelection,
+    RotateSelectionClockwise,
+    RotateSelectionCounterClockwise
+}

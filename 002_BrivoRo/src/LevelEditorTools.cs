@@ -1,0 +1,8 @@
+public enum LevelEditorTools
+{
+    None,
+    Select,
+    Terrain,
+    Item,
+    Character
+}

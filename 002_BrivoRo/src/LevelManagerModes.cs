@@ -1,0 +1,7 @@
+public enum LevelManagerModes
+{
+    Overworld,
+    WorldMap,
+    TrainingCloud,
+    MultiCloud
+}

@@ -1,0 +1,7 @@
+public enum LevelTypes
+{
+    MainIsland,
+    QuestIsland,
+    AnimationPreview,
+    TrainingCloud
+}

@@ -1,0 +1,7 @@
+public enum QuestResults
+{
+    None,
+    Complete,
+    Failed,
+    Reset
+}

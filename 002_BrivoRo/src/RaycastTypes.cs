@@ -1,0 +1,5 @@
+public enum RaycastTypes
+{
+    Tile,
+    Object
+}

@@ -1,0 +1,9 @@
+public enum SnowPalWaits
+{
+    Normal,
+    TakeAim,
+    Spawn,
+    SleepIdle,
+    GoToSleep,
+    SleepWakeUp
+}

@@ -1,0 +1,6 @@
+public enum TimelineSoundOverrides
+{
+    Default,
+    Mute,
+    Override
+}

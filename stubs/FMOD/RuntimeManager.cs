@@ -1,0 +1,42 @@
+// Stand-in for FMOD for Unity's RuntimeManager and EventReference, not the real thing: nothing is played.
+using System;
+using System.Collections.Generic;
+using FMOD;
+using FMOD.Studio;
+using UnityEngine;
+
+namespace FMODUnity
+{
+    [Serializable]
+    public struct EventReference
+    {
+        public GUID Guid;
+    }
+
+    public static class RuntimeManager
+    {
+        private static readonly Dictionary<string, Bus> _buses = new();
+
+        /// <summary>One bank holding every bus asked for so far: no bank files are loaded.</summary>
+        public static FMOD.Studio.System StudioSystem { get; } = new(new Bank(() => _buses.Values));
+
+        public static bool IsMuted { get; private set; }
+
+        public static void MuteAllEvents(bool muted) => IsMuted = muted;
+
+        public static Bus GetBus(string path)
+        {
+            if (!_buses.TryGetValue(path, out var bus))
+                _buses[path] = bus = new Bus(path);
+            return bus;
+        }
+
+        public static void PlayOneShot(EventReference eventReference, Vector3 position = default)
+        {
+        }
+
+        public static void PlayOneShotAttached(EventReference eventReference, GameObject gameObject)
+        {
+        }
+    }
+}

@@ -1,0 +1,114 @@
+// Stand-in for Unity's Input System actions, not the real thing: the host sets an action's value, which fires its events.
+using System;
+
+namespace UnityEngine.InputSystem
+{
+    public enum InputActionPhase
+    {
+        Disabled,
+        Waiting,
+        Started,
+        Performed,
+        Canceled,
+    }
+
+    public class InputAction
+    {
+        private object _value;
+        private InputControl _activeControl;
+
+        public InputAction(string name = null) => this.name = name;
+
+        public string name { get; }
+        public bool enabled { get; private set; }
+        public InputActionPhase phase { get; private set; } = InputActionPhase.Disabled;
+
+        public event Action<CallbackContext> started;
+        public event Action<CallbackContext> performed;
+        public event Action<CallbackContext> canceled;
+
+        public void Enable()
+        {
+            if (enabled) return;
+            enabled = true;
+            phase = InputActionPhase.Waiting;
+        }
+
+        public void Disable()
+        {
+            if (!enabled) return;
+            if (phase is InputActionPhase.Started or InputActionPhase.Performed)
+                Fire(InputActionPhase.Canceled, canceled);
+            enabled = false;
+            _value = null;
+            phase = InputActionPhase.Disabled;
+        }
+
+        public TValue ReadValue<TValue>() where TValue : struct => _value is TValue v ? v : default;
+
+        /// <summary>
+        /// The host's side of the bound controls. While enabled: a value other than its default starts the action
+        /// (on the first one) and performs it; back to the default cancels it. A button is 1 pressed, 0 released.
+        /// </summary>
+        public void SetValue<TValue>(TValue value, InputControl control = null) where TValue : struct
+        {
+            if (!enabled) return;
+            _activeControl = control;
+            if (value.Equals(default(TValue)))
+            {
+                _value = null;
+                if (phase is InputActionPhase.Started or InputActionPhase.Performed)
+                    Fire(InputActionPhase.Canceled, canceled);
+                phase = InputActionPhase.Waiting;
+                return;
+            }
+            _value = value;
+            if (phase == InputActionPhase.Waiting)
+                Fire(InputActionPhase.Started, started);
+            Fire(InputActionPhase.Performed, performed);
+        }
+
+        private void Fire(InputActionPhase newPhase, Action<CallbackContext> handlers)
+        {
+            phase = newPhase;
+            handlers?.Invoke(new CallbackContext(this, newPhase));
+        }
+
+        public readonly struct CallbackContext
+        {
+            private readonly InputAction _action;
+
+            internal CallbackContext(InputAction action, InputActionPhase phase)
+            {
+                _action = action;
+                this.phase = phase;
+            }
+
+            public InputAction action => _action;
+            public InputActionPhase phase { get; }
+            public InputControl control => _action?._activeControl;
+
+            public TValue ReadValue<TValue>() where TValue : struct => _action == null ? default : _action.ReadValue<TValue>();
+        }
+    }
+
+    public struct InputBinding
+    {
+        /// <summary>Binding groups (control schemes) this binding belongs to, separated by ';'.</summary>
+        public string groups;
+
+        public static InputBinding MaskByGroup(string group) => new() { groups = group };
+    }
+
+    public struct InputControlScheme
+    {
+        public InputControlScheme(string name, string bindingGroup = null)
+        {
+            this.name = name;
+            this.bindingGroup = bindingGroup ?? name;
+        }
+
+        public string name { get; }
+        public string bindingGroup { get; }
+    }
+}
