@@ -7,7 +7,7 @@ namespace BrivoRo.Animo
     /// An object that acts on its own and steps onto other objects (characters, dogs, snowpals). It
     /// can hold one HoldableObject, which is saved with it.
     /// </summary>
-    public abstract class Actor : GridObject
+    public abstract partial class Actor : GridObject
     {
         private HoldableObject _heldObject;
 

@@ -107,8 +107,10 @@ namespace BrivoRo.Animo
             if (IsDestroyed) return;
             var subObjects = new List<GridObject>();
             GetSubObjects(subObjects);
+            var runner = Grid?.SimulationRunner;
             Detach();
             IsDestroyed = true;
+            runner?.OnObjectDestroyed(this);
             foreach (var subObject in subObjects)
                 subObject.DestroyImmediate();
         }

@@ -4,7 +4,7 @@ namespace BrivoRo.Animo
     /// An object an actor can pick up. While held it belongs to the holder's grid but stands in no
     /// cell, and it moves with the holder.
     /// </summary>
-    public abstract class HoldableObject : GridObject
+    public abstract partial class HoldableObject : GridObject
     {
         public Actor Holder { get; internal set; }
 

@@ -278,6 +278,7 @@ namespace BrivoRo.Animo
         {
             obj.Grid = this;
             _objects.Add(obj);
+            SimulationRunner.OnObjectRegistered(obj);
             _objectsById[obj.InstanceId] = obj;
             if (obj is CharacterObject character) _characters.Add(character);
 

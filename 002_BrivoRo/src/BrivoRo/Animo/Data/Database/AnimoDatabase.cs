@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using I2.Loc.SimpleJSON;
 using Newtonsoft.Json;
 using BrivoRo.Animo.Data.Database.Internal;
-using BrivoRo.Animo.Data.Database.Internal.Assets;
 using BrivoRo.Animo.Data.Database.Tables;
 using BrivoRo.Animo.Rewards;
 using BrivoRo.Animo.Tools;

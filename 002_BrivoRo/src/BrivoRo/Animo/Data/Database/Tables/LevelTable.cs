@@ -1,4 +1,3 @@
-using BrivoRo.Animo.Data.Database.Internal.Assets;
 
 namespace BrivoRo.Animo.Data.Database.Tables {
     public class LevelTable : Table<string, LevelData> {
