@@ -104,6 +104,11 @@ namespace BrivoRo.Animo
         protected internal virtual bool OnTapped(TapIntent intent, SimulationRunner runner) => false;
 
         /// <summary>
+        /// Carries out a KindIntent whose Source is this object; true when it took effect.
+        /// </summary>
+        protected internal virtual bool ExecuteKindIntent(KindIntent intent, SimulationRunner runner) => false;
+
+        /// <summary>
         /// Whether a walker that runs into this object pushes it (PushIntent) rather than stopping.
         /// </summary>
         public virtual bool IsPushable => false;

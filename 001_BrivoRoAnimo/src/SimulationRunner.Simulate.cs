@@ -197,8 +197,9 @@ namespace BrivoRo.Animo
         }
 
         /// <summary>
-        /// The resolvers of every kind involved are tried from the heaviest weight down; the first
-        /// that decides names the winners. When none decides, no contender wins.
+        /// The resolvers of every kind involved (what claims, issues, causes or is claimed) are tried
+        /// from the heaviest weight down; the first that decides names the winners. When none
+        /// decides, no contender wins.
         /// </summary>
         private static void ResolveGroup(List<Intent> contenders)
         {
@@ -208,9 +209,10 @@ namespace BrivoRo.Animo
 
             foreach (var contender in contenders)
             {
-                var obj = contender.ClaimingObject ?? contender.Source;
-                if (obj != null && kinds.Add(obj.TypeId))
-                    resolvers.AddRange(GetResolvers(obj.Info));
+                AddResolvers(contender.ClaimingObject, kinds, resolvers);
+                AddResolvers(contender.Source, kinds, resolvers);
+                AddResolvers(contender.Causer, kinds, resolvers);
+                AddResolvers(contender.ClaimedObject, kinds, resolvers);
             }
             resolvers.Sort((a, b) => b.weight.CompareTo(a.weight));
 
@@ -224,6 +226,12 @@ namespace BrivoRo.Animo
             foreach (var contender in contenders)
                 if (!winners.Contains(contender))
                     contender.Fail();
+        }
+
+        private static void AddResolvers(GridObject obj, HashSet<TypeIds> kinds, List<(float weight, IntentConflictResolver resolver)> resolvers)
+        {
+            if (obj != null && kinds.Add(obj.TypeId))
+                resolvers.AddRange(GetResolvers(obj.Info));
         }
 
         private static List<(float weight, IntentConflictResolver resolver)> GetResolvers(ObjectInfo info)

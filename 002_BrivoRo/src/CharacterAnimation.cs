@@ -215,7 +215,7 @@ public class CharacterAnimation : ActorAnimation
                         Animator.TrySetInteger(UsedItemId, (int)useIntent.Source.TypeId);
                         Animator.TrySetBool(IsContinuingUse, character.DidContinueUse);
                         var relativeDirection = useIntent.Source.Direction.GetRelativeDirection(character.Transform.Forward);
-                        Animator.TrySetInteger(UseDirection, (int)relativeDirection);
+                        Animator.TrySetInteger(UseDirection, (int)(Directions)relativeDirection);
                         break;
                     }
                 // Both a normal pickup and a swap of the held item play the pickup animation; any

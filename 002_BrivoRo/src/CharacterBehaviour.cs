@@ -33,7 +33,7 @@ public class CharacterBehaviour : ActorBehaviour
 
     // We store a link to the quest that holds us because character behaviour writes
     // FSM actions and character object reads them.
-    public (QuestBehaviour, int)? CurrentQuest;
+    public (QuestBehaviour quest, int markerIndex)? CurrentQuest;
 
     private SpecialWaits? _nextSpecialWait;
     public SpecialWaits? LastSpecialWait;
@@ -328,9 +328,9 @@ public class CharacterBehaviour : ActorBehaviour
             {
                 var offsetPosition = new Vec2Int(x - offset.X, z - offset.Z);
                 // Offsets are relative to the character's facing and become absolute grid cells.
-                Vec2Int absolute = Character.Transform.GetAbsolutePosition(offsetPosition).XZ;
+                Vec2Int absolute = Character.Transform.GetAbsolutePosition(offsetPosition.X0Z).XZ;
                 
-                Vector3 point = Level.View.GridToWorldPosition(absolute);
+                Vector3 point = Level.View.GridToWorldPosition(absolute.X0Z);
                 
                 GlobalVisionShader.SetPoint(point);
             }

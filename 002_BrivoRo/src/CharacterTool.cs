@@ -22,7 +22,7 @@ public class CharacterTool : LevelEditorTool
     {
         if (CharacterIdToPlace == null) return false;
 
-        if (gesture != GridPointerInteraction.Gestures.Pressed) return false;
+        if (gesture != GridPointerInteraction.Gestures.Click) return false;
 
         if (!Target.HasValue) return false;
 

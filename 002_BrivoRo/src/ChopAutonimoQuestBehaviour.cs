@@ -44,7 +44,7 @@ public class ChopAutonimoQuestBehaviour : QuestBehaviour<ChopAutonimoQuest>
         base.OnComplete();
         // The character behaviour may not exist any more, so the null-conditional call just skips
         // Defeat when there is none.
-        var chopper = Level.Controller.GetCharacterBehaviour(ActualAutonimo, ensureValid: false);
+        var chopper = Level.Controller.GetCharacterBehaviour(ActualAutonimo);
         chopper?.Defeat();
     }
 

@@ -135,7 +135,7 @@ public class CloudLevel : LevelObserver
 
         // this saves current level data into the session
         // This will attempt to open the TrainingManager and prepare the training session
-        TrainingSession trainingSession = await Trainer.CreateSession(LevelData, CloudIndex);
+        await Trainer.CreateSession(LevelData, CloudIndex);
     }
 
     public void Stop()

@@ -421,7 +421,7 @@ public class CommonSaveData
         Instance.CharacterNames[id] = name;
     }
 
-    public static void SetVisitedIsland(string islandSaveId, bool isVisited)
+    public static void SetVisitedIsland(string islandSaveId, bool isVisited = true)
     {
         if ((isVisited ? Instance.VisitedIslandSet.Add(islandSaveId) : Instance.VisitedIslandSet.Remove(islandSaveId)))
             Save();

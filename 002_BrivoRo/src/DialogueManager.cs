@@ -18,6 +18,7 @@ using BrivoRo.Animo.Objects;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.DestructibleProp;
 using BrivoRo.Animo.Tools;
+using BrivoRo.Animo.Game.UI;
 using BrivoRo.Animo.Unity.UI;
 
 /// <summary>

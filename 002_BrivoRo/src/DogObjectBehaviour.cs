@@ -47,7 +47,7 @@ public class DogObjectBehaviour : ActorBehaviour
             // ended.
             foreach(Vec2Int p in Dog.DebugPath)
             {
-                Vector3 end = Level.View.CellToWorldGroundPosition(p);
+                Vector3 end = Level.View.CellToWorldGroundPosition(p, GroundCoordinateTypes.Floor);
                 Debug.DrawLine(start, end, Color.red);
                 start = end;
             }

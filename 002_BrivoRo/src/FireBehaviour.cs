@@ -39,7 +39,7 @@ public class FireBehaviour : GridObjectBehaviour
         }
 
         var it = Grid.GetObjectAt(GridObject.Cell, x => x.Info.CanReceiveEffect(Effects.Fire));
-        var behaviour = Level.Controller.GetObjectBehaviour(it, resolve: false);
+        var behaviour = Level.Controller.GetObjectBehaviour(it);
 
         // The lookup uses resolve: false, and a missing object or behaviour gives id 0, the same
         // value used for no fire.

@@ -5,6 +5,7 @@ using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.Flower;
 using BrivoRo.Animo.Objects.WaterGun;
 using BrivoRo.Animo.Objects.WiltedFlower;
+using BrivoRo.Animo.Tools;
 using UnityEngine;
 
 /// <summary>

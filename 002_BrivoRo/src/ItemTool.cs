@@ -108,7 +108,7 @@ public class ItemTool : LevelEditorTool
             return false;
 
         ItemVariantId      itemVariantId     = ItemToPlace.Value;
-        GridObjectBehaviour curBehavior       = Level.Controller.TryAddItemToGridAndLevel(itemVariantId, cell.ToSurfaceTransform(Grid));
+        GridObjectBehaviour curBehavior       = Level.Controller.TryAddItemToGridAndLevel(itemVariantId, cell.ToSurfaceTransform(Grid), true);
         var                 successfulBuild   = curBehavior != null;
 
         if (successfulBuild)

@@ -10,7 +10,7 @@ public struct ItemVariantId : IEquatable<ItemVariantId>
     public TypeIds Item;
     public int VariantIndex;
 
-    public ItemVariantId(TypeIds typeId, int variantId)
+    public ItemVariantId(TypeIds typeId, int variantId = 0)
     {
         Item = typeId;
         VariantIndex = variantId;

@@ -54,7 +54,7 @@ public class LargeSnowballObjectBehaviour : GridObjectBehaviour
             
         Vec3Int delta = TargetPosition - OldPosition;
         // Vertical change is dropped so the facing comes only from the horizontal delta.
-        delta.Y = 0;
+        delta = delta.WithY(0);
 
         this.transform.forward = Level.View.GridToWorldDirection(delta.XZ.ToUnitDirection()).normalized;
 

@@ -44,21 +44,21 @@ public class Level : MonoBehaviour
 
     public LevelTypes LevelType => LevelObserver.LevelType;
 
-    public void Open(bool activate)
+    public void Open(bool doTransition = true)
     {
         if (IsOpen)
             return;
 
-        if (activate)
+        if (doTransition)
             this.gameObject.SetActive(true);
     }
 
-    public void Close(bool deactivate)
+    public void Close(bool doTransition = true)
     {
         if (!IsOpen)
             return;
 
-        if (deactivate)
+        if (doTransition)
             this.gameObject.SetActive(false);
     }
 

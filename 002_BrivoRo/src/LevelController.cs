@@ -163,7 +163,7 @@ public class LevelController : MonoBehaviour
         return GetObjectBehaviour(gridObject, includeObjectsDeletedThisStep);
     }
 
-    public CharacterBehaviour TryAddCharacterToGridAndLevel(int characterId, GridTransform targetPos, bool isUserSource)
+    public CharacterBehaviour TryAddCharacterToGridAndLevel(int characterId, GridTransform targetPos, bool isUserSource = false)
     {
         if (!Grid.CanPlace(BrivoRo.Animo.Constants.TypeIds.UI_Character, targetPos.Cell)) 
             return null;
@@ -175,7 +175,7 @@ public class LevelController : MonoBehaviour
         return behaviour;
     }
 
-    public GridObjectBehaviour TryAddItemToGridAndLevel(GridObject gridObject, GridTransform targetPos, bool isUserSource)
+    public GridObjectBehaviour TryAddItemToGridAndLevel(GridObject gridObject, GridTransform targetPos, bool isUserSource = false)
     {
         if (!Grid.CanPlace(gridObject, targetPos.Cell))
             return null;
@@ -191,7 +191,7 @@ public class LevelController : MonoBehaviour
         return behaviour;
     }
 
-    public GridObjectBehaviour TryAddItemToGridAndLevel(ItemVariantId itemId, GridTransform targetPos, bool isUserSource)
+    public GridObjectBehaviour TryAddItemToGridAndLevel(ItemVariantId itemId, GridTransform targetPos, bool isUserSource = false)
     {
         if (!Grid.CanPlace(itemId.Item, targetPos.Cell))
             return null;
@@ -209,7 +209,7 @@ public class LevelController : MonoBehaviour
     }
 
     /// <returns>Whether the object was placed on the grid, and whether placing it destroyed or transformed it</returns>
-    public (bool success, bool destroyed) TryAddObjectToGridAndLevel(GridObjectBehaviour behaviour, GridTransform targetPos, bool isUserSource)
+    public (bool success, bool destroyed) TryAddObjectToGridAndLevel(GridObjectBehaviour behaviour, GridTransform targetPos, bool isUserSource = false)
     {
         // The object must be off any grid and still intact; both cases throw instead of returning
         // false.
@@ -265,7 +265,7 @@ public class LevelController : MonoBehaviour
         }
     }
     
-    public void RemoveObjectFromGridAndLevel(GridObjectBehaviour behaviour, bool shouldDestroy, bool isUserSource)
+    public void RemoveObjectFromGridAndLevel(GridObjectBehaviour behaviour, bool shouldDestroy = false, bool isUserSource = false)
     {
         if (shouldDestroy)
         {
@@ -276,7 +276,7 @@ public class LevelController : MonoBehaviour
         RemoveObjectFromLevel(behaviour, isUserSource);
     }
 
-    public void RemoveObjectFromGridAndLevel(GridObject obj, bool shouldDestroy, bool isUserSource)
+    public void RemoveObjectFromGridAndLevel(GridObject obj, bool shouldDestroy = false, bool isUserSource = false)
     {
         if (shouldDestroy)
         {
@@ -291,7 +291,7 @@ public class LevelController : MonoBehaviour
             RemoveObjectFromLevel(behaviour, isUserSource);
     }
 
-    public bool TryRemoveObjectFromGridAndLevel(Guid guid, bool shouldDestroy, bool isUserSource)
+    public bool TryRemoveObjectFromGridAndLevel(Guid guid, bool shouldDestroy = false, bool isUserSource = false)
     {
         var behaviour = GetObjectBehaviour(guid);
         if (behaviour == null)

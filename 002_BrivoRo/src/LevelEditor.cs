@@ -4,6 +4,7 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
+using BrivoRo.Animo.Unity.GridEditor;
 using BrivoRo.Animo.Unity.UI;
 using UnityEngine;
 using UnityEngine.Serialization;

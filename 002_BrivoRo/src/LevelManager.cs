@@ -178,7 +178,7 @@ public class LevelManager : MonoBehaviour
     }
 
     public void ReopenCloud() => OpenCloud(TrainingCloud.CurrentIndex);
-    public void OpenCloud([CanBeNull] int? index)
+    public void OpenCloud([CanBeNull] int? index = null)
     {
         Vector3 cameraTarget;
 

@@ -42,7 +42,7 @@ public class Overworld : LevelObserver
             isTutorial = false;
 
         // Setup level
-        var data = islandAsset.GetOrCreateLevel(isTutorialIsland: isTutorial);
+        var data = islandAsset.GetOrCreateLevel(forceOverwrite: isTutorial);
         if (IslandController)
         {
             Destroy(IslandController.gameObject);
@@ -165,7 +165,7 @@ public class Overworld : LevelObserver
                 if (com.Count > step)
                     next = com[step];
 
-                var cho = level.Grid.GetObjectById<BrivoRo.Animo.Objects.Dog.DogObject>(Guid.Parse(test.Id));
+                var cho = level.Grid.GetObjectById<BrivoRo.Animo.Objects.Dog.DogObject>(test.Id.InstanceId);
 
                 if (cho == null)
                     continue;
@@ -187,7 +187,7 @@ public class Overworld : LevelObserver
                 if (com.Count > step)
                     next = com[step];
 
-                var cho = level.Grid.GetObjectById<BrivoRo.Animo.Objects.SnowPal.SnowPalObject>(Guid.Parse(test.Id));
+                var cho = level.Grid.GetObjectById<BrivoRo.Animo.Objects.SnowPal.SnowPalObject>(test.Id.InstanceId);
 
                 if (cho == null)
                     continue;

@@ -181,7 +181,7 @@ public class PrefabLibrary : ScriptableObject
         return interactionInfos?.Find(it => it.Id == reward.RewardId);
     }
 
-    public (string, Sprite)? GetTargetInfo(RewardTarget? target)
+    public (string Name, Sprite Icon)? GetTargetInfo(RewardTarget? target)
     {
         switch (target?.Type)
         {
@@ -224,7 +224,7 @@ public class PrefabLibrary : ScriptableObject
         return null;
     }
 
-    public (string, Sprite)? GetRewardCategoryInfo(RewardCategory rewardCategory)
+    public (string Name, Sprite Icon)? GetRewardCategoryInfo(RewardCategory rewardCategory)
     {
         if (rewardCategory == null)
             return null;

@@ -64,7 +64,7 @@ public class QuestIslandController : MonoBehaviour
             return null;
 
         GridTransform? surfaceTransform = preUnlockAutonimo.Transform;
-        var preUnlockCharacterBehaviour = levelController.GetCharacterBehaviour(preUnlockAutonimo, createIfMissing: false);
+        var preUnlockCharacterBehaviour = levelController.GetCharacterBehaviour(preUnlockAutonimo);
 
         if (preUnlockCharacterBehaviour == null)
             return null;
@@ -109,7 +109,7 @@ public class QuestIslandController : MonoBehaviour
                 var unlockAutonimo = autonimoGetter(unlockAutonimoQuest);
                 var levelController = IslandController.Level.Controller;
 
-                var characterBehaviour = levelController.GetCharacterBehaviour(unlockAutonimo, createIfMissing: false);
+                var characterBehaviour = levelController.GetCharacterBehaviour(unlockAutonimo);
                 levelController.RemoveObjectFromGridAndLevel(characterBehaviour);
             }
         }

@@ -2,8 +2,9 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading.Tasks;
-using BrivoRo.Annotations;
+using JetBrains.Annotations;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 /// <summary>
 /// Runs the per-OS install and check scripts once per process and tracks setup phase and step

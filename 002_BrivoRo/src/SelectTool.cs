@@ -1,4 +1,5 @@
 using BrivoRo.Animo.Tools;
+using BrivoRo.Animo.Unity.GridEditor;
 using UnityEngine;
 
 [System.Serializable]
@@ -60,7 +61,7 @@ public class SelectTool : LevelEditorTool
     private bool OnDragMove(ref GridRaycaster.Result raycast)
     {
         if (Dragger.IsDragging && Target != null)
-            Dragger.OnDragUpdated(Target.Value.Cell);
+            Dragger.OnDragUpdated(Target.Value.Cell.X0Z);
 
         return Dragger.IsDragging;
     }
@@ -80,7 +81,7 @@ public class SelectTool : LevelEditorTool
         LevelEditor.GridSelection.Select(behaviour.GridObject.InstanceId);
         Analytics.ObjectDragStarted(behaviour.GridObject.TypeId);
         // Sends an initial update right away so the object snaps to the starting cell.
-        Dragger.OnDragUpdated(Target.Value.Cell);
+        Dragger.OnDragUpdated(Target.Value.Cell.X0Z);
         return true;
     }
     

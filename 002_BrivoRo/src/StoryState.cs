@@ -125,7 +125,7 @@ public class StoryState : ScriptableObject
     /// Collects hints whose character is still locked and whose quest is still incomplete. A list
     /// may be null to only count; the return value is the count either way.
     /// </summary>
-    public int GetCurrentHintDialogues(List<HintDialogues> outDialogueList)
+    public int GetCurrentHintDialogues(List<HintDialogues> outDialogueList = null)
     {
         int numFound = 0;
         foreach (var hint in HintDialogues)

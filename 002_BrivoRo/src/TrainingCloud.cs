@@ -85,12 +85,12 @@ public class TrainingCloud : MonoBehaviour
         }
     }
     
-    public void Close(bool isCloudToCloud, int? allowedCloudIndex)
+    public void Close(bool keepOpen, int? allowedCloudIndex = null)
     {
         CurrentIndex = null;
         
         // just unload everything
-        if (!isCloudToCloud)
+        if (!keepOpen)
         {
             TrainingEnvironmentController.gameObject.SetActive(false);
         }

@@ -114,9 +114,8 @@ public class TrainingSessionManager
         var index = Array.IndexOf(_sessions, session);
         _sessions[index] = null;
         {
-            // Timestamp is read as DateTime ticks; endTime is UTC, so the duration assumes a
-            // UTC-based start.
-            var startTime = new DateTime(session.Timestamp);
+            // Timestamp is in microseconds since 1970 (UTC), as checkpoint timestamps are.
+            var startTime = DateTime.UnixEpoch.AddTicks(session.Timestamp * 10);
             var endTime = DateTime.UtcNow;
             Analytics.TrainingEnded(index, endTime - startTime);
         }

@@ -236,8 +236,8 @@ public abstract class TutorialChapter
         float targetAccuracy,
         List<AccuracyGatedDialogue> accuracyGatedDialogues,
         Dialogue accuracyAchievedDialogue,
-        int? minCheckpoints,
-        int? maxCheckpoints)
+        int? minCheckpoints = null,
+        int? maxCheckpoints = null)
     {
         var session = TrainingSessionManager.Instance.GetSessionOnCloud(0);
         Tutorial.State.AreTrainingSettingsEnabled = false;
@@ -410,7 +410,7 @@ public abstract class TutorialChapter
         return null;
     }
 
-    protected static bool IsCollectRewardSetCorrectly(AgentData data, int index, float minScale, float maxScale) =>
+    protected static bool IsCollectRewardSetCorrectly(AgentData data, int index, float minScale = 0, float maxScale = float.PositiveInfinity) =>
             data.CurrentRewards.Count > index
             && data.CurrentRewards[index] != null
             && data.CurrentRewards[index].Reward is CollectCrystalReward

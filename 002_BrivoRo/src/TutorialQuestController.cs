@@ -100,7 +100,7 @@ public class TutorialQuestController : QuestIslandController
         CommonSaveData.SetItemBarItems(new List<ItemVariantId?>
         {
             new ItemVariantId(TypeIds.Apple, 0),
-        }, maxItems: 10);
+        }, count: 10);
 
         // Only crystal reward categories are offered during the tutorial.
         State.CategoryFilter = it => it is CrystalRewards;
@@ -114,7 +114,7 @@ public class TutorialQuestController : QuestIslandController
         var location = manager.GetAgentLocation(id);
         // A non-null location id means the character is placed somewhere, so it is woken;
         // otherwise it is left as is.
-        if (location.id != null)
+        if (location.islandLocation != null)
         {
             manager.WakeUpCharacter(id);
         }
@@ -251,7 +251,7 @@ public class TutorialQuestController : QuestIslandController
         var (_, id) = manager.GetAgentLocation(characterAsset.Id);
         if (id != null) return;
 
-        if (manager.Mode != LevelManager.Modes.Area) return;
+        if (manager.Mode != LevelManagerModes.Overworld) return;
         var cloudLevel = manager.TrainingCloud.CloudLevels[0];
         var character = new CharacterObject(characterAsset.Id, characterAsset.HuskId);
         var levelData = cloudLevel.LevelData;
@@ -286,7 +286,7 @@ public class TutorialQuestController : QuestIslandController
 	        var overworld = LevelManager.Instance.Overworld;
 	        CommonSaveData.SetTutorialState(TutorialStates.CompletedAll);
 	        overworld.LoadIsland(PrefabLibrary.Instance.MainIsland);
-	        overworld.Open(animate: false);
+	        overworld.Open();
         }
 
         if (ReminderCanvas && AnimoUI.Instance)

@@ -63,7 +63,7 @@ public class VolleyballQuestIslandController : QuestIslandController
     public void ResetBall()
     {
         if (actualBall is { WasDestroyedOrTransformed: false })
-            this.Level.Controller.RemoveObjectFromGridAndLevel(actualBall, impactSurroundings: true);
+            this.Level.Controller.RemoveObjectFromGridAndLevel(actualBall, shouldDestroy: true);
         
         // The variant is read from the island's original grid, so a respawned ball keeps the
         // authored look even after the live one was transformed.
@@ -82,7 +82,7 @@ public class VolleyballQuestIslandController : QuestIslandController
             {
                 var sampleCell = cell + sampleDelta;
                 if (Grid.CanPlace(newBall, sampleCell))
-                    candidateCells.Add(sampleCell);
+                    candidateCells.Add(sampleCell.X0Z);
 
                 if (candidateCells.Count >= NumCandidatePosForBallPlacement)
                     break;

@@ -22,7 +22,6 @@ namespace BrivoRo.Animo.Intents
         public GrabIntent(Actor grabber, HoldableObject target) : base(grabber) => Target = target;
 
         public HoldableObject Target { get; }
-        public HoldableObject ReplacedObject { get; private set; }
         public Results Result { get; private set; }
 
         public override GridObject ClaimedObject => Target;
@@ -54,7 +53,6 @@ namespace BrivoRo.Animo.Intents
             }
             if (grid.PlaceOnImmediate(old, place) || grid.PlaceOnImmediate(old, grabber.Transform))
             {
-                ReplacedObject = old;
                 Result = Results.Replaced;
                 return true;
             }
@@ -104,7 +102,6 @@ namespace BrivoRo.Animo.Intents
         public PlantIntent(Actor user, HoldableObject item, Vec2Int cell, TypeIds plantType) : base(user, item, cell) => PlantType = plantType;
 
         public TypeIds PlantType { get; }
-        public GridObject Plant { get; private set; }
 
         protected override bool Execute(SimulationRunner runner)
         {
@@ -114,9 +111,7 @@ namespace BrivoRo.Animo.Intents
             if (material is not (GroundMaterials.Ground or GroundMaterials.Grass)) return false;
             if (!CanGrowBeside(grid)) return false;
             var plant = ObjectRegistry.GetInfo(PlantType).CreateObject();
-            if (!Source.TransformImmediate(plant)) return false;
-            Plant = plant;
-            return true;
+            return Source.TransformImmediate(plant);
         }
 
         private bool CanGrowBeside(VoxelGrid grid)

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace BrivoRo.Animo.Intents
@@ -14,5 +15,39 @@ namespace BrivoRo.Animo.Intents
         /// returns false to leave the decision to the next resolver.
         /// </summary>
         public abstract bool Resolve(IReadOnlyList<Intent> contenders, List<Intent> winners);
+    }
+
+    /// <summary>
+    /// One contender, picked at random, goes ahead: two characters stepping into one cell do not
+    /// both bump forever.
+    /// </summary>
+    public class RandomConflictResolver : IntentConflictResolver
+    {
+        public override bool Resolve(IReadOnlyList<Intent> contenders, List<Intent> winners)
+        {
+            winners.Add(contenders[Random.Shared.Next(contenders.Count)]);
+            return true;
+        }
+    }
+
+    /// <summary>
+    /// A contender whose Source is of type T goes ahead of the others when it is the only one;
+    /// otherwise it leaves the decision to the next resolver.
+    /// </summary>
+    public class PreferSourceConflictResolver<T> : IntentConflictResolver where T : GridObject
+    {
+        public override bool Resolve(IReadOnlyList<Intent> contenders, List<Intent> winners)
+        {
+            Intent preferred = null;
+            foreach (var contender in contenders)
+            {
+                if (contender.Source is not T) continue;
+                if (preferred != null) return false;
+                preferred = contender;
+            }
+            if (preferred == null) return false;
+            winners.Add(preferred);
+            return true;
+        }
     }
 }

@@ -150,19 +150,14 @@ namespace BrivoRo.Animo.Intents
     {
         public FlinchIntent(Actor actor, Intent originIntent) : base(actor, originIntent) { }
 
-        public HoldableObject DroppedObject { get; private set; }
-
         protected override bool Execute(SimulationRunner runner)
         {
             var actor = (Actor)Source;
             if (actor.HeldObject is { } held && actor.IsOnGrid)
             {
-                var cell = actor.Cell;
                 var grid = actor.Grid;
                 actor.ReleaseHeldObjectImmediate();
-                if (grid.PlaceOnImmediate(held, new GridTransform(held.Position, actor.Direction)))
-                    DroppedObject = held;
-                else
+                if (!grid.PlaceOnImmediate(held, new GridTransform(held.Position, actor.Direction)))
                     actor.TryHoldImmediate(held);
             }
             return true;

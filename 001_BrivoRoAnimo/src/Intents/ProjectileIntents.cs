@@ -53,8 +53,6 @@ namespace BrivoRo.Animo.Intents
         /// </summary>
         public GridObject HitObject { get; private set; }
 
-        public Vec2Int? LandingCell { get; private set; }
-
         protected override bool Execute(SimulationRunner runner)
         {
             var grid = Grid;
@@ -75,6 +73,12 @@ namespace BrivoRo.Animo.Intents
                 HitObject = blocker;
                 runner.Issue(new OnTargetedIntent(blocker, this));
                 if (projectile is HoldableObject { IsBeingHeld: true }) return true;
+                if (BreaksOnHit)
+                {
+                    projectile.DestroyImmediate();
+                    runner.OnObjectDestroyed(projectile);
+                    return true;
+                }
             }
 
             if (grid.GetFloorHeight(end) == null || !grid.IsInRange(end))
@@ -91,9 +95,13 @@ namespace BrivoRo.Animo.Intents
                 runner.OnObjectDestroyed(projectile);
                 return true;
             }
-            LandingCell = end;
             return end != start.XZ || blocker != null;
         }
+
+        /// <summary>
+        /// Whether the projectile breaks when it runs into an occupier (a snowball).
+        /// </summary>
+        protected virtual bool BreaksOnHit => false;
 
         /// <summary>
         /// Adds the points after the start to Path and returns the cell where the projectile comes

@@ -16,6 +16,7 @@ namespace BrivoRo.Animo.Rewards
     {
         public TypeIds ObjectTypeTarget => (TypeIds)Id;
         public int CharacterTarget => Id;
+        public CharacterObject.States StateTarget => (CharacterObject.States)Id;
 
         public static RewardTarget Anything() => new RewardTarget(RewardTargetTypes.Anything, 0);
         public static RewardTarget Nothing() => new RewardTarget(RewardTargetTypes.Nothing, 0);
@@ -24,6 +25,7 @@ namespace BrivoRo.Animo.Rewards
         public static RewardTarget Autonimo() => new RewardTarget(RewardTargetTypes.Autonimo, -1);
         public static RewardTarget AnyCharacter() => new RewardTarget(RewardTargetTypes.Autonimo, 0);
         public static RewardTarget Character(int characterId) => new RewardTarget(RewardTargetTypes.Autonimo, characterId);
+        public static RewardTarget State(CharacterObject.States state) => new RewardTarget(RewardTargetTypes.State, (int)state);
         public static RewardTarget Block() => new RewardTarget(RewardTargetTypes.Block, 0);
         public static RewardTarget Height(int height) => new RewardTarget(RewardTargetTypes.Height, height);
         public static RewardTarget Fail() => new RewardTarget(RewardTargetTypes.Fail, 0);

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using BrivoRo.Animo.Constants;
+using BrivoRo.Animo.Intents;
 using Newtonsoft.Json;
 
 namespace BrivoRo.Animo.Objects.Character
@@ -46,5 +48,15 @@ namespace BrivoRo.Animo.Objects.Character
         public override float UsePriority => 0;
         public override bool CanReceiveEffect(Effects effect) => false;
         public override GridObject CreateObject() => new CharacterObject();
+
+        /// <summary>
+        /// A character beats any other kind to a cell or an item; between characters the winner
+        /// is picked at random.
+        /// </summary>
+        public override List<(float weight, IntentConflictResolver resolver)> RegisterConflictResolvers() => new()
+        {
+            (2f, new PreferSourceConflictResolver<CharacterObject>()),
+            (1f, new RandomConflictResolver()),
+        };
     }
 }

@@ -25,7 +25,6 @@ namespace BrivoRo.Animo.Objects.Character
 
         public CharacterObject Giver { get; }
         public CharacterObject Receiver { get; }
-        public HoldableObject ReturnedObject { get; private set; }
         public Results Result { get; private set; }
 
         public override GridObject ClaimedObject => Receiver;
@@ -44,11 +43,7 @@ namespace BrivoRo.Animo.Objects.Character
             Giver.ReleaseHeldObjectImmediate();
             var returned = Receiver.ReleaseHeldObjectImmediate();
             Receiver.TryHoldImmediate(item);
-            if (returned != null)
-            {
-                Giver.TryHoldImmediate(returned);
-                ReturnedObject = returned;
-            }
+            if (returned != null) Giver.TryHoldImmediate(returned);
             Result = returned == null ? Results.CycleNormal : Results.CycleCompleting;
             return true;
         }

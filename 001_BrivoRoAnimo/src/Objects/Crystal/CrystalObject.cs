@@ -1,13 +1,26 @@
 using System;
 using BrivoRo.Animo.Constants;
+using BrivoRo.Animo.Intents;
+using BrivoRo.Animo.Objects.Character;
 
 namespace BrivoRo.Animo.Objects.Crystal
 {
     /// <summary>
-    /// Collected by the character that steps onto it; it lies in its cell without filling it.
+    /// Collected (CollectCrystalIntent) by the actor that steps onto it or the character that
+    /// interacts with it; it lies in its cell without filling it.
     /// </summary>
     public class CrystalObject : GridObject
     {
+        protected internal override void OnSteppedOn(GridObject walker, Intent intent, SimulationRunner runner)
+        {
+            if (walker is Actor collector)
+                runner.Issue(new CollectCrystalIntent(this, collector, intent));
+        }
+
+        /// <summary>
+        /// A character facing the crystal collects it by interacting, without stepping onto it.
+        /// </summary>
+        public override Intent CreateInteractIntent(CharacterObject user) => new CollectCrystalIntent(this, user, null);
     }
 
     public record CrystalInfo : ObjectInfo

@@ -1,5 +1,8 @@
 using System;
 using BrivoRo.Animo.Constants;
+using BrivoRo.Animo.Intents;
+using BrivoRo.Animo.Objects.Axe;
+using BrivoRo.Animo.Objects.Fire;
 
 namespace BrivoRo.Animo.Objects.DestructibleProp
 {
@@ -8,6 +11,15 @@ namespace BrivoRo.Animo.Objects.DestructibleProp
     /// </summary>
     public class DestructiblePropObject : GridObject
     {
+        /// <summary>
+        /// An axe's slash chops it; a spray of fire sets it alight.
+        /// </summary>
+        protected internal override bool OnTargeted(OnTargetedIntent intent, SimulationRunner runner)
+        {
+            if (intent.OriginIntent is not SlashIntent) return FireObject.CatchFire(this, intent);
+            DestroyImmediate();
+            return true;
+        }
     }
 
     public record DestructiblePropInfo : ObjectInfo

@@ -1,6 +1,9 @@
 using System;
 using BrivoRo.Animo.Constants;
+using BrivoRo.Animo.Intents;
 using BrivoRo.Animo.Numerics;
+using BrivoRo.Animo.Objects.Flamethrower;
+using BrivoRo.Animo.Objects.WaterGun;
 using Newtonsoft.Json;
 
 namespace BrivoRo.Animo.Objects.Fire
@@ -30,7 +33,7 @@ namespace BrivoRo.Animo.Objects.Fire
         /// <summary>
         /// The object of this fire's cell that takes fire, null when it burns without fuel.
         /// </summary>
-        public GridObject BurningObject =>
+        private GridObject BurningObject =>
             IsOnGrid ? Grid.GetObjectAt(Cell, it => it != this && it.Info.CanReceiveEffect(Effects.Fire)) : null;
 
         /// <summary>
@@ -43,6 +46,19 @@ namespace BrivoRo.Animo.Objects.Fire
                 return null;
             var fire = new FireObject { Intensity = 1 };
             return grid.PlaceOnImmediate(fire, cell) && fire.IsOnGrid ? fire : null;
+        }
+
+        /// <summary>
+        /// How a kind that takes fire answers a hit: a spray of fire sets its cell alight.
+        /// </summary>
+        public static bool CatchFire(GridObject target, OnTargetedIntent intent) =>
+            intent.OriginIntent is SprayFireIntent && target.IsOnGrid && TryIgnite(target.Grid, target.Cell) != null;
+
+        protected internal override bool OnTargeted(OnTargetedIntent intent, SimulationRunner runner)
+        {
+            if (intent.OriginIntent is not SprayWaterIntent) return false;
+            DestroyImmediate();
+            return true;
         }
 
         protected internal override void OnStepEnd(SimulationRunner runner)

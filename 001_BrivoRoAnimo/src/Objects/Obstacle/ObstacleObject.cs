@@ -1,13 +1,21 @@
 using System;
 using BrivoRo.Animo.Constants;
+using BrivoRo.Animo.Intents;
+using BrivoRo.Animo.Objects.Axe;
 
 namespace BrivoRo.Animo.Objects.Obstacle
 {
     /// <summary>
-    /// Fills its cell so that nothing else stands there; tools can clear it.
+    /// Fills its cell so that nothing else stands there; an axe's slash clears it.
     /// </summary>
     public class ObstacleObject : GridObject
     {
+        protected internal override bool OnTargeted(OnTargetedIntent intent, SimulationRunner runner)
+        {
+            if (intent.OriginIntent is not SlashIntent) return false;
+            DestroyImmediate();
+            return true;
+        }
     }
 
     public record ObstacleInfo : ObjectInfo

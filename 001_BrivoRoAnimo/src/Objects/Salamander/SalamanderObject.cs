@@ -1,5 +1,7 @@
 using System;
 using BrivoRo.Animo.Constants;
+using BrivoRo.Animo.Intents;
+using BrivoRo.Animo.Objects.Fire;
 
 namespace BrivoRo.Animo.Objects.Salamander
 {
@@ -9,6 +11,7 @@ namespace BrivoRo.Animo.Objects.Salamander
     /// </summary>
     public class SalamanderObject : GridObject
     {
+        protected internal override bool OnTargeted(OnTargetedIntent intent, SimulationRunner runner) => FireObject.CatchFire(this, intent);
     }
 
     public record SalamanderInfo : ObjectInfo

@@ -1,5 +1,6 @@
 using System;
 using BrivoRo.Animo.Constants;
+using BrivoRo.Animo.Intents;
 using BrivoRo.Animo.Objects.Fire;
 
 namespace BrivoRo.Animo.Objects.Torch
@@ -16,6 +17,8 @@ namespace BrivoRo.Animo.Objects.Torch
         public FireObject Fire => IsOnGrid ? Grid.GetObjectAt<FireObject>(Cell) : null;
 
         public bool IsLit => Fire != null;
+
+        protected internal override bool OnTargeted(OnTargetedIntent intent, SimulationRunner runner) => FireObject.CatchFire(this, intent);
     }
 
     public record TorchInfo : ObjectInfo

@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using BrivoRo.Animo.Constants;
+using BrivoRo.Animo.Objects.BlockMaker;
+using BrivoRo.Animo.Objects.Dog;
 
 namespace BrivoRo.Animo.Rewards.Categories
 {
@@ -15,7 +18,11 @@ namespace BrivoRo.Animo.Rewards.Categories
 
         private RewardRegistry()
         {
+            Add(new CrystalRewards());
             Add(new MovementRewards());
+            Add(new StateRewards());
+            Add(new RewardCategory("Dog", TypeIds.Dog, new PetDogReward("Dog", "Pet")));
+            Add(new RewardCategory("BlockMaker", TypeIds.BlockMaker, new MakeBlockReward("BlockMaker", "MakeBlock")));
         }
 
         public IReadOnlyList<RewardCategory> Categories => _categories;

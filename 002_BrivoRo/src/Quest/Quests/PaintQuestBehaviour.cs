@@ -283,7 +283,7 @@ namespace Quest.Quests
                     if (Grid.GetFloorHeight(questMarkerTransform.Cell) != questMarkerTransform.Position.Y)
                         Level.Controller.TrySetFloorHeight(questMarkerTransform.Cell, questMarkerTransform.Position.Y);
                     
-                    Level.Controller.TryAddItemToGridAndLevel(questMarkerObject, transform: questMarkerTransform);
+                    Level.Controller.TryAddItemToGridAndLevel(questMarkerObject, targetPos: questMarkerTransform);
                 }
             }
         }

@@ -54,7 +54,7 @@ namespace BrivoRo.Animo.Unity.GridEditor
             try
             {
                 targetBehaviour.OnPickedUp(DragAnchor);
-                level.Controller.RemoveObjectFromGridAndLevel(targetBehaviour);
+                level.Controller.RemoveObjectFromGridAndLevel(targetBehaviour, false, true);
             }
             catch (Exception e)
             {
@@ -102,13 +102,13 @@ namespace BrivoRo.Animo.Unity.GridEditor
             try
             {
                 var finalPosition = new GridTransform(_dragPosition.ToSurface(LevelEditor.Level.Grid), _dragDirection);
-                success = level.Controller.TryAddObjectToGridAndLevel(DraggedObjectBehaviour, finalPosition).Item1;
+                success = level.Controller.TryAddObjectToGridAndLevel(DraggedObjectBehaviour, finalPosition, true).Item1;
 
                 if (!success)
                 {
                     // When the chosen cell fails, the object is put back at its own transform as
                     // the fallback.
-                    var secondAttempt = level.Controller.TryAddObjectToGridAndLevel(DraggedObjectBehaviour, DraggedObjectBehaviour.GridObject.Transform).Item1;
+                    var secondAttempt = level.Controller.TryAddObjectToGridAndLevel(DraggedObjectBehaviour, DraggedObjectBehaviour.GridObject.Transform, true).Item1;
 
                     if (!secondAttempt)
                         Debug.LogError("Could not revert drag. This is bad. :(");

@@ -4,6 +4,7 @@ using FMODUnity;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Config;
 using BrivoRo.Animo.Constants;
+using BrivoRo.Animo.Game.UI;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Rewards.Categories;
 using BrivoRo.Animo.Tools;
@@ -287,7 +288,7 @@ namespace BrivoRo.Animo.Unity.UI
 
             // A character id of 0 never shows the reward panel; the character must also have a
             // husk location in the level.
-            return SelectedCharacterId is { } selectedCharId and not 0 && LevelEditor.LevelManager.GetAgentLocation(selectedCharId).huskId != null;
+            return SelectedCharacterId is { } selectedCharId and not 0 && LevelEditor.LevelManager.GetAgentLocation(selectedCharId).islandLocation != null;
         }
 
         private PhotoBoothStates DetectPhotoBoothState()

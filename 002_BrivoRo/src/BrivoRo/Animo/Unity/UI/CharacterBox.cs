@@ -101,7 +101,7 @@ namespace BrivoRo.Animo.Unity.UI {
         private void OnZZZPressed() {
             if (LevelManager.Overworld.CurrentIslandAsset == PrefabLibrary.Instance.TutorialIsland) return;
             if (_characterId == null) return;
-            var char_island_id = LevelManager.GetAgentLocation(_characterId.Value).islandId;
+            var char_island_id = LevelManager.GetAgentLocation(_characterId.Value).cloudLocation;
             LevelManager.OpenCloud(char_island_id);
         }
 
@@ -116,7 +116,7 @@ namespace BrivoRo.Animo.Unity.UI {
             Animator.TrySetBool(Anim_IsHovered, IsHovered);
             // A non-null island id means the character has a training island; a box with no
             // character counts as having none.
-            int? isslot = _characterId is {} _charid ? LevelManager.GetAgentLocation(_charid).islandId : null;
+            int? isslot = _characterId is {} _charid ? LevelManager.GetAgentLocation(_charid).cloudLocation : null;
             bool openisland= isslot != null;
             bool trainingcloudisopen = LevelManager.Mode == LevelManagerModes.TrainingCloud;
             // While the training cloud is open, the island being viewed does not show as training;
@@ -154,7 +154,7 @@ namespace BrivoRo.Animo.Unity.UI {
             }
 
             if (LevelManager.Mode == LevelManagerModes.TrainingCloud && _characterId != null) {
-                var charIsland = LevelManager.GetAgentLocation(_characterId.Value).islandId;
+                var charIsland = LevelManager.GetAgentLocation(_characterId.Value).cloudLocation;
                 if (charIsland != null) {
                     LevelManager.OpenCloud(charIsland.Value);
                     return;

@@ -132,7 +132,7 @@ namespace BrivoRo.Animo.Unity.UI {
         }
 
         private static Dictionary<(TypeIds, int), string> stringCache = new Dictionary<(TypeIds, int), string>();
-        public (string tooltip, Sprite icon) GetSelectorInfo(int optionIndex) {
+        public (string, Sprite) GetSelectorInfo(int optionIndex) {
             var (itemId, charIdx) = GetUnlockedItemFromOptionIndex(optionIndex);
             if (itemId == null) throw new Exception("Invalid option index");
             if (itemId == TypeIds.CharacterSensor) {

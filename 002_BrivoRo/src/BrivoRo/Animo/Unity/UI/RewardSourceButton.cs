@@ -18,7 +18,7 @@ namespace BrivoRo.Animo.Unity.UI
             GetSourceInfo(Element.PreviewReward.Category).Item2;
 
         public override int GetSelectorCount() => Sources.Count;
-        public override (string Name, Sprite Icon) GetSelectorInfo(int optionIndex) => GetSourceInfo(Sources[optionIndex]);
+        public override (string, Sprite) GetSelectorInfo(int optionIndex) => GetSourceInfo(Sources[optionIndex]);
 
         private static (string Name, Sprite Icon) GetSourceInfo(RewardCategory source)
         {

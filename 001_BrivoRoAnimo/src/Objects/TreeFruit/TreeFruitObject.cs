@@ -1,0 +1,51 @@
+using System;
+using BrivoRo.Animo.Constants;
+using BrivoRo.Animo.Intents;
+using BrivoRo.Animo.Numerics;
+using BrivoRo.Animo.Objects.Axe;
+using BrivoRo.Animo.Objects.Fire;
+
+namespace BrivoRo.Animo.Objects.TreeFruit
+{
+    /// <summary>
+    /// A fruit that a tree with fruits drops. Used or put down in front of its holder, it is
+    /// planted (PlantIntent) and turns into a tree sprout where the ground lets it grow.
+    /// </summary>
+    public class TreeFruitObject : HoldableObject
+    {
+        public bool WasPlanted => TransformedInto != null;
+
+        public override DropIntent CreateDropIntent(Actor user, Vec2Int cell) => new PlantIntent(user, this, cell, TypeIds.TreeSprout);
+
+        protected internal override bool OnUsed(UseIntent intent, SimulationRunner runner) =>
+            runner.Issue(CreateDropIntent(intent.User, intent.User.Transform.FrontCell)).DidSucceed;
+
+        /// <summary>
+        /// An axe's slash chops it; a spray of fire sets it alight.
+        /// </summary>
+        protected internal override bool OnTargeted(OnTargetedIntent intent, SimulationRunner runner)
+        {
+            if (intent.OriginIntent is not SlashIntent) return FireObject.CatchFire(this, intent);
+            DestroyImmediate();
+            return true;
+        }
+    }
+
+    public record TreeFruitInfo : ObjectInfo
+    {
+        public override TypeIds TypeId => TypeIds.TreeFruit;
+        public override Type Type => typeof(TreeFruitObject);
+        public override TypeIds[] CreatesObjects => Array.Empty<TypeIds>();
+        public override TypeIds[] TransformsInto => new[] { TypeIds.TreeSprout };
+        public override ObjectGroup ObjectGroup => ObjectGroup.Items;
+        public override bool IsOccupier => false;
+        public override bool IsUsableOnGrid => false;
+        public override bool IsDestructible => true;
+        public override int MaximumBurnAmount => 2;
+        public override bool IsDestroyedInDeepWater => true;
+        public override bool IsDestroyedInShallowWater => false;
+        public override float UsePriority => 1;
+        public override bool CanReceiveEffect(Effects effect) => effect == Effects.Fire;
+        public override GridObject CreateObject() => new TreeFruitObject();
+    }
+}

@@ -1,0 +1,10 @@
+namespace BrivoRo.Animo
+{
+    public enum AnimoPlatform
+    {
+        Unknown,
+        Windows,
+        OSX,
+        Linux
+    }
+}
