@@ -1,4 +1,5 @@
 using BrivoRo.Animo;
+using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects.Dog;
 using BrivoRo.Animo.Objects.SnowPal;
 using BrivoRo.Animo.Unity.UI;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
-using BrivoRo.Animo.Objects.Animo;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.LargeSnowball;
 using BrivoRo.Animo.Objects.SnowPal;

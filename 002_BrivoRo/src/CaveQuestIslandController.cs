@@ -1,7 +1,6 @@
 using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Objects.Character;
-using BrivoRo.Animo.Objects.Characters.Husks;
 using BrivoRo.Animo.Objects.Fire;
 using UnityEngine;
 

@@ -4,26 +4,18 @@ using FMODUnity;
 using Febucci.UI;
 using TMPro;
 using BrivoRo.Animo;
-using BrivoRo.Animo.Config;
 using BrivoRo.Animo.HeuristicAI;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Numerics;
-using BrivoRo.Animo.Performance;
-using BrivoRo.Animo.Problems;
 using BrivoRo.Animo.Intents;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Unity;
 using BrivoRo.Animo.Unity.UI;
-using BrivoRo.Unity;
 using UnityEngine;
 using UnityEngine.Serialization;
 using System.Linq;
 using Cinemachine;
-using BrivoRo.Animo.Analytics;
 using BrivoRo.Animo.Objects.Flower;
-using BrivoRo.Animo.Unity.ObjectAlgorithm;
-using BrivoRo.Unity.Audio;
-using BrivoRo.Unity.Database;
 
 [Serializable]
 public class CharacterAnimation : ActorAnimation

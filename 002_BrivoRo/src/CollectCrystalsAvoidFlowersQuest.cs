@@ -1,5 +1,4 @@
 using BrivoRo.Animo;
-using BrivoRo.Animo.Elements;
 using BrivoRo.Animo.Objects.Crystal;
 using BrivoRo.Animo.Objects.Flower;
 

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using BrivoRo.Animo;
-using BrivoRo.Animo.Elements;
-using BrivoRo.Animo.Objects.Blossom;
 using BrivoRo.Animo.Objects.Crystal;
 using BrivoRo.Animo.Objects.Flower;
 using BrivoRo.Animo.Tools;

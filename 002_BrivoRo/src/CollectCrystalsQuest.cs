@@ -1,6 +1,4 @@
 using BrivoRo.Animo;
-using BrivoRo.Animo.Elements;
-using BrivoRo.Animo.Objects.Blossom;
 using BrivoRo.Animo.Objects.Crystal;
 using BrivoRo.Animo.Tools;
 using static BrivoRo.Animo.Tools.EnumerableExtensions;

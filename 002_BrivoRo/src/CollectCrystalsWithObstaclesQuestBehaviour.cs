@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using BrivoRo.Animo;
-using BrivoRo.Animo.Elements;
 using BrivoRo.Animo.Objects.Crystal;
 using BrivoRo.Animo.Tools;
 using static BrivoRo.Animo.Tools.EnumerableExtensions;

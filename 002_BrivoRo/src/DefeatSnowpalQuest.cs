@@ -1,3 +1,4 @@
+using BrivoRo.Animo;
 using BrivoRo.Animo.Objects.SnowPal;
 using BrivoRo.Animo.Objects.LargeSnowball;
 using BrivoRo.Animo.Intents;

@@ -10,11 +10,9 @@ using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.Crystal;
-using BrivoRo.Animo.Objects.Wakeup.Traits;
 using BrivoRo.Animo.Rewards;
 using BrivoRo.Animo.Rewards.Categories;
 using BrivoRo.Animo.Unity.UI;
-using BrivoRo.Unity.Utility.Logging;
 using UnityEngine;
 using UnityEngine.Serialization;
 

@@ -1,9 +1,7 @@
 using System;
 using FMODUnity;
 using BrivoRo.Animo;
-using BrivoRo.Animo.Commands;
 using BrivoRo.Animo.Constants;
-using BrivoRo.Animo.Events;
 using BrivoRo.Animo.Intents;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects.Character;

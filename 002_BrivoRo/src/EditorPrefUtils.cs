@@ -1,4 +1,3 @@
-using BrivoRo.Unity;
 using UnityEngine;
 
 #if UNITY_EDITOR

@@ -6,7 +6,6 @@ using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Intents;
 using BrivoRo.Animo.Numerics;
-using BrivoRo.Animo.Config;
 using BrivoRo.Animo.Objects.Fire;
 
 /// <summary>

@@ -138,7 +138,7 @@ public class GridRaycaster
         var deltaX = stepX == 0 ? float.PositiveInfinity : MathF.Abs(1 / d.x);
         var deltaZ = stepZ == 0 ? float.PositiveInfinity : MathF.Abs(1 / d.z);
         var cellIn = tIn;
-        while (cellIn <= tOut && x >= 0 && x < size.X && z >= 0 && z < size.Z)
+        while (x >= 0 && x < size.X && z >= 0 && z < size.Z)
         {
             var cellOut = MathF.Min(MathF.Min(nextX, nextZ), tOut);
             var cell = new Vec2Int(x, z);
@@ -172,6 +172,8 @@ public class GridRaycaster
                 return;
             }
 
+            if (cellOut >= tOut)
+                return;
             cellIn = cellOut;
             if (nextX < nextZ)
             {

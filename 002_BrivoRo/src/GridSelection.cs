@@ -2,7 +2,6 @@ using System;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Objects;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 [Serializable]
 public class GridSelection

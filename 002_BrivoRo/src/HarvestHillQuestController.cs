@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Animo.Characters;
-using Animo.QuestIsland;
 using BrivoRo.Animo.Numerics;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using AnimoSimulation;
 using System;
 using System.Threading.Tasks;
 using BrivoRo.Animo;
@@ -7,8 +6,6 @@ using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Rewards;
 using BrivoRo.Animo.Rewards.Categories;
-using BrivoRo.Animo.Simulation;
-using BrivoRo.Animo.Unity.Grid;
 using BrivoRo.Animo.Unity.UI;
 using UnityEngine;
 using UnityEngine.Playables;

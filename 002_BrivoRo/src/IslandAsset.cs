@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Animo.QuestIsland;
 using FMODUnity;
 using Newtonsoft.Json;
 using BrivoRo.Animo;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using BrivoRo.Animo;
-using BrivoRo.Animo.Config;
 using BrivoRo.Animo.Constants;
 using UnityEngine;
 

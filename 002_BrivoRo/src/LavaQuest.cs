@@ -1,3 +1,4 @@
+using BrivoRo.Animo;
 using BrivoRo.Animo.Objects.Axe;
 using BrivoRo.Animo.Objects.BlockMaker;
 using BrivoRo.Animo.Objects.Crystal;

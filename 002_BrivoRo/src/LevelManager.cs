@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using JetBrains.Annotations;
-using Simulation;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Data;
 using BrivoRo.Animo.Objects.Character;

@@ -5,7 +5,6 @@ using System.Text;
 using FMODUnity;
 using JetBrains.Annotations;
 using Newtonsoft.Json.Linq;
-using Simulation;
 using TMPro;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Unity.UI;

@@ -1,4 +1,3 @@
-using Simulation;
 using UnityEngine;
 
 [CreateAssetMenu(menuName = "Animo/Loneliness")]

@@ -1,5 +1,4 @@
 using BrivoRo.Animo.Constants;
-using BrivoRo.Animo.Objects.Seed;
 using BrivoRo.Animo.Objects.Tree;
 
 /// <summary>

@@ -1,9 +1,6 @@
 using System;
 using BrivoRo.Animo;
-using BrivoRo.Animo.Actions;
 using BrivoRo.Animo.Constants;
-using BrivoRo.Animo.Objects.Grip;
-using BrivoRo.Animo.Objects.Seed;
 using BrivoRo.Animo.Objects.Tree;
 using BrivoRo.Animo.Objects.WiltedFlower;
 using BrivoRo.Animo.Tools;

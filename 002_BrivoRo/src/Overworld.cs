@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Simulation;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Data.Database.Tables;
 using UnityEngine;

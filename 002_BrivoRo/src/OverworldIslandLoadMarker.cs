@@ -1,8 +1,6 @@
-using MicroMLA;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Objects.Character;
-using BrivoRo.Animo.Structures;
 using BrivoRo.Animo.Tools;
 using BrivoRo.Animo.Unity;
 using UnityEngine;

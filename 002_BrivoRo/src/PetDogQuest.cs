@@ -1,3 +1,4 @@
+using BrivoRo.Animo;
 using BrivoRo.Animo.Objects.Dog;
 
 public class PetDogQuest : QuestAsset<PetDogQuestBehaviour>

@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
-using BrivoRo.Animo.Objects.Bin;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.Dog;
-using BrivoRo.Animo.Objects.Egg;
 using BrivoRo.Animo.Tools;
 using UnityEngine;
 

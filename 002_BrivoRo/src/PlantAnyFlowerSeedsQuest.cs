@@ -1,3 +1,4 @@
+using BrivoRo.Animo;
 using BrivoRo.Animo.Objects.FlowerSeed;
 
 public class PlantAnyFlowerSeedsQuest : QuestAsset<PlantAnyFlowerSeedsQuestBehaviour>

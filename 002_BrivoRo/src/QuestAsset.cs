@@ -1,5 +1,6 @@
 using System;
 using JetBrains.Annotations;
+using BrivoRo.Animo;
 using BrivoRo.Animo.Objects;
 using BrivoRo.Animo.Objects.QuestMarker;
 using BrivoRo.Animo.Unity;

@@ -1,5 +1,4 @@
 using System;
-using BrivoRo.Animo.Objects.Animo;
 using BrivoRo.Animo.Unity;
 using UnityEngine;
 using UnityEngine.Serialization;

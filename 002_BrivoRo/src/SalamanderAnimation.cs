@@ -1,5 +1,4 @@
 using System;
-using BrivoRo.Animo.Intents.Salamander;
 using UnityEngine;
 
 /// <summary>

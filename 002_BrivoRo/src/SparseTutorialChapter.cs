@@ -13,12 +13,8 @@ using BrivoRo.Animo.Rewards.Categories;
 using BrivoRo.Animo.Data;
 
 using BrivoRo.Animo.Numerics;
-using BrivoRo.Animo.Interface;
-using BrivoRo.Animo.Controllers.CharacterActions;
 using BrivoRo.Animo.Objects;
-using BrivoRo.Animo.Monsters;
 using BrivoRo.Animo.Objects.Character;
-using BrivoRo.Animo.Serialization.Data;
 using BrivoRo.Animo.Rewards;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Serialization;
-using UnityEngine.SocialPlatforms;
 
 /// <summary>
 /// Follows Target with the chosen transform parts. It runs in edit mode too, but tracks there only

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using FMODUnity;
 using Quest;
 using BrivoRo.Animo;
-using BrivoRo.Animo.Unity.Notifications;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -4,26 +4,22 @@ using UnityEngine.Events;
 using System;
 using System.Linq;
 using System.Collections.Generic;
+using BrivoRo.Animo;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Serialization;
 using BrivoRo.Animo.Data;
 using BrivoRo.Animo.Objects;
 using BrivoRo.Animo.Objects.Character;
-using BrivoRo.Animo.Interface;
 using BrivoRo.Animo.Learning;
 using BrivoRo.Animo.Constants;
-using BrivoRo.Animo.Serialization.Data;
 using BrivoRo.Animo.Objects.Crystal;
 using BrivoRo.Animo.Rewards;
 using System.Runtime.CompilerServices;
 using BrivoRo.Animo.Tools;
 using BrivoRo.Animo.Unity.UI;
 using BrivoRo.Animo.Rewards.Categories;
-using BrivoRo.Animo.Controllers.CharacterActions;
 using BrivoRo.Animo.Data.Database;
 
-using BrivoRo.Animo.Maps;
-using BrivoRo.Animo.Monsters;
 using Unity.Barracuda;
 
 #pragma warning disable IDE0051 // Remove unused private members

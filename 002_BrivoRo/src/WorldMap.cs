@@ -6,7 +6,6 @@ using BrivoRo.Animo.Tools;
 using FMOD.Studio;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using Input = UnityEngine.Input;
 
 /// <summary>
 /// World map screen. It raycasts the pointer onto island dioramas and the hint collider, drives the

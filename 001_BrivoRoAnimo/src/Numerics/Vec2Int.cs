@@ -46,6 +46,12 @@ namespace BrivoRo.Animo.Numerics
 
         public float DistanceTo(Vec2Int other) => Distance(this, other);
 
+        public int DistanceSqrTo(Vec2Int other)
+        {
+            var delta = this - other;
+            return delta.X * delta.X + delta.Z * delta.Z;
+        }
+
         public float Magnitude => MathF.Sqrt(X * X + Z * Z);
 
         /// <summary>

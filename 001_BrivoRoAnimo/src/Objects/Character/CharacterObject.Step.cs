@@ -15,14 +15,14 @@ namespace BrivoRo.Animo.Objects.Character
     public partial class CharacterObject
     {
         /// <summary>
-        /// Conditions a character can be in, which state rewards name: Water (standing in shallow
-        /// water), InDanger (helpless in deep water, or on lava).
+        /// Conditions a character can be in, which state rewards name. The tutorial offers Water and
+        /// checks it as InDanger: one state, standing in water of any depth or on lava.
         /// </summary>
         public enum States
         {
             None,
             Water,
-            InDanger,
+            InDanger = Water,
         }
 
         /// <summary>
@@ -74,8 +74,7 @@ namespace BrivoRo.Animo.Objects.Character
 
         public bool IsInState(States state) => state switch
         {
-            States.Water => IsInShallowWater,
-            States.InDanger => IsHelpless || IsOnGrid && Grid.GetGroundMaterialAt(Cell) == GroundMaterials.Lava,
+            States.Water => IsInShallowWater || IsHelpless || IsOnGrid && Grid.GetGroundMaterialAt(Cell) == GroundMaterials.Lava,
             _ => false,
         };
 

@@ -31,7 +31,10 @@ namespace BrivoRo.Animo.Objects.SmallSnowball
         public override TypeIds[] CreatesObjects => Array.Empty<TypeIds>();
         public override TypeIds[] TransformsInto => Array.Empty<TypeIds>();
         public override ObjectGroup ObjectGroup => ObjectGroup.Items;
-        public override bool IsOccupier => false;
+        /// <summary>
+        /// So that, thrown, it strikes the actors in its way instead of flying through them.
+        /// </summary>
+        public override bool IsOccupier => true;
         public override bool IsUsableOnGrid => false;
         public override bool IsDestructible => true;
         public override int MaximumBurnAmount => 0;

@@ -1,4 +1,3 @@
-using DialogueGenerator;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Intents;
 using BrivoRo.Animo.Objects.Ball;

@@ -1,19 +1,13 @@
 using System.Collections.Generic;
 using System.Linq;
-using DialogueGenerator;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Intents;
-using BrivoRo.Animo.Mechanics;
 using BrivoRo.Animo.Objects.Ball;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.Paint;
 using BrivoRo.Animo.Objects.QuestMarker;
-using BrivoRo.Animo.Physics;
-using BrivoRo.Animo.PlayerCharacter;
 using BrivoRo.Animo.Tools;
-using BrivoRo.Animo.Traits;
-using BrivoRo.Animo.Transformables;
 using UnityEngine;
 
 namespace Quest.Quests

@@ -1,4 +1,3 @@
-using DialogueGenerator;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Objects.PaintBrush;
 using BrivoRo.Animo.Objects.QuestMarker;

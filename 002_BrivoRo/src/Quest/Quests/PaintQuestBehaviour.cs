@@ -1,20 +1,14 @@
 using System.Collections.Generic;
 using System.Linq;
-using DialogueGenerator;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
-using BrivoRo.Animo.Interactions;
-using BrivoRo.Animo.Mechanics;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.Paint;
 using BrivoRo.Animo.Objects.PaintBrush;
 using BrivoRo.Animo.Objects.QuestMarker;
 using BrivoRo.Animo.Objects.WaterGun;
-using BrivoRo.Animo.Physics;
 using BrivoRo.Animo.Tools;
-using BrivoRo.Animo.Traits;
-using BrivoRo.Animo.Transformables;
 using UnityEngine;
 
 namespace Quest.Quests

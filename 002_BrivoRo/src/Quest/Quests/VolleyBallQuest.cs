@@ -1,4 +1,3 @@
-using DialogueGenerator;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Objects.Ball;
 using BrivoRo.Animo.Objects.Paint;

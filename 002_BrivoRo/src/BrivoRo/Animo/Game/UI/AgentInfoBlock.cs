@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using TMPro;
 
 using BrivoRo.Animo.Data;
-using BrivoRo.Animo.Unity.Actions;
 
 namespace BrivoRo.Animo.Game.UI
 {

@@ -6,7 +6,6 @@ using Febucci.UI;
 using UnityEngine;
 using UnityEngine.UI;
 
-using BrivoRo.Animo.Unity.Actions;
 using BrivoRo.Animo.Unity.UI;
 
 using FMODUnity;

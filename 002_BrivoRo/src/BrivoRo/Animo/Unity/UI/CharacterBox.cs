@@ -2,14 +2,10 @@
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Data;
 using BrivoRo.Animo.Data.Database;
-using BrivoRo.Animo.Objects.Training;
 using BrivoRo.Animo.Objects.Character;
-using BrivoRo.Animo.Unity.UI.Utility;
-using BrivoRo.Animo.Unity.UI.Level;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
-using BrivoRo.Animo.Unity.UI.Character; 
 using Debug=UnityEngine.Debug;
 #endregion
 

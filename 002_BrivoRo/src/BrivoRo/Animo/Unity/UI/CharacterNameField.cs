@@ -1,6 +1,5 @@
 #region
 using TMPro;
-using BrivoRo.Animo.Unity.Utility;
 using UnityEngine;
 using UnityEngine.UI;
 #endregion

@@ -2,16 +2,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BrivoRo.Animo.Behaviors;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Data;
-using BrivoRo.Animo.Learning.Complex;
 using BrivoRo.Animo.Learning.Sensors;
 using BrivoRo.Animo.Objects.Character;
-using BrivoRo.Animo.Objects.Item;
-using BrivoRo.Animo.Objects.Learning;
-using BrivoRo.Animo.Objects.Training;
-using BrivoRo.Animo.Unity.Utility;
 using UnityEngine;
 using UnityEngine.UI;
 using Debug = UnityEngine.Debug;

@@ -3,7 +3,6 @@ using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Learning.Sensors;
 using UnityEngine;
 using UnityEngine.UI;
-using MathUtils = Utility.MathUtils;
 
 namespace BrivoRo.Animo.Unity.UI
 {

@@ -1,5 +1,4 @@
 using TMPro;
-using BrivoRo.Animo.Objects.Island;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;

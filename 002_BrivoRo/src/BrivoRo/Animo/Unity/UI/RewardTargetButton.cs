@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using JoshH.UI;
 using BrivoRo.Animo;
-using BrivoRo.Animo.Config;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Rewards;

@@ -3,9 +3,6 @@ using TMPro;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Data.Database;
 using BrivoRo.Animo.Objects.Character;
-using BrivoRo.Animo.Simulation;
-using BrivoRo.Animo.Unity.Objects;
-using BrivoRo.Animo.Unity.Simulation;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,5 +1,4 @@
 using System;
-using BrivoRo.Animo.Simulation;
 using UnityEngine;
 
 namespace BrivoRo.Animo.Unity.UI

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using BrivoRo.Animo.Simulation;
 using BrivoRo.Animo.Tools;
-using BrivoRo.Animo.Unity.Objects;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;

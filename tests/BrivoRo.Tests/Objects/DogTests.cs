@@ -1,0 +1,70 @@
+using BrivoRo.Animo;
+using BrivoRo.Animo.Numerics;
+using BrivoRo.Animo.Objects.Ball;
+using BrivoRo.Animo.Objects.Character;
+using BrivoRo.Animo.Objects.Dog;
+using BrivoRo.Animo.Objects.Flute;
+using Xunit;
+using Actions = BrivoRo.Animo.Objects.Character.CharacterObject.Actions;
+
+namespace BrivoRo.Tests.Objects
+{
+    public class DogTests
+    {
+        private static CharacterObject Place(VoxelGrid grid, Vec2Int cell, Directions facing = Directions.Forward)
+        {
+            var character = new CharacterObject(1, 0);
+            Assert.True(grid.PlaceOnImmediate(character, new GridTransform(grid.GetSurfacePosition(cell), facing)));
+            return character;
+        }
+
+        private static DogObject PlaceDog(VoxelGrid grid, Vec2Int cell, Directions facing = Directions.Back)
+        {
+            var dog = new DogObject();
+            Assert.True(grid.PlaceOnImmediate(dog, new GridTransform(grid.GetSurfacePosition(cell), facing)));
+            return dog;
+        }
+
+        private static void Step(CharacterObject character, Actions action)
+        {
+            character.NextAction = action;
+            character.Grid.SimulationRunner.Simulate();
+        }
+
+        [Fact]
+        public void CharacterPetsDogUnlessItSleeps()
+        {
+            var grid = VoxelGrid.CreateFlat(new Vec2Int(1, 2));
+            var character = Place(grid, new Vec2Int(0, 0));
+            var dog = PlaceDog(grid, new Vec2Int(0, 1));
+
+            Step(character, Actions.Interact);
+            var pet = character.FindCausedIntent<PetDogIntent>(grid);
+            Assert.True(pet.DidSucceed && pet.Source == dog);
+            Assert.Equal(character, dog.ActorOfInterest);
+
+            character.ReleaseHeldObjectImmediate();
+            character.TryHoldImmediate(new FluteObject());
+            Step(character, Actions.UseItem);
+            Assert.True(dog.IsSleeping);
+            Step(character, Actions.Interact);
+            Assert.False(character.FindCausedIntent<PetDogIntent>(grid).DidSucceed);
+        }
+
+        [Fact]
+        public void ThrownBallStartsGameAndDogCatchesIt()
+        {
+            var grid = VoxelGrid.CreateFlat(new Vec2Int(1, 6));
+            var character = Place(grid, new Vec2Int(0, 0));
+            var ball = new BallObject();
+            character.TryHoldImmediate(ball);
+            var dog = PlaceDog(grid, new Vec2Int(0, 2));
+
+            Step(character, Actions.UseItem);
+            Assert.Equal(ball, dog.HeldObject);
+            Assert.Equal(DogObject.States.Playing, dog.State);
+            Assert.True(dog.DidTransitionState);
+            Assert.Equal(character, dog.PlayPartner);
+        }
+    }
+}
