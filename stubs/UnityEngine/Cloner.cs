@@ -53,6 +53,39 @@ namespace UnityEngine
             return t.IsDefined(typeof(SerializableAttribute), false) && t.Assembly != typeof(object).Assembly && !typeof(Delegate).IsAssignableFrom(t);
         }
 
+        /// <summary>
+        /// As the engine's serializer leaves no serialized field null: empty arrays, lists and strings, and a new
+        /// instance of each serializable class, filled the same way.
+        /// </summary>
+        internal static void FillDefaults(object target, int depth = 0)
+        {
+            foreach (var f in SerializedFields(target.GetType()))
+            {
+                var t = f.FieldType;
+                if (f.DeclaringType.Assembly == StubAssembly || f.GetValue(target) != null || typeof(Object).IsAssignableFrom(t) || t.IsValueType)
+                {
+                    continue;
+                }
+                if (t.IsArray)
+                {
+                    f.SetValue(target, Array.CreateInstance(t.GetElementType(), 0));
+                }
+                else if (t == typeof(string))
+                {
+                    f.SetValue(target, "");
+                }
+                else if (depth < 7 && !t.IsAbstract && !t.IsInterface)
+                {
+                    var value = NewInstance(t);
+                    if (!(value is IList))
+                    {
+                        FillDefaults(value, depth + 1);
+                    }
+                    f.SetValue(target, value);
+                }
+            }
+        }
+
         internal static object NewInstance(Type t)
         {
             try

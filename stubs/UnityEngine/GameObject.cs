@@ -60,6 +60,7 @@ namespace UnityEngine
                 return typeof(RectTransform).IsAssignableFrom(type) ? ReplaceTransform() : transform;
             }
             var c = (Component)Activator.CreateInstance(type, true);
+            Cloner.FillDefaults(c);
             AttachComponent(c);
             if (IsLive && activeInHierarchy)
             {

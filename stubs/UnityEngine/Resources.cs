@@ -23,7 +23,7 @@ namespace UnityEngine
 {
     public static class Resources
     {
-        private static readonly Dictionary<(string, Type), Object> _cache = new Dictionary<(string, Type), Object>();
+        private static readonly Dictionary<string, Object> _cache = new Dictionary<string, Object>();
         private static readonly Dictionary<string, Type> _types = new Dictionary<string, Type>();
 
         private static string Folder => Path.Combine(AppContext.BaseDirectory, "Resources");
@@ -32,9 +32,18 @@ namespace UnityEngine
 
         public static Object Load(string path, Type type)
         {
-            if (_cache.TryGetValue((path, type), out var cached) && cached)
+            if (_cache.TryGetValue(path, out var cached) && cached)
             {
-                return cached;
+                // One asset per name, whatever type it is asked for as, as in the engine.
+                var cachedRoot = cached as GameObject ?? (cached as Component)?.gameObject;
+                var fit = type.IsInstanceOfType(cached) ? cached
+                    : cachedRoot != null && type == typeof(GameObject) ? cachedRoot
+                    : cachedRoot != null && typeof(Component).IsAssignableFrom(type) ? cachedRoot.GetComponent(type)
+                    : null;
+                if (fit)
+                {
+                    return fit;
+                }
             }
             Object result;
             if (type == typeof(TextAsset))
@@ -59,7 +68,11 @@ namespace UnityEngine
                     }
                 }
             }
-            return _cache[(path, type)] = result;
+            if (result)
+            {
+                _cache[path] = result;
+            }
+            return result;
         }
 
         internal static void ClearCache() => _cache.Clear();
@@ -177,6 +190,7 @@ namespace UnityEngine
                     ((Object)target).name = (string)p.Value;
                 }
             }
+            Cloner.FillDefaults(target);
         }
 
         private static GameObject BuildPrefab(JObject desc)

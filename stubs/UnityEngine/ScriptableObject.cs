@@ -8,7 +8,12 @@ namespace UnityEngine
     public class ScriptableObject : Object
     {
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-        public static ScriptableObject CreateInstance(Type type) => (ScriptableObject)Cloner.NewInstance(type);
+        public static ScriptableObject CreateInstance(Type type)
+        {
+            var asset = (ScriptableObject)Cloner.NewInstance(type);
+            Cloner.FillDefaults(asset);
+            return asset;
+        }
 
         internal override Object CloneObject()
         {

@@ -54,10 +54,10 @@ namespace BrivoRo.Animo.Objects.Dog
             Poop,
         }
 
-        [JsonProperty]
+        [JsonProperty("PlayPartnerId")]
         private Guid? _playPartnerId;
 
-        [JsonProperty]
+        [JsonProperty("SleepStepsLeft")]
         private int _sleepStepsLeft;
 
         private States _stateAtStepStart;
@@ -212,7 +212,7 @@ namespace BrivoRo.Animo.Objects.Dog
             var home = HomeCell ?? Cell;
             var direction = Vec2Int.UnitDirections[Random.Shared.Next(Vec2Int.UnitDirections.Count)];
             var next = Cell + direction;
-            if (Random.Shared.Next(2) == 0 && (next - home).ManhattanLength <= WanderRadius && CharacterObject.CanWalkThrough(Grid, Cell, next))
+            if (Random.Shared.Next(2) == 0 && (next - home).ManhattanLength <= WanderRadius && CanWalk(Grid, Cell, next))
                 GoTo(runner, cell => cell == next, null, Actions.Wait);
         }
 
@@ -316,12 +316,25 @@ namespace BrivoRo.Animo.Objects.Dog
                 foreach (var direction in Vec2Int.UnitDirections)
                 {
                     var next = cell + direction;
-                    if (!Grid.IsInRange(next) || cameFrom.ContainsKey(next) || !CharacterObject.CanWalkThrough(Grid, cell, next)) continue;
+                    if (!Grid.IsInRange(next) || cameFrom.ContainsKey(next) || !CanWalk(Grid, cell, next)) continue;
                     cameFrom[next] = cell;
                     frontier.Add(next);
                 }
             }
             return null;
+        }
+
+        /// <summary>
+        /// Whether a dog can step from a cell to its neighbour: onto a floor no higher than its own
+        /// where no occupier stands.
+        /// </summary>
+        internal static bool CanWalk(VoxelGrid grid, Vec2Int from, Vec2Int to)
+        {
+            if (grid.GetFloorHeight(to) is not { } floor || floor > grid.GetSurfaceHeight(from)) return false;
+            foreach (var other in grid.GetObjectsAt(to))
+                if (other.Info.IsOccupier)
+                    return false;
+            return true;
         }
 
         private void Perform(SimulationRunner runner, Actions first, Actions second)

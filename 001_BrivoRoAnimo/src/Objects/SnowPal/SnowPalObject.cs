@@ -61,7 +61,7 @@ namespace BrivoRo.Animo.Objects.SnowPal
         [JsonProperty]
         public States State { get; private set; }
 
-        [JsonProperty]
+        [JsonProperty("SleepStepsLeft")]
         private int _sleepStepsLeft;
 
         public bool IsSleeping => State == States.Sleeping;
