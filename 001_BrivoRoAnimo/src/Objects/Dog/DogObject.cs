@@ -22,7 +22,7 @@ namespace BrivoRo.Animo.Objects.Dog
     /// again) unless the partner keeps throwing. Characters pet it (PetDogIntent) unless it sleeps;
     /// a flute sends it to sleep; a hit makes it flinch and drop what it holds.
     /// </summary>
-    public partial class DogObject : Actor
+    public class DogObject : Actor
     {
         public const int InterestRange = 4;
         public const int PlayRange = 6;
@@ -357,7 +357,13 @@ namespace BrivoRo.Animo.Objects.Dog
             }
         }
 
-        partial void IssueMoves(SimulationRunner runner, Actions first, Actions second);
+        private void IssueMoves(SimulationRunner runner, Actions first, Actions second)
+        {
+            var next = second is Actions.MoveForward or Actions.RightTurn or Actions.LeftTurn or Actions.AroundTurn
+                ? new DogMoveIntent(this, second)
+                : null;
+            IssueMainIntent(runner, new DogMoveIntent(this, first, next));
+        }
 
         protected internal override void OnStepEnd(SimulationRunner runner)
         {
