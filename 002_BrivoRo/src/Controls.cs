@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using UnityEngine;
 using UnityEngine.InputSystem;
 
 /// <summary>
@@ -21,6 +22,11 @@ public class Controls : IDisposable
             LevelEditor.QE, LevelEditor.ZX, LevelEditor.Delete, LevelEditor.RotateCCW, LevelEditor.RotateCW,
             PlayerCharacter.Move, PlayerCharacter.Grab, PlayerCharacter.UseItem,
         };
+        var keyboard = Keyboard.current;
+        PlayerCharacter.Move.AddBinding(keyboard.wKey, new Vector2(0, 1)).AddBinding(keyboard.sKey, new Vector2(0, -1))
+            .AddBinding(keyboard.aKey, new Vector2(-1, 0)).AddBinding(keyboard.dKey, new Vector2(1, 0));
+        PlayerCharacter.Grab.AddBinding(keyboard.eKey);
+        PlayerCharacter.UseItem.AddBinding(keyboard.spaceKey);
     }
 
     public LevelEditorActions LevelEditor { get; }

@@ -1,4 +1,5 @@
 public enum InfoPanelTabs
 {
-    Quest
+    Quest,
+    Topic
 }

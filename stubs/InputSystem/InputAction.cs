@@ -1,5 +1,8 @@
 // Stand-in for Unity's Input System actions, not the real thing: the host sets an action's value, which fires its events.
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.InputSystem.Controls;
 
 namespace UnityEngine.InputSystem
 {
@@ -17,7 +20,27 @@ namespace UnityEngine.InputSystem
         private object _value;
         private InputControl _activeControl;
 
+        private readonly List<(ButtonControl Key, Vector2 Direction)> _keys = new();
+
         public InputAction(string name = null) => this.name = name;
+
+        /// <summary>
+        /// Binds a key (what the generated class does from the actions asset): a button action reads 1 while a bound
+        /// key is down; keys bound with directions make a 2D vector composite that reads the sum of the held keys'.
+        /// </summary>
+        public InputAction AddBinding(ButtonControl key, Vector2 direction = default)
+        {
+            _keys.Add((key, direction));
+            key.Changed += () =>
+            {
+                var held = _keys.Where(k => k.Key.isPressed).ToArray();
+                if (_keys.All(k => k.Direction == Vector2.zero))
+                    SetValue(held.Length > 0 ? 1f : 0f, key);
+                else
+                    SetValue(held.Aggregate(Vector2.zero, (sum, k) => sum + k.Direction), key);
+            };
+            return this;
+        }
 
         public string name { get; }
         public bool enabled { get; private set; }

@@ -30,6 +30,9 @@ namespace UnityEngine.InputSystem.Controls
         private int _pressedFrame = -1;
         private int _releasedFrame = -1;
 
+        /// <summary>Raised after each change of the value, for the actions bound to this control.</summary>
+        internal event System.Action Changed;
+
         public bool isPressed => ReadValue() >= 0.5f;
         public bool wasPressedThisFrame => _pressedFrame == Time.frameCount;
         public bool wasReleasedThisFrame => _releasedFrame == Time.frameCount;
@@ -41,6 +44,7 @@ namespace UnityEngine.InputSystem.Controls
             // As with queued device events, a change counts for the frame after the one it happened in.
             if (!was && isPressed) _pressedFrame = Time.frameCount + 1;
             if (was && !isPressed) _releasedFrame = Time.frameCount + 1;
+            Changed?.Invoke();
         }
 
         public void Press() => SetValue(1);
@@ -70,6 +74,10 @@ namespace UnityEngine.InputSystem
         public KeyControl eKey { get; } = new();
         public KeyControl qKey { get; } = new();
         public KeyControl xKey { get; } = new();
+        public KeyControl wKey { get; } = new();
+        public KeyControl sKey { get; } = new();
+        public KeyControl dKey { get; } = new();
+        public KeyControl spaceKey { get; } = new();
         public KeyControl digit1Key { get; } = new();
         public KeyControl digit2Key { get; } = new();
         public KeyControl digit3Key { get; } = new();

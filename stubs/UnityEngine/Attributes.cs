@@ -59,7 +59,9 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        public RequireComponent(Type requiredComponent) { }
+        public RequireComponent(Type requiredComponent) => m_Type0 = requiredComponent;
+
+        public Type m_Type0;
     }
 
     [AttributeUsage(AttributeTargets.Class)]

@@ -83,6 +83,7 @@ namespace UnityEngine
             Time.Reset();
             SceneManager.Reset();
             Resources.ClearCache();
+            FMODUnity.RuntimeManager.Reset();
         }
 
         private static void InstallContext()

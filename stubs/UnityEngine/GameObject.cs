@@ -59,6 +59,13 @@ namespace UnityEngine
             {
                 return typeof(RectTransform).IsAssignableFrom(type) ? ReplaceTransform() : transform;
             }
+            foreach (RequireComponent required in type.GetCustomAttributes(typeof(RequireComponent), true))
+            {
+                if (!required.m_Type0.IsAbstract && GetComponent(required.m_Type0) == null)
+                {
+                    AddComponent(required.m_Type0);
+                }
+            }
             var c = (Component)Activator.CreateInstance(type, true);
             Cloner.FillDefaults(c);
             AttachComponent(c);

@@ -96,7 +96,8 @@ namespace UnityEngine
                         return e.Types.Where(t => t != null);
                     }
                 }).ToArray();
-                var type = all.FirstOrDefault(t => t.FullName == name) ?? all.FirstOrDefault(t => t.Name == name)
+                var type = all.FirstOrDefault(t => t.FullName == name)
+                    ?? all.Where(t => t.Name == name).OrderBy(t => t.Assembly.GetName().Name.StartsWith("BrivoRo") ? 0 : 1).FirstOrDefault()
                     ?? throw new InvalidOperationException($"Resources: unknown type '{name}'.");
                 return _types[name] = type;
             }
@@ -129,7 +130,8 @@ namespace UnityEngine
             }
             if (typeof(Object).IsAssignableFrom(type))
             {
-                if (token.Type == JTokenType.String && File.Exists(Path.Combine(Folder, (string)token + ".json")))
+                if (token.Type == JTokenType.String && (File.Exists(Path.Combine(Folder, (string)token + ".json"))
+                    || type == typeof(TextAsset) && File.Exists(Path.Combine(Folder, (string)token + ".txt"))))
                 {
                     return Load((string)token, type);
                 }

@@ -16,7 +16,9 @@ namespace UnityEngine.UI
     {
         public Color color = Color.white;
         public bool raycastTarget = true;
-        public virtual Material material { get; set; }
+        private Material _material;
+        /// <summary>As in the engine, a graphic without a material of its own renders with a default one.</summary>
+        public virtual Material material { get => _material ??= new Material(); set => _material = value; }
         public virtual Material materialForRendering => material;
         public RectTransform rectTransform => transform as RectTransform;
 

@@ -111,6 +111,7 @@ namespace BrivoRo.Animo.Game.UI
         private void OnFileDeleteClicked(FileButton fileButton)
         {
             FileDeleted?.Invoke(filePathByButton[fileButton]);
+            filePathByButton.Remove(fileButton);
             fileButton.Clear();
             availableFileButtons.Push(fileButton);
             // After a delete the first other button under the anchor is reported as selected, or

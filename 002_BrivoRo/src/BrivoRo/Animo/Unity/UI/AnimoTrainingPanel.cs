@@ -65,9 +65,9 @@ namespace BrivoRo.Animo.Unity.UI
             var isCloudModeActiveCharacter = LevelManager.Mode == LevelManagerModes.TrainingCloud
                                              && cloudModeIndex == LevelManager.TrainingCloud.CurrentIndex;
             
-            // Rewards can be edited only for the active cloud character while it trains; otherwise
-            // they are locked, and for any other character the editor is hidden.
-            Mode = (isCloudModeActiveCharacter && agent != null) ? (isAgentTraining ? RewardEditMode.Edit : RewardEditMode.Lock) : RewardEditMode.None;
+            // Rewards can be edited only for the active cloud character while it is not training;
+            // while it trains they are locked, and for any other character the editor is hidden.
+            Mode = (isCloudModeActiveCharacter && agent != null) ? (isAgentTraining ? RewardEditMode.Lock : RewardEditMode.Edit) : RewardEditMode.None;
             IsShowingTrainingGraph = isAgentTraining || SessionId != null;
             
             Animator.TrySetInteger(Anim_RewardEditMode, (int)Mode);

@@ -1,0 +1,284 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using BrivoRo.Animo.Numerics;
+using Cinemachine;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace BrivoRo.Example
+{
+    /// <summary>The engine's part of starting the game: the scenes' objects (their files are not written), frames, and the
+    /// player's clicks delivered to the game's own handlers; what happens is printed.</summary>
+    public static class Program
+    {
+        private const float Frame = 0.02f;
+        private const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+        private static TrainingCloud _clouds;
+
+        public static int Main()
+        {
+            Console.WriteLine($"[Example] Data folder: {Application.persistentDataPath}");
+            try
+            {
+                Run();
+                Console.WriteLine("[Example] Done.");
+                return 0;
+            }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine($"[Example] Failed: {e.Message}");
+                return 1;
+            }
+            finally
+            {
+                // The window closes: the engine sends OnApplicationQuit, which kills the training sessions.
+                Application.Quit();
+            }
+        }
+
+        private static void Run()
+        {
+            Start();
+            var manager = LoadMainScene();
+            _clouds = manager.TrainingCloud;
+            RunFrame(Frame);
+            var island = manager.Level;
+            Console.WriteLine($"[Example] Island {manager.Overworld.CurrentIslandAsset.name}: {island.Grid.Objects.Count} objects, Animo "
+                + string.Join(", ", island.Grid.Characters.Select(c => $"{Name(c.CharacterId)} ({c.CharacterId})")));
+            PlayTurns(island, 5, "Island");
+
+            Console.WriteLine("[Example] The player goes to training cloud 0");
+            manager.OpenCloud(0);
+            manager.Anim_OnCloudEnter();
+            var cloud = manager.TrainingCloud.CurrentCloud;
+            if (cloud.Grid.Characters.Count == 0)
+            {
+                manager.Editor.SetTool(LevelEditorTools.Character);
+                var id = manager.Editor.CharacterTool.CharacterIdToPlace ?? throw new InvalidOperationException("No Animo to place");
+                var cell = new Vec2Int(cloud.Grid.Size.X / 2, cloud.Grid.Size.Z / 2);
+                Console.WriteLine($"[Example] The player places {Name(id)} on the cloud at {cell}");
+                Click(manager, cloud.Level, cell);
+                RunFrame(Frame);
+            }
+            var animo = cloud.Grid.Characters.FirstOrDefault()?.CharacterId ?? throw new InvalidOperationException("No Animo on the cloud");
+            var checkpoint = AnimoSystem.Database.Agents.Get(animo).SelectedCheckpointTimestamp;
+            Console.WriteLine($"[Example] {Name(animo)} is on the cloud; its checkpoint in the database: "
+                + (checkpoint != 0 ? $"{checkpoint}, model loaded: {HasModel(animo)}" : "none"));
+
+            Console.WriteLine("[Example] The player presses Play on the cloud");
+            cloud.Play();
+            PlayTurns(cloud.Level, 5000, "Cloud", () => AnimoSystem.Database.Agents.Get(animo).SelectedCheckpointTimestamp != checkpoint && HasModel(animo));
+            Console.WriteLine($"[Example] Checkpoint {AnimoSystem.Database.Agents.Get(animo).SelectedCheckpointTimestamp} loaded; {Name(animo)} now acts from its model");
+            var fromModel = 0;
+            PlayTurns(cloud.Level, 100, "Cloud", () => cloud.Level.Controller.GetCharacterBehaviour(animo)?.AnimoAgent is { } agent
+                && agent.ActionBuffer.DiscreteActions != null && cloud.Grid.GetCharacter(animo)?.NextAction == agent.CharacterAction && ++fromModel >= 3);
+            Console.WriteLine("[Example] The player presses Stop");
+            cloud.Stop();
+            RunUntil("the session to stop", () => TrainingSessionManager.Instance.GetSessionOnCloud(cloud.CloudIndex) == null, 20);
+        }
+
+        /// <summary>The loading scene: the system starts, the title screen installs the trainer where needed, and the player begins.</summary>
+        private static void Start()
+        {
+            new GameObject("AnimoSystem").AddComponent<AnimoSystem>();
+            RunUntil("the system to start", () => AnimoSystem.SystemState is AnimoSystemStates.Complete or AnimoSystemStates.Uninstalled
+                or AnimoSystemStates.BadDatabase or AnimoSystemStates.FailedInitialization, 60);
+            Console.WriteLine($"[Example] System state: {AnimoSystem.SystemState}");
+            var go = new GameObject("LoadingScreen");
+            go.SetActive(false);
+            var title = Fill(go.AddComponent<LoadingScreenController>());
+            var consent = Child(title.InstallConsent, "ConsentButton").AddComponent<Button>();
+            consent.onClick.AddListener(title.OnConsentProvided);
+            go.SetActive(true);
+            RunFrame(Frame);
+            var installing = title.InstallConsent.activeSelf;
+            if (installing)
+            {
+                Console.WriteLine("[Example] The trainer is not installed: the player gives consent on the title screen");
+                consent.onClick.Invoke();
+                RunUntil("the trainer to install", () => AnimoSystem.SystemState != AnimoSystemStates.Installing, 120);
+            }
+            if (AnimoSystem.SystemState != AnimoSystemStates.Complete)
+            {
+                throw new InvalidOperationException($"The game did not start: {AnimoSystem.SystemState}");
+            }
+            RunFrame(Frame);
+            Console.WriteLine(installing ? $"[Example] The trainer is installed now (install bar {title.InstallationBar.value:P0})"
+                : "[Example] The trainer was installed already");
+            var button = new[] { title.ContinuegameButton, title.SkipTutorialButton, title.BeginGameButton }.First(b => b.gameObject.activeSelf);
+            Console.WriteLine($"[Example] Demo notice shown: {title.DemoDisclaimer.activeSelf}; the player clicks {button.name}");
+            button.onClick.Invoke();
+            RunUntil("the main scene", () => SceneManager.GetActiveScene().name == "Main", 10);
+        }
+
+        private static bool HasModel(int id) => AnimoSystem.ModelManager.GetAgentModel(id) != null;
+
+        private static string Name(int id) => CommonSaveData.GetCharacterName(id);
+
+        /// <summary>Runs frames until <paramref name="turns"/> turns are played, or <paramref name="done"/> holds after a turn, printing each turn.</summary>
+        private static void PlayTurns(Level level, int turns, string where, Func<bool> done = null)
+        {
+            var (last, played) = (level.StepCount, 0);
+            RunUntil($"{turns} turns on the {where}", () =>
+            {
+                if (level.StepCount == last || (last = level.StepCount) < 0)
+                {
+                    return false;
+                }
+                Console.WriteLine($"[Example] {where} turn {level.StepCount}: " + string.Join(", ", level.Grid.Characters.Select(c =>
+                    $"{Name(c.CharacterId)} {c.ActionTaken} -> {c.Cell}, next {c.NextAction} ({(HasModel(c.CharacterId) ? "model" : "random")}"
+                    + (level.Controller.GetCharacterBehaviour(c)?.IsAsleep == true ? ", asleep: training on a cloud)" : ")"))));
+                return done?.Invoke() == true || (++played >= turns && (done == null ? true : throw new TimeoutException($"{turns} turns on the {where} and still waiting")));
+            }, 120, level.StepDelay / 4);
+        }
+
+        /// <summary>The player's left click on a cell: the camera rig looks down at it and the pointer presses at the screen's middle.</summary>
+        private static void Click(LevelManager manager, Level level, Vec2Int cell)
+        {
+            var target = level.View.CellToWorldGroundPosition(cell, GroundCoordinateTypes.Floor);
+            var camera = Camera.main.transform;
+            camera.position = target + new Vector3(0.01f, 10, 0.02f);
+            camera.rotation = Quaternion.LookRotation(target - camera.position, Vector3.forward);
+            var screen = new Vector2(Screen.width / 2f, Screen.height / 2f);
+            Mouse.current.position.SetValue(screen);
+            var controls = (Controls)Field(typeof(GridPointerInteraction), "_controls").GetValue(manager.Editor.GridInteraction);
+            controls.LevelEditor.PointerPosition.SetValue(screen);
+            controls.LevelEditor.LeftClick.SetValue(1f);
+            controls.LevelEditor.LeftClick.SetValue(0f);
+        }
+
+        /// <summary>The main scene's objects, wired as the scene holds them; the level editor's Awake opens the island.</summary>
+        private static LevelManager LoadMainScene()
+        {
+            var root = new GameObject("Main");
+            root.SetActive(false); // woken once wired, as a scene load does
+            Child(root, "EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+            var manager = Add<LevelManager>(Child(root, "LevelManager"));
+            var camera = Child(root, "Camera");
+            camera.AddComponent<Camera>();
+            var follow = Add<CameraTarget>(Child(camera, "FollowTarget"));
+            CameraController.CameraMode CameraMode(string name) => new CameraController.CameraMode
+            {
+                Camera = Add<CinemachineVirtualCamera>(Child(camera, name + "Camera")), Cart = Add<CinemachineDollyCart>(Child(camera, name + "Cart")),
+            };
+            var cameraController = Add<CameraController>(camera, ("Brain", camera.AddComponent<CinemachineBrain>()), ("Center", follow.transform),
+                ("FixedFollowTarget", follow), ("StandardMode", CameraMode("Island")), ("TrainingMode", CameraMode("Cloud")));
+            follow.CameraController = cameraController;
+
+            var overworld = Add<Overworld>(Child(root, "Overworld"));
+            overworld.Level = MakeLevel(overworld.gameObject, overworld);
+            var clouds = Add<TrainingCloud>(Child(root, "TrainingCloud"));
+            (clouds.TrainingEnvironmentController, clouds.CameraPivotTarget) = (Child(clouds.gameObject, "Environment"), Child(clouds.gameObject, "Pivot").transform);
+            for (var i = 0; i < PrefabLibrary.Instance.CloudCount; i++)
+            {
+                var cloud = Add<CloudLevel>(Child(clouds.gameObject, "Cloud" + i), ("CloudIndex", i));
+                (cloud.CameraTarget, cloud.Animator) = (Child(cloud.gameObject, "CameraTarget").transform, cloud.gameObject.AddComponent<Animator>());
+                cloud.Anim_ShouldReset = Animator.StringToHash("ShouldReset");
+                var reset = new AnimatorControllerParameter { name = "ShouldReset", type = AnimatorControllerParameterType.Bool };
+                cloud.Animator.runtimeAnimatorController = new RuntimeAnimatorController { parameters = new[] { reset } };
+                cloud.Level = MakeLevel(cloud.gameObject, cloud);
+                clouds.CloudLevels.Add(cloud);
+            }
+            var map = Add<WorldMap>(Child(root, "WorldMap"), ("RaycastCamera", camera.GetComponent<Camera>()));
+            (map.CameraPivotTarget, map.MapAnimator) = (Child(map.gameObject, "Pivot").transform, map.gameObject.AddComponent<Animator>());
+            map.HintBubbleAnimator = Child(map.gameObject, "HintBubble").AddComponent<Animator>();
+            var dialogue = Add<DialogueManager>(Child(root, "DialogueManager"));
+            dialogue.TalkingEvent = dialogue.gameObject.AddComponent<FMODUnity.StudioEventEmitter>();
+            Add<UIState>(Child(root, "UIState"));
+
+            var editorGo = Child(root, "LevelEditor");
+            var editor = editorGo.AddComponent<LevelEditor>();
+            var dragger = Add<BrivoRo.Animo.Unity.GridEditor.GridObjectDragger>(Child(editorGo, "Dragger"), ("LevelEditor", editor),
+                ("DragTarget", Child(editorGo, "DragTarget").transform), ("DragAnchor", Child(editorGo, "DragAnchor").transform));
+            var husk = Add<BrivoRo.Animo.HuskUnlockMode>(Child(editorGo, "HuskUnlockMode"));
+            husk.Animator = husk.gameObject.AddComponent<Animator>();
+            Set(editor.GridSelection, ("SelectionIndicator", Child(editorGo, "SelectionIndicator").transform));
+            Set(editor, ("LevelManager", manager), ("CameraController", cameraController), ("Dragger", dragger), ("HuskUnlockMode", husk),
+                ("TileHighlight", Child(editorGo, "TileHighlight").transform), ("CameraRotationRoot", camera.transform),
+                ("DiscoverEffectParent", Child(editorGo, "Effects").transform));
+            cameraController.LevelEditor = editor;
+            Set(manager, ("CameraController", cameraController), ("Animator", manager.gameObject.AddComponent<Animator>()), ("Editor", editor),
+                ("TrainingCloud", clouds), ("WorldMap", map), ("DialogueManager", dialogue), ("Overworld", overworld));
+            root.SetActive(true);
+            return manager;
+        }
+
+        private static Level MakeLevel(GameObject parent, LevelObserver observer)
+        {
+            var go = Child(parent, "Level");
+            var level = Add<Level>(go, ("LevelObserver", observer));
+            level.Controller = Add<LevelController>(go, ("Level", level), ("ItemParent", Child(go, "Items").transform), ("CharacterParent", Child(go, "Characters").transform));
+            var view = Child(go, "View");
+            level.View = Add<GridView>(view, ("Level", level), ("BlockPrefab", Child(view, "Block").transform), ("FloorObject", Child(view, "Floor").transform));
+            return level;
+        }
+
+        /// <summary>Gives each of the title screen's object fields a plain child object of its type, as the scene holds them.</summary>
+        private static LoadingScreenController Fill(LoadingScreenController title)
+        {
+            (title.DoUpdate, title.LoadSceneDelay) = (true, 0.5f);
+            foreach (var field in typeof(LoadingScreenController).GetFields(BindingFlags.Instance | BindingFlags.Public))
+            {
+                var type = field.FieldType == typeof(TMPro.TMP_Text) ? typeof(TMPro.TextMeshProUGUI) : field.FieldType;
+                if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+                {
+                    var child = Child(title.gameObject, field.Name, type != typeof(GameObject));
+                    field.SetValue(title, type == typeof(GameObject) ? child : child.AddComponent(type));
+                }
+            }
+            return title;
+        }
+
+        private static GameObject Child(GameObject parent, string name, bool active = true)
+        {
+            var go = new GameObject(name);
+            go.SetActive(active);
+            go.transform.SetParent(parent.transform, false);
+            return go;
+        }
+
+        private static T Add<T>(GameObject go, params (string Field, object Value)[] wiring) where T : Component => Set(go.AddComponent<T>(), wiring);
+
+        /// <summary>Sets serialized fields by name, as a scene load does.</summary>
+        private static T Set<T>(T target, params (string Field, object Value)[] wiring)
+        {
+            foreach (var (name, value) in wiring)
+            {
+                (Field(target.GetType(), name) ?? throw new MissingFieldException(target.GetType().Name, name)).SetValue(target, value);
+            }
+            return target;
+        }
+
+        private static FieldInfo Field(Type type, string name) => type == null ? null : type.GetField(name, Fields) ?? Field(type.BaseType, name);
+
+        /// <summary>A frame, then the animation events of the frame: a cloud's reset animation ends in its PerformReset.</summary>
+        private static void RunFrame(float dt)
+        {
+            EngineHost.RunFrame(dt);
+            foreach (var cloud in _clouds ? _clouds.CloudLevels.Where(c => c.Animator.GetBool(c.Anim_ShouldReset)) : Enumerable.Empty<CloudLevel>())
+            {
+                cloud.PerformReset();
+            }
+        }
+
+        /// <summary>Runs frames of <paramref name="dt"/> until <paramref name="done"/> holds, for at most <paramref name="seconds"/> of wall time.</summary>
+        private static void RunUntil(string what, Func<bool> done, double seconds, float dt = Frame)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!done())
+            {
+                if (clock.Elapsed.TotalSeconds > seconds)
+                {
+                    throw new TimeoutException($"Waited {seconds} s for {what}.");
+                }
+                RunFrame(dt);
+                Thread.Sleep(1);
+            }
+        }
+    }
+}

@@ -1,0 +1,87 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace BrivoRo.Tests.Game
+{
+    /// <summary>Job 2: the title screen's buttons and the trainer install it asks consent for.</summary>
+    public class TitleScreenTests
+    {
+        private static LoadingScreenController OpenTitleScreen()
+        {
+            var title = GameFixture.Create<LoadingScreenController>();
+            title.DoUpdate = true;
+            title.LoadSceneDelay = 0.5f;
+            GameFixture.RunFrames(2);
+            return title;
+        }
+
+        [Fact]
+        public void ConsentInstallsTheTrainerWithProgressAndBeginLoadsTheNextScene()
+        {
+            GameFixture.Reset(uninstallTrainer: true);
+            Assert.Equal(AnimoSystemStates.Uninstalled, GameFixture.StartSystem());
+            var title = OpenTitleScreen();
+            Assert.True(title.InstallConsent.activeSelf);
+            Assert.Contains("No Build Info", title.BuildInfo.text);
+
+            title.OnConsentProvided();
+            var shown = new List<(string, float)>();
+            GameFixture.RunUntil(() =>
+            {
+                if (title.InstallationBar.gameObject.activeSelf)
+                {
+                    shown.Add((title.InstallationText.text, title.InstallationBar.value));
+                }
+                return AnimoSystem.SystemState != AnimoSystemStates.Installing;
+            });
+            GameFixture.RunFrames(1);
+            Assert.Equal(AnimoSystemStates.Complete, AnimoSystem.SystemState);
+            Assert.Contains(("Checking the trainer runs", 4f / 7), shown);
+            Assert.Equal(1f, title.InstallationBar.value);
+            Assert.False(title.InstallConsent.activeSelf);
+            Assert.True(title.DemoDisclaimer.activeSelf);
+            Assert.True(title.BeginGameButton.gameObject.activeSelf);
+            Assert.False(title.ContinuegameButton.gameObject.activeSelf);
+
+            title.BeginGameButton.onClick.Invoke();
+            Assert.False(title.UICanvasGroup.interactable);
+            GameFixture.RunUntil(() => SceneManager.GetActiveScene().buildIndex == 1);
+            Assert.False(title);
+            Assert.True(AnimoSystem.Instance);
+        }
+
+        [Fact]
+        public void MenuButtonsOpenTheirPanelsAndSkipOrRestartSetTheTutorial()
+        {
+            GameFixture.StartGame();
+            var title = OpenTitleScreen();
+            Assert.True(title.SkipTutorialButton.gameObject.activeSelf);
+            Assert.False(title.RestartFromBeginningButton.gameObject.activeSelf);
+
+            title.OptionsButton.onClick.Invoke();
+            Assert.True(title.SettingsScreen.IsShowing);
+            title.CreditsButton.onClick.Invoke();
+            Assert.True(title.CreditsScreen.activeSelf);
+            title.ExitButton.onClick.Invoke();
+            Assert.True(title.QuitConfirmPanel.activeSelf);
+
+            title.SkipTutorialButton.onClick.Invoke();
+            Assert.Equal(TutorialStates.CompletedAll, CommonSaveData.GetTutorialState());
+            GameFixture.RunFrames(1);
+            Assert.True(title.ContinuegameButton.gameObject.activeSelf);
+            Assert.True(title.RestartFromBeginningButton.gameObject.activeSelf);
+            Assert.False(title.SkipTutorialButton.gameObject.activeSelf);
+
+            title.RestartFromBeginningButton.onClick.Invoke();
+            Assert.True(title.RestartDisclaimer.activeSelf);
+            CommonSaveData.SetCharacterName(AnimoSystem.Library.IntroCharacter.Id, "Renamed");
+            title.OnRestartGame();
+            Assert.Equal(TutorialStates.NotStarted, CommonSaveData.GetTutorialState());
+            Assert.Equal(AnimoSystem.Library.IntroCharacter.AutonimoName, CommonSaveData.GetCharacterName(AnimoSystem.Library.IntroCharacter.Id));
+            Assert.NotNull(AnimoSystem.Database.Levels.Get(AnimoSystem.Library.MainIsland.SaveId));
+            GameFixture.RunUntil(() => SceneManager.GetActiveScene().buildIndex == 1);
+        }
+    }
+}

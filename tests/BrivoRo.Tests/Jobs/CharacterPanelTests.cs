@@ -1,0 +1,115 @@
+using System.Linq;
+using BrivoRo.Animo.Unity.UI;
+using Xunit;
+
+namespace BrivoRo.Tests.Jobs
+{
+    public class CharacterPanelTests
+    {
+        private static AnimoUI Open(out LevelManager manager)
+        {
+            GameFixture.StartGame();
+            CommonSaveData.SetTutorialState(TutorialStates.CompletedAll);
+            manager = MainScene.Load();
+            var ui = GameUi.Load(manager);
+            GameFixture.RunFrames(2);
+            return ui;
+        }
+
+        [Fact]
+        public void NamesCosmeticsAndTheStatusOfTheChosenAnimoAreSavedAndShown()
+        {
+            var ui = Open(out var manager);
+            var pip = PrefabLibrary.Instance.IntroCharacter.Id;
+            var boxes = ui.CharacterBar.CharacterBoxes;
+            Assert.True(boxes[0].IsShowing);
+            Assert.False(boxes[1].IsShowing);
+
+            boxes[0].Button.onClick.Invoke();
+            GameFixture.RunFrames(2);
+            Assert.Equal(pip, ui.SelectedCharacterId);
+            Assert.True(ui.StatusPanel.IsShowing);
+            Assert.Equal("Pip", ui.StatusPanel.NameText.text);
+            var husk = PrefabLibrary.Instance.GetCharacterAsset(pip).HuskId;
+            Assert.Equal(husk, ui.PhotoBooth.CurrentCharacter.HuskId);
+            Assert.Equal(PhotoBoothStates.Status, ui.PhotoBooth.PhotoBoothState);
+
+            boxes[0].Button.onClick.Invoke();
+            GameFixture.RunFrames(1);
+            Assert.True(ui.CharacterPanel.IsShowing);
+            Assert.False(ui.StatusPanel.IsShowing);
+            var name = ui.CharacterPanel.NameField;
+            name.EditButton.Button.onClick.Invoke();
+            Assert.True(name.IsEditing);
+            name.TextField.onEndEdit.Invoke("Sprout");
+            name.EditButton.Button.onClick.Invoke();
+            name.TextField.onEndEdit.Invoke("  ");
+            GameFixture.RunFrames(1);
+            Assert.False(name.IsEditing);
+            Assert.Equal("Sprout", CommonSaveData.GetCharacterName(pip));
+            Assert.Equal("Sprout", name.TextField.text);
+
+            var tabs = ui.CharacterPanel.Tabs.Mappings;
+            tabs.Single(t => t.Value == CharacterPanelTabs.Cosmetics).Tab.Button.onClick.Invoke();
+            CommonSaveData.SetCosmeticUnlocked("Crown", true);
+            GameFixture.RunFrames(2);
+            Assert.True(ui.CharacterPanel.CosmeticsPanel.IsShowing);
+            Assert.Equal(PhotoBoothStates.CosmeticsPanel, ui.PhotoBooth.PhotoBoothState);
+            var hats = ui.CharacterPanel.CosmeticsPanel.Carousels.Single(c => c.SlotId == CosmeticSlotIds.Hat);
+            var crown = hats.CosmeticBoxes.Single(b => b.CharacterCosmetic && b.CharacterCosmetic.CosmeticId == "Crown");
+            crown.Button.onClick.Invoke();
+            GameFixture.RunFrames(1);
+            Assert.Equal("Crown", CommonSaveData.GetCosmeticData(pip).GetCosmeticId(CosmeticSlotIds.Hat));
+            Assert.True(crown.IsSelected);
+
+            GameFixture.StartGame(clearData: false);
+            Assert.Equal("Sprout", CommonSaveData.GetCharacterName(pip));
+            Assert.Equal("Crown", CommonSaveData.GetCosmeticData(pip).GetCosmeticId(CosmeticSlotIds.Hat));
+        }
+
+        [Fact]
+        public void AHuskWokenUpAndAcceptedInThePromptIsUnlocked()
+        {
+            var ui = Open(out var manager);
+            var cave = PrefabLibrary.Instance.QuestIslands.Single(i => i.SaveId == "CaveIsland");
+            manager.OpenOverworld(cave);
+            manager.Anim_OnOverworldEnter();
+            GameFixture.RunFrames(2);
+            // The island's quest, once done, swaps its pre-unlock Autonimo for the husk (QuestIslandController).
+            var ember = cave.HuskStates[0].Id;
+            var controller = manager.Level.Controller;
+            var autonimo = controller.Characters.Single(c => c.Character.CharacterId < 0);
+            var at = autonimo.GridObject.Transform;
+            controller.RemoveObjectFromGridAndLevel(autonimo);
+            var husk = controller.TryAddCharacterToGridAndLevel(ember, at);
+            GameFixture.RunFrames(1);
+            Assert.True(husk.IsInHuskMode && husk.CanBeUnlocked);
+            Assert.False(CommonSaveData.IsCharacterUnlocked(ember));
+
+            manager.Editor.StartUnlockingSequence(ember);
+            var prompted = false;
+            GameFixture.RunUntil(() =>
+            {
+                if (ui.UnlockPrompt.IsShowing && ui.UnlockPrompt.Result == null)
+                {
+                    prompted = true;
+                    ui.UnlockPrompt.YesButton.onClick.Invoke();
+                }
+                else if (husk.IsInHuskMode && CommonSaveData.IsCharacterUnlocked(ember))
+                {
+                    husk.Animation.OnExitedHuskMode();
+                }
+                else
+                {
+                    ui.OnPointerClick(null);
+                }
+                return !manager.Editor.HuskUnlockMode.IsShowing;
+            }, seconds: 20);
+            Assert.True(prompted);
+            Assert.True(CommonSaveData.IsCharacterUnlocked(ember));
+            Assert.False(husk.IsInHuskMode);
+            GameFixture.RunFrames(1);
+            Assert.True(ui.CharacterBar.CharacterBoxes[PrefabLibrary.Instance.Characters.FindIndex(c => c.Id == ember)].IsShowing);
+        }
+    }
+}

@@ -1,0 +1,151 @@
+using BrivoRo.Animo.Game.UI;
+using BrivoRo.Animo.Unity.UI;
+using UnityEngine;
+using UnityEngine.Playables;
+using Xunit;
+
+namespace BrivoRo.Tests.Jobs
+{
+    /// <summary>Job 14: dialogue, story states, Imogen's hints and cinematics, on the main island's scene and canvas.</summary>
+    public class DialogueTests
+    {
+        private static Dialogue Make(string name, params string[] texts)
+        {
+            var dialogue = ScriptableObject.CreateInstance<Dialogue>();
+            dialogue.name = name;
+            for (var i = 0; i < texts.Length; i++)
+            {
+                dialogue.Phrases.Add(new DialoguePhrase { Id = i, Text = texts[i] });
+            }
+            return dialogue;
+        }
+
+        private static AnimoUI Load(out DialogueManager dialogues)
+        {
+            var manager = MainScene.Load(true);
+            var ui = GameUi.Load(manager);
+            GameFixture.RunFrames(2);
+            dialogues = manager.DialogueManager;
+            return ui;
+        }
+
+        [Fact]
+        public void DialoguesQueueAndPlayPhraseByPhraseOnceAndTimelinesWaitForThem()
+        {
+            GameFixture.StartGame();
+            var ui = Load(out var dialogues);
+            var (a, b) = (Make("A", "One.", "Two."), Make("B", "Three."));
+            dialogues.TriggerDialogue(a);
+            dialogues.TriggerDialogue(b);
+            Assert.Same(a, dialogues.CurrentDialogue);
+            Assert.True(dialogues.IsDialogueEnqueued(b));
+            GameFixture.RunFrames(1);
+            DialogueBox box = ui.DialogueBox.IsShowing ? ui.DialogueBox : ui.SecondaryDialogueBox;
+            Assert.True(box.IsShowing);
+            GameFixture.RunFrames(2);
+            Assert.True(dialogues.IsTalking);
+
+            box.DialogueButton.onClick.Invoke();
+            Assert.Equal(0, dialogues.CurrentPhraseIndex);
+            Assert.True(box.TextAnimator.allLettersShown);
+            box.DialogueButton.onClick.Invoke();
+            Assert.Equal(1, dialogues.CurrentPhraseIndex);
+            GameFixture.RunFrames(30);
+            Assert.False(dialogues.IsTalking);
+            box.DialogueButton.onClick.Invoke();
+            Assert.Same(b, dialogues.CurrentDialogue);
+            GameFixture.RunFrames(30);
+            box.DialogueButton.onClick.Invoke();
+            Assert.Null(dialogues.CurrentDialogue);
+            GameFixture.RunFrames(1);
+            Assert.False(box.IsShowing);
+
+            dialogues.TriggerDialogue(a);
+            Assert.Null(dialogues.CurrentDialogue);
+            dialogues.TriggerDialogue(a, true);
+            Assert.Same(a, dialogues.CurrentDialogue);
+            dialogues.MoveNext();
+            dialogues.MoveNext();
+
+            var timeline = new GameObject("Timeline");
+            var director = timeline.AddComponent<PlayableDirector>();
+            timeline.AddComponent<DialogueReceiver>().Director = director;
+            director.Play();
+            var marker = ScriptableObject.CreateInstance<DialogueMarker>();
+            marker.Dialogue = Make("C", "Four.");
+            director.Notify(marker);
+            GameFixture.RunFrames(1);
+            Assert.Equal(PlayState.Paused, director.state);
+            dialogues.MoveNext();
+            GameFixture.RunFrames(1);
+            Assert.Equal(PlayState.Playing, director.state);
+
+            GameFixture.StartGame(clearData: false);
+            Assert.True(a.HasBeenSaid && b.HasBeenSaid && marker.Dialogue.HasBeenSaid);
+        }
+
+        [Fact]
+        public void StoryStatesUnlockInOrderAndImogenOffersTheirHints()
+        {
+            GameFixture.StartGame();
+            var library = AnimoSystem.Library;
+            var states = library.StoryStates;
+            Assert.Same(states[0], CommonSaveData.GetCurrentStoryState());
+            CommonSaveData.SetCharacterUnlocked(2, true);
+            CommonSaveData.SetQuestCompleted("Garden_Sparks", true);
+            Assert.True(states[2].AreConditionsMet());
+            Assert.Same(states[0], CommonSaveData.GetCurrentStoryState());
+            CommonSaveData.SetVisitedIsland("GardenIsland");
+            Assert.Same(states[2], CommonSaveData.GetCurrentStoryState());
+            CommonSaveData.ResetStoryState(states[1]);
+            Assert.Same(states[1], CommonSaveData.GetCurrentStoryState());
+            Assert.False(CommonSaveData.IsCharacterUnlocked(2));
+
+            var ui = Load(out var dialogues);
+            var portrait = Ui.Make<ImogenPortrait>("Portrait", ui.transform, false);
+            portrait.AnimoUI = ui;
+            portrait.Animator = portrait.gameObject.AddComponent<Animator>();
+            portrait.Photobooth = Ui.Make<ImogenPhotobooth>("Photobooth", portrait.transform);
+            portrait.HintBubble = Ui.Make<HintBubble>("Hint", portrait.transform, false);
+            portrait.HintBubble.Button = portrait.HintBubble.gameObject.AddComponent<UnityEngine.UI.Button>();
+            portrait.HintBubble.Portrait = portrait;
+            portrait.HintBubble.gameObject.SetActive(true);
+            portrait.gameObject.SetActive(true);
+            GameFixture.RunFrames(1);
+            Assert.False(portrait.Photobooth.gameObject.activeSelf);
+
+            ui.ShowPanel(Panels.Info);
+            GameFixture.RunFrames(2);
+            Assert.Equal(HintDialogueStates.Hint, portrait.GetHintState());
+            portrait.HintBubble.Button.onClick.Invoke();
+            Assert.Equal("Story2_HintCave", dialogues.CurrentDialogue.name);
+            Assert.Equal(HintDialogueStates.Off, portrait.GetHintState());
+        }
+
+        [Fact]
+        public void ACinematicPlaysInItsStoryStateUntilItsTimelineEndsAndIsRemembered()
+        {
+            GameFixture.StartGame();
+            var library = AnimoSystem.Library;
+            CommonSaveData.ResetStoryState(library.StoryStates[2]);
+            Load(out _);
+            var cinematic = Object.Instantiate(library.Cinematics[0]);
+            var timeline = Ui.Get<AnimoTimelineReceiver>(cinematic, "Timeline");
+            GameFixture.RunFrames(2);
+            Assert.True(timeline.gameObject.activeSelf);
+            Assert.True(Cinematic.IsInCinematic);
+            Assert.False(UIState.Instance.IsNavigationEnabled);
+
+            var end = ScriptableObject.CreateInstance<AnimoMarker>();
+            end.Action = AnimoTimelineActions.DeactivateTimeline;
+            timeline.TimelineDirector.Notify(end);
+            GameFixture.RunFrames(2);
+            Assert.False(timeline.gameObject.activeSelf);
+            Assert.False(Cinematic.IsInCinematic);
+            Assert.True(UIState.Instance.IsNavigationEnabled);
+
+            GameFixture.StartGame(clearData: false);
+            Assert.True(CommonSaveData.HasCinematicBeenWatched(cinematic.CinematicId));
+        }
+    }
+}

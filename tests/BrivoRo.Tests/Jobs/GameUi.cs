@@ -1,0 +1,185 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using BrivoRo.Animo.Unity.UI;
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+namespace BrivoRo.Tests.Jobs
+{
+    /// <summary>
+    /// The main scene's canvas (its file is not written): AnimoUI with its panels, bars and buttons and UIState,
+    /// built inactive beside <see cref="MainScene"/>. Every empty serialized reference is filled: with the scene's
+    /// own object where the scene holds one of that type, else with a child object carrying that component
+    /// (the game's UI components wired the same way, engine parts plain); "...Prefab" fields get inactive
+    /// templates. Then the canvas is activated.
+    /// </summary>
+    internal static class GameUi
+    {
+        private const int MaxDepth = 6;
+        private static readonly string[] StatePrefixes = { "Selected", "Current", "Last", "Hovered", "Clicked", "Tracked", "Highlighted" };
+        private static readonly Assembly Engine = typeof(GameObject).Assembly;
+
+        public static AnimoUI Load(LevelManager manager)
+        {
+            var shared = manager.transform.root.GetComponentsInChildren<MonoBehaviour>(true).GroupBy(c => c.GetType())
+                .Where(g => g.Count() == 1).ToDictionary(g => g.Key, g => (object)g.First());
+            var canvas = new GameObject("Canvas", typeof(RectTransform));
+            canvas.SetActive(false);
+            canvas.AddComponent<Canvas>();
+            if (!EventSystem.current)
+            {
+                new GameObject("EventSystem").AddComponent<EventSystem>();
+            }
+            shared[typeof(UIState)] = canvas.AddComponent<UIState>();
+            var prefabs = new GameObject("Prefabs");
+            prefabs.transform.SetParent(canvas.transform, false);
+            prefabs.SetActive(false);
+            var ui = canvas.AddComponent<AnimoUI>();
+            shared[typeof(AnimoUI)] = ui;
+            Fill(ui, canvas, prefabs, shared, 0);
+            canvas.SetActive(true);
+            return ui;
+        }
+
+        private static void Fill(object target, GameObject go, GameObject prefabs, Dictionary<Type, object> shared, int depth)
+        {
+            foreach (var field in SerializedFields(target.GetType()))
+            {
+                var type = field.FieldType;
+                var value = field.GetValue(target);
+                if (typeof(UnityEngine.Object).IsAssignableFrom(type))
+                {
+                    if (value is UnityEngine.Object o && o || field.IsDefined(typeof(ReadOnlyAttribute))
+                        || type.Assembly != Engine && StatePrefixes.Any(field.Name.StartsWith))
+                    {
+                        continue;
+                    }
+                    var ancestor = Ancestor(go, type);
+                    if (ancestor)
+                    {
+                        field.SetValue(target, ancestor);
+                        continue;
+                    }
+                    var found = type.Assembly == Engine ? null : shared.FirstOrDefault(p => type.IsAssignableFrom(p.Key)).Value;
+                    if (found != null)
+                    {
+                        field.SetValue(target, found);
+                        continue;
+                    }
+                    type = type.IsAbstract ? type.Assembly.GetTypes().FirstOrDefault(t => !t.IsAbstract && type.IsAssignableFrom(t)) ?? type : type;
+                    if (type.IsAbstract || !(type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+                        || type.Assembly != Engine && depth >= MaxDepth)
+                    {
+                        continue;
+                    }
+                    var child = new GameObject(field.Name, typeof(RectTransform));
+                    child.transform.SetParent((field.Name.EndsWith("Prefab") ? prefabs : go).transform, false);
+                    field.SetValue(target, type == typeof(GameObject) ? child
+                        : typeof(Transform).IsAssignableFrom(type) ? child.transform
+                        : Make(type, child, prefabs, shared, depth + 1));
+                }
+                else if (value is IList list && list.Count == 0 && type.IsGenericType && Count(target, field) is var count and > 0)
+                {
+                    var element = type.GetGenericArguments()[0];
+                    for (var i = 0; i < count; i++)
+                    {
+                        if (element == typeof(TimeEndConditionButton.TimeCondition))
+                        {
+                            list.Add(new TimeEndConditionButton.TimeCondition { StepCount = 100 * (i + 1) });
+                            continue;
+                        }
+                        if (element.IsGenericType && element.GetGenericTypeDefinition() == typeof(TabTuple<>))
+                        {
+                            var tuple = Activator.CreateInstance(element);
+                            var tab = new GameObject("Tab" + i, typeof(RectTransform));
+                            tab.transform.SetParent(go.transform, false);
+                            element.GetField("Tab").SetValue(tuple, Make(typeof(PanelTabButton), tab, prefabs, shared, depth + 1));
+                            element.GetField("Value").SetValue(tuple, Enum.GetValues(element.GetGenericArguments()[0]).GetValue(i));
+                            list.Add(tuple);
+                            continue;
+                        }
+                        var child = new GameObject(field.Name + i, typeof(RectTransform));
+                        child.transform.SetParent(go.transform, false);
+                        var item = Make(element, child, prefabs, shared, depth + 1);
+                        if (item is CosmeticSlotCarousel carousel)
+                        {
+                            carousel.SlotId = (CosmeticSlotIds)(i + 1);
+                        }
+                        else if (item is ToolButton toolButton)
+                        {
+                            toolButton.Tool = (LevelEditorTools)(i + 1);
+                            toolButton.Bar = toolButton.Tool == LevelEditorTools.Item ? Bars.Item : Bars.Character;
+                        }
+                        list.Add(item);
+                    }
+                }
+                else if (value != null && type.IsClass && type.Assembly == typeof(AnimoUI).Assembly && type.IsDefined(typeof(SerializableAttribute)))
+                {
+                    Fill(value, go, prefabs, shared, depth);
+                }
+            }
+        }
+
+        /// <summary>How many elements the scene gives a list that it fills in the editor (none for lists filled at run time).</summary>
+        private static int Count(object owner, FieldInfo field) => (owner, field.Name) switch
+        {
+            (ItemBar, "ItemBoxes") => ItemTool.ItemCount,
+            (CharacterBar, "CharacterBoxes") => PrefabLibrary.Instance.Characters.Count,
+            (CosmeticsPanel, "Carousels") => Enum.GetValues<CosmeticSlotIds>().Length - 1,
+            (CosmeticSlotCarousel, "CosmeticBoxes") => Enum.GetValues<CosmeticSlotIds>().Skip(1).Max(s => PrefabLibrary.Instance.GetCosmeticSlot(s)?.Cosmetics.Count ?? 0),
+            (InfoPanel, "InfoPages") => 1,
+            (RewardList, "RewardElements") => 5,
+            (ItemPanel, "ItemGridBoxes") => PrefabLibrary.Instance.Items.Count,
+            (ItemPanel, "VariantButtons") => PrefabLibrary.Instance.Items.Max(i => i.Variants.Count),
+            (ItemPanel or DiscoverItemNotification, "ActionBadges" or "Badges") => PrefabLibrary.Instance.Items.Max(i => i.Actions.Count),
+            (TimeEndConditionButton, "TimeConditions") => 3,
+            (ToolBar, "ToolButtons") => Enum.GetValues<LevelEditorTools>().Length - 1,
+            (_, "Mappings") => Enum.GetValues(field.FieldType.GetGenericArguments()[0].GetGenericArguments()[0]).Length,
+            _ => 0,
+        };
+
+        private static Component Ancestor(GameObject go, Type type)
+        {
+            for (var t = go.transform; t != null; t = t.parent)
+            {
+                var c = t.gameObject.GetComponent(type);
+                if (c)
+                {
+                    return c;
+                }
+            }
+            return null;
+        }
+
+        private static Component Make(Type type, GameObject go, GameObject prefabs, Dictionary<Type, object> shared, int depth)
+        {
+            if (type == typeof(Tooltip))
+            {
+                go.AddComponent<CanvasGroup>();
+            }
+            var component = go.AddComponent(type);
+            if (type.Assembly != Engine)
+            {
+                Fill(component, go, prefabs, shared, depth);
+            }
+            return component;
+        }
+
+        private static IEnumerable<FieldInfo> SerializedFields(Type type)
+        {
+            for (var t = type; t != null && t.Assembly != Engine && t != typeof(object); t = t.BaseType)
+            {
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField))))
+                    {
+                        yield return f;
+                    }
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,133 @@
+using BrivoRo.Animo;
+using BrivoRo.Animo.HeuristicAI;
+using BrivoRo.Animo.Numerics;
+using BrivoRo.Animo.Objects.Character;
+using BrivoRo.Animo.Objects.Crystal;
+using BrivoRo.Animo.Objects.Fire;
+using BrivoRo.Animo.Objects.Tree;
+using BrivoRo.Animo.Unity.UI;
+using UnityEngine;
+using Xunit;
+
+namespace BrivoRo.Tests.Jobs
+{
+    /// <summary>Jobs 3 (play an island) and 4 (move between places), through the main scene's LevelManager.</summary>
+    public class IslandTests
+    {
+        /// <summary>A requested island opens when the transition's animator event arrives, as in the scene.</summary>
+        private static Level GoTo(LevelManager manager, IslandAsset island)
+        {
+            manager.OpenOverworld(island);
+            manager.Anim_OnOverworldEnter();
+            return manager.Level;
+        }
+
+        [Fact]
+        public void IslandTurnsStepTheGridAnimoActAndViewsFollow()
+        {
+            GameFixture.StartGame();
+            var manager = MainScene.Load(true);
+            var level = manager.Level;
+            Assert.Same(PrefabLibrary.Instance.MainIsland, manager.Overworld.CurrentIslandAsset);
+            var grid = level.Grid;
+            Assert.True(level.IsPlaying);
+            var intro = grid.GetCharacter(PrefabLibrary.Instance.IntroCharacter.Id);
+            Assert.NotNull(intro);
+
+            // A husk left to its idle heuristic stands by; fire is set to the tree; the intro Animo acts at random.
+            var from = grid.CanPlace(new CharacterObject(), new Vec2Int(6, 3)) ? new Vec2Int(6, 3) : new Vec2Int(7, 5);
+            var idler = new CharacterObject(-1, 1) { ForceHeuristicBehaviour = true, HeuristicBehaviour = HeuristicBehaviours.Idle };
+            Assert.NotNull(level.Controller.TryAddItemToGridAndLevel(idler, new GridTransform(grid.GetSurfacePosition(from), Directions.Forward)));
+            var tree = grid.GetObjectAt<TreeObject>(new Vec2Int(3, 3));
+            Assert.NotNull(level.Controller.TryAddItemToGridAndLevel(new FireObject(), tree.Transform));
+            var treeView = level.Controller.GetObjectBehaviour(tree);
+
+            GameFixture.RunFrames(1, level.StepDelay);
+            Assert.Equal(grid.SimulationRunner.StepCount, level.StepCount + 1);
+            Assert.Equal(from, idler.Cell);
+            Assert.Equal(CharacterObject.Actions.IdleTurn, idler.ActionTaken);
+            Assert.NotNull(intro.NextAction); // no model: a random pick for the next turn
+
+            GameFixture.RunFrames(new TreeInfo().MaximumBurnAmount, level.StepDelay);
+            Assert.True(tree.IsDestroyed);
+            GameFixture.RunFrames(1, 0.01f);
+            Assert.False(treeView);
+            foreach (var obj in grid.Objects)
+            {
+                var view = level.Controller.GetObjectBehaviour(obj);
+                Assert.NotNull(view);
+                if (obj is not CharacterObject && obj.IsOnGrid)
+                {
+                    Assert.Equal(level.View.GridToWorldPosition(obj.Position), view.transform.position);
+                }
+            }
+            Assert.Null(level.Controller.GetObjectBehaviour(tree));
+        }
+    
+        /// <summary>A go-to button as the UI holds it: its click runs through the UI's level editor to the manager.</summary>
+        private static UnityEngine.UI.Button MakeButton<T>(LevelManager manager) where T : AnimoButtonElement
+        {
+            var uiGo = new GameObject("AnimoUI");
+            uiGo.SetActive(false);
+            var ui = uiGo.AddComponent<AnimoUI>();
+            ui.LevelEditor = manager.Editor;
+            var go = new GameObject(typeof(T).Name);
+            go.transform.SetParent(uiGo.transform, false);
+            var button = go.AddComponent<UnityEngine.UI.Button>();
+            go.AddComponent<T>().AnimoUI = ui;
+            EngineHost.RunFrame(0.01f);
+            go.transform.SetParent(null, false);
+            return button;
+        }
+
+        [Fact]
+        public void ModesSwitchAndIslandsLoadFromAssetsAndSaveOnClose()
+        {
+            GameFixture.StartGame();
+            var manager = MainScene.Load();
+            var library = PrefabLibrary.Instance;
+            Assert.Equal(LevelManagerModes.Overworld, manager.Mode);
+            Assert.Same(library.TutorialIsland, manager.Overworld.CurrentIslandAsset);
+            var toMap = MakeButton<GoToMapButton>(manager);
+            var toCloud = MakeButton<GoToCloudButton>(manager);
+            var back = MakeButton<ReturnToIslandButton>(manager);
+
+            // Garden island from its asset: its grid, its controller and one behaviour per quest.
+            var garden = library.GetIsland("GardenIsland");
+            var level = GoTo(manager, garden);
+            Assert.Equal(garden.OriginalGrid.Objects.Count, level.Grid.Objects.Count);
+            Assert.Equal(garden.QuestAssets.Length, manager.Overworld.IslandController.QuestBehaviours.Count);
+            var crystal = level.Grid.FindObject(o => o is CrystalObject);
+            level.Controller.RemoveObjectFromGridAndLevel(crystal, true);
+
+            toMap.onClick.Invoke();
+            Assert.Equal(LevelManagerModes.Overworld, manager.Mode); // until the transition's event
+            manager.Anim_OnMapEnter();
+            Assert.Equal(LevelManagerModes.WorldMap, manager.Mode);
+            Assert.Null(manager.Level);
+            Assert.False(manager.Overworld.IsOpen);
+            Assert.False(level.IsOpen);
+            Assert.Null(AnimoSystem.Database.Levels.Get("GardenIsland").SavedGrid.GetObjectById(crystal.InstanceId));
+
+            toCloud.onClick.Invoke();
+            manager.Anim_OnCloudEnter();
+            Assert.Equal(LevelManagerModes.MultiCloud, manager.Mode);
+            manager.OpenCloud(1); // between clouds the switch is immediate
+            Assert.Equal(LevelManagerModes.TrainingCloud, manager.Mode);
+            Assert.Same(manager.TrainingCloud.CloudLevels[1].Level, manager.Level);
+
+            back.onClick.Invoke();
+            manager.Anim_OnOverworldEnter();
+            Assert.Same(level, manager.Level);
+            Assert.True(manager.Overworld.IsOpen && level.IsPlaying);
+
+            // The main island is read back from its saved level; quest islands start again from their asset.
+            var main = GoTo(manager, library.MainIsland).Grid;
+            var mainCrystal = main.FindObject(o => o is CrystalObject);
+            manager.Level.Controller.RemoveObjectFromGridAndLevel(mainCrystal, true);
+            Assert.Equal(garden.OriginalGrid.Objects.Count, GoTo(manager, garden).Grid.Objects.Count);
+            Assert.Null(GoTo(manager, library.MainIsland).Grid.GetObjectById(mainCrystal.InstanceId));
+            Assert.Equal(main.Objects.Count, manager.Level.Grid.Objects.Count);
+        }
+    }
+}

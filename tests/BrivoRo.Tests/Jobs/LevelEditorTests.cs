@@ -1,0 +1,165 @@
+using System.Linq;
+using BrivoRo.Animo;
+using BrivoRo.Animo.Constants;
+using BrivoRo.Animo.Numerics;
+using BrivoRo.Animo.Objects.Character;
+using BrivoRo.Animo.Unity.GridEditor;
+using BrivoRo.Animo.Unity.UI;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+using Xunit;
+
+namespace BrivoRo.Tests.Jobs
+{
+    public class LevelEditorTests
+    {
+        private LevelManager _manager;
+        private Controls _controls;
+        private VoxelGrid Grid => _manager.Level.Grid;
+        private Controls.LevelEditorActions Input => _controls.LevelEditor;
+
+        /// <summary>The main scene on the main island, its camera over the grid as the virtual camera would put it.</summary>
+        private AnimoUI Open()
+        {
+            GameFixture.StartGame();
+            CommonSaveData.SetTutorialState(TutorialStates.CompletedAll);
+            _manager = MainScene.Load();
+            var ui = GameUi.Load(_manager);
+            GameFixture.RunFrames(2);
+            _controls = Ui.Get<Controls>(_manager.Editor.GridInteraction, "_controls");
+            var centre = _manager.Level.View.GetCentre();
+            Camera.main.transform.position = centre + new Vector3(0, 30, -3);
+            Camera.main.transform.rotation = Quaternion.LookRotation(centre - Camera.main.transform.position);
+            return ui;
+        }
+
+        /// <summary>Moves the pointer over a cell (a few pixels off with <paramref name="nudge"/>) and lets a frame pass.</summary>
+        private void Point(Vec2Int cell, float nudge = 0)
+        {
+            var screen = (Vector2)Camera.main.WorldToScreenPoint(_manager.Level.View.CellToWorldGroundPosition(cell, GroundCoordinateTypes.Floor)) + Vector2.one * nudge;
+            Mouse.current.position.SetValue(screen);
+            Input.PointerPosition.SetValue(screen);
+            GameFixture.RunFrames(1);
+        }
+
+        private void Click(Vec2Int cell, InputAction button = null)
+        {
+            Point(cell);
+            Press(button ?? Input.LeftClick);
+        }
+
+        private static void Press(InputAction action)
+        {
+            action.SetValue(1f);
+            action.SetValue(0f);
+            GameFixture.RunFrames(1);
+        }
+
+        private GridObject At(Vec2Int cell) => Grid.GetObjectsAt(cell).FirstOrDefault();
+
+        [Fact]
+        public void ToolsChangeTheGridOnlyWhereAllowed()
+        {
+            var ui = Open();
+            var editor = _manager.Editor;
+            Assert.Equal(LevelTypes.MainIsland, _manager.Level.LevelType);
+
+            ui.ToolBar.ToolButtons.Single(b => b.Tool == LevelEditorTools.Terrain).Button.onClick.Invoke();
+            Click((6, 6));
+            Assert.Equal(2, Grid.GetFloorHeight((6, 6)));
+            Click((5, 8));
+            Assert.Equal(0, Grid.GetFloorHeight((5, 8)));
+            editor.MaxLevelHeight = 2;
+            Click((6, 6));
+            Assert.Equal(2, Grid.GetFloorHeight((6, 6)));
+            Click((6, 6), Input.RightClick);
+            Assert.Equal(1, Grid.GetFloorHeight((6, 6)));
+
+            ui.ItemBar.ItemBoxes[0].Button.onClick.Invoke();
+            Assert.Equal(LevelEditorTools.Item, editor.CurrentToolType);
+            editor.ItemTool.SetItemAtCurrentSlot(new ItemVariantId(TypeIds.Cactus, 0));
+            Click((4, 4));
+            Assert.Equal(TypeIds.Cactus, At((4, 4))?.TypeId);
+            var autonimo = Grid.Characters.Single();
+            Click(autonimo.Cell);
+            Click((0, 0));
+            Assert.Equal(2, Grid.Objects.Count(o => o.TypeId == TypeIds.Cactus));
+            Assert.Null(At((0, 0)));
+            Click((4, 4), Input.RightClick);
+            Assert.Null(At((4, 4)));
+            Click((9, 7), Input.RightClick);
+            Assert.Equal(TypeIds.NpcObstacle, At((9, 7))?.TypeId);
+
+            ui.ToolBar.ToolButtons.Single(b => b.Tool == LevelEditorTools.Select).Button.onClick.Invoke();
+            var bat = At((5, 2));
+            Click((5, 2));
+            Assert.Same(bat, editor.GridSelection.CurrentGridObject);
+            Press(Input.RotateCW);
+            Assert.Equal(Directions.Right, bat.Direction);
+            Press(Input.Delete);
+            Assert.False(bat.IsOnGrid);
+            Assert.Null(editor.GridSelection.CurrentGridObject);
+
+            var shovel = At((7, 2));
+            Point((7, 2));
+            Input.LeftDragButton.SetValue(1f);
+            Point((7, 2), 1);
+            Point((7, 2), 6);
+            Assert.True(editor.Dragger.IsDragging);
+            Point((4, 6));
+            Point((4, 6), 1);
+            Input.LeftDragButton.SetValue(0f);
+            GameFixture.RunFrames(1);
+            Assert.False(editor.Dragger.IsDragging);
+            Assert.Equal(new Vec2Int(4, 6), shovel.Cell);
+            Assert.Same(shovel, At((4, 6)));
+            Assert.Null(At((7, 2)));
+
+            ui.ToolBar.ToolButtons.Single(b => b.Tool == LevelEditorTools.Character).Button.onClick.Invoke();
+            Assert.Equal(LevelEditorTools.Select, editor.CurrentToolType);
+            var ember = PrefabLibrary.Instance.Characters[1].Id;
+            CommonSaveData.SetCharacterUnlocked(ember, true);
+            ui.ToolBar.ToolButtons.Single(b => b.Tool == LevelEditorTools.Character).Button.onClick.Invoke();
+            Assert.Equal(ember, editor.CharacterTool.CharacterIdToPlace);
+            Click((4, 5));
+            var placed = Assert.IsType<CharacterObject>(At((4, 5)));
+            Assert.Equal(ember, placed.CharacterId);
+            Assert.Equal(LevelEditorTools.Select, editor.CurrentToolType);
+            Assert.Same(placed, editor.GridSelection.CurrentGridObject);
+            UIState.Instance.IsErasingAnimoEnabled = false;
+            Press(Input.Delete);
+            Assert.True(placed.IsOnGrid);
+            UIState.Instance.IsErasingAnimoEnabled = true;
+            Press(Input.Delete);
+            Assert.False(placed.IsOnGrid);
+        }
+
+        [Fact]
+        public void TheContextMenuFollowsItsObjectAndClosesOnce()
+        {
+            Open();
+            var normal = new GameObject("Normal");
+            var locked = new GameObject("Locked");
+            var menu = Ui.Make<GridContextMenu>("Menu", AnimoUI.Instance.transform, false, ("RewardNormal", normal), ("RewardLocked", locked),
+                ("TrainButton", new GameObject("Train").AddComponent<Button>()), ("ViewTrainingButton", new GameObject("View").AddComponent<Button>()));
+            var closed = 0;
+            menu.Closed += () => closed++;
+            var target = _manager.Level.View.CellToWorldGroundPosition((3, 3), GroundCoordinateTypes.Floor);
+            menu.Open(() => target);
+            GameFixture.RunFrames(1);
+            var shown = menu.transform.localPosition;
+            target = _manager.Level.View.CellToWorldGroundPosition((8, 8), GroundCoordinateTypes.Floor);
+            GameFixture.RunFrames(1);
+            Assert.NotEqual(shown, menu.transform.localPosition);
+            menu.CanEditRewards = false;
+            Assert.True(locked.activeSelf && !normal.activeSelf);
+            menu.ToggleTrainingButtons(true);
+            Assert.True(menu.ViewTrainingButton.gameObject.activeSelf && !menu.TrainButton.gameObject.activeSelf);
+            menu.Close();
+            menu.Close();
+            Assert.Equal(1, closed);
+            Assert.False(menu.gameObject.activeSelf);
+        }
+    }
+}

@@ -1,0 +1,162 @@
+using System.Collections.Generic;
+using System.Linq;
+using BrivoRo.Animo;
+using BrivoRo.Animo.Constants;
+using BrivoRo.Animo.Numerics;
+using BrivoRo.Animo.Objects.Character;
+using BrivoRo.Animo.Objects.QuestMarker;
+using UnityEngine;
+using Xunit;
+using Actions = BrivoRo.Animo.Objects.Character.CharacterObject.Actions;
+
+namespace BrivoRo.Tests.Jobs
+{
+    /// <summary>Job 12: quests on their islands, entered through the main scene's LevelManager.</summary>
+    public class QuestTests
+    {
+        public static IEnumerable<object[]> IslandQuests => PrefabLibrary.Instance.QuestIslands
+            .Where(i => i != PrefabLibrary.Instance.TutorialIsland)
+            .SelectMany(i => i.QuestAssets.Select(q => new object[] { q.name }));
+
+        /// <summary>Opens the quest's island past its discovery phase, with the quests it waits for done.</summary>
+        private static (Level Level, QuestBehaviour Quest) Open(string questName)
+        {
+            GameFixture.StartGame();
+            var manager = MainScene.Load(true);
+            var island = PrefabLibrary.Instance.QuestIslands.First(i => i.QuestAssets.Any(q => q.name == questName));
+            var asset = island.QuestAssets.First(q => q.name == questName);
+            CommonSaveData.SetVisitedIsland(island.SaveId);
+            foreach (var before in asset.Options.UnlockCondition.CompletedQuests)
+            {
+                CommonSaveData.SetQuestCompleted(before.QuestId, true);
+            }
+            manager.OpenOverworld(island);
+            manager.Anim_OnOverworldEnter();
+            GameFixture.RunFrames(1, 0.01f);
+            return (manager.Level, manager.Overworld.IslandController.GetQuestBehaviour(asset.QuestId));
+        }
+
+        /// <summary>Places a player's Animo on every marker of the quest, as the user drops them there.</summary>
+        private static List<CharacterBehaviour> Join(Level level, QuestBehaviour quest)
+        {
+            var characters = new List<CharacterBehaviour>();
+            var id = 1;
+            foreach (var marker in quest.QuestAsset.QuestMarkers.List)
+            {
+                while (level.Grid.GetCharacter(id) != null) id++;
+                var cell = level.Grid.GetObjectById<QuestMarkerObject>(marker.InstanceId).Transform;
+                characters.Add(level.Controller.TryAddCharacterToGridAndLevel(id++, cell, true));
+            }
+            return characters;
+        }
+
+        [Theory]
+        [MemberData(nameof(IslandQuests))]
+        public void QuestStartsWithAllMarkersTakenAndFailsWhenAnAnimoIsPickedUp(string questName)
+        {
+            var (level, quest) = Open(questName);
+            Assert.Equal(QuestStates.Active, quest.State);
+            var bubbles = new GameObject("QuestBubbles").AddComponent<QuestBubbleContainer>();
+            bubbles.QuestBubblePrefab = PrefabLibrary.Instance.QuestBubblePrefab;
+            var characters = Join(level, quest);
+            Assert.All(characters, Assert.NotNull);
+            Assert.Equal(QuestStates.InProgress, quest.State);
+            Assert.Equal(QuestResults.Reset, quest.Result);
+            Assert.InRange(quest.Progress, 0, 0.99f);
+            Assert.Equal(1, CommonSaveData.GetQuestAttempts(quest.QuestId));
+
+            for (var turn = 0; turn < 2; turn++)
+            {
+                characters.ForEach(c => c.Character.NextAction = Actions.IdleTurn); // not off the edge at random
+                GameFixture.RunFrames(1, level.StepDelay);
+            }
+            Assert.Equal(QuestStates.InProgress, quest.State);
+            // One bubble per marker of the island's quests; the quest's first one rides on its Animo.
+            GameFixture.RunFrames(1, 0.01f);
+            Assert.Equal(quest.IslandController.QuestBehaviours.Sum(q => q.MarkerCount), bubbles.QuestBubbles.Count);
+            var bubble = bubbles.QuestBubbles.Single(b => b.QuestBehaviour == quest && b.MarkerIndex == 0);
+            Assert.Equal(characters[0].BubblePivotAnchor.position, bubble.transform.position);
+            level.Controller.RemoveObjectFromGridAndLevel(characters[0], false, true);
+            Assert.Equal(QuestResults.Failed, quest.Result);
+            Assert.False(quest.FailedQuietly);
+            Assert.Equal(QuestStates.Active, quest.State);
+            Assert.False(quest.QuestAsset.HasBeenCompleted);
+        }
+
+        /// <summary>
+        /// How a quest is won, as turns "Held>Target:Action" taken in a loop ('-' for none): the Animo on the first marker
+        /// holds an item of Held, meets objects of Target ('+' for a row of them) in front of it (moved there as the editor's
+        /// drag would), and acts.
+        /// </summary>
+        public static TheoryData<string, string> Wins => new()
+        {
+            { "Garden_Sparks", "->Crystal:MoveForward" },
+            { "Garden_Flowerbed", "->Crystal:MoveForward" },
+            { "Lava_Sparks", "->Crystal:MoveForward" },
+            { "Lava_Crossing", "->Crystal:MoveForward" },
+            { "Dog_Pet", "->Dog:Interact" },
+            { "Dog_Fetch", "Ball>-:UseItem" },
+            { "Garden_Wilted", "WaterGun>WiltedFlower:UseItem" },
+            { "Harvest_Water", "WaterGun>TreeSprout:UseItem" },
+            { "Garden_Seeds", "FlowerSeed>-:UseItem" },
+            { "Garden_OneSeed", "TreeFruit>-:UseItem;WaterGun>TreeSprout:UseItem" },
+            { "Garden_Gift", "Flower>Character:Interact" },
+            { "Cave_Torches", "Flamethrower>Torch:UseItem" },
+            { "Harvest_Chop", "Axe>Character:UseItem" },
+            { "Snow_Defeat", "SmallSnowball>SnowPal:UseItem" },
+            { "Snow_Build", "->LargeSnowball+LargeSnowball:MoveForward" },
+        };
+
+        [Theory]
+        [MemberData(nameof(Wins))]
+        public void QuestIsCompletedFromTheGridAndTheCompletionIsSaved(string questName, string turns)
+        {
+            var (level, quest) = Open(questName);
+            var character = Join(level, quest)[0].Character;
+            var grid = level.Grid;
+            GameFixture.RunFrames(1, level.StepDelay); // the quest's start wait
+            var used = new HashSet<GridObject>();
+            var script = turns.Split(';');
+            for (var turn = 0; turn < 12 && quest.Result != QuestResults.Complete; turn++)
+            {
+                var parts = script[turn % script.Length].Split('>', ':');
+                TypeIds? Type(string name) => name == "-" ? null : System.Enum.Parse<TypeIds>(name);
+                if (Type(parts[0]) is { } h && character.HeldObject?.TypeId != h)
+                {
+                    // One from the island, or a new one as the item tool would make once they are used up.
+                    var item = grid.FindObject(o => o.TypeId == h && o != character.HeldObject) ?? ObjectRegistry.GetInfo(h).CreateObject();
+                    Assert.True(character.TryHoldImmediate((HoldableObject)item));
+                }
+                var targets = parts[1].Split('+');
+                foreach (var dir in new[] { Vec2Int.Forward, Vec2Int.Right, Vec2Int.Back, Vec2Int.Left })
+                {
+                    bool Free(int i) => grid.GetFloorHeight(character.Cell + dir * i) == grid.GetFloorHeight(character.Cell) && grid.GetObjectsAt(character.Cell + dir * i).Count == 0;
+                    if (Enumerable.Range(1, targets.Length).All(Free))
+                    {
+                        character.TryRotateImmediate(dir);
+                        break;
+                    }
+                }
+                for (var i = 0; i < targets.Length; i++)
+                {
+                    if (Type(targets[i]) is not { } t) continue;
+                    bool Fits(GridObject o) => o.TypeId == t && o.IsOnGrid && o != character;
+                    var obj = grid.FindObject(o => Fits(o) && !used.Contains(o)) ?? grid.FindObject(Fits);
+                    Assert.NotNull(obj);
+                    used.Add(obj);
+                    grid.RemoveFromGridImmediate(obj);
+                    var cell = character.Cell + character.Transform.Forward * (i + 1);
+                    Assert.True(grid.PlaceOnImmediate(obj, new GridTransform(grid.GetSurfacePosition(cell), obj.Direction)));
+                }
+                character.NextAction = System.Enum.Parse<Actions>(parts[2]);
+                GameFixture.RunFrames(1, level.StepDelay);
+            }
+            Assert.Equal(QuestResults.Complete, quest.Result);
+            Assert.True(quest.QuestAsset.HasBeenCompleted);
+
+            GameFixture.RunFrames(1, 0.01f);
+            GameFixture.StartGame(clearData: false);
+            Assert.True(CommonSaveData.HasQuestBeenCompleted(quest.QuestId));
+        }
+    }
+}

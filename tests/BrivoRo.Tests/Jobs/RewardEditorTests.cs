@@ -1,0 +1,99 @@
+using System.Linq;
+using BrivoRo.Animo;
+using BrivoRo.Animo.Constants;
+using BrivoRo.Animo.Rewards;
+using BrivoRo.Animo.Rewards.Categories;
+using BrivoRo.Animo.Tools;
+using BrivoRo.Animo.Unity.UI;
+using Xunit;
+
+namespace BrivoRo.Tests.Jobs
+{
+    public class RewardEditorTests
+    {
+        private AnimoUI _ui;
+
+        /// <summary>Opens <paramref name="button"/>'s selector as a click does and clicks its option <paramref name="index"/>.</summary>
+        private void Choose(AnimoButtonElement button, int index)
+        {
+            button.Button.onClick.Invoke();
+            Assert.Same(button, _ui.SelectorPopUp.Source);
+            GameFixture.RunFrames(1);
+            _ui.SelectorPopUp.Buttons[index].Button.onClick.Invoke();
+            GameFixture.RunFrames(1);
+        }
+
+        [Fact]
+        public void RulesAreEditedIntoTheAgentAndInvalidOrMissingOnesBlockPlay()
+        {
+            GameFixture.StartGame();
+            CommonSaveData.SetTutorialState(TutorialStates.CompletedAll);
+            var manager = MainScene.Load();
+            _ui = GameUi.Load(manager);
+            GameFixture.RunFrames(2);
+            manager.OpenCloud(0);
+            manager.Anim_OnCloudEnter();
+            GameFixture.RunFrames(1);
+            var cloud = manager.TrainingCloud.CurrentCloud;
+            var grid = cloud.Level.Grid;
+            var free = Enumerable.Range(0, grid.Size.X * grid.Size.Z).Select(i => new BrivoRo.Animo.Numerics.Vec2Int(i % grid.Size.X, i / grid.Size.X))
+                .Where(c => grid.CanPlace(TypeIds.Crystal, c)).ToList();
+            cloud.Level.Controller.TryAddItemToGridAndLevel(new ItemVariantId(TypeIds.Crystal, 0), free[0].ToSurfaceTransform(grid));
+            var id = PrefabLibrary.Instance.IntroCharacter.Id;
+            var pip = cloud.Level.Controller.TryAddCharacterToGridAndLevel(id, free[1].ToSurfaceTransform(grid));
+            manager.Editor.GridSelection.Select(pip);
+            GameFixture.RunFrames(2);
+
+            var panel = _ui.AgentSessionPanel;
+            var play = _ui.TrainingSettingsBar.PlayPauseButton;
+            var rules = AnimoSystem.Database.Agents.Get(id).CurrentRewards;
+            var name = CommonSaveData.GetCharacterName(id);
+            Assert.Equal(RewardEditMode.Edit, panel.Mode);
+            Assert.Equal(name + " doesn't have any Rewards!", play.WarningText);
+            Assert.Equal(play.WarningText, play.ToolTip);
+            play.Button.onClick.Invoke();
+            Assert.Null(TrainingSessionManager.Instance.GetSessionOnCloud(0));
+
+            var first = panel.RewardList.RewardElements[0];
+            first.AddButton.Button.onClick.Invoke();
+            GameFixture.RunFrames(1);
+            Assert.NotNull(rules[0]);
+            Assert.Equal(name + " has invalid rewards!", play.WarningText);
+            Choose(first.AmountButton, PrefabLibrary.Instance.RewardUIOptions.AmountInfos.FindIndex(a => (int)a.Amount > 0));
+            Choose(first.SourceButton, _ui.AvailableRewardSources.FindIndex(c => c is CrystalRewards));
+            Assert.Equal(name + " has invalid rewards!", play.WarningText);
+            Choose(first.InteractionButton, 0);
+            Assert.Same(CrystalRewards.Collect, rules[0].Reward);
+            Assert.True(rules[0].IsValid && rules[0].Scale > 0);
+            Assert.Null(play.WarningText);
+
+            var second = panel.RewardList.RewardElements[1];
+            second.AddButton.Button.onClick.Invoke();
+            GameFixture.RunFrames(1);
+            Choose(second.AmountButton, 0);
+            Choose(second.SourceButton, _ui.AvailableRewardSources.FindIndex(c => c is MovementRewards));
+            Choose(second.InteractionButton, 0);
+            Assert.Same(MovementRewards.MoveTowards, rules[1].Reward);
+            Assert.Equal(name + " has invalid rewards!", play.WarningText);
+            Choose(second.TargetButton, 0);
+            Assert.True(rules[1].IsValid && rules[1].Target != null && rules[1].Scale < 0);
+            Assert.Null(play.WarningText);
+
+            first.RemoveButton.Button.onClick.Invoke();
+            GameFixture.RunFrames(1);
+            Assert.Null(rules[0]);
+            Assert.Same(MovementRewards.MoveTowards, rules[1].Reward);
+            second.RemoveButton.Button.onClick.Invoke();
+            GameFixture.RunFrames(1);
+            Assert.Equal(name + " doesn't have any Rewards!", play.WarningText);
+
+            var bar = _ui.TrainingSettingsBar;
+            Choose(bar.TimeConditionButton, 1);
+            Assert.Equal(bar.TimeConditionButton.TimeConditions[1].StepCount, cloud.LevelData.EndConditions.StepLimit);
+            Choose(bar.RequiredItemsConditionButton, 1 + _ui.CurrentItemsInLevel.Where(t => t != TypeIds.Wall).ToList().IndexOf(TypeIds.Crystal));
+            Assert.Equal(new[] { TypeIds.Crystal }, cloud.LevelData.EndConditions.RequiredObjects);
+            Choose(bar.RequiredItemsConditionButton, 0);
+            Assert.Empty(cloud.LevelData.EndConditions.RequiredObjects);
+        }
+    }
+}

@@ -1,0 +1,189 @@
+using BrivoRo.Animo.Data;
+using BrivoRo.Animo.Numerics;
+using BrivoRo.Animo.Rewards;
+using BrivoRo.Animo.Rewards.Categories;
+using BrivoRo.Animo.Tools;
+using BrivoRo.Animo.Unity.UI;
+using UnityEngine;
+using Xunit;
+
+namespace BrivoRo.Tests.Jobs
+{
+    /// <summary>
+    /// Job 13: the tutorial island's TutorialQuestController plays its chapters on the player's actions (drags, clicks,
+    /// rewards, play) and on training accuracy (checkpoints put in the database), saving the tutorial state. The
+    /// host's parts: timeline markers passed (PlayableDirector.Notify) and animator events (intro end, cloud enter).
+    /// </summary>
+    public class TutorialTests
+    {
+        /// <summary>The event system's part: delivers a click on its button during the next frame's Update.</summary>
+        private class ClickInFrame : MonoBehaviour
+        {
+            private void Update()
+            {
+                GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+                Destroy(this);
+            }
+        }
+
+        private LevelManager _manager;
+        private AnimoUI _ui;
+        private TutorialQuestController _tutorial;
+        private CharacterBehaviour _intro;
+
+        private string Phase => Ui.Get<string>(_tutorial, "DebugPhase");
+        private Dialogue Current => _manager.DialogueManager.CurrentDialogue;
+
+        private void Load(TutorialStates state)
+        {
+            CommonSaveData.SetTutorialState(state);
+            _manager = MainScene.Load();
+            _ui = GameUi.Load(_manager);
+            GameFixture.RunFrames(2);
+            _tutorial = Object.FindObjectOfType<TutorialQuestController>();
+            _manager.Overworld.IslandController.EnableInteraction();
+            Talk();
+            _intro = _manager.Level.Controller.GetCharacterBehaviour(AnimoSystem.Library.IntroCharacter.Id);
+        }
+
+        /// <summary>Clicks through whatever is said, phrase by phrase.</summary>
+        private void Talk()
+        {
+            GameFixture.RunFrames(3);
+            for (var i = 0; i < 40 && Current != null; i++)
+            {
+                (_ui.DialogueBox.IsShowing ? _ui.DialogueBox : _ui.SecondaryDialogueBox).DialogueButton.onClick.Invoke();
+                GameFixture.RunFrames(1);
+            }
+            GameFixture.RunFrames(2);
+        }
+
+        private void Drag(Vec2Int cell)
+        {
+            var dragger = _manager.Editor.Dragger;
+            dragger.OnDragStarted(_intro.Character);
+            dragger.OnDragUpdated(cell.ToSurface(_manager.Level.Grid));
+            dragger.OnDragCompleted();
+            GameFixture.RunFrames(2);
+        }
+
+        private void Pass(string timeline, AnimoTimelineActions action)
+        {
+            var marker = ScriptableObject.CreateInstance<AnimoMarker>();
+            marker.Action = action;
+            Ui.Get<AnimoTimelineReceiver>(Ui.Get<IntroTutorialChapter>(_tutorial, "IntroChapter"), timeline).TimelineDirector.Notify(marker);
+            GameFixture.RunFrames(2);
+        }
+
+        [Fact]
+        public void IntroAdvancesOnPlacementAndWaterAndARestartResumesAtTheNextChapter()
+        {
+            GameFixture.StartGame();
+            Load(TutorialStates.NotStarted);
+            Assert.Equal("WaitForTimelineAction", Phase);
+            Pass("FloatInTimeline", AnimoTimelineActions.Tutorial_WaitForAnimoPlacement);
+            var chapter = Ui.Get<IntroTutorialChapter>(_tutorial, "IntroChapter");
+            var target = _manager.Level.View.WorldToGridPosition(Ui.Get<Transform>(chapter, "SoliloquyAnimoHusk").position + Vector3.up * 0.5f);
+            Drag(target.XZ + Vec2Int.Right);
+            Assert.Equal("HighlightAndWaitForCharacterPositionAsync", Phase);
+            Drag(target.XZ);
+            Assert.Equal("WaitForTimelineAction", Phase);
+            Pass("SoliloquyTimeline", AnimoTimelineActions.Tutorial_DisableImogenStateForce);
+            Pass("SoliloquyTimeline", AnimoTimelineActions.Tutorial_ActivateAnimo);
+            Assert.False(_intro.IsInHuskMode);
+            Pass("SoliloquyTimeline", AnimoTimelineActions.DeactivateTimeline);
+            Assert.Equal("Tut_NoticesMovement", Current.name);
+            Talk();
+            Assert.Equal("WaitForFallInWater", Phase);
+
+            Drag(new Vec2Int(7, 5));
+            Assert.Equal("Tut_FallInWater", Current.name);
+            Talk();
+            Assert.Equal(TutorialStates.NotStarted, CommonSaveData.GetTutorialState());
+            Drag(new Vec2Int(5, 5));
+            Assert.Equal(TutorialStates.CompletedIntro, CommonSaveData.GetTutorialState());
+            Assert.Equal("Tut_Dense_Intro", Current.name);
+
+            GameFixture.RunFrames(5);
+            GameFixture.StartGame(clearData: false);
+            _manager = MainScene.Load();
+            _ui = GameUi.Load(_manager);
+            _tutorial = Object.FindObjectOfType<TutorialQuestController>();
+            GameFixture.RunFrames(3);
+            Assert.Null(Current);
+            Assert.Equal("WaitForQuestStartAsync", Phase);
+        }
+
+        [Fact]
+        public void DenseChapterAdvancesOnTheQuestTrainingAccuracyAndAttempts()
+        {
+            GameFixture.StartGame();
+            Load(TutorialStates.CompletedIntro);
+            Talk();
+            Assert.Equal("WaitForQuestStartAsync", Phase);
+            var quest = _manager.Overworld.IslandController.GetQuestBehaviour("Tutorial_Dense");
+            var marker = quest.Markers[0].GridObject.Cell;
+            Drag(marker);
+            Assert.Equal(QuestStates.InProgress, quest.State);
+            GameFixture.RunUntil(() =>
+            {
+                if (Current?.name == "Tut_Dense_Reset") Talk();
+                return Current?.name == "Tut_Dense_End";
+            }, _manager.Level.StepDelay);
+            Talk();
+            Assert.Equal("SetUpCloud", Phase);
+            _manager.Anim_OnCloudEnter();
+            Talk();
+            Assert.Equal("WaitForSessionCreate", Phase);
+
+            var data = AnimoSystem.Database.Agents.Get(_intro.Character.CharacterId);
+            data.CurrentRewards.Add(new RewardFunction { Reward = CrystalRewards.Collect, RewardAmount = RewardAmounts.Large });
+            GameFixture.RunFrames(2);
+            Assert.True(UIState.Instance.AreTrainingSettingsEnabled);
+            _manager.TrainingCloud.CloudLevels[0].Play();
+            GameFixture.RunUntil(() => TrainingSessionManager.Instance.GetSessionOnCloud(0)?.State == TrainingSession.States.Training);
+            Talk();
+            Assert.Equal("WaitForAccuracy", Phase);
+
+            var session = TrainingSessionManager.Instance.GetSessionOnCloud(0);
+            var timestamp = session.Timestamp + 1000;
+            void Checkpoint(int collected)
+            {
+                var checkpoint = new CheckpointData(data.Id, timestamp++, session.Id) { Episodes = new[] { new EpisodeData(10, new[] { 1f }, new[] { collected }) } };
+                AnimoSystem.Database.Checkpoints.Update(checkpoint);
+                data.AddAndSelectCheckpoint(checkpoint);
+                AnimoSystem.Database.Agents.Update(data);
+                GameFixture.RunFrames(3);
+            }
+            Checkpoint(3);
+            Assert.Equal("Tut_Dense_Acc_20", Current.name);
+            Talk();
+            Assert.Equal("WaitForAccuracy", Phase);
+            Checkpoint(10);
+            Assert.Equal("Tut_Dense_Achieved", Current.name);
+            Talk();
+            Assert.Equal(TrainingSession.States.Stopped, session.State);
+            _manager.Anim_OnOverworldEnter();
+            Talk();
+            Assert.Equal("Waiting for Wake Up.", Phase);
+
+            _manager.WakeUpCharacter(data.Id);
+            Talk();
+            for (var i = 0; i < 5; i++)
+            {
+                Drag(marker);
+                Drag(marker + Vec2Int.Right * 2);
+                Talk();
+            }
+            Assert.Equal(TutorialStates.CompletedIntro, CommonSaveData.GetTutorialState());
+            Assert.True(_tutorial.SkipButton.gameObject.activeSelf);
+            _tutorial.SkipButton.gameObject.AddComponent<ClickInFrame>();
+            GameFixture.RunUntil(() =>
+            {
+                if (Current != null && Current.name != "Tut_Fjord_Intro") _ui.DialogueBox.DialogueButton.onClick.Invoke();
+                return Current?.name == "Tut_Fjord_Intro";
+            });
+            Assert.Equal(TutorialStates.CompletedDense, CommonSaveData.GetTutorialState());
+        }
+    }
+}

@@ -1,0 +1,56 @@
+using System;
+using System.Reflection;
+using UnityEngine;
+
+namespace BrivoRo.Tests.Jobs
+{
+    /// <summary>Builds UI objects as a scene holds them: components added while inactive, serialized fields wired, then activated.</summary>
+    internal static class Ui
+    {
+        public static T Make<T>(string name, Transform parent = null, bool activate = true, params (string field, object value)[] wiring) where T : Component
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            if (parent != null)
+            {
+                go.transform.SetParent(parent, false);
+            }
+            var c = go.AddComponent<T>();
+            foreach (var (field, value) in wiring)
+            {
+                Set(c, field, value);
+            }
+            go.SetActive(activate);
+            return c;
+        }
+
+        public static T Child<T>(Component parent, string name) where T : Component => Make<T>(name, parent.transform);
+
+        public static void Set(object target, string field, object value)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (f != null)
+                {
+                    f.SetValue(target, value);
+                    return;
+                }
+            }
+            throw new MissingFieldException(target.GetType().Name, field);
+        }
+
+        public static T Get<T>(object target, string field)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (f != null)
+                {
+                    return (T)f.GetValue(target);
+                }
+            }
+            throw new MissingFieldException(target.GetType().Name, field);
+        }
+    }
+}

@@ -1,0 +1,75 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using BrivoRo.Animo;
+using BrivoRo.Animo.Data;
+using BrivoRo.Animo.Rewards;
+using BrivoRo.Animo.Serialization;
+using BrivoRo.Animo.Unity.UI;
+using BrivoRo.MicroMLAgents.Inference;
+using Training;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace BrivoRo.Tests.Training
+{
+    /// <summary>Job 8: the graph draws a session's checkpoints; the selected checkpoint's model runs; a brain reset clears it.</summary>
+    public class FollowTrainingTests
+    {
+        [Fact]
+        public void GraphShowsTheSessionRewardsAndResetBrainDeletesTheModel()
+        {
+            GameFixture.StartGame();
+            var db = AnimoSystem.Database;
+            var rewards = new List<RewardFunction> { new RewardFunction { RewardAmount = RewardAmounts.Plus10 } };
+            var agent = db.Agents.Update(new AgentData { Id = 2, SensorConfigs = DefaultAnimoSensorConfigs.GetDefaultSensorConfigs(2), CurrentRewards = rewards });
+            agent.GetCompassSensorConfig(0)["CompassTypeId"] = 0;
+            db.Agents.Update(agent);
+            var modelPath = Path.Combine(GameFixture.DataPath, "policy.onnx");
+            var specs = agent.ConstructSensors().Select(it => it.SensorSpec.ToObservationSpec()).ToArray();
+            var actions = new AnimoAgent(new BrivoRo.Animo.Objects.Character.CharacterObject(2, 2)).ActionSpec;
+            PolicyModelWriter.Write(modelPath, specs, actions, specs.Select(it => new float[it.Size * actions.SumOfDiscreteBranchSizes]).ToArray(),
+                new float[actions.SumOfDiscreteBranchSizes]);
+            for (var i = 1; i <= 3; i++)
+            {
+                var checkpoint = new CheckpointData(2, i * 1_000_000L, "session-1")
+                    { RewardFunctions = rewards, Episodes = new[] { new EpisodeData(10, new[] { i * 10f }, new[] { i }) } };
+                var imported = db.UpdateAgentModel(checkpoint, new byte[] { 1 }, File.ReadAllBytes(modelPath));
+                GameFixture.RunUntil(() => imported.IsCompleted, seconds: 5);
+            }
+            Assert.Equal(3_000_000L, db.Agents.Get(2).SelectedCheckpointTimestamp);
+            Assert.NotNull(AnimoSystem.ModelManager.GetAgentModel(2));
+
+            var ui = TrainingScene.MakeUi(2);
+            var graph = TrainingScene.Element<TrainingGraph>(ui, false);
+            graph.GraphImage = graph.gameObject.AddComponent<Image>();
+            graph.GraphImage.material = new Material();
+            (graph.Animator, graph.AgentId, graph.SessionId) = (graph.gameObject.AddComponent<Animator>(), 2, "session-1");
+            graph.gameObject.SetActive(true);
+            GameFixture.RunFrames(1);
+            // Ten columns (the zero checkpoint and three more, padded), one row per reward plus the total.
+            Assert.Equal((10, 2), (graph.GraphData.width, graph.GraphData.height));
+            Assert.Equal(30f, graph.MaxY);
+            Assert.Equal(0f, graph.ZeroLinePosition);
+
+            var reset = TrainingScene.Element<ResetBrainButton>(ui, false);
+            reset.AreYouSureObject = new GameObject("AreYouSure");
+            reset.AreYouSureObject.SetActive(false);
+            (reset.YesSureButton, reset.NotSureButton) = (new GameObject("Yes").AddComponent<Button>(), new GameObject("No").AddComponent<Button>());
+            (reset.CantResetWhileTrainingButton, reset.ResettingButton) = (new GameObject("Training").AddComponent<Button>(), new GameObject("Resetting").AddComponent<Button>());
+            reset.gameObject.SetActive(true);
+            reset.Button.onClick.Invoke();
+            Assert.True(reset.AreYouSureObject.activeSelf);
+            reset.YesSureButton.onClick.Invoke();
+            GameFixture.RunFrames(1);
+            Assert.True(reset.ResettingButton.gameObject.activeSelf);
+            Assert.False(File.Exists(db.Paths.GetAgentModelFilePath(2)));
+            Assert.Null(AnimoSystem.ModelManager.GetAgentModel(2));
+            var sessions = new List<string>();
+            db.Checkpoints.GetAgentSessions(2, sessions);
+            Assert.Empty(sessions);
+            Assert.Equal(AnimoSerializer.ToJson(DefaultAnimoSensorConfigs.GetDefaultSensorConfigs(2)), AnimoSerializer.ToJson(db.Agents.Get(2).SensorConfigs));
+        }
+    }
+}
