@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using BrivoRo.Animo.Objects.Character;
 using Newtonsoft.Json;
 
 namespace BrivoRo.Animo
@@ -50,6 +51,22 @@ namespace BrivoRo.Animo
             obj.SetTransform(Transform);
             obj.Grid?.Unregister(obj);
             return obj;
+        }
+
+        /// <summary>
+        /// The character on the grid nearest to this actor within range (Manhattan distance); the
+        /// first found wins a tie.
+        /// </summary>
+        protected CharacterObject FindNearestCharacter(int range)
+        {
+            CharacterObject nearest = null;
+            foreach (var character in Grid.Characters)
+            {
+                var distance = (character.Cell - Cell).ManhattanLength;
+                if (character.IsOnGrid && distance <= range && (nearest == null || distance < (nearest.Cell - Cell).ManhattanLength))
+                    nearest = character;
+            }
+            return nearest;
         }
 
         protected override void GetSubObjects(List<GridObject> subObjects)

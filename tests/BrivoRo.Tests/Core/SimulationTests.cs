@@ -7,30 +7,18 @@ using BrivoRo.Animo.Objects.Crystal;
 using BrivoRo.Animo.Objects.Obstacle;
 using BrivoRo.Animo.Objects.Shovel;
 using Xunit;
+using static BrivoRo.Tests.Sim;
 using Actions = BrivoRo.Animo.Objects.Character.CharacterObject.Actions;
 
 namespace BrivoRo.Tests.Core
 {
     public class SimulationTests
     {
-        private static CharacterObject Place(VoxelGrid grid, int id, Vec2Int cell, Directions facing = Directions.Forward)
-        {
-            var character = new CharacterObject(id, 0);
-            Assert.True(grid.PlaceOnImmediate(character, new GridTransform(grid.GetSurfacePosition(cell), facing)));
-            return character;
-        }
-
-        private static void Step(CharacterObject character, Actions action)
-        {
-            character.NextAction = action;
-            character.Grid.SimulationRunner.Simulate();
-        }
-
         [Fact]
         public void MoveActionsWalkForwardAndTurn()
         {
             var grid = VoxelGrid.CreateFlat(new Vec2Int(5, 5));
-            var character = Place(grid, 1, new Vec2Int(2, 2));
+            var character = PlaceCharacter(grid, new Vec2Int(2, 2));
 
             Step(character, Actions.Up);
             Assert.Equal(new Vec2Int(2, 3), character.Cell);
@@ -57,9 +45,9 @@ namespace BrivoRo.Tests.Core
         public void WalkIsBlockedByHighTerrainAndOccupiersAndFallsOverAir()
         {
             var grid = VoxelGrid.CreateFlat(new Vec2Int(5, 5));
-            var climber = Place(grid, 1, new Vec2Int(0, 0));
-            var bumper = Place(grid, 2, new Vec2Int(2, 0));
-            var faller = Place(grid, 3, new Vec2Int(4, 0));
+            var climber = PlaceCharacter(grid, new Vec2Int(0, 0));
+            var bumper = PlaceCharacter(grid, new Vec2Int(2, 0), id: 2);
+            var faller = PlaceCharacter(grid, new Vec2Int(4, 0), id: 3);
             grid.TrySetFloorHeightImmediateAt(new Vec2Int(0, 1), 2);
             grid.PlaceOnImmediate<ObstacleObject>(new Vec2Int(2, 1));
             grid.TrySetFloorHeightImmediateAt(new Vec2Int(4, 1), null);
@@ -83,7 +71,7 @@ namespace BrivoRo.Tests.Core
         public void HandActionsGrabUseAndDrop()
         {
             var grid = VoxelGrid.CreateFlat(new Vec2Int(5, 5), 1);
-            var character = Place(grid, 1, new Vec2Int(2, 2));
+            var character = PlaceCharacter(grid, new Vec2Int(2, 2));
 
             Step(character, Actions.GrabItem);
             Assert.True(character.MainIntent is GrabIntent { Result: GrabIntent.Results.NothingToGrab });
@@ -113,8 +101,8 @@ namespace BrivoRo.Tests.Core
         public void TwoCharactersClaimingOneCellAreResolvedToOneWinner()
         {
             var grid = VoxelGrid.CreateFlat(new Vec2Int(5, 5));
-            var south = Place(grid, 1, new Vec2Int(2, 1), Directions.Forward);
-            var north = Place(grid, 2, new Vec2Int(2, 3), Directions.Back);
+            var south = PlaceCharacter(grid, new Vec2Int(2, 1), Directions.Forward);
+            var north = PlaceCharacter(grid, new Vec2Int(2, 3), Directions.Back, 2);
 
             south.NextAction = north.NextAction = Actions.Up;
             grid.SimulationRunner.Simulate();
@@ -130,7 +118,7 @@ namespace BrivoRo.Tests.Core
         public void ObserversHearWhatACharacterCausedThroughReactions()
         {
             var grid = VoxelGrid.CreateFlat(new Vec2Int(5, 5));
-            var character = Place(grid, 7, new Vec2Int(2, 2));
+            var character = PlaceCharacter(grid, new Vec2Int(2, 2), id: 7);
             var crystal = grid.PlaceOnImmediate<CrystalObject>(new Vec2Int(2, 3));
             var observer = new RecordingObserver();
             grid.SimulationRunner.observers.Add(observer);

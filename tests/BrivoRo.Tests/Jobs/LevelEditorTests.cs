@@ -1,6 +1,7 @@
 using System.Linq;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
+using BrivoRo.Animo.HeuristicAI;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Unity.GridEditor;
@@ -28,6 +29,12 @@ namespace BrivoRo.Tests.Jobs
             var ui = GameUi.Load(_manager);
             GameFixture.RunFrames(2);
             _controls = Ui.Get<Controls>(_manager.Editor.GridInteraction, "_controls");
+            // The island keeps playing; its Animo stands still so that it walks into no cell the test uses.
+            foreach (var character in Grid.Characters)
+            {
+                character.ForceHeuristicBehaviour = true;
+                character.HeuristicBehaviour = HeuristicBehaviours.Idle;
+            }
             var centre = _manager.Level.View.GetCentre();
             Camera.main.transform.position = centre + new Vector3(0, 30, -3);
             Camera.main.transform.rotation = Quaternion.LookRotation(centre - Camera.main.transform.position);

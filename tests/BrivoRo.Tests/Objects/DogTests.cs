@@ -1,42 +1,22 @@
 using BrivoRo.Animo;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects.Ball;
-using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.Dog;
 using BrivoRo.Animo.Objects.Flute;
 using Xunit;
+using static BrivoRo.Tests.Sim;
 using Actions = BrivoRo.Animo.Objects.Character.CharacterObject.Actions;
 
 namespace BrivoRo.Tests.Objects
 {
     public class DogTests
     {
-        private static CharacterObject Place(VoxelGrid grid, Vec2Int cell, Directions facing = Directions.Forward)
-        {
-            var character = new CharacterObject(1, 0);
-            Assert.True(grid.PlaceOnImmediate(character, new GridTransform(grid.GetSurfacePosition(cell), facing)));
-            return character;
-        }
-
-        private static DogObject PlaceDog(VoxelGrid grid, Vec2Int cell, Directions facing = Directions.Back)
-        {
-            var dog = new DogObject();
-            Assert.True(grid.PlaceOnImmediate(dog, new GridTransform(grid.GetSurfacePosition(cell), facing)));
-            return dog;
-        }
-
-        private static void Step(CharacterObject character, Actions action)
-        {
-            character.NextAction = action;
-            character.Grid.SimulationRunner.Simulate();
-        }
-
         [Fact]
         public void CharacterPetsDogUnlessItSleeps()
         {
             var grid = VoxelGrid.CreateFlat(new Vec2Int(1, 2));
-            var character = Place(grid, new Vec2Int(0, 0));
-            var dog = PlaceDog(grid, new Vec2Int(0, 1));
+            var character = PlaceCharacter(grid, new Vec2Int(0, 0));
+            var dog = Place(grid, new DogObject(), new Vec2Int(0, 1), Directions.Back);
 
             Step(character, Actions.Interact);
             var pet = character.FindCausedIntent<PetDogIntent>(grid);
@@ -55,10 +35,10 @@ namespace BrivoRo.Tests.Objects
         public void ThrownBallStartsGameAndDogCatchesIt()
         {
             var grid = VoxelGrid.CreateFlat(new Vec2Int(1, 6));
-            var character = Place(grid, new Vec2Int(0, 0));
+            var character = PlaceCharacter(grid, new Vec2Int(0, 0));
             var ball = new BallObject();
             character.TryHoldImmediate(ball);
-            var dog = PlaceDog(grid, new Vec2Int(0, 2));
+            var dog = Place(grid, new DogObject(), new Vec2Int(0, 2), Directions.Back);
 
             Step(character, Actions.UseItem);
             Assert.Equal(ball, dog.HeldObject);
@@ -70,10 +50,10 @@ namespace BrivoRo.Tests.Objects
         public void DogFetchesThrownBallAndDropsItInFrontOfPartner()
         {
             var grid = VoxelGrid.CreateFlat(new Vec2Int(1, 8));
-            var character = Place(grid, new Vec2Int(0, 0));
+            var character = PlaceCharacter(grid, new Vec2Int(0, 0));
             var ball = new BallObject();
             character.TryHoldImmediate(ball);
-            var dog = PlaceDog(grid, new Vec2Int(0, 6));
+            var dog = Place(grid, new DogObject(), new Vec2Int(0, 6), Directions.Back);
             dog.firstActionOverride = DogObject.Actions.Wait;
 
             Step(character, Actions.UseItem);
@@ -96,7 +76,7 @@ namespace BrivoRo.Tests.Objects
         {
             var grid = VoxelGrid.CreateFlat(new Vec2Int(1, 4), 1);
             grid.TrySetFloorHeightImmediateAt(new Vec2Int(0, 1), 0);
-            var dog = PlaceDog(grid, new Vec2Int(0, 0), Directions.Forward);
+            var dog = Place(grid, new DogObject(), new Vec2Int(0, 0), Directions.Forward);
 
             dog.ForceMove(new Vec2Int(0, 1), false);
             grid.SimulationRunner.Simulate();

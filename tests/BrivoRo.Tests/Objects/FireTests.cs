@@ -7,24 +7,12 @@ using BrivoRo.Animo.Objects.Torch;
 using BrivoRo.Animo.Objects.Tree;
 using BrivoRo.Animo.Objects.WaterGun;
 using Xunit;
+using static BrivoRo.Tests.Sim;
 
 namespace BrivoRo.Tests.Objects
 {
     public class FireTests
     {
-        private static void Step(VoxelGrid grid, int steps = 1)
-        {
-            for (var i = 0; i < steps; i++) grid.SimulationRunner.Simulate();
-        }
-
-        private static CharacterObject PlaceCharacter(VoxelGrid grid, HoldableObject held)
-        {
-            var character = new CharacterObject(1, 0);
-            Assert.True(grid.PlaceOnImmediate(character, new GridTransform(Vec3Int.Zero, Directions.Forward)));
-            Assert.True(character.TryHoldImmediate(held));
-            return character;
-        }
-
         [Fact]
         public void FireSpreadsToWhatBurnsBurnsItUpAndDiesDown()
         {

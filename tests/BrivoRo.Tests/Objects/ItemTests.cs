@@ -6,37 +6,23 @@ using BrivoRo.Animo.Objects.Axe;
 using BrivoRo.Animo.Objects.Ball;
 using BrivoRo.Animo.Objects.Bat;
 using BrivoRo.Animo.Objects.BlockMaker;
-using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.Paint;
 using BrivoRo.Animo.Objects.PaintBrush;
 using BrivoRo.Animo.Objects.WaterGun;
 using Xunit;
+using static BrivoRo.Tests.Sim;
 using Actions = BrivoRo.Animo.Objects.Character.CharacterObject.Actions;
 
 namespace BrivoRo.Tests.Objects
 {
     public class ItemTests
     {
-        private static CharacterObject Place(VoxelGrid grid, HoldableObject held, Vec2Int cell = default)
-        {
-            var character = new CharacterObject(1, 0);
-            Assert.True(grid.PlaceOnImmediate(character, new GridTransform(grid.GetSurfacePosition(cell), Directions.Forward)));
-            if (held != null) Assert.True(character.TryHoldImmediate(held));
-            return character;
-        }
-
-        private static void Step(CharacterObject character, Actions action)
-        {
-            character.NextAction = action;
-            character.Grid.SimulationRunner.Simulate();
-        }
-
         [Fact]
         public void AxeSlashRollsBallAwayAndMissesEmptyCell()
         {
             var grid = VoxelGrid.CreateFlat(new Vec2Int(1, 6));
             var axe = new AxeObject();
-            var character = Place(grid, axe);
+            var character = PlaceCharacter(grid, axe);
             var ball = grid.PlaceOnImmediate<BallObject>(new Vec2Int(0, 1));
 
             Step(character, Actions.UseItem);
@@ -53,7 +39,7 @@ namespace BrivoRo.Tests.Objects
         {
             var grid = VoxelGrid.CreateFlat(new Vec2Int(1, 8));
             var bat = new BatObject();
-            var character = Place(grid, bat);
+            var character = PlaceCharacter(grid, bat);
             var ball = grid.PlaceOnImmediate<BallObject>(new Vec2Int(0, 1));
             grid.TrySetFloorHeightImmediateAt(new Vec2Int(0, 3), 1);
 
@@ -68,7 +54,7 @@ namespace BrivoRo.Tests.Objects
         {
             var grid = VoxelGrid.CreateFlat(new Vec2Int(1, 10));
             var thrown = new BallObject();
-            var character = Place(grid, thrown);
+            var character = PlaceCharacter(grid, thrown);
 
             Step(character, Actions.UseItem);
             Assert.True(thrown.FindIssuedIntent<ThrowBallIntent>().DidSucceed);
@@ -88,7 +74,7 @@ namespace BrivoRo.Tests.Objects
             var grid = VoxelGrid.CreateFlat(new Vec2Int(1, 3));
             grid.TrySetFloorHeightImmediateAt(new Vec2Int(0, 1), null);
             var blockMaker = new BlockMakerObject();
-            var character = Place(grid, blockMaker);
+            var character = PlaceCharacter(grid, blockMaker);
 
             Step(character, Actions.UseItem);
             Assert.True(blockMaker.FindIssuedIntent<MakeBlockIntent>().DidSucceed);
@@ -99,7 +85,7 @@ namespace BrivoRo.Tests.Objects
 
             var lava = VoxelGrid.CreateFlat(new Vec2Int(1, 2), 0, GroundMaterials.Lava);
             var maker = new BlockMakerObject();
-            Step(Place(lava, maker), Actions.UseItem);
+            Step(PlaceCharacter(lava, maker), Actions.UseItem);
             Assert.Equal(GroundMaterials.Ground, lava.GetGroundMaterialAt(new Vec2Int(0, 1)));
         }
 
@@ -109,7 +95,7 @@ namespace BrivoRo.Tests.Objects
             var grid = VoxelGrid.CreateFlat(new Vec2Int(1, 3));
             grid.PlaceOnImmediate<BluePaintObject>(new Vec2Int(0, 1));
             var brush = new RedPaintBrushObject();
-            var character = Place(grid, brush);
+            var character = PlaceCharacter(grid, brush);
 
             Step(character, Actions.UseItem);
             Assert.True(brush.UsedIntent.DidSucceed);

@@ -13,24 +13,12 @@ using BrivoRo.Animo.Objects.TreeWithFruits;
 using BrivoRo.Animo.Objects.WaterGun;
 using BrivoRo.Animo.Objects.WiltedFlower;
 using Xunit;
+using static BrivoRo.Tests.Sim;
 
 namespace BrivoRo.Tests.Objects
 {
     public class PlantTests
     {
-        private static void Step(VoxelGrid grid, int steps = 1)
-        {
-            for (var i = 0; i < steps; i++) grid.SimulationRunner.Simulate();
-        }
-
-        private static CharacterObject PlaceCharacter(VoxelGrid grid, HoldableObject held)
-        {
-            var character = new CharacterObject(1, 0);
-            Assert.True(grid.PlaceOnImmediate(character, new GridTransform(Vec3Int.Zero, Directions.Forward)));
-            if (held != null) Assert.True(character.TryHoldImmediate(held));
-            return character;
-        }
-
         [Fact]
         public void UsedSeedIsPlantedInFrontAndGrowsIntoFlower()
         {

@@ -3,46 +3,26 @@ using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Intents;
 using BrivoRo.Animo.Numerics;
-using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.Flute;
 using BrivoRo.Animo.Objects.LargeSnowball;
 using BrivoRo.Animo.Objects.SmallSnowball;
 using BrivoRo.Animo.Objects.SnowballHeap;
 using BrivoRo.Animo.Objects.SnowPal;
 using Xunit;
+using static BrivoRo.Tests.Sim;
 using Actions = BrivoRo.Animo.Objects.Character.CharacterObject.Actions;
 
 namespace BrivoRo.Tests.Objects
 {
     public class SnowTests
     {
-        private static CharacterObject Place(VoxelGrid grid, Vec2Int cell, Directions facing = Directions.Forward)
-        {
-            var character = new CharacterObject(1, 0);
-            Assert.True(grid.PlaceOnImmediate(character, new GridTransform(grid.GetSurfacePosition(cell), facing)));
-            return character;
-        }
-
-        private static SnowPalObject PlaceSnowPal(VoxelGrid grid, Vec2Int cell, bool inert, Directions facing = Directions.Back)
-        {
-            var snowPal = new SnowPalObject { IsInert = inert };
-            Assert.True(grid.PlaceOnImmediate(snowPal, new GridTransform(grid.GetSurfacePosition(cell), facing)));
-            return snowPal;
-        }
-
-        private static void Step(CharacterObject character, Actions action)
-        {
-            character.NextAction = action;
-            character.Grid.SimulationRunner.Simulate();
-        }
-
         [Fact]
         public void HeapGivesSnowballThatHurtsSnowPalAndBreaks()
         {
             var grid = VoxelGrid.CreateFlat(new Vec2Int(2, 5));
             grid.PlaceOnImmediate<SnowballHeapObject>(new Vec2Int(1, 0));
-            var character = Place(grid, new Vec2Int(0, 0), Directions.Right);
-            var snowPal = PlaceSnowPal(grid, new Vec2Int(0, 3), true);
+            var character = PlaceCharacter(grid, new Vec2Int(0, 0), Directions.Right);
+            var snowPal = Place(grid, new SnowPalObject { IsInert = true }, new Vec2Int(0, 3), Directions.Back);
 
             Step(character, Actions.Interact);
             var snowball = Assert.IsType<SmallSnowballObject>(character.HeldObject);
@@ -58,7 +38,7 @@ namespace BrivoRo.Tests.Objects
         public void LargeSnowballPushedOntoAnotherBuildsSnowPal()
         {
             var grid = VoxelGrid.CreateFlat(new Vec2Int(1, 4));
-            var character = Place(grid, new Vec2Int(0, 0));
+            var character = PlaceCharacter(grid, new Vec2Int(0, 0));
             var top = grid.PlaceOnImmediate<LargeSnowballObject>(new Vec2Int(0, 1));
             var bottom = grid.PlaceOnImmediate<LargeSnowballObject>(new Vec2Int(0, 2));
 
@@ -75,9 +55,9 @@ namespace BrivoRo.Tests.Objects
         public void LargeSnowballSmashedOnSnowPalDefeatsItAtLastHit()
         {
             var grid = VoxelGrid.CreateFlat(new Vec2Int(1, 4));
-            var character = Place(grid, new Vec2Int(0, 0));
+            var character = PlaceCharacter(grid, new Vec2Int(0, 0));
             var ball = grid.PlaceOnImmediate<LargeSnowballObject>(new Vec2Int(0, 1));
-            var snowPal = PlaceSnowPal(grid, new Vec2Int(0, 2), true);
+            var snowPal = Place(grid, new SnowPalObject { IsInert = true }, new Vec2Int(0, 2), Directions.Back);
             snowPal.HitCount = SnowPalObject.MaxHits - 1;
 
             Step(character, Actions.MoveForward);
@@ -90,8 +70,8 @@ namespace BrivoRo.Tests.Objects
         public void AlertSnowPalMakesSnowballAimsAndThrowsAtCharacterInLine()
         {
             var grid = VoxelGrid.CreateFlat(new Vec2Int(1, 5));
-            var character = Place(grid, new Vec2Int(0, 0));
-            var snowPal = PlaceSnowPal(grid, new Vec2Int(0, 3), false);
+            var character = PlaceCharacter(grid, new Vec2Int(0, 0));
+            var snowPal = Place(grid, new SnowPalObject { IsInert = false }, new Vec2Int(0, 3), Directions.Back);
 
             Step(character, Actions.None);
             Assert.Equal(SnowPalObject.States.Idle, snowPal.State);
@@ -109,9 +89,9 @@ namespace BrivoRo.Tests.Objects
         public void FluteLullsSnowPalToSleep()
         {
             var grid = VoxelGrid.CreateFlat(new Vec2Int(1, 5));
-            var character = Place(grid, new Vec2Int(0, 0));
+            var character = PlaceCharacter(grid, new Vec2Int(0, 0));
             character.TryHoldImmediate(new FluteObject());
-            var snowPal = PlaceSnowPal(grid, new Vec2Int(0, 3), false);
+            var snowPal = Place(grid, new SnowPalObject { IsInert = false }, new Vec2Int(0, 3), Directions.Back);
 
             Step(character, Actions.UseItem);
             Assert.True(snowPal.IsSleeping);

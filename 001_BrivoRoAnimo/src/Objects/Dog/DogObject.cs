@@ -189,18 +189,6 @@ namespace BrivoRo.Animo.Objects.Dog
             Boredom = 0f;
         }
 
-        private CharacterObject FindNearestCharacter(int range)
-        {
-            CharacterObject nearest = null;
-            foreach (var character in Grid.Characters)
-            {
-                var distance = (character.Cell - Cell).ManhattanLength;
-                if (character.IsOnGrid && distance <= range && (nearest == null || distance < (nearest.Cell - Cell).ManhattanLength))
-                    nearest = character;
-            }
-            return nearest;
-        }
-
         private void Wander(SimulationRunner runner)
         {
             if (ActorOfInterest is { } actor)

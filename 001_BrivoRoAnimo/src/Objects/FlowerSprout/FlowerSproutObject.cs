@@ -1,11 +1,6 @@
 using System;
 using BrivoRo.Animo.Constants;
-using BrivoRo.Animo.Intents;
-using BrivoRo.Animo.Objects.Axe;
-using BrivoRo.Animo.Objects.Fire;
 using BrivoRo.Animo.Objects.Flower;
-using BrivoRo.Animo.Objects.WaterGun;
-using Newtonsoft.Json;
 
 namespace BrivoRo.Animo.Objects.FlowerSprout
 {
@@ -13,36 +8,13 @@ namespace BrivoRo.Animo.Objects.FlowerSprout
     /// A young flower grown from a planted seed; it does not fill its cell. It grows into a flower
     /// after StepsToGrow steps, or at once when watered.
     /// </summary>
-    public class FlowerSproutObject : GridObject
+    public class FlowerSproutObject : SproutObject
     {
         public const int StepsToGrow = 15;
 
-        [JsonProperty]
-        public int Age { get; private set; }
+        protected override int GrowthSteps => StepsToGrow;
 
-        private bool Grow() => TransformImmediate(new FlowerObject { VariantId = VariantId });
-
-        /// <summary>
-        /// Water makes it grow at once, an axe's slash chops it, a spray of fire sets it alight.
-        /// </summary>
-        protected internal override bool OnTargeted(OnTargetedIntent intent, SimulationRunner runner)
-        {
-            switch (intent.OriginIntent)
-            {
-                case SprayWaterIntent:
-                    return Grow();
-                case SlashIntent:
-                    DestroyImmediate();
-                    return true;
-                default:
-                    return FireObject.CatchFire(this, intent);
-            }
-        }
-
-        protected internal override void OnStepEnd(SimulationRunner runner)
-        {
-            if (++Age >= StepsToGrow) Grow();
-        }
+        protected override GridObject CreateGrown() => new FlowerObject { VariantId = VariantId };
     }
 
     public record FlowerSproutInfo : ObjectInfo

@@ -94,25 +94,12 @@ namespace BrivoRo.Animo.Objects.SnowPal
             }
             if (IsInert) return;
 
-            var target = FindNearestCharacter();
+            var target = FindNearestCharacter(AlertRange);
             UpdateState(target != null);
             if (State == States.Alert && target != null)
                 Attack(runner, target, wasAiming);
             else if (State == States.Idle && Cell != HomeCell)
                 MoveTowards(runner, HomeCell.Value - Cell);
-        }
-
-        private CharacterObject FindNearestCharacter()
-        {
-            CharacterObject nearest = null;
-            foreach (var character in Grid.Characters)
-            {
-                var distance = (character.Cell - Cell).ManhattanLength;
-                if (character.IsOnGrid && distance <= AlertRange &&
-                    (nearest == null || distance < (nearest.Cell - Cell).ManhattanLength))
-                    nearest = character;
-            }
-            return nearest;
         }
 
         private void UpdateState(bool isBothered)

@@ -1,9 +1,5 @@
 using System;
 using BrivoRo.Animo.Constants;
-using BrivoRo.Animo.Intents;
-using BrivoRo.Animo.Numerics;
-using BrivoRo.Animo.Objects.Axe;
-using BrivoRo.Animo.Objects.Fire;
 
 namespace BrivoRo.Animo.Objects.TreeFruit
 {
@@ -11,24 +7,9 @@ namespace BrivoRo.Animo.Objects.TreeFruit
     /// A fruit that a tree with fruits drops. Used or put down in front of its holder, it is
     /// planted (PlantIntent) and turns into a tree sprout where the ground lets it grow.
     /// </summary>
-    public class TreeFruitObject : HoldableObject
+    public class TreeFruitObject : PlantableObject
     {
-        public bool WasPlanted => TransformedInto != null;
-
-        public override DropIntent CreateDropIntent(Actor user, Vec2Int cell) => new PlantIntent(user, this, cell, TypeIds.TreeSprout);
-
-        protected internal override bool OnUsed(UseIntent intent, SimulationRunner runner) =>
-            runner.Issue(CreateDropIntent(intent.User, intent.User.Transform.FrontCell)).DidSucceed;
-
-        /// <summary>
-        /// An axe's slash chops it; a spray of fire sets it alight.
-        /// </summary>
-        protected internal override bool OnTargeted(OnTargetedIntent intent, SimulationRunner runner)
-        {
-            if (intent.OriginIntent is not SlashIntent) return FireObject.CatchFire(this, intent);
-            DestroyImmediate();
-            return true;
-        }
+        protected override TypeIds SproutType => TypeIds.TreeSprout;
     }
 
     public record TreeFruitInfo : ObjectInfo

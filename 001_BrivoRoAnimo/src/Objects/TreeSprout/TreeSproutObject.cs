@@ -1,11 +1,6 @@
 using System;
 using BrivoRo.Animo.Constants;
-using BrivoRo.Animo.Intents;
-using BrivoRo.Animo.Objects.Axe;
-using BrivoRo.Animo.Objects.Fire;
 using BrivoRo.Animo.Objects.Tree;
-using BrivoRo.Animo.Objects.WaterGun;
-using Newtonsoft.Json;
 
 namespace BrivoRo.Animo.Objects.TreeSprout
 {
@@ -13,36 +8,13 @@ namespace BrivoRo.Animo.Objects.TreeSprout
     /// A young tree grown from a planted fruit. It grows into a tree after StepsToGrow steps, or
     /// at once when watered.
     /// </summary>
-    public class TreeSproutObject : GridObject
+    public class TreeSproutObject : SproutObject
     {
         public const int StepsToGrow = 30;
 
-        [JsonProperty]
-        public int Age { get; private set; }
+        protected override int GrowthSteps => StepsToGrow;
 
-        private bool Grow() => TransformImmediate(new TreeObject { VariantId = VariantId });
-
-        /// <summary>
-        /// Water makes it grow at once, an axe's slash chops it, a spray of fire sets it alight.
-        /// </summary>
-        protected internal override bool OnTargeted(OnTargetedIntent intent, SimulationRunner runner)
-        {
-            switch (intent.OriginIntent)
-            {
-                case SprayWaterIntent:
-                    return Grow();
-                case SlashIntent:
-                    DestroyImmediate();
-                    return true;
-                default:
-                    return FireObject.CatchFire(this, intent);
-            }
-        }
-
-        protected internal override void OnStepEnd(SimulationRunner runner)
-        {
-            if (++Age >= StepsToGrow) Grow();
-        }
+        protected override GridObject CreateGrown() => new TreeObject { VariantId = VariantId };
     }
 
     public record TreeSproutInfo : ObjectInfo

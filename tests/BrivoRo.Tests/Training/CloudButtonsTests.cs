@@ -1,0 +1,107 @@
+using System.Linq;
+using BrivoRo.Animo;
+using BrivoRo.Animo.Constants;
+using BrivoRo.Animo.Data;
+using BrivoRo.Animo.Rewards;
+using BrivoRo.Animo.Rewards.Categories;
+using BrivoRo.Animo.Tools;
+using BrivoRo.Animo.Unity.UI;
+using BrivoRo.Tests.Jobs;
+using UnityEngine;
+using Xunit;
+
+namespace BrivoRo.Tests.Training
+{
+    /// <summary>Job 7: the training bar's wiggle, speed, reset and play/pause buttons on the open cloud.</summary>
+    public class CloudButtonsTests
+    {
+        private static void Choose(AnimoUI ui, AnimoButtonElement button, int index)
+        {
+            button.Button.onClick.Invoke();
+            Assert.Same(button, ui.SelectorPopUp.Source);
+            GameFixture.RunFrames(1);
+            ui.SelectorPopUp.Buttons[index].Button.onClick.Invoke();
+            GameFixture.RunFrames(1);
+        }
+
+        [Fact]
+        public void WiggleSpeedResetAndPlayPauseDriveTheCloud()
+        {
+            GameFixture.StartGame();
+            var manager = MainScene.Load(afterTutorial: true);
+            var ui = GameUi.Load(manager);
+            GameFixture.RunFrames(2);
+            manager.OpenCloud(0);
+            manager.Anim_OnCloudEnter();
+            GameFixture.RunFrames(1);
+            var cloud = manager.TrainingCloud.CurrentCloud;
+            var grid = cloud.Level.Grid;
+            var free = Enumerable.Range(0, grid.Size.X * grid.Size.Z).Select(i => new BrivoRo.Animo.Numerics.Vec2Int(i % grid.Size.X, i / grid.Size.X))
+                .Where(c => grid.CanPlace(TypeIds.Crystal, c)).ToList();
+            cloud.Level.Controller.TryAddItemToGridAndLevel(new ItemVariantId(TypeIds.Crystal, 0), free[0].ToSurfaceTransform(grid));
+            var id = PrefabLibrary.Instance.IntroCharacter.Id;
+            cloud.Level.Controller.TryAddCharacterToGridAndLevel(id, free[^1].ToSurfaceTransform(grid));
+            AnimoSystem.Database.Agents.Get(id).CurrentRewards.Add(new RewardFunction { Reward = CrystalRewards.Collect, RewardAmount = RewardAmounts.Large });
+            var bar = ui.TrainingSettingsBar;
+            // As the scene sets them: each wiggle button's part, the speed button's choices.
+            (bar.BlockWiggleButton.WiggleType, bar.ItemWiggleButton.WiggleType) = (WiggleTypes.Block, WiggleTypes.Objects);
+            bar.SpeedButton.Speeds.AddRange(new[] { 1f, 2f, 4f }.Select(m => new SpeedButton.Speed { Multiplier = m }));
+
+            Choose(ui, bar.CharacterWiggleButton, 1);
+            Choose(ui, bar.BlockWiggleButton, 2);
+            Choose(ui, bar.ItemWiggleButton, 1);
+            Assert.Equal(new Wiggle(0.25f, 1), cloud.LevelData.CharacterWiggle);
+            Assert.Equal(new Wiggle(0.5f, 2), cloud.LevelData.BlockWiggle);
+            Assert.Equal(new Wiggle(0.25f, 1), cloud.LevelData.ObjectWiggle);
+            Assert.Equal(2, bar.BlockWiggleButton.SelectedOption);
+
+            var play = bar.PlayPauseButton;
+            Assert.True(play.IsPlayButton);
+            Assert.Null(play.WarningText);
+            play.Button.onClick.Invoke();
+            var sessions = TrainingSessionManager.Instance;
+            // The session's cloud plays from the saved level (with the wiggles chosen), unwiggled in its first episode.
+            GameFixture.RunUntil(() => cloud.Level.IsPlaying, seconds: 20);
+            var saved = AnimoSystem.Database.Levels.Get(cloud.LevelId);
+            Assert.Equal(new Wiggle(0.5f, 2), saved.BlockWiggle);
+            Assert.Equal(saved.SavedGrid.ToJson(), cloud.Grid.ToJson());
+            GameFixture.RunUntil(() => sessions.GetSessionOnCloud(0)?.State == TrainingSession.States.Training, seconds: 20);
+            GameFixture.RunFrames(1);
+            Assert.False(play.IsPlayButton);
+            // A wiggle click while playing opens nothing.
+            bar.BlockWiggleButton.Button.onClick.Invoke();
+            Assert.Null(ui.SelectorPopUp.Source);
+
+            // Speed: at 4x a 0.25 s frame lasts one step delay, at 1x four frames do.
+            var steps = cloud.Level.StepCount;
+            GameFixture.RunFrames(4, 0.25f);
+            Assert.Equal(steps + 1, cloud.Level.StepCount);
+            Choose(ui, bar.SpeedButton, 2);
+            Assert.Equal(4f, manager.Editor.CloudSpeed);
+            steps = cloud.Level.StepCount;
+            GameFixture.RunFrames(4, 0.25f);
+            Assert.Equal(4f, Time.timeScale);
+            Assert.InRange(cloud.Level.StepCount - steps, 3, 4);
+
+            // Reset: the click raises the cloud's reset flag; its reset animation then rebuilds the level from the saved
+            // one, wiggled (blocks of a whole cloud: some floor surely moves), leaving the saved grid as it was.
+            var savedJson = saved.SavedGrid.ToJson();
+            bar.ResetButton.Button.onClick.Invoke();
+            Assert.True(cloud.HasEndConditionBeenMet);
+            cloud.PerformReset();
+            Assert.False(cloud.HasEndConditionBeenMet);
+            Assert.Equal(-1, cloud.Level.StepCount);
+            Assert.NotEqual(savedJson, cloud.Grid.ToJson());
+            Assert.Equal(savedJson, cloud.LevelData.SavedGrid.ToJson());
+
+            play.Button.onClick.Invoke();
+            GameFixture.RunUntil(() => sessions.GetSessionOnCloud(0) == null, seconds: 10);
+            GameFixture.RunFrames(1);
+            Assert.False(cloud.Level.IsPlaying);
+            Assert.True(play.IsPlayButton);
+            Assert.Equal(savedJson, cloud.Grid.ToJson());
+            Assert.Equal(1f, Time.timeScale);
+            Assert.Empty(GameFixture.Exceptions);
+        }
+    }
+}
