@@ -20,20 +20,9 @@ namespace Unity.Barracuda
             _data = data != null ? (float[])data.Clone() : new float[length];
         }
 
-        public Tensor(int batch, int channels, float[] data = null) : this(new[] { batch, channels }, data)
-        {
-        }
-
         public int batch => shape[0];
-        public int length => _data.Length;
         /// <summary>Values per batch entry.</summary>
         public int flatWidth => batch == 0 ? 0 : _data.Length / batch;
-
-        public float this[int index]
-        {
-            get => _data[index];
-            set => _data[index] = value;
-        }
 
         public float this[int b, int ch]
         {

@@ -42,7 +42,6 @@ namespace FMOD.Studio
         public void getPath(out string path) => path = _path;
         public void getVolume(out float volume) => volume = _volume;
         public void setVolume(float volume) => _volume = volume;
-        public void getMute(out bool mute) => mute = _mute;
         public void setMute(bool mute) => _mute = mute;
     }
 
@@ -82,7 +81,5 @@ namespace FMOD.Studio
         internal bool IsPlaying { get; set; }
 
         public void setParameterByID(PARAMETER_ID id, float value) => _parameters[(id.data1, id.data2)] = value;
-
-        public void getParameterByID(PARAMETER_ID id, out float value) => _parameters.TryGetValue((id.data1, id.data2), out value);
     }
 }

@@ -9,7 +9,6 @@ namespace FMODUnity
     [Serializable]
     public class ParamRef
     {
-        public string Name;
         public float Value;
         public PARAMETER_ID ID;
     }

@@ -9,7 +9,6 @@ namespace I2.Loc
         public string mTerm;
 
         public static implicit operator string(LocalizedString s) => s.mTerm;
-        public static implicit operator LocalizedString(string term) => new() { mTerm = term };
 
         public override string ToString() => mTerm;
     }

@@ -107,7 +107,6 @@ namespace UnityEngine.InputSystem
                 this.phase = phase;
             }
 
-            public InputAction action => _action;
             public InputActionPhase phase { get; }
             public InputControl control => _action?._activeControl;
 

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
+    public enum AnimatorControllerParameterType { Bool = 4 }
 
     [Serializable]
     public class AnimatorControllerParameter
@@ -62,7 +62,6 @@ namespace UnityEngine
         public void ResetTrigger(int id) => _values[id] = false;
         public bool GetBool(int id) => Get<bool>(id);
         public float GetFloat(int id) => Get<float>(id);
-        public int GetInteger(int id) => Get<int>(id);
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => _state;
         public void Play(int stateNameHash, int layer, float normalizedTime)

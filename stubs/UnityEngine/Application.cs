@@ -8,9 +8,9 @@ using Newtonsoft.Json;
 namespace UnityEngine
 {
     public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, LinuxPlayer = 13 }
-    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
-    public enum CursorLockMode { None, Locked, Confined }
-    public enum CursorMode { Auto, ForceSoftware }
+    public enum FullScreenMode { FullScreenWindow, Windowed }
+    public enum CursorLockMode { None }
+    public enum CursorMode { Auto }
 
     public static class Application
     {

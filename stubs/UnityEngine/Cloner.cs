@@ -31,7 +31,7 @@ namespace UnityEngine
                 var stub = t.Assembly == StubAssembly;
                 list.AddRange(t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                     .Where(f => !f.IsDefined(typeof(NonSerializedAttribute), false) && IsSerializable(f.FieldType) && (stub
-                        || !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField)) || f.IsDefined(typeof(SerializeReference))))));
+                        || !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField))))));
             }
             return _fields[type] = list.ToArray();
         }

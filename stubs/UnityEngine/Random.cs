@@ -7,13 +7,8 @@ namespace UnityEngine
     {
         private static System.Random _random = new System.Random();
 
-        public static void InitState(int seed) => _random = new System.Random(seed);
-        public static float value => (float)_random.NextDouble();
-
         /// <summary>A float in [min, max] inclusive.</summary>
         public static float Range(float min, float max) => min + (max - min) * (float)(_random.Next(0, (1 << 24) + 1) / (double)(1 << 24));
-        /// <summary>An int in [min, max), max excluded.</summary>
-        public static int Range(int min, int max) => max <= min ? min : _random.Next(min, max);
 
         public static Vector3 insideUnitSphere
         {
@@ -36,8 +31,6 @@ namespace UnityEngine
         private readonly string _name;
         public PropertyName(string name) => _name = name ?? "";
         public static implicit operator PropertyName(string name) => new PropertyName(name);
-        public static bool operator ==(PropertyName a, PropertyName b) => a.Equals(b);
-        public static bool operator !=(PropertyName a, PropertyName b) => !a.Equals(b);
         public bool Equals(PropertyName other) => (_name ?? "") == (other._name ?? "");
         public override bool Equals(object obj) => obj is PropertyName p && Equals(p);
         public override int GetHashCode() => (_name ?? "").GetHashCode();

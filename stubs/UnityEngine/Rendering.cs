@@ -54,7 +54,6 @@ namespace UnityEngine
     public class Renderer : Component
     {
         private Material _material;
-        public bool enabled { get; set; } = true;
         public Material sharedMaterial { get; set; }
 
         /// <summary>The renderer's own copy of its shared material, made on first use, as the engine does.</summary>
@@ -121,8 +120,6 @@ namespace UnityEngine
 
     public struct RaycastHit
     {
-        public Vector3 point { get; set; }
-        public float distance { get; set; }
         public Collider collider { get; set; }
         public Transform transform => collider ? collider.transform : null;
     }

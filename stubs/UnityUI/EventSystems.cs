@@ -29,9 +29,6 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData
     {
-        public PointerEventData(EventSystem eventSystem) => this.eventSystem = eventSystem;
-
-        public EventSystem eventSystem { get; }
     }
 
     public class EventSystem : MonoBehaviour

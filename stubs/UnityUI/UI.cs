@@ -14,7 +14,6 @@ namespace UnityEngine.UI
 
     public abstract class Graphic : MonoBehaviour
     {
-        public Color color = Color.white;
         public bool raycastTarget = true;
         private Material _material;
         /// <summary>As in the engine, a graphic without a material of its own renders with a default one.</summary>

@@ -29,11 +29,12 @@ namespace BrivoRo.Tests.Jobs
             var ui = GameUi.Load(_manager);
             GameFixture.RunFrames(2);
             _controls = Ui.Get<Controls>(_manager.Editor.GridInteraction, "_controls");
-            // The island keeps playing; its Animo stands still so that it walks into no cell the test uses.
+            // The island keeps playing; its Animo, spawned on a random cell, stands still on a cell the test leaves alone.
             foreach (var character in Grid.Characters)
             {
                 character.ForceHeuristicBehaviour = true;
                 character.HeuristicBehaviour = HeuristicBehaviours.Idle;
+                Assert.True(character.TryMoveImmediate(new Vec2Int(2, 3)));
             }
             var centre = _manager.Level.View.GetCentre();
             Camera.main.transform.position = centre + new Vector3(0, 30, -3);

@@ -1,5 +1,7 @@
+using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Data;
 using BrivoRo.Animo.Numerics;
+using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Rewards;
 using BrivoRo.Animo.Rewards.Categories;
 using BrivoRo.Animo.Tools;
@@ -184,6 +186,97 @@ namespace BrivoRo.Tests.Jobs
                 return Current?.name == "Tut_Fjord_Intro";
             });
             Assert.Equal(TutorialStates.CompletedDense, CommonSaveData.GetTutorialState());
+        }
+
+        [Fact]
+        public void FjordChapterAdvancesOnTheBuiltCloudRewardsAccuracyAndAttemptsToCompletedAll()
+        {
+            GameFixture.StartGame();
+            Load(TutorialStates.CompletedDense);
+            Assert.Equal("WaitForQuestStartAsync", Phase);
+            var quest = _manager.Overworld.IslandController.GetQuestBehaviour("Tutorial_Fjord");
+            var marker = quest.Markers[0].GridObject.Cell;
+            Drag(marker);
+            GameFixture.RunUntil(() =>
+            {
+                if (Current?.name == "Tut_Fjord_Reset") Talk();
+                return Current?.name == "Tut_Fjord_End";
+            }, _manager.Level.StepDelay);
+            Talk();
+            _manager.Anim_OnCloudEnter();
+            Talk();
+            Assert.Equal("Tut_Fjord_TooSmall", Current?.name);
+            Talk();
+            Assert.Equal("WaitForTilesSet", Phase);
+
+            var cloud = _manager.TrainingCloud.CloudLevels[0].Level;
+            var c = cloud.Grid.Size / 2;
+            for (var z = -1; z <= 1; z++)
+            {
+                cloud.Controller.TrySetFloorHeight(c + new Vec2Int(2, z), 1);
+            }
+            cloud.Controller.TrySetFloorHeight(c + new Vec2Int(3, 0), 1);
+            GameFixture.RunFrames(3);
+            Assert.Equal("Tut_Fjord_TooFew", Current?.name);
+            Talk();
+            cloud.Controller.TryAddItemToGridAndLevel(new ItemVariantId(TypeIds.Crystal), (c - Vec2Int.One).ToSurfaceTransform(cloud.Grid), true);
+            cloud.Controller.TryAddItemToGridAndLevel(new ItemVariantId(TypeIds.Crystal), (c + new Vec2Int(3, 0)).ToSurfaceTransform(cloud.Grid), true);
+            GameFixture.RunFrames(3);
+            Assert.Equal("Tut_Fjord_Rewards", Current?.name);
+            Talk();
+            Assert.Equal("WaitForSessionCreate", Phase);
+
+            var data = AnimoSystem.Database.Agents.Get(_intro.Character.CharacterId);
+            data.CurrentRewards.Add(new RewardFunction { Reward = StateRewards.Become, RewardAmount = RewardAmounts.Minus10, Target = RewardTarget.State(CharacterObject.States.Water) });
+            GameFixture.RunFrames(2);
+            Assert.True(UIState.Instance.AreTrainingSettingsEnabled);
+            _manager.TrainingCloud.CloudLevels[0].Play();
+            GameFixture.RunUntil(() => TrainingSessionManager.Instance.GetSessionOnCloud(0)?.State == TrainingSession.States.Training);
+            var ends = _manager.TrainingCloud.CloudLevels[0].LevelData.EndConditions;
+            Assert.Equal((40, TypeIds.Reward), (ends.StepLimit, Assert.Single(ends.RequiredObjects)));
+            Talk();
+            Assert.Equal("WaitForAccuracy", Phase);
+
+            var session = TrainingSessionManager.Instance.GetSessionOnCloud(0);
+            var timestamp = session.Timestamp + 1000;
+            void Checkpoint(int collected)
+            {
+                var checkpoint = new CheckpointData(data.Id, timestamp++, session.Id) { Episodes = new[] { new EpisodeData(10, new[] { 1f, 0f }, new[] { collected, 0 }) } };
+                AnimoSystem.Database.Checkpoints.Update(checkpoint);
+                data.AddAndSelectCheckpoint(checkpoint);
+                AnimoSystem.Database.Agents.Update(data);
+                GameFixture.RunFrames(3);
+            }
+            Checkpoint(1);
+            Assert.Equal("Tut_Fjord_Acc_30", Current?.name);
+            Talk();
+            Checkpoint(2);
+            Assert.Equal("WaitForAccuracy", Phase);
+            Checkpoint(2);
+            Assert.Equal("Tut_Fjord_Achieved", Current?.name);
+            Talk();
+            _manager.Anim_OnOverworldEnter();
+            Talk();
+            Assert.Equal("Waiting for Wake Up.", Phase);
+
+            _manager.WakeUpCharacter(data.Id);
+            Talk();
+            for (var i = 0; i < 4; i++)
+            {
+                Drag(marker);
+                Drag(marker + Vec2Int.Right * 2);
+                Talk();
+            }
+            Assert.Equal(TutorialStates.CompletedDense, CommonSaveData.GetTutorialState());
+            Assert.True(_tutorial.SkipButton.gameObject.activeSelf);
+            _tutorial.SkipButton.gameObject.AddComponent<ClickInFrame>();
+            GameFixture.RunUntil(() =>
+            {
+                if (Current != null) _ui.DialogueBox.DialogueButton.onClick.Invoke();
+                return CommonSaveData.GetTutorialState() == TutorialStates.CompletedAll;
+            });
+            // Only the checkpoints put in the database (they carry no model file) may have failed.
+            Assert.All(GameFixture.Exceptions, e => Assert.Contains("model.onnx", e));
         }
     }
 }
