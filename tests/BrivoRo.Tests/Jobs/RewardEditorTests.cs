@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
@@ -78,6 +79,8 @@ namespace BrivoRo.Tests.Jobs
             Choose(second.TargetButton, 0);
             Assert.True(rules[1].IsValid && rules[1].Target != null && rules[1].Scale < 0);
             Assert.Null(play.WarningText);
+            GameFixture.RunFrames(1);
+            Assert.Contains("MoveTowards", File.ReadAllText(AnimoSystem.Database.Paths.GetAgentDataFilePath(id)));
 
             first.RemoveButton.Button.onClick.Invoke();
             GameFixture.RunFrames(1);

@@ -140,11 +140,8 @@ namespace BrivoRo.Animo.Unity.UI
 		
 		public void ReportRewardEdit(RewardFunction reward)
 		{
-			// Reference comparison: the buttons mutate and return the same instance, so an edit
-			// made in place on CurrentReward raises no event here.
-			if (reward == CurrentReward)
-				return;
-			
+			// The buttons edit CurrentReward in place and return it, so every chosen option is
+			// reported, and the agent that holds the rule is saved.
 			CurrentReward = reward;
 			OnRewardEdited?.Invoke(this, reward);
 		}
