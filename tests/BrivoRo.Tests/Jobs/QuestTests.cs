@@ -5,7 +5,9 @@ using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.QuestMarker;
+using BrivoRo.Animo.Unity.UI;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using Actions = BrivoRo.Animo.Objects.Character.CharacterObject.Actions;
 
@@ -107,11 +109,9 @@ namespace BrivoRo.Tests.Jobs
             { "Snow_Build", "->LargeSnowball+LargeSnowball:MoveForward" },
         };
 
-        [Theory]
-        [MemberData(nameof(Wins))]
-        public void QuestIsCompletedFromTheGridAndTheCompletionIsSaved(string questName, string turns)
+        /// <summary>Joins the quest and takes its turns (see <see cref="Wins"/>) until it is won or 12 have passed; returns the Animo that played.</summary>
+        private static CharacterObject Play(Level level, QuestBehaviour quest, string turns)
         {
-            var (level, quest) = Open(questName);
             var character = Join(level, quest)[0].Character;
             var grid = level.Grid;
             GameFixture.RunFrames(1, level.StepDelay); // the quest's start wait
@@ -151,12 +151,55 @@ namespace BrivoRo.Tests.Jobs
                 character.NextAction = System.Enum.Parse<Actions>(parts[2]);
                 GameFixture.RunFrames(1, level.StepDelay);
             }
+            return character;
+        }
+
+        [Theory]
+        [MemberData(nameof(Wins))]
+        public void QuestIsCompletedFromTheGridAndTheCompletionIsSaved(string questName, string turns)
+        {
+            var (level, quest) = Open(questName);
+            Play(level, quest, turns);
             Assert.Equal(QuestResults.Complete, quest.Result);
             Assert.True(quest.QuestAsset.HasBeenCompleted);
 
             GameFixture.RunFrames(1, 0.01f);
             GameFixture.StartGame(clearData: false);
             Assert.True(CommonSaveData.HasQuestBeenCompleted(quest.QuestId));
+        }
+
+        /// <summary>The info panel's quest page lists the island's quests key quest first, locked until their quests are done, and shows who won one.</summary>
+        [Fact]
+        public void QuestListShowsTheIslandsQuestsAndTheirCompletion()
+        {
+            var (level, quest) = Open("Lava_Sparks");
+            var ui = GameUi.Load(Object.FindObjectOfType<LevelManager>());
+            var list = ui.InfoPanel.QuestListPage;
+            var flags = new[] { "HasBeenCompletedBefore", "IsCompleted", "IsLocked", "IsKeyQuest" };
+            var controller = new RuntimeAnimatorController { parameters = flags.Select(n => new AnimatorControllerParameter { name = n }).ToArray() };
+            for (var i = 0; i < 3; i++)
+            {
+                var element = GameFixture.Create<QuestElement>("Quest" + i, list.transform, 1, "Arrow");
+                Ui.Get<Animator>(element, "Animator").runtimeAnimatorController = controller;
+                System.Array.ForEach(flags, n => Ui.Set(element, "Anim_" + n, Animator.StringToHash(n)));
+                Ui.Set(element, "CompletedCharacterIcons", new[] { Ui.Child<Image>(element, "Icon1"), Ui.Child<Image>(element, "Icon2") });
+                list.QuestElements.Add(element);
+            }
+            ui.ShowPanel(Panels.Info);
+            ui.InfoPanel.HighlightIsland(quest.IslandController.IslandAsset);
+            GameFixture.RunFrames(2);
+            bool Flag(int i, string name) => Ui.Get<Animator>(list.QuestElements[i], "Animator").GetBool(Animator.StringToHash(name));
+            Assert.Equal(new[] { "Lava_Sparks", "Lava_Crossing" }, list.QuestElements.Take(2).Select(e => e.Quest.QuestId));
+            Assert.False(list.QuestElements[2].IsShowing);
+            Assert.True(Flag(0, "IsKeyQuest") && !Flag(0, "IsLocked") && !Flag(0, "IsCompleted"));
+            Assert.True(Flag(1, "IsLocked") && !Flag(1, "IsKeyQuest"));
+
+            var character = Play(level, quest, "->Crystal:MoveForward");
+            GameFixture.RunFrames(1);
+            Assert.True(Flag(0, "IsCompleted") && Flag(0, "HasBeenCompletedBefore") && !Flag(1, "IsLocked"));
+            var icons = Ui.Get<Image[]>(list.QuestElements[0], "CompletedCharacterIcons");
+            Assert.Equal(new[] { 1, 2 }.Select(id => id == character.CharacterId), icons.Select(i => i.enabled));
+            Assert.Empty(GameFixture.Exceptions);
         }
     }
 }
