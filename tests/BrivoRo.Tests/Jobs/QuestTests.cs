@@ -168,6 +168,37 @@ namespace BrivoRo.Tests.Jobs
             Assert.True(CommonSaveData.HasQuestBeenCompleted(quest.QuestId));
         }
 
+        /// <summary>A kick of the quest's ball over open ground into blue paint is the red team's goal, counted only for red's own Animo; the island's scoreboard shows it.</summary>
+        [Fact]
+        public void FootballGoalsAreCountedFromTheKicksPathAndShownOnTheScoreboard()
+        {
+            var (level, quest) = Open("Sports_Football");
+            var football = (Quest.Quests.FootBallQuestBehaviour)quest;
+            var grid = level.Grid;
+            var characters = Join(level, quest);
+            GameFixture.RunFrames(1, level.StepDelay); // the quest's start wait
+            var scoreboard = quest.IslandController.GetComponentInChildren<IslandScoreboard>();
+            // Blue's kick into blue paint would take a goal from blue, who has none; red's is red's goal.
+            foreach (var (kicker, row, goals) in new[] { (characters[1], 6, (0, 0)), (characters[0], 4, (1, 0)) })
+            {
+                var paint = grid.FindObject(o => o.TypeId == TypeIds.BluePaint && o.IsOnGrid);
+                foreach (var (obj, x) in new GridObject[] { football.ActualBall, paint }.Zip(new[] { 2, 4 }))
+                {
+                    grid.RemoveFromGridImmediate(obj);
+                    Assert.True(grid.PlaceOnImmediate(obj, new GridTransform(grid.GetSurfacePosition(new Vec2Int(x, row)), obj.Direction)));
+                }
+                grid.RemoveFromGridImmediate(kicker.Character);
+                Assert.True(grid.PlaceOnImmediate(kicker.Character, new GridTransform(grid.GetSurfacePosition(new Vec2Int(1, row)), Directions.Right)));
+                characters.ForEach(c => c.Character.NextAction = c == kicker ? Actions.MoveForward : Actions.IdleTurn);
+                GameFixture.RunFrames(1, level.StepDelay);
+                GameFixture.RunFrames(1, 0.01f);
+                Assert.Equal(goals, (football.NumRedGoals, football.NumBlueGoals));
+                Assert.Equal(goals, (scoreboard.RedScore, scoreboard.BlueScore));
+            }
+            Assert.Equal(QuestStates.InProgress, quest.State);
+            Assert.Empty(GameFixture.Exceptions);
+        }
+
         /// <summary>The info panel's quest page lists the island's quests key quest first, locked until their quests are done, and shows who won one.</summary>
         [Fact]
         public void QuestListShowsTheIslandsQuestsAndTheirCompletion()

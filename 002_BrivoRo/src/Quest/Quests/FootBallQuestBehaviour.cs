@@ -193,6 +193,10 @@ namespace Quest.Quests
                     Level.Controller.TryAddItemToGridAndLevel(questMarkerObject, targetPos: questMarkerTransform);
                 }
             }
+
+            // The island's scoreboard shows the goals.
+            if (IslandController.GetComponentInChildren<IslandScoreboard>() is { } scoreboard)
+                (scoreboard.RedScore, scoreboard.BlueScore) = (NumRedGoals, NumBlueGoals);
         }
 
         private void ResetBall()
