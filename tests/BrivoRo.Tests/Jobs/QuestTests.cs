@@ -178,17 +178,17 @@ namespace BrivoRo.Tests.Jobs
             var characters = Join(level, quest);
             GameFixture.RunFrames(1, level.StepDelay); // the quest's start wait
             var scoreboard = quest.IslandController.GetComponentInChildren<IslandScoreboard>();
+            // Each kicks from its marker along the row, away from the balls the volleyball court puts back near the middle.
             // Blue's kick into blue paint would take a goal from blue, who has none; red's is red's goal.
-            foreach (var (kicker, row, goals) in new[] { (characters[1], 6, (0, 0)), (characters[0], 4, (1, 0)) })
+            foreach (var (kicker, dir, goals) in new[] { (characters[1], Vec2Int.Left, (0, 0)), (characters[0], Vec2Int.Right, (1, 0)) })
             {
                 var paint = grid.FindObject(o => o.TypeId == TypeIds.BluePaint && o.IsOnGrid);
-                foreach (var (obj, x) in new GridObject[] { football.ActualBall, paint }.Zip(new[] { 2, 4 }))
+                foreach (var (obj, distance) in new GridObject[] { football.ActualBall, paint }.Zip(new[] { 1, 3 }))
                 {
                     grid.RemoveFromGridImmediate(obj);
-                    Assert.True(grid.PlaceOnImmediate(obj, new GridTransform(grid.GetSurfacePosition(new Vec2Int(x, row)), obj.Direction)));
+                    Assert.True(grid.PlaceOnImmediate(obj, new GridTransform(grid.GetSurfacePosition(kicker.Character.Cell + dir * distance), obj.Direction)));
                 }
-                grid.RemoveFromGridImmediate(kicker.Character);
-                Assert.True(grid.PlaceOnImmediate(kicker.Character, new GridTransform(grid.GetSurfacePosition(new Vec2Int(1, row)), Directions.Right)));
+                Assert.True(kicker.Character.TryRotateImmediate(dir));
                 characters.ForEach(c => c.Character.NextAction = c == kicker ? Actions.MoveForward : Actions.IdleTurn);
                 GameFixture.RunFrames(1, level.StepDelay);
                 GameFixture.RunFrames(1, 0.01f);
