@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using BrivoRo.Animo.Numerics;
-using Cinemachine;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
@@ -17,7 +16,6 @@ namespace BrivoRo.Example
     public static class Program
     {
         private const float Frame = 0.02f;
-        private const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         private static TrainingCloud _clouds;
 
         public static int Main()
@@ -44,7 +42,7 @@ namespace BrivoRo.Example
         private static void Run()
         {
             Start();
-            var manager = LoadMainScene();
+            var manager = MainScene.Load();
             _clouds = manager.TrainingCloud;
             RunFrame(Frame);
             var island = manager.Level;
@@ -92,7 +90,7 @@ namespace BrivoRo.Example
             var go = new GameObject("LoadingScreen");
             go.SetActive(false);
             var title = Fill(go.AddComponent<LoadingScreenController>());
-            var consent = Child(title.InstallConsent, "ConsentButton").AddComponent<Button>();
+            var consent = MainScene.Child(title.InstallConsent, "ConsentButton").AddComponent<Button>();
             consent.onClick.AddListener(title.OnConsentProvided);
             go.SetActive(true);
             RunFrame(Frame);
@@ -146,76 +144,10 @@ namespace BrivoRo.Example
             camera.rotation = Quaternion.LookRotation(target - camera.position, Vector3.forward);
             var screen = new Vector2(Screen.width / 2f, Screen.height / 2f);
             Mouse.current.position.SetValue(screen);
-            var controls = (Controls)Field(typeof(GridPointerInteraction), "_controls").GetValue(manager.Editor.GridInteraction);
+            var controls = (Controls)MainScene.Field(typeof(GridPointerInteraction), "_controls").GetValue(manager.Editor.GridInteraction);
             controls.LevelEditor.PointerPosition.SetValue(screen);
             controls.LevelEditor.LeftClick.SetValue(1f);
             controls.LevelEditor.LeftClick.SetValue(0f);
-        }
-
-        /// <summary>The main scene's objects, wired as the scene holds them; the level editor's Awake opens the island.</summary>
-        private static LevelManager LoadMainScene()
-        {
-            var root = new GameObject("Main");
-            root.SetActive(false); // woken once wired, as a scene load does
-            Child(root, "EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
-            var manager = Add<LevelManager>(Child(root, "LevelManager"));
-            var camera = Child(root, "Camera");
-            camera.AddComponent<Camera>();
-            var follow = Add<CameraTarget>(Child(camera, "FollowTarget"));
-            CameraController.CameraMode CameraMode(string name) => new CameraController.CameraMode
-            {
-                Camera = Add<CinemachineVirtualCamera>(Child(camera, name + "Camera")), Cart = Add<CinemachineDollyCart>(Child(camera, name + "Cart")),
-            };
-            var cameraController = Add<CameraController>(camera, ("Brain", camera.AddComponent<CinemachineBrain>()), ("Center", follow.transform),
-                ("FixedFollowTarget", follow), ("StandardMode", CameraMode("Island")), ("TrainingMode", CameraMode("Cloud")));
-            follow.CameraController = cameraController;
-
-            var overworld = Add<Overworld>(Child(root, "Overworld"));
-            overworld.Level = MakeLevel(overworld.gameObject, overworld);
-            var clouds = Add<TrainingCloud>(Child(root, "TrainingCloud"));
-            (clouds.TrainingEnvironmentController, clouds.CameraPivotTarget) = (Child(clouds.gameObject, "Environment"), Child(clouds.gameObject, "Pivot").transform);
-            for (var i = 0; i < PrefabLibrary.Instance.CloudCount; i++)
-            {
-                var cloud = Add<CloudLevel>(Child(clouds.gameObject, "Cloud" + i), ("CloudIndex", i));
-                (cloud.CameraTarget, cloud.Animator) = (Child(cloud.gameObject, "CameraTarget").transform, cloud.gameObject.AddComponent<Animator>());
-                cloud.Anim_ShouldReset = Animator.StringToHash("ShouldReset");
-                var reset = new AnimatorControllerParameter { name = "ShouldReset", type = AnimatorControllerParameterType.Bool };
-                cloud.Animator.runtimeAnimatorController = new RuntimeAnimatorController { parameters = new[] { reset } };
-                cloud.Level = MakeLevel(cloud.gameObject, cloud);
-                clouds.CloudLevels.Add(cloud);
-            }
-            var map = Add<WorldMap>(Child(root, "WorldMap"), ("RaycastCamera", camera.GetComponent<Camera>()));
-            (map.CameraPivotTarget, map.MapAnimator) = (Child(map.gameObject, "Pivot").transform, map.gameObject.AddComponent<Animator>());
-            map.HintBubbleAnimator = Child(map.gameObject, "HintBubble").AddComponent<Animator>();
-            var dialogue = Add<DialogueManager>(Child(root, "DialogueManager"));
-            dialogue.TalkingEvent = dialogue.gameObject.AddComponent<FMODUnity.StudioEventEmitter>();
-            Add<UIState>(Child(root, "UIState"));
-
-            var editorGo = Child(root, "LevelEditor");
-            var editor = editorGo.AddComponent<LevelEditor>();
-            var dragger = Add<BrivoRo.Animo.Unity.GridEditor.GridObjectDragger>(Child(editorGo, "Dragger"), ("LevelEditor", editor),
-                ("DragTarget", Child(editorGo, "DragTarget").transform), ("DragAnchor", Child(editorGo, "DragAnchor").transform));
-            var husk = Add<BrivoRo.Animo.HuskUnlockMode>(Child(editorGo, "HuskUnlockMode"));
-            husk.Animator = husk.gameObject.AddComponent<Animator>();
-            Set(editor.GridSelection, ("SelectionIndicator", Child(editorGo, "SelectionIndicator").transform));
-            Set(editor, ("LevelManager", manager), ("CameraController", cameraController), ("Dragger", dragger), ("HuskUnlockMode", husk),
-                ("TileHighlight", Child(editorGo, "TileHighlight").transform), ("CameraRotationRoot", camera.transform),
-                ("DiscoverEffectParent", Child(editorGo, "Effects").transform));
-            cameraController.LevelEditor = editor;
-            Set(manager, ("CameraController", cameraController), ("Animator", manager.gameObject.AddComponent<Animator>()), ("Editor", editor),
-                ("TrainingCloud", clouds), ("WorldMap", map), ("DialogueManager", dialogue), ("Overworld", overworld));
-            root.SetActive(true);
-            return manager;
-        }
-
-        private static Level MakeLevel(GameObject parent, LevelObserver observer)
-        {
-            var go = Child(parent, "Level");
-            var level = Add<Level>(go, ("LevelObserver", observer));
-            level.Controller = Add<LevelController>(go, ("Level", level), ("ItemParent", Child(go, "Items").transform), ("CharacterParent", Child(go, "Characters").transform));
-            var view = Child(go, "View");
-            level.View = Add<GridView>(view, ("Level", level), ("BlockPrefab", Child(view, "Block").transform), ("FloorObject", Child(view, "Floor").transform));
-            return level;
         }
 
         /// <summary>Gives each of the title screen's object fields a plain child object of its type, as the scene holds them.</summary>
@@ -227,34 +159,12 @@ namespace BrivoRo.Example
                 var type = field.FieldType == typeof(TMPro.TMP_Text) ? typeof(TMPro.TextMeshProUGUI) : field.FieldType;
                 if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
                 {
-                    var child = Child(title.gameObject, field.Name, type != typeof(GameObject));
+                    var child = MainScene.Child(title.gameObject, field.Name, type != typeof(GameObject));
                     field.SetValue(title, type == typeof(GameObject) ? child : child.AddComponent(type));
                 }
             }
             return title;
         }
-
-        private static GameObject Child(GameObject parent, string name, bool active = true)
-        {
-            var go = new GameObject(name);
-            go.SetActive(active);
-            go.transform.SetParent(parent.transform, false);
-            return go;
-        }
-
-        private static T Add<T>(GameObject go, params (string Field, object Value)[] wiring) where T : Component => Set(go.AddComponent<T>(), wiring);
-
-        /// <summary>Sets serialized fields by name, as a scene load does.</summary>
-        private static T Set<T>(T target, params (string Field, object Value)[] wiring)
-        {
-            foreach (var (name, value) in wiring)
-            {
-                (Field(target.GetType(), name) ?? throw new MissingFieldException(target.GetType().Name, name)).SetValue(target, value);
-            }
-            return target;
-        }
-
-        private static FieldInfo Field(Type type, string name) => type == null ? null : type.GetField(name, Fields) ?? Field(type.BaseType, name);
 
         /// <summary>A frame, then the animation events of the frame: a cloud's reset animation ends in its PerformReset.</summary>
         private static void RunFrame(float dt)

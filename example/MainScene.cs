@@ -1,0 +1,99 @@
+using System;
+using System.Reflection;
+using Cinemachine;
+using UnityEngine;
+
+namespace BrivoRo.Example
+{
+    /// <summary>The main scene's objects (its file is not written), built and wired by name as a scene load does.</summary>
+    public static class MainScene
+    {
+        /// <summary>The main scene's objects, wired as the scene holds them; the level editor's Awake opens the island.</summary>
+        public static LevelManager Load()
+        {
+            var root = new GameObject("Main");
+            root.SetActive(false); // woken once wired, as a scene load does
+            Child(root, "EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+            var manager = Add<LevelManager>(Child(root, "LevelManager"));
+            var camera = Child(root, "Camera");
+            camera.AddComponent<Camera>();
+            var follow = Add<CameraTarget>(Child(camera, "FollowTarget"));
+            CameraController.CameraMode CameraMode(string name) => new CameraController.CameraMode
+            {
+                Camera = Add<CinemachineVirtualCamera>(Child(camera, name + "Camera")), Cart = Add<CinemachineDollyCart>(Child(camera, name + "Cart")),
+            };
+            var cameraController = Add<CameraController>(camera, ("Brain", camera.AddComponent<CinemachineBrain>()), ("Center", follow.transform),
+                ("FixedFollowTarget", follow), ("StandardMode", CameraMode("Island")), ("TrainingMode", CameraMode("Cloud")));
+            follow.CameraController = cameraController;
+
+            var overworld = Add<Overworld>(Child(root, "Overworld"));
+            overworld.Level = MakeLevel(overworld.gameObject, overworld);
+            var clouds = Add<TrainingCloud>(Child(root, "TrainingCloud"));
+            (clouds.TrainingEnvironmentController, clouds.CameraPivotTarget) = (Child(clouds.gameObject, "Environment"), Child(clouds.gameObject, "Pivot").transform);
+            for (var i = 0; i < PrefabLibrary.Instance.CloudCount; i++)
+            {
+                var cloud = Add<CloudLevel>(Child(clouds.gameObject, "Cloud" + i), ("CloudIndex", i));
+                (cloud.CameraTarget, cloud.Animator) = (Child(cloud.gameObject, "CameraTarget").transform, cloud.gameObject.AddComponent<Animator>());
+                cloud.Anim_ShouldReset = Animator.StringToHash("ShouldReset");
+                var reset = new AnimatorControllerParameter { name = "ShouldReset", type = AnimatorControllerParameterType.Bool };
+                cloud.Animator.runtimeAnimatorController = new RuntimeAnimatorController { parameters = new[] { reset } };
+                cloud.Level = MakeLevel(cloud.gameObject, cloud);
+                clouds.CloudLevels.Add(cloud);
+            }
+            var map = Add<WorldMap>(Child(root, "WorldMap"), ("RaycastCamera", camera.GetComponent<Camera>()));
+            (map.CameraPivotTarget, map.MapAnimator) = (Child(map.gameObject, "Pivot").transform, map.gameObject.AddComponent<Animator>());
+            map.HintBubbleAnimator = Child(map.gameObject, "HintBubble").AddComponent<Animator>();
+            var dialogue = Add<DialogueManager>(Child(root, "DialogueManager"));
+            dialogue.TalkingEvent = dialogue.gameObject.AddComponent<FMODUnity.StudioEventEmitter>();
+            Add<UIState>(Child(root, "UIState"));
+
+            var editorGo = Child(root, "LevelEditor");
+            var editor = editorGo.AddComponent<LevelEditor>();
+            var dragger = Add<BrivoRo.Animo.Unity.GridEditor.GridObjectDragger>(Child(editorGo, "Dragger"), ("LevelEditor", editor),
+                ("DragTarget", Child(editorGo, "DragTarget").transform), ("DragAnchor", Child(editorGo, "DragAnchor").transform));
+            var husk = Add<BrivoRo.Animo.HuskUnlockMode>(Child(editorGo, "HuskUnlockMode"));
+            husk.Animator = husk.gameObject.AddComponent<Animator>();
+            Set(editor.GridSelection, ("SelectionIndicator", Child(editorGo, "SelectionIndicator").transform));
+            Set(editor, ("LevelManager", manager), ("CameraController", cameraController), ("Dragger", dragger), ("HuskUnlockMode", husk),
+                ("TileHighlight", Child(editorGo, "TileHighlight").transform), ("CameraRotationRoot", camera.transform),
+                ("DiscoverEffectParent", Child(editorGo, "Effects").transform));
+            cameraController.LevelEditor = editor;
+            Set(manager, ("CameraController", cameraController), ("Animator", manager.gameObject.AddComponent<Animator>()), ("Editor", editor),
+                ("TrainingCloud", clouds), ("WorldMap", map), ("DialogueManager", dialogue), ("Overworld", overworld));
+            root.SetActive(true);
+            return manager;
+        }
+
+        private static Level MakeLevel(GameObject parent, LevelObserver observer)
+        {
+            var go = Child(parent, "Level");
+            var level = Add<Level>(go, ("LevelObserver", observer));
+            level.Controller = Add<LevelController>(go, ("Level", level), ("ItemParent", Child(go, "Items").transform), ("CharacterParent", Child(go, "Characters").transform));
+            var view = Child(go, "View");
+            level.View = Add<GridView>(view, ("Level", level), ("BlockPrefab", Child(view, "Block").transform), ("FloorObject", Child(view, "Floor").transform));
+            return level;
+        }
+
+        public static GameObject Child(GameObject parent, string name, bool active = true)
+        {
+            var go = new GameObject(name);
+            go.SetActive(active);
+            go.transform.SetParent(parent.transform, false);
+            return go;
+        }
+
+        private static T Add<T>(GameObject go, params (string Field, object Value)[] wiring) where T : Component => Set(go.AddComponent<T>(), wiring);
+
+        /// <summary>Sets serialized fields by name, as a scene load does.</summary>
+        public static T Set<T>(T target, params (string Field, object Value)[] wiring)
+        {
+            foreach (var (name, value) in wiring)
+            {
+                (Field(target.GetType(), name) ?? throw new MissingFieldException(target.GetType().Name, name)).SetValue(target, value);
+            }
+            return target;
+        }
+
+        public static FieldInfo Field(Type type, string name) => type == null ? null : type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) ?? Field(type.BaseType, name);
+    }
+}
