@@ -1,4 +1,3 @@
-using System.Reflection;
 using BrivoRo.Animo.Unity.UI;
 using UnityEngine;
 using UnityEngine.UI;
@@ -11,19 +10,7 @@ namespace BrivoRo.Tests.Training
     /// </summary>
     internal static class TrainingScene
     {
-        public static void Set(object target, string field, object value)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null)
-                {
-                    f.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new System.MissingFieldException(target.GetType().Name, field);
-        }
+        public static void Set(object target, string field, object value) => Example.MainScene.Set(target, (field, value));
 
         /// <summary>A training cloud: its level, view, controller and CloudLevel on one object.</summary>
         public static CloudLevel MakeCloud(int index)
