@@ -46,6 +46,8 @@ namespace BrivoRo.Tests.Jobs
             _manager.Overworld.IslandController.EnableInteraction();
             Talk();
             _intro = _manager.Level.Controller.GetCharacterBehaviour(AnimoSystem.Library.IntroCharacter.Id);
+            // It acts on its own between the player's drags; this keeps it from walking off the island meanwhile.
+            _intro.WillOverrideActionToPreventDeath = true;
         }
 
         /// <summary>Clicks through whatever is said, phrase by phrase.</summary>
