@@ -166,7 +166,7 @@ namespace BrivoRo.Tests.Jobs
             Checkpoint(10);
             Assert.Equal("Tut_Dense_Achieved", Current.name);
             Talk();
-            Assert.Equal(TrainingSession.States.Stopped, session.State);
+            GameFixture.RunUntil(() => session.State == TrainingSession.States.Stopped, seconds: 10); // the trainer process ends in its own time
             _manager.Anim_OnOverworldEnter();
             Talk();
             Assert.Equal("Waiting for Wake Up.", Phase);

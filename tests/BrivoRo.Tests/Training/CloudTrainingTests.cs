@@ -24,11 +24,13 @@ namespace BrivoRo.Tests.Training
             var cloud = TrainingScene.MakeCloud(0);
             var character = cloud.Level.Controller.GetCharacterBehaviour(animoId);
             Assert.NotNull(character);
+            character.WillOverrideActionToPreventDeath = true; // its random steps stay on the small cloud
             var before = db.Agents.Get(animoId).SelectedCheckpointTimestamp;
 
             cloud.Play();
             var manager = TrainingSessionManager.Instance;
             GameFixture.RunUntil(() => manager.GetSessionOnCloud(0)?.State == TrainingSession.States.Training, seconds: 20);
+            GameFixture.RunFrames(1); // the cloud plays from its first Update that sees the session
             Assert.True(cloud.Level.IsPlaying);
             GameFixture.RunUntil(() => AnimoSystem.ModelManager.GetAgentModel(animoId) != null, seconds: 20);
             Assert.True(db.Agents.Get(animoId).SelectedCheckpointTimestamp > before);
