@@ -1,5 +1,6 @@
 using System.Linq;
 using BrivoRo.Animo;
+using BrivoRo.Animo.Data;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.Crystal;
@@ -45,6 +46,24 @@ namespace BrivoRo.Tests.Training
             grid.PlaceOnImmediate<CrystalObject>(character.Transform.FrontCell);
             model.Decide(agent);
             Assert.Equal(CharacterObject.Actions.GrabItem, agent.CharacterAction);
+        }
+
+        /// <summary>The fall guard holds back the agent's forward walk (Up) where the cell ahead is the void.</summary>
+        [Fact]
+        public void FallGuardHoldsBackTheAgentsWalkOffTheEdge()
+        {
+            GameFixture.StartGame();
+            var grid = VoxelGrid.CreateFlat(new Vec2Int(3, 3));
+            grid.PlaceOnImmediate(new CharacterObject(2, 2), new GridTransform(grid.GetSurfacePosition(new Vec2Int(1, 2)), Directions.Forward));
+            AnimoSystem.Database.Levels.Update(new LevelData { Id = "Cloud_0", SavedGrid = grid });
+            var cloud = TrainingScene.MakeCloud(0);
+            var animo = cloud.Level.Controller.GetCharacterBehaviour(2);
+            animo.WillOverrideActionToPreventDeath = true;
+            cloud.PlayWithoutTraining();
+            animo.Character.NextAction = CharacterObject.Actions.Up;
+            GameFixture.RunFrames(1, cloud.Level.StepDelay);
+            Assert.Equal(CharacterObject.Actions.IdleTurn, animo.Character.ActionTaken);
+            Assert.True(animo.Character.IsOnGrid);
         }
     }
 }
