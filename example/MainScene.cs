@@ -45,7 +45,6 @@ namespace BrivoRo.Example
             map.HintBubbleAnimator = Child(map.gameObject, "HintBubble").AddComponent<Animator>();
             var dialogue = Add<DialogueManager>(Child(root, "DialogueManager"));
             dialogue.TalkingEvent = dialogue.gameObject.AddComponent<FMODUnity.StudioEventEmitter>();
-            Add<UIState>(Child(root, "UIState"));
 
             var editorGo = Child(root, "LevelEditor");
             var editor = editorGo.AddComponent<LevelEditor>();
@@ -61,6 +60,7 @@ namespace BrivoRo.Example
             Set(manager, ("CameraController", cameraController), ("Animator", manager.gameObject.AddComponent<Animator>()), ("Editor", editor),
                 ("TrainingCloud", clouds), ("WorldMap", map), ("DialogueManager", dialogue), ("Overworld", overworld));
             root.SetActive(true);
+            MainCanvas.Load(root);
             return manager;
         }
 

@@ -11,7 +11,7 @@ namespace BrivoRo.Tests.Jobs
             GameFixture.StartGame();
             CommonSaveData.SetTutorialState(TutorialStates.CompletedAll);
             manager = MainScene.Load();
-            var ui = GameUi.Load(manager);
+            var ui = AnimoUI.Instance;
             GameFixture.RunFrames(2);
             return ui;
         }

@@ -23,7 +23,7 @@ namespace BrivoRo.Tests.Jobs
         private static AnimoUI Load(out DialogueManager dialogues)
         {
             var manager = MainScene.Load(true);
-            var ui = GameUi.Load(manager);
+            var ui = AnimoUI.Instance;
             GameFixture.RunFrames(2);
             dialogues = manager.DialogueManager;
             return ui;
@@ -102,15 +102,7 @@ namespace BrivoRo.Tests.Jobs
             Assert.False(CommonSaveData.IsCharacterUnlocked(2));
 
             var ui = Load(out var dialogues);
-            var portrait = Ui.Make<ImogenPortrait>("Portrait", ui.transform, false);
-            portrait.AnimoUI = ui;
-            portrait.Animator = portrait.gameObject.AddComponent<Animator>();
-            portrait.Photobooth = Ui.Make<ImogenPhotobooth>("Photobooth", portrait.transform);
-            portrait.HintBubble = Ui.Make<HintBubble>("Hint", portrait.transform, false);
-            portrait.HintBubble.Button = portrait.HintBubble.gameObject.AddComponent<UnityEngine.UI.Button>();
-            portrait.HintBubble.Portrait = portrait;
-            portrait.HintBubble.gameObject.SetActive(true);
-            portrait.gameObject.SetActive(true);
+            var portrait = Object.FindObjectOfType<ImogenPortrait>();
             GameFixture.RunFrames(1);
             Assert.False(portrait.Photobooth.gameObject.activeSelf);
 

@@ -14,7 +14,7 @@ namespace BrivoRo.Tests.Jobs
             GameFixture.StartGame();
             var library = AnimoSystem.Library;
             var manager = MainScene.Load(true);
-            var ui = GameUi.Load(manager);
+            var ui = AnimoUI.Instance;
             var panel = ui.InfoPanel;
             var topic = (InfoPanelTopicButton)panel.TopicList.Buttons.Single();
             var unlock = ScriptableObject.CreateInstance<Dialogue>();

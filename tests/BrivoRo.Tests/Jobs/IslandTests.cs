@@ -64,22 +64,6 @@ namespace BrivoRo.Tests.Jobs
             Assert.Null(level.Controller.GetObjectBehaviour(tree));
         }
     
-        /// <summary>A go-to button as the UI holds it: its click runs through the UI's level editor to the manager.</summary>
-        private static UnityEngine.UI.Button MakeButton<T>(LevelManager manager) where T : AnimoButtonElement
-        {
-            var uiGo = new GameObject("AnimoUI");
-            uiGo.SetActive(false);
-            var ui = uiGo.AddComponent<AnimoUI>();
-            ui.LevelEditor = manager.Editor;
-            var go = new GameObject(typeof(T).Name);
-            go.transform.SetParent(uiGo.transform, false);
-            var button = go.AddComponent<UnityEngine.UI.Button>();
-            go.AddComponent<T>().AnimoUI = ui;
-            EngineHost.RunFrame(0.01f);
-            go.transform.SetParent(null, false);
-            return button;
-        }
-
         [Fact]
         public void ModesSwitchAndIslandsLoadFromAssetsAndSaveOnClose()
         {
@@ -88,9 +72,8 @@ namespace BrivoRo.Tests.Jobs
             var library = PrefabLibrary.Instance;
             Assert.Equal(LevelManagerModes.Overworld, manager.Mode);
             Assert.Same(library.TutorialIsland, manager.Overworld.CurrentIslandAsset);
-            var toMap = MakeButton<GoToMapButton>(manager);
-            var toCloud = MakeButton<GoToCloudButton>(manager);
-            var back = MakeButton<ReturnToIslandButton>(manager);
+            var ui = AnimoUI.Instance;
+            var (toMap, toCloud, back) = (ui.MapButton.Button, ui.CloudButton.Button, ui.ReturnToIslandButton.Button);
 
             // Garden island from its asset: its grid, its controller and one behaviour per quest.
             var garden = library.GetIsland("GardenIsland");

@@ -16,7 +16,7 @@ namespace BrivoRo.Tests.Jobs
             GameFixture.StartGame();
             CommonSaveData.SetTutorialState(TutorialStates.CompletedAll);
             var manager = MainScene.Load();
-            var ui = GameUi.Load(manager);
+            var ui = AnimoUI.Instance;
             GameFixture.RunFrames(2);
             var editor = manager.Editor;
             var grid = manager.Level.Grid;

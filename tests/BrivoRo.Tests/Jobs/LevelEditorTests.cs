@@ -26,7 +26,7 @@ namespace BrivoRo.Tests.Jobs
             GameFixture.StartGame();
             CommonSaveData.SetTutorialState(TutorialStates.CompletedAll);
             _manager = MainScene.Load();
-            var ui = GameUi.Load(_manager);
+            var ui = AnimoUI.Instance;
             GameFixture.RunFrames(2);
             _controls = Ui.Get<Controls>(_manager.Editor.GridInteraction, "_controls");
             // The island keeps playing; its Animo, spawned on a random cell, stands still on a cell the test leaves alone.

@@ -204,7 +204,7 @@ namespace BrivoRo.Tests.Jobs
         public void QuestListShowsTheIslandsQuestsAndTheirCompletion()
         {
             var (level, quest) = Open("Lava_Sparks");
-            var ui = GameUi.Load(Object.FindObjectOfType<LevelManager>());
+            var ui = AnimoUI.Instance;
             var list = ui.InfoPanel.QuestListPage;
             var flags = new[] { "HasBeenCompletedBefore", "IsCompleted", "IsLocked", "IsKeyQuest" };
             var controller = new RuntimeAnimatorController { parameters = flags.Select(n => new AnimatorControllerParameter { name = n }).ToArray() };

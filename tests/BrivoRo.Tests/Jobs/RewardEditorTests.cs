@@ -30,7 +30,7 @@ namespace BrivoRo.Tests.Jobs
             GameFixture.StartGame();
             CommonSaveData.SetTutorialState(TutorialStates.CompletedAll);
             var manager = MainScene.Load();
-            _ui = GameUi.Load(manager);
+            _ui = AnimoUI.Instance;
             GameFixture.RunFrames(2);
             manager.OpenCloud(0);
             manager.Anim_OnCloudEnter();

@@ -40,7 +40,7 @@ namespace BrivoRo.Tests.Jobs
         {
             CommonSaveData.SetTutorialState(state);
             _manager = MainScene.Load();
-            _ui = GameUi.Load(_manager);
+            _ui = AnimoUI.Instance;
             GameFixture.RunFrames(2);
             _tutorial = Object.FindObjectOfType<TutorialQuestController>();
             _manager.Overworld.IslandController.EnableInteraction();
@@ -111,7 +111,7 @@ namespace BrivoRo.Tests.Jobs
             GameFixture.RunFrames(5);
             GameFixture.StartGame(clearData: false);
             _manager = MainScene.Load();
-            _ui = GameUi.Load(_manager);
+            _ui = AnimoUI.Instance;
             _tutorial = Object.FindObjectOfType<TutorialQuestController>();
             GameFixture.RunFrames(3);
             Assert.Null(Current);

@@ -29,7 +29,7 @@ namespace BrivoRo.Tests.Training
         {
             GameFixture.StartGame();
             var manager = MainScene.Load(afterTutorial: true);
-            var ui = GameUi.Load(manager);
+            var ui = AnimoUI.Instance;
             GameFixture.RunFrames(2);
             manager.OpenCloud(0);
             manager.Anim_OnCloudEnter();

@@ -23,53 +23,46 @@ namespace BrivoRo.Tests.Training
             GameFixture.StartGame();
             var db = AnimoSystem.Database;
             var rewards = new List<RewardFunction> { new RewardFunction { RewardAmount = RewardAmounts.Plus10 } };
-            var agent = db.Agents.Update(new AgentData { Id = 2, SensorConfigs = DefaultAnimoSensorConfigs.GetDefaultSensorConfigs(2), CurrentRewards = rewards });
+            var agent = db.Agents.Update(new AgentData { Id = 1, SensorConfigs = DefaultAnimoSensorConfigs.GetDefaultSensorConfigs(1), CurrentRewards = rewards });
             agent.GetCompassSensorConfig(0)["CompassTypeId"] = 0;
             db.Agents.Update(agent);
             var modelPath = Path.Combine(GameFixture.DataPath, "policy.onnx");
             var specs = agent.ConstructSensors().Select(it => it.SensorSpec.ToObservationSpec()).ToArray();
-            var actions = new AnimoAgent(new BrivoRo.Animo.Objects.Character.CharacterObject(2, 2)).ActionSpec;
+            var actions = new AnimoAgent(new BrivoRo.Animo.Objects.Character.CharacterObject(1, 1)).ActionSpec;
             PolicyModelWriter.Write(modelPath, specs, actions, specs.Select(it => new float[it.Size * actions.SumOfDiscreteBranchSizes]).ToArray(),
                 new float[actions.SumOfDiscreteBranchSizes]);
             for (var i = 1; i <= 3; i++)
             {
-                var checkpoint = new CheckpointData(2, i * 1_000_000L, "session-1")
+                var checkpoint = new CheckpointData(1, i * 1_000_000L, "session-1")
                     { RewardFunctions = rewards, Episodes = new[] { new EpisodeData(10, new[] { i * 10f }, new[] { i }) } };
                 var imported = db.UpdateAgentModel(checkpoint, new byte[] { 1 }, File.ReadAllBytes(modelPath));
                 GameFixture.RunUntil(() => imported.IsCompleted, seconds: 5);
             }
-            Assert.Equal(3_000_000L, db.Agents.Get(2).SelectedCheckpointTimestamp);
-            Assert.NotNull(AnimoSystem.ModelManager.GetAgentModel(2));
+            Assert.Equal(3_000_000L, db.Agents.Get(1).SelectedCheckpointTimestamp);
+            Assert.NotNull(AnimoSystem.ModelManager.GetAgentModel(1));
 
-            var ui = TrainingScene.MakeUi(2);
-            var graph = TrainingScene.Element<TrainingGraph>(ui, false);
-            graph.GraphImage = graph.gameObject.AddComponent<Image>();
-            graph.GraphImage.material = new Material();
-            (graph.Animator, graph.AgentId, graph.SessionId) = (graph.gameObject.AddComponent<Animator>(), 2, "session-1");
-            graph.gameObject.SetActive(true);
-            GameFixture.RunFrames(1);
+            // The intro Animo's Progress tab lists the past session with its graph, and stays open.
+            var ui = TrainingScene.OpenCharacterPanel(CharacterPanelTabs.Progress);
+            var progress = ui.CharacterPanel.ProgressPanel;
+            Assert.True(progress.IsShowing);
+            var graph = progress.SessionPanelContainer.GetComponentInChildren<AnimoSessionPanel>().TrainingGraph;
             // Ten columns (the zero checkpoint and three more, padded), one row per reward plus the total.
             Assert.Equal((10, 2), (graph.GraphData.width, graph.GraphData.height));
             Assert.Equal(30f, graph.MaxY);
             Assert.Equal(0f, graph.ZeroLinePosition);
 
-            var reset = TrainingScene.Element<ResetBrainButton>(ui, false);
-            reset.AreYouSureObject = new GameObject("AreYouSure");
-            reset.AreYouSureObject.SetActive(false);
-            (reset.YesSureButton, reset.NotSureButton) = (new GameObject("Yes").AddComponent<Button>(), new GameObject("No").AddComponent<Button>());
-            (reset.CantResetWhileTrainingButton, reset.ResettingButton) = (new GameObject("Training").AddComponent<Button>(), new GameObject("Resetting").AddComponent<Button>());
-            reset.gameObject.SetActive(true);
+            var reset = progress.GetComponentInChildren<ResetBrainButton>();
             reset.Button.onClick.Invoke();
             Assert.True(reset.AreYouSureObject.activeSelf);
             reset.YesSureButton.onClick.Invoke();
             GameFixture.RunFrames(1);
             Assert.True(reset.ResettingButton.gameObject.activeSelf);
-            Assert.False(File.Exists(db.Paths.GetAgentModelFilePath(2)));
-            Assert.Null(AnimoSystem.ModelManager.GetAgentModel(2));
+            Assert.False(File.Exists(db.Paths.GetAgentModelFilePath(1)));
+            Assert.Null(AnimoSystem.ModelManager.GetAgentModel(1));
             var sessions = new List<string>();
-            db.Checkpoints.GetAgentSessions(2, sessions);
+            db.Checkpoints.GetAgentSessions(1, sessions);
             Assert.Empty(sessions);
-            Assert.Equal(AnimoSerializer.ToJson(DefaultAnimoSensorConfigs.GetDefaultSensorConfigs(2)), AnimoSerializer.ToJson(db.Agents.Get(2).SensorConfigs));
+            Assert.Equal(AnimoSerializer.ToJson(DefaultAnimoSensorConfigs.GetDefaultSensorConfigs(1)), AnimoSerializer.ToJson(db.Agents.Get(1).SensorConfigs));
         }
     }
 }

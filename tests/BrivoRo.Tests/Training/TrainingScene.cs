@@ -1,13 +1,10 @@
+using System.Linq;
 using BrivoRo.Animo.Unity.UI;
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace BrivoRo.Tests.Training
 {
-    /// <summary>
-    /// The main scene's objects that the cloud and character panel tests need, wired as the scene wires them. The
-    /// level editor stays asleep and the AnimoUI root disabled (their Awake/Update open the island and lay out every panel).
-    /// </summary>
+    /// <summary>A lone training cloud for the cloud tests, and the main scene's character panel for the panel tests.</summary>
     internal static class TrainingScene
     {
         public static void Set(object target, string field, object value) => Example.MainScene.Set(target, (field, value));
@@ -29,47 +26,18 @@ namespace BrivoRo.Tests.Training
             return cloud;
         }
 
-        /// <summary>The UI root with the character <paramref name="selectedId"/> picked in the character bar and a selector pop-up.</summary>
-        public static AnimoUI MakeUi(int selectedId)
+        /// <summary>The main scene's canvas after the intro Animo's box is clicked twice, its panel open on <paramref name="tab"/>.</summary>
+        public static AnimoUI OpenCharacterPanel(CharacterPanelTabs tab)
         {
-            var asleep = new GameObject("Scene");
-            asleep.SetActive(false);
-            var editor = asleep.AddComponent<LevelEditor>();
-            editor.GridSelection = new GridSelection();
-            editor.CurrentTool = editor.CharacterTool;
-            editor.CharacterTool.CharacterIdToPlace = selectedId;
-            var ui = new GameObject("AnimoUI").AddComponent<AnimoUI>();
-            ui.enabled = false;
-            ui.LevelEditor = editor;
-
-            var popUp = Element<SelectorPopUp>(ui, false);
-            var first = Element<SelectorPopupButton>(ui, false);
-            first.transform.SetParent(popUp.transform, false);
-            (first.PopUp, first.SelectionImage) = (popUp, first.gameObject.AddComponent<Image>());
-            first.gameObject.SetActive(true);
-            (popUp.FirstButton, popUp.GridLayout, popUp.MaxElements) = (first, popUp.gameObject.AddComponent<GridLayoutGroup>(), 20);
-            (popUp.FirstDivider, popUp.Selector, popUp.SelectorAnchor) = (Rect("Divider"), Rect("Selector"), Rect("Anchor"));
-            popUp.gameObject.SetActive(true);
-            ui.SelectorPopUp = popUp;
+            Jobs.MainScene.Load(afterTutorial: true);
+            var ui = AnimoUI.Instance;
+            GameFixture.RunFrames(2);
+            ui.CharacterBar.CharacterBoxes[0].Button.onClick.Invoke();
+            GameFixture.RunFrames(1);
+            ui.CharacterBar.CharacterBoxes[0].Button.onClick.Invoke();
+            ui.CharacterPanel.Tabs.Mappings.Single(t => t.Value == tab).Tab.Button.onClick.Invoke();
+            GameFixture.RunFrames(2);
             return ui;
         }
-
-        /// <summary>A UI element of <paramref name="ui"/> (with its Button where it is one), awake if <paramref name="activate"/>.</summary>
-        public static T Element<T>(AnimoUI ui, bool activate = true) where T : AnimoUIElement
-        {
-            var go = new GameObject(typeof(T).Name);
-            go.SetActive(false);
-            go.AddComponent<RectTransform>();
-            var element = go.AddComponent<T>();
-            element.AnimoUI = ui;
-            if (element is AnimoButtonElement button)
-            {
-                button.Button = go.AddComponent<Button>();
-            }
-            go.SetActive(activate);
-            return element;
-        }
-
-        private static RectTransform Rect(string name) => new GameObject(name).AddComponent<RectTransform>();
     }
 }

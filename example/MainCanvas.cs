@@ -3,36 +3,33 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using BrivoRo.Animo;
+using BrivoRo.Animo.Learning.Sensors;
 using BrivoRo.Animo.Unity.UI;
 using UnityEngine;
-using UnityEngine.EventSystems;
 
-namespace BrivoRo.Tests.Jobs
+namespace BrivoRo.Example
 {
     /// <summary>
     /// The main scene's canvas (its file is not written): AnimoUI with its panels, bars and buttons and UIState,
-    /// built inactive beside <see cref="MainScene"/>. Every empty serialized reference is filled: with the scene's
+    /// built inactive beside <see cref="MainScene"/>'s root. Every empty serialized reference is filled: with the scene's
     /// own object where the scene holds one of that type, else with a child object carrying that component
     /// (the game's UI components wired the same way, engine parts plain); "...Prefab" fields get inactive
     /// templates. Then the canvas is activated.
     /// </summary>
-    internal static class GameUi
+    internal static class MainCanvas
     {
         private const int MaxDepth = 6;
         private static readonly string[] StatePrefixes = { "Selected", "Current", "Last", "Hovered", "Clicked", "Tracked", "Highlighted" };
         private static readonly Assembly Engine = typeof(GameObject).Assembly;
 
-        public static AnimoUI Load(LevelManager manager)
+        public static AnimoUI Load(GameObject root)
         {
-            var shared = manager.transform.root.GetComponentsInChildren<MonoBehaviour>(true).GroupBy(c => c.GetType())
+            var shared = root.GetComponentsInChildren<MonoBehaviour>(true).GroupBy(c => c.GetType())
                 .Where(g => g.Count() == 1).ToDictionary(g => g.Key, g => (object)g.First());
             var canvas = new GameObject("Canvas", typeof(RectTransform));
             canvas.SetActive(false);
             canvas.AddComponent<Canvas>();
-            if (!EventSystem.current)
-            {
-                new GameObject("EventSystem").AddComponent<EventSystem>();
-            }
             shared[typeof(UIState)] = canvas.AddComponent<UIState>();
             var prefabs = new GameObject("Prefabs");
             prefabs.transform.SetParent(canvas.transform, false);
@@ -40,6 +37,11 @@ namespace BrivoRo.Tests.Jobs
             var ui = canvas.AddComponent<AnimoUI>();
             shared[typeof(AnimoUI)] = ui;
             Fill(ui, canvas, prefabs, shared, 0);
+            // The parts that no serialized field holds: the guide's portrait, the brain reset and vision buttons.
+            Make(typeof(ImogenPortrait), Child(canvas, "ImogenPortrait"), prefabs, shared, 1);
+            var reset = (ResetBrainButton)Make(typeof(ResetBrainButton), Child(ui.CharacterPanel.ProgressPanel.gameObject, "ResetBrainButton"), prefabs, shared, 1);
+            reset.AreYouSureObject.SetActive(false);
+            Make(typeof(VisionButton), Child(ui.CharacterPanel.NaturePanel.gameObject, "VisionButton"), prefabs, shared, 1);
             canvas.SetActive(true);
             return ui;
         }
@@ -57,7 +59,7 @@ namespace BrivoRo.Tests.Jobs
                     {
                         continue;
                     }
-                    var ancestor = Ancestor(go, type);
+                    var ancestor = type.Assembly != Engine || type == typeof(Canvas) || field.DeclaringType == typeof(AnimoButtonElement) ? Ancestor(go, type) : null;
                     if (ancestor)
                     {
                         field.SetValue(target, ancestor);
@@ -75,8 +77,7 @@ namespace BrivoRo.Tests.Jobs
                     {
                         continue;
                     }
-                    var child = new GameObject(field.Name, typeof(RectTransform));
-                    child.transform.SetParent((field.Name.EndsWith("Prefab") ? prefabs : go).transform, false);
+                    var child = Child(field.Name.EndsWith("Prefab") ? prefabs : go, field.Name);
                     field.SetValue(target, type == typeof(GameObject) ? child
                         : typeof(Transform).IsAssignableFrom(type) ? child.transform
                         : Make(type, child, prefabs, shared, depth + 1));
@@ -94,15 +95,13 @@ namespace BrivoRo.Tests.Jobs
                         if (element.IsGenericType && element.GetGenericTypeDefinition() == typeof(TabTuple<>))
                         {
                             var tuple = Activator.CreateInstance(element);
-                            var tab = new GameObject("Tab" + i, typeof(RectTransform));
-                            tab.transform.SetParent(go.transform, false);
+                            var tab = Child(go, "Tab" + i);
                             element.GetField("Tab").SetValue(tuple, Make(typeof(PanelTabButton), tab, prefabs, shared, depth + 1));
                             element.GetField("Value").SetValue(tuple, Enum.GetValues(element.GetGenericArguments()[0]).GetValue(i));
                             list.Add(tuple);
                             continue;
                         }
-                        var child = new GameObject(field.Name + i, typeof(RectTransform));
-                        child.transform.SetParent(go.transform, false);
+                        var child = Child(go, field.Name + i);
                         var item = Make(element, child, prefabs, shared, depth + 1);
                         if (item is CosmeticSlotCarousel carousel)
                         {
@@ -131,6 +130,7 @@ namespace BrivoRo.Tests.Jobs
             (CosmeticsPanel, "Carousels") => Enum.GetValues<CosmeticSlotIds>().Length - 1,
             (CosmeticSlotCarousel, "CosmeticBoxes") => Enum.GetValues<CosmeticSlotIds>().Skip(1).Max(s => PrefabLibrary.Instance.GetCosmeticSlot(s)?.Cosmetics.Count ?? 0),
             (InfoPanel, "InfoPages") => 1,
+            (NaturePanel, "AffinityButtons") => DefaultAnimoSensorConfigs.GetDefaultSensorConfigs(0).Count(c => c.Kind == SensorKinds.Compass),
             (RewardList, "RewardElements") => 5,
             (ItemPanel, "ItemGridBoxes") => PrefabLibrary.Instance.Items.Count,
             (ItemPanel, "VariantButtons") => PrefabLibrary.Instance.Items.Max(i => i.Variants.Count),
@@ -140,6 +140,13 @@ namespace BrivoRo.Tests.Jobs
             (_, "Mappings") => Enum.GetValues(field.FieldType.GetGenericArguments()[0].GetGenericArguments()[0]).Length,
             _ => 0,
         };
+
+        private static GameObject Child(GameObject parent, string name)
+        {
+            var child = new GameObject(name, typeof(RectTransform));
+            child.transform.SetParent(parent.transform, false);
+            return child;
+        }
 
         private static Component Ancestor(GameObject go, Type type)
         {
