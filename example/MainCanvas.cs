@@ -37,7 +37,11 @@ namespace BrivoRo.Example
             var ui = canvas.AddComponent<AnimoUI>();
             shared[typeof(AnimoUI)] = ui;
             Fill(ui, canvas, prefabs, shared, 0);
-            // The parts that no serialized field holds: the guide's portrait, the brain reset and vision buttons.
+            // Each wiggle button's part and the speed button's choices, as the scene sets them.
+            (ui.TrainingSettingsBar.BlockWiggleButton.WiggleType, ui.TrainingSettingsBar.ItemWiggleButton.WiggleType) = (WiggleTypes.Block, WiggleTypes.Objects);
+            ui.TrainingSettingsBar.SpeedButton.Speeds.AddRange(new[] { 1f, 2f, 4f }.Select(m => new SpeedButton.Speed { Multiplier = m }));
+            // The parts that no serialized field holds: the quest bubbles, the guide's portrait, the brain reset and vision buttons.
+            Child(canvas, "QuestBubbles").AddComponent<QuestBubbleContainer>().QuestBubblePrefab = PrefabLibrary.Instance.QuestBubblePrefab;
             Make(typeof(ImogenPortrait), Child(canvas, "ImogenPortrait"), prefabs, shared, 1);
             var reset = (ResetBrainButton)Make(typeof(ResetBrainButton), Child(ui.CharacterPanel.ProgressPanel.gameObject, "ResetBrainButton"), prefabs, shared, 1);
             reset.AreYouSureObject.SetActive(false);

@@ -8,6 +8,9 @@ namespace BrivoRo.Example
     /// <summary>The main scene's objects (its file is not written), built and wired by name as a scene load does.</summary>
     public static class MainScene
     {
+        /// <summary>The space between two training clouds, which stand side by side.</summary>
+        private const float CloudGap = 4;
+
         /// <summary>The main scene's objects, wired as the scene holds them; the level editor's Awake opens the island.</summary>
         public static LevelManager Load()
         {
@@ -33,6 +36,7 @@ namespace BrivoRo.Example
             for (var i = 0; i < PrefabLibrary.Instance.CloudCount; i++)
             {
                 var cloud = Add<CloudLevel>(Child(clouds.gameObject, "Cloud" + i), ("CloudIndex", i));
+                cloud.transform.localPosition = new Vector3(i * (PrefabLibrary.Instance.CloudLevelSize.x + CloudGap), 0, 0);
                 (cloud.CameraTarget, cloud.Animator) = (Child(cloud.gameObject, "CameraTarget").transform, cloud.gameObject.AddComponent<Animator>());
                 cloud.Anim_ShouldReset = Animator.StringToHash("ShouldReset");
                 var reset = new AnimatorControllerParameter { name = "ShouldReset", type = AnimatorControllerParameterType.Bool };
@@ -45,6 +49,9 @@ namespace BrivoRo.Example
             map.HintBubbleAnimator = Child(map.gameObject, "HintBubble").AddComponent<Animator>();
             var dialogue = Add<DialogueManager>(Child(root, "DialogueManager"));
             dialogue.TalkingEvent = dialogue.gameObject.AddComponent<FMODUnity.StudioEventEmitter>();
+            dialogue.MissingDialogue = ScriptableObject.CreateInstance<Dialogue>();
+            (dialogue.MissingDialogue.name, dialogue.MissingDialogue.OneTimeOnly) = ("MissingDialogue", false);
+            dialogue.MissingDialogue.Phrases.Add(new DialoguePhrase { Text = "Missing dialogue!" });
 
             var editorGo = Child(root, "LevelEditor");
             var editor = editorGo.AddComponent<LevelEditor>();
@@ -52,6 +59,8 @@ namespace BrivoRo.Example
                 ("DragTarget", Child(editorGo, "DragTarget").transform), ("DragAnchor", Child(editorGo, "DragAnchor").transform));
             var husk = Add<BrivoRo.Animo.HuskUnlockMode>(Child(editorGo, "HuskUnlockMode"));
             husk.Animator = husk.gameObject.AddComponent<Animator>();
+            editor.DiscoverObjectEffectPrefab = Add<DiscoverObjectEffect>(Child(editorGo, "DiscoverObjectEffect", false));
+            editor.DiscoverObjectEffectPrefab.Animator = editor.DiscoverObjectEffectPrefab.gameObject.AddComponent<Animator>();
             Set(editor.GridSelection, ("SelectionIndicator", Child(editorGo, "SelectionIndicator").transform));
             Set(editor, ("LevelManager", manager), ("CameraController", cameraController), ("Dragger", dragger), ("HuskUnlockMode", husk),
                 ("TileHighlight", Child(editorGo, "TileHighlight").transform), ("CameraRotationRoot", camera.transform),

@@ -1,9 +1,11 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using BrivoRo.Animo.Numerics;
+using BrivoRo.Animo.Objects.Character;
+using BrivoRo.Animo.Rewards.Categories;
+using BrivoRo.Animo.Unity.UI;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
@@ -68,8 +70,27 @@ namespace BrivoRo.Example
             Console.WriteLine($"[Example] {Name(animo)} is on the cloud; its checkpoint in the database: "
                 + (checkpoint != 0 ? $"{checkpoint}, model loaded: {HasModel(animo)}" : "none"));
 
+            var rules = AnimoSystem.Database.Agents.Get(animo).CurrentRewards;
+            if (manager.Editor.GridSelection.CurrentGridObject is not CharacterObject)
+            {
+                Console.WriteLine($"[Example] The player selects {Name(animo)}");
+                manager.Editor.SetTool(LevelEditorTools.Select);
+                Click(manager, cloud.Level, cloud.Grid.GetCharacter(animo).Cell);
+                RunFrame(Frame);
+            }
+            if (rules.All(r => r == null))
+            {
+                var rule = AnimoUI.Instance.AgentSessionPanel.RewardList.RewardElements[0];
+                rule.AddButton.Button.onClick.Invoke();
+                RunFrame(Frame);
+                Choose(rule.AmountButton, PrefabLibrary.Instance.RewardUIOptions.AmountInfos.FindIndex(a => (int)a.Amount > 0));
+                Choose(rule.SourceButton, AnimoUI.Instance.AvailableRewardSources.FindIndex(c => c is StateRewards));
+                Choose(rule.InteractionButton, 0);
+                Choose(rule.TargetButton, 0);
+            }
+            Console.WriteLine($"[Example] {Name(animo)}'s reward rules: " + string.Join("; ", rules.Where(r => r != null)));
             Console.WriteLine("[Example] The player presses Play on the cloud");
-            cloud.Play();
+            AnimoUI.Instance.TrainingSettingsBar.PlayPauseButton.Button.onClick.Invoke();
             PlayTurns(cloud.Level, 5000, "Cloud", () => AnimoSystem.Database.Agents.Get(animo).SelectedCheckpointTimestamp != checkpoint && HasModel(animo));
             Console.WriteLine($"[Example] Checkpoint {AnimoSystem.Database.Agents.Get(animo).SelectedCheckpointTimestamp} loaded; {Name(animo)} now acts from its model");
             var fromModel = 0;
@@ -87,12 +108,8 @@ namespace BrivoRo.Example
             RunUntil("the system to start", () => AnimoSystem.SystemState is AnimoSystemStates.Complete or AnimoSystemStates.Uninstalled
                 or AnimoSystemStates.BadDatabase or AnimoSystemStates.FailedInitialization, 60);
             Console.WriteLine($"[Example] System state: {AnimoSystem.SystemState}");
-            var go = new GameObject("LoadingScreen");
-            go.SetActive(false);
-            var title = Fill(go.AddComponent<LoadingScreenController>());
-            var consent = MainScene.Child(title.InstallConsent, "ConsentButton").AddComponent<Button>();
-            consent.onClick.AddListener(title.OnConsentProvided);
-            go.SetActive(true);
+            var title = LoadingScene.Load();
+            var consent = title.InstallConsent.GetComponentInChildren<Button>(true);
             RunFrame(Frame);
             var installing = title.InstallConsent.activeSelf;
             if (installing)
@@ -150,20 +167,13 @@ namespace BrivoRo.Example
             controls.LevelEditor.LeftClick.SetValue(0f);
         }
 
-        /// <summary>Gives each of the title screen's object fields a plain child object of its type, as the scene holds them.</summary>
-        private static LoadingScreenController Fill(LoadingScreenController title)
+        /// <summary>The player opens a selector of the reward editor and picks its option <paramref name="index"/>.</summary>
+        private static void Choose(AnimoButtonElement button, int index)
         {
-            (title.DoUpdate, title.LoadSceneDelay) = (true, 0.5f);
-            foreach (var field in typeof(LoadingScreenController).GetFields(BindingFlags.Instance | BindingFlags.Public))
-            {
-                var type = field.FieldType == typeof(TMPro.TMP_Text) ? typeof(TMPro.TextMeshProUGUI) : field.FieldType;
-                if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
-                {
-                    var child = MainScene.Child(title.gameObject, field.Name, type != typeof(GameObject));
-                    field.SetValue(title, type == typeof(GameObject) ? child : child.AddComponent(type));
-                }
-            }
-            return title;
+            button.Button.onClick.Invoke();
+            RunFrame(Frame);
+            AnimoUI.Instance.SelectorPopUp.Buttons[index].Button.onClick.Invoke();
+            RunFrame(Frame);
         }
 
         /// <summary>A frame, then the animation events of the frame: a cloud's reset animation ends in its PerformReset.</summary>

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace BrivoRo.Tests.Game
@@ -10,9 +11,7 @@ namespace BrivoRo.Tests.Game
     {
         private static LoadingScreenController OpenTitleScreen()
         {
-            var title = GameFixture.Create<LoadingScreenController>();
-            title.DoUpdate = true;
-            title.LoadSceneDelay = 0.5f;
+            var title = Example.LoadingScene.Load();
             GameFixture.RunFrames(2);
             return title;
         }
@@ -66,6 +65,7 @@ namespace BrivoRo.Tests.Game
             Assert.True(title.CreditsScreen.activeSelf);
             title.ExitButton.onClick.Invoke();
             Assert.True(title.QuitConfirmPanel.activeSelf);
+            var quit = title.QuitConfirmPanel.GetComponentInChildren<Button>();
 
             title.SkipTutorialButton.onClick.Invoke();
             Assert.Equal(TutorialStates.CompletedAll, CommonSaveData.GetTutorialState());
@@ -77,11 +77,13 @@ namespace BrivoRo.Tests.Game
             title.RestartFromBeginningButton.onClick.Invoke();
             Assert.True(title.RestartDisclaimer.activeSelf);
             CommonSaveData.SetCharacterName(AnimoSystem.Library.IntroCharacter.Id, "Renamed");
-            title.OnRestartGame();
+            title.RestartDisclaimer.GetComponentInChildren<Button>().onClick.Invoke();
             Assert.Equal(TutorialStates.NotStarted, CommonSaveData.GetTutorialState());
             Assert.Equal(AnimoSystem.Library.IntroCharacter.AutonimoName, CommonSaveData.GetCharacterName(AnimoSystem.Library.IntroCharacter.Id));
             Assert.NotNull(AnimoSystem.Database.Levels.Get(AnimoSystem.Library.MainIsland.SaveId));
             GameFixture.RunUntil(() => SceneManager.GetActiveScene().buildIndex == 1);
+            quit.onClick.Invoke();
+            Assert.True(EngineHost.QuitRequested);
         }
     }
 }

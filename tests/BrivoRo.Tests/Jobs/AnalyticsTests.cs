@@ -18,7 +18,7 @@ namespace BrivoRo.Tests.Jobs
             lock (recorded) recorded.Clear();
 
             Mouse.current.position.SetValue(Vector2.zero);
-            GameFixture.Create<IdleAnalytics>();
+            Example.LoadingScene.Load();
             GameFixture.RunFrames(30, 1f);
             Assert.Empty(recorded);
             GameFixture.RunFrames(35, 1f);

@@ -36,16 +36,22 @@ namespace BrivoRo.Tests.Jobs
                 character.HeuristicBehaviour = HeuristicBehaviours.Idle;
                 Assert.True(character.TryMoveImmediate(new Vec2Int(2, 3)));
             }
-            var centre = _manager.Level.View.GetCentre();
-            Camera.main.transform.position = centre + new Vector3(0, 30, -3);
-            Camera.main.transform.rotation = Quaternion.LookRotation(centre - Camera.main.transform.position);
+            LookAt(_manager.Level);
             return ui;
         }
 
-        /// <summary>Moves the pointer over a cell (a few pixels off with <paramref name="nudge"/>) and lets a frame pass.</summary>
-        private void Point(Vec2Int cell, float nudge = 0)
+        private static void LookAt(Level level)
         {
-            var screen = (Vector2)Camera.main.WorldToScreenPoint(_manager.Level.View.CellToWorldGroundPosition(cell, GroundCoordinateTypes.Floor)) + Vector2.one * nudge;
+            var centre = level.View.GetCentre();
+            Camera.main.transform.position = centre + new Vector3(0, 30, -3);
+            Camera.main.transform.rotation = Quaternion.LookRotation(centre - Camera.main.transform.position);
+        }
+
+        /// <summary>Moves the pointer over a cell (a few pixels off with <paramref name="nudge"/>) and lets a frame pass.</summary>
+        private void Point(Vec2Int cell, float nudge = 0, Level level = null)
+        {
+            var view = (level ?? _manager.Level).View;
+            var screen = (Vector2)Camera.main.WorldToScreenPoint(view.CellToWorldGroundPosition(cell, GroundCoordinateTypes.Floor)) + Vector2.one * nudge;
             Mouse.current.position.SetValue(screen);
             Input.PointerPosition.SetValue(screen);
             GameFixture.RunFrames(1);
@@ -141,6 +147,21 @@ namespace BrivoRo.Tests.Jobs
             UIState.Instance.IsErasingAnimoEnabled = true;
             Press(Input.Delete);
             Assert.False(placed.IsOnGrid);
+        }
+
+        [Fact]
+        public void AClickOnACloudInTheOverviewOpensThatCloud()
+        {
+            var ui = Open();
+            ui.CloudButton.Button.onClick.Invoke();
+            _manager.Anim_OnCloudEnter();
+            Assert.Equal(LevelManagerModes.MultiCloud, _manager.Mode);
+            var cloud = _manager.TrainingCloud.CloudLevels[2].Level;
+            LookAt(cloud);
+            Point((6, 6), level: cloud);
+            Press(Input.LeftClick);
+            Assert.Equal(LevelManagerModes.TrainingCloud, _manager.Mode);
+            Assert.Equal(2, _manager.TrainingCloud.CurrentIndex);
         }
 
         [Fact]

@@ -58,8 +58,7 @@ namespace BrivoRo.Tests.Jobs
         {
             var (level, quest) = Open(questName);
             Assert.Equal(QuestStates.Active, quest.State);
-            var bubbles = new GameObject("QuestBubbles").AddComponent<QuestBubbleContainer>();
-            bubbles.QuestBubblePrefab = PrefabLibrary.Instance.QuestBubblePrefab;
+            var bubbles = Object.FindObjectOfType<QuestBubbleContainer>();
             var characters = Join(level, quest);
             Assert.All(characters, Assert.NotNull);
             Assert.Equal(QuestStates.InProgress, quest.State);

@@ -6,6 +6,7 @@ using BrivoRo.Animo.Rewards;
 using BrivoRo.Animo.Rewards.Categories;
 using BrivoRo.Animo.Tools;
 using BrivoRo.Animo.Unity.UI;
+using UnityEngine.InputSystem;
 using Xunit;
 
 namespace BrivoRo.Tests.Jobs
@@ -60,6 +61,17 @@ namespace BrivoRo.Tests.Jobs
             GameFixture.RunFrames(1);
             Assert.NotNull(rules[0]);
             Assert.Equal(name + " has invalid rewards!", play.WarningText);
+            // The pop-up stays open while an option is hovered, and a press beside it closes it without a choice.
+            first.AmountButton.Button.onClick.Invoke();
+            GameFixture.RunFrames(1);
+            _ui.SelectorPopUp.Buttons[0].OnPointerEnter(null);
+            GameFixture.RunFrames(2);
+            Assert.True(_ui.SelectorPopUp.IsShowing);
+            _ui.SelectorPopUp.Buttons[0].OnPointerExit(null);
+            Mouse.current.press.Press();
+            Mouse.current.press.Release();
+            GameFixture.RunFrames(2);
+            Assert.False(_ui.SelectorPopUp.IsShowing);
             Choose(first.AmountButton, PrefabLibrary.Instance.RewardUIOptions.AmountInfos.FindIndex(a => (int)a.Amount > 0));
             Choose(first.SourceButton, _ui.AvailableRewardSources.FindIndex(c => c is CrystalRewards));
             Assert.Equal(name + " has invalid rewards!", play.WarningText);

@@ -1,5 +1,4 @@
 using BrivoRo.Animo.Unity.UI;
-using FMODUnity;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -10,19 +9,6 @@ namespace BrivoRo.Tests.Jobs
     /// <summary>Job 16: the settings panel (as the title screen holds it, without AnimoUI) and its buttons.</summary>
     public class SettingsTests
     {
-        /// <summary>The loading scene's AudioManager (kept across scenes), its emitters on its own object.</summary>
-        private static void MakeAudioManager()
-        {
-            var go = new GameObject("AudioManager");
-            go.SetActive(false);
-            var audio = go.AddComponent<AudioManager>();
-            audio.MusicEmitter = go.AddComponent<StudioEventEmitter>();
-            audio.AmbianceEmitter = go.AddComponent<StudioEventEmitter>();
-            Ui.Set(audio, "Speed2XAudioEvent", go.AddComponent<StudioEventEmitter>());
-            Ui.Set(audio, "Speed4XAudioEvent", go.AddComponent<StudioEventEmitter>());
-            go.SetActive(true);
-        }
-
         private static T Button<T>(Transform parent) where T : AnimoButtonElement
         {
             var element = Ui.Make<T>(typeof(T).Name, parent, false);
@@ -55,7 +41,7 @@ namespace BrivoRo.Tests.Jobs
         public void VolumesOutliveARestartAndButtonsDoWhatTheySay()
         {
             GameFixture.StartGame();
-            MakeAudioManager();
+            Example.LoadingScene.Load();
             var panel = MakePanel();
             GameFixture.RunFrames(1);
             var music = panel.GetComponentInChildren<AudioBusSlider>().Slider;
@@ -87,7 +73,7 @@ namespace BrivoRo.Tests.Jobs
             Assert.True(EngineHost.QuitRequested);
 
             GameFixture.StartGame(clearData: false);
-            MakeAudioManager();
+            Example.LoadingScene.Load();
             Assert.False(AudioManager.IsMuted);
             Assert.Equal(0.25f, MakePanel().GetComponentInChildren<AudioBusSlider>().Slider.value);
         }

@@ -43,9 +43,6 @@ namespace BrivoRo.Tests.Training
             cloud.Level.Controller.TryAddCharacterToGridAndLevel(id, free[^1].ToSurfaceTransform(grid));
             AnimoSystem.Database.Agents.Get(id).CurrentRewards.Add(new RewardFunction { Reward = CrystalRewards.Collect, RewardAmount = RewardAmounts.Large });
             var bar = ui.TrainingSettingsBar;
-            // As the scene sets them: each wiggle button's part, the speed button's choices.
-            (bar.BlockWiggleButton.WiggleType, bar.ItemWiggleButton.WiggleType) = (WiggleTypes.Block, WiggleTypes.Objects);
-            bar.SpeedButton.Speeds.AddRange(new[] { 1f, 2f, 4f }.Select(m => new SpeedButton.Speed { Multiplier = m }));
 
             Choose(ui, bar.CharacterWiggleButton, 1);
             Choose(ui, bar.BlockWiggleButton, 2);

@@ -1,0 +1,42 @@
+using System.Reflection;
+using FMODUnity;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace BrivoRo.Example
+{
+    /// <summary>The loading scene's objects (its file is not written): the AudioManager, IdleAnalytics and the title screen.</summary>
+    public static class LoadingScene
+    {
+        /// <summary>The scene's objects; the title screen's object fields get plain children of their type, its confirm panels their buttons.</summary>
+        public static LoadingScreenController Load()
+        {
+            var audio = new GameObject("AudioManager");
+            audio.SetActive(false);
+            MainScene.Set(audio.AddComponent<AudioManager>(), ("MusicEmitter", audio.AddComponent<StudioEventEmitter>()),
+                ("AmbianceEmitter", audio.AddComponent<StudioEventEmitter>()), ("Speed2XAudioEvent", audio.AddComponent<StudioEventEmitter>()),
+                ("Speed4XAudioEvent", audio.AddComponent<StudioEventEmitter>()));
+            audio.SetActive(true);
+            new GameObject("IdleAnalytics").AddComponent<IdleAnalytics>();
+
+            var go = new GameObject("LoadingScreen");
+            go.SetActive(false);
+            var title = go.AddComponent<LoadingScreenController>();
+            (title.DoUpdate, title.LoadSceneDelay) = (true, 0.5f);
+            foreach (var field in typeof(LoadingScreenController).GetFields(BindingFlags.Instance | BindingFlags.Public))
+            {
+                var type = field.FieldType == typeof(TMPro.TMP_Text) ? typeof(TMPro.TextMeshProUGUI) : field.FieldType;
+                if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+                {
+                    var child = MainScene.Child(go, field.Name, type != typeof(GameObject));
+                    field.SetValue(title, type == typeof(GameObject) ? child : child.AddComponent(type));
+                }
+            }
+            MainScene.Child(title.InstallConsent, "ConsentButton").AddComponent<Button>().onClick.AddListener(title.OnConsentProvided);
+            MainScene.Child(title.RestartDisclaimer, "ConfirmButton").AddComponent<Button>().onClick.AddListener(title.OnRestartGame);
+            MainScene.Child(title.QuitConfirmPanel, "ConfirmButton").AddComponent<Button>().onClick.AddListener(Application.Quit);
+            go.SetActive(true);
+            return title;
+        }
+    }
+}
