@@ -166,6 +166,10 @@ namespace BrivoRo.Tests.Jobs
             GameFixture.RunFrames(1, 0.01f);
             GameFixture.StartGame(clearData: false);
             Assert.True(CommonSaveData.HasQuestBeenCompleted(quest.QuestId));
+            // Its reward is a cosmetic of the library, unlocked and saved.
+            var cosmetic = quest.Options.UnlockedCosmetic.CosmeticId;
+            Assert.NotNull(PrefabLibrary.Instance.GetCosmetic(cosmetic));
+            Assert.True(CommonSaveData.IsCosmeticUnlocked(cosmetic));
         }
 
         /// <summary>A kick of the quest's ball over open ground into blue paint is the red team's goal, counted only for red's own Animo; the island's scoreboard shows it.</summary>

@@ -188,6 +188,9 @@ namespace BrivoRo.Tests.Jobs
                 return Current?.name == "Tut_Fjord_Intro";
             });
             Assert.Equal(TutorialStates.CompletedDense, CommonSaveData.GetTutorialState());
+            // The skipped quest's cosmetic, one of the library's, is unlocked all the same.
+            var cosmetic = quest.Options.UnlockedCosmetic.CosmeticId;
+            Assert.True(PrefabLibrary.Instance.GetCosmetic(cosmetic) && CommonSaveData.IsCosmeticUnlocked(cosmetic));
         }
 
         [Fact]
