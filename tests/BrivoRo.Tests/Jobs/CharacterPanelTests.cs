@@ -1,5 +1,6 @@
 using System.Linq;
 using BrivoRo.Animo.Unity.UI;
+using UnityEngine;
 using Xunit;
 
 namespace BrivoRo.Tests.Jobs
@@ -61,6 +62,14 @@ namespace BrivoRo.Tests.Jobs
             GameFixture.RunFrames(1);
             Assert.Equal("Crown", CommonSaveData.GetCosmeticData(pip).GetCosmeticId(CosmeticSlotIds.Hat));
             Assert.True(crown.IsSelected);
+            // Every husk holds the library's slots; the worn crown shows on the Animo's hat slot and in the photo booth.
+            var slotIds = PrefabLibrary.Instance.CosmeticSlotPrefabs.Select(s => s.SlotId);
+            Assert.All(PrefabLibrary.Instance.HuskPrefabs, h => Assert.Equal(slotIds, h.GetComponentsInChildren<CosmeticSlot>().Select(s => s.SlotId)));
+            foreach (var animo in new Component[] { manager.Level.Controller.GetCharacterBehaviour(pip), ui.PhotoBooth.CurrentCharacter })
+            {
+                var hat = animo.GetComponentsInChildren<CosmeticSlot>().Single(s => s.SlotId == CosmeticSlotIds.Hat);
+                Assert.True(hat.GetCosmetic("Crown").gameObject.activeSelf && !hat.GetCosmetic("Beanie").gameObject.activeSelf);
+            }
 
             GameFixture.StartGame(clearData: false);
             Assert.Equal("Sprout", CommonSaveData.GetCharacterName(pip));
