@@ -94,28 +94,38 @@ namespace BrivoRo.Tests.Jobs
             GameFixture.RunFrames(1);
             Assert.True(husk.IsInHuskMode && husk.CanBeUnlocked);
             Assert.False(CommonSaveData.IsCharacterUnlocked(ember));
+            // Its wake-up bubble shows (on a controller that has the flag; the art's is blank).
+            var bubble = husk.GetComponentInChildren<WakeUpBubble>();
+            bubble.Anim_IsActive = Animator.StringToHash("IsActive");
+            bubble.Animator.runtimeAnimatorController = new RuntimeAnimatorController { parameters = new[] { new AnimatorControllerParameter { name = "IsActive", type = AnimatorControllerParameterType.Bool } } };
+            GameFixture.RunFrames(1);
+            Assert.True(bubble.Animator.GetBool(bubble.Anim_IsActive));
 
-            manager.Editor.StartUnlockingSequence(ember);
-            var prompted = false;
-            GameFixture.RunUntil(() =>
+            // Its click starts the wake-up; declined, the second wake-up plays the repeat dialogue and is accepted.
+            foreach (var accept in new[] { false, true })
             {
-                if (ui.UnlockPrompt.IsShowing && ui.UnlockPrompt.Result == null)
+                Assert.True(bubble.Click());
+                var prompted = false;
+                GameFixture.RunUntil(() =>
                 {
-                    prompted = true;
-                    ui.UnlockPrompt.YesButton.onClick.Invoke();
-                }
-                else if (husk.IsInHuskMode && CommonSaveData.IsCharacterUnlocked(ember))
-                {
-                    husk.Animation.OnExitedHuskMode();
-                }
-                else
-                {
-                    ui.OnPointerClick(null);
-                }
-                return !manager.Editor.HuskUnlockMode.IsShowing;
-            }, seconds: 20);
-            Assert.True(prompted);
-            Assert.True(CommonSaveData.IsCharacterUnlocked(ember));
+                    if (ui.UnlockPrompt.IsShowing && ui.UnlockPrompt.Result == null)
+                    {
+                        prompted = true;
+                        (accept ? ui.UnlockPrompt.YesButton : ui.UnlockPrompt.NoButton).onClick.Invoke();
+                    }
+                    else if (husk.IsInHuskMode && CommonSaveData.IsCharacterUnlocked(ember))
+                    {
+                        husk.Animation.OnExitedHuskMode();
+                    }
+                    else
+                    {
+                        ui.OnPointerClick(null);
+                    }
+                    return !manager.Editor.HuskUnlockMode.IsShowing;
+                }, seconds: 20);
+                Assert.True(prompted);
+                Assert.Equal(accept, CommonSaveData.IsCharacterUnlocked(ember));
+            }
             Assert.False(husk.IsInHuskMode);
             GameFixture.RunFrames(1);
             Assert.True(ui.CharacterBar.CharacterBoxes[PrefabLibrary.Instance.Characters.FindIndex(c => c.Id == ember)].IsShowing);
