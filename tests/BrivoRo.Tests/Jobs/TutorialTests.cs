@@ -87,10 +87,15 @@ namespace BrivoRo.Tests.Jobs
             Assert.Equal("WaitForTimelineAction", Phase);
             Pass("FloatInTimeline", AnimoTimelineActions.Tutorial_WaitForAnimoPlacement);
             var chapter = Ui.Get<IntroTutorialChapter>(_tutorial, "IntroChapter");
+            // It floats in where its husk does, on the island's ground, and lands on the highlighted cell.
+            Assert.Equal(_manager.Level.View.WorldToGridPosition(Ui.Get<Transform>(chapter, "FloatInAnimoHusk").position).XZ, _intro.Character.Cell);
+            Assert.True(_intro.Character.IsOnGrid && !_intro.Character.IsInDeepWater);
             var target = _manager.Level.View.WorldToGridPosition(Ui.Get<Transform>(chapter, "SoliloquyAnimoHusk").position + Vector3.up * 0.5f);
             Drag(target.XZ + Vec2Int.Right);
+            Assert.Equal(target.XZ + Vec2Int.Right, _intro.Character.Cell); // the highlight is not at the island's edge
             Assert.Equal("HighlightAndWaitForCharacterPositionAsync", Phase);
             Drag(target.XZ);
+            Assert.Equal(_manager.Level.View.WorldToGridPosition(_tutorial.PositionHighlight.transform.position).XZ, _intro.Character.Cell);
             Assert.Equal("WaitForTimelineAction", Phase);
             Pass("SoliloquyTimeline", AnimoTimelineActions.Tutorial_DisableImogenStateForce);
             Pass("SoliloquyTimeline", AnimoTimelineActions.Tutorial_ActivateAnimo);
