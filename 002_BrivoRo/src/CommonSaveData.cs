@@ -60,10 +60,6 @@ public class CommonSaveData
         }
     }
     
-    /// <summary>
-    /// Only changed through SetCharacterName, which does not call Save, so a new name reaches disk
-    /// only with the next change that marks the data dirty.
-    /// </summary>
     [JsonProperty] private Dictionary<int, string> CharacterNames { get; set; } = new Dictionary<int, string>();
 
     [JsonProperty] private HashSet<int> UnlockedCharacters { get; set; } = new HashSet<int>();
@@ -419,6 +415,7 @@ public class CommonSaveData
     public static void SetCharacterName(int id, string name)
     {
         Instance.CharacterNames[id] = name;
+        Save();
     }
 
     public static void SetVisitedIsland(string islandSaveId, bool isVisited = true)

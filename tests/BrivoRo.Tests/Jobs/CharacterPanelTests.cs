@@ -38,17 +38,6 @@ namespace BrivoRo.Tests.Jobs
             GameFixture.RunFrames(1);
             Assert.True(ui.CharacterPanel.IsShowing);
             Assert.False(ui.StatusPanel.IsShowing);
-            var name = ui.CharacterPanel.NameField;
-            name.EditButton.Button.onClick.Invoke();
-            Assert.True(name.IsEditing);
-            name.TextField.onEndEdit.Invoke("Sprout");
-            name.EditButton.Button.onClick.Invoke();
-            name.TextField.onEndEdit.Invoke("  ");
-            GameFixture.RunFrames(1);
-            Assert.False(name.IsEditing);
-            Assert.Equal("Sprout", CommonSaveData.GetCharacterName(pip));
-            Assert.Equal("Sprout", name.TextField.text);
-
             var tabs = ui.CharacterPanel.Tabs.Mappings;
             tabs.Single(t => t.Value == CharacterPanelTabs.Cosmetics).Tab.Button.onClick.Invoke();
             CommonSaveData.SetCosmeticUnlocked("Crown", true);
@@ -61,6 +50,24 @@ namespace BrivoRo.Tests.Jobs
             GameFixture.RunFrames(1);
             Assert.Equal("Crown", CommonSaveData.GetCosmeticData(pip).GetCosmeticId(CosmeticSlotIds.Hat));
             Assert.True(crown.IsSelected);
+            var capes = ui.CharacterPanel.CosmeticsPanel.Carousels.Single(c => c.SlotId == CosmeticSlotIds.Cape);
+            capes.CosmeticBoxes.Single(b => !b.CharacterCosmetic).Button.onClick.Invoke();
+            Assert.Null(CommonSaveData.GetCosmeticData(pip).GetCosmeticId(CosmeticSlotIds.Cape));
+
+            // The rename is the last change before quitting: it is saved on its own.
+            var name = ui.CharacterPanel.NameField;
+            name.EditButton.Button.onClick.Invoke();
+            Assert.True(name.IsEditing);
+            name.TextField.onEndEdit.Invoke("Sprout");
+            GameFixture.RunFrames(1);
+            name.EditButton.Button.onClick.Invoke();
+            name.TextField.text = "  ";
+            name.TextField.onEndEdit.Invoke("  ");
+            GameFixture.RunFrames(1);
+            Assert.False(name.IsEditing);
+            Assert.Equal("Sprout", CommonSaveData.GetCharacterName(pip));
+            Assert.Equal("Sprout", name.TextField.text);
+            UnityEngine.Application.Quit();
 
             GameFixture.StartGame(clearData: false);
             Assert.Equal("Sprout", CommonSaveData.GetCharacterName(pip));

@@ -55,13 +55,14 @@ namespace BrivoRo.Animo.Unity.UI {
         #region Event Callabcks
 
         /// <summary>
-        /// An empty or whitespace-only name is discarded and the old name kept, but editing still
-        /// ends.
+        /// An empty or whitespace-only name is discarded and the old name kept and shown again, but
+        /// editing still ends.
         /// </summary>
         private void OnEndEdit(string nameValue) {
             if(_charId==null) return;
             if(!string.IsNullOrWhiteSpace(nameValue))
                 CommonSaveData.SetCharacterName(_charId.Value, nameValue);
+            else TextField.text = _nameCache;
             _charId = null;
         }
         

@@ -23,6 +23,7 @@ namespace BrivoRo.Animo.Unity.UI
 
         private void OnCosmeticSelected(CosmeticSlotCarousel carousel, CosmeticBox box)
         {
+            if (!box.CharacterCosmetic) return;
             // Reads, edits and writes back the whole cosmetic record, so the set call must follow
             // the change.
             var cosmeticData = CommonSaveData.GetCosmeticData(AnimoUI.SelectedCharacterId);
