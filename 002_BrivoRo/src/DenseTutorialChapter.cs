@@ -98,7 +98,7 @@ public class DenseTutorialChapter : TutorialChapter
         // The character is placed two cells to the right of the quest's first marker.
         await GoToIslandAsync(QuestBehaviour, islandChar, startPos.XZ + Vec2Int.Right * 2);
         // The 4 is passed straight on to ReattemptQuestAsync as a fixed value.
-        await ReattemptQuestAsync(islandChar, QuestBehaviour, ReattemptEncouragementDialogue, ReattemptStartDialogue, AttemptProgressDialogues, WakeupAnimoReminder, 4);
+        await ReattemptQuestAsync(islandChar, QuestBehaviour, ReattemptStartDialogue, ReattemptEncouragementDialogue, AttemptProgressDialogues, WakeupAnimoReminder, 4);
         await TriggerAndWaitForDialogueEndAsync(CelebrateSuccessDialogue);
         while(AnimoUI.Instance.CharacterPanel.IsShowing) await YieldAndLogPhase("Waiting for Panel.");
     }

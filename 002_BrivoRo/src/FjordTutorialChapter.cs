@@ -245,8 +245,8 @@ public class FjordTutorialChapter : TutorialChapter
         await ReattemptQuestAsync(
             islandChar, 
             QuestBehaviour, 
-            ReattemptEncouragementDialogue, 
             ReattemptStartDialogue, 
+            ReattemptEncouragementDialogue, 
             AttemptProgressDialogues, 
             WakeupAnimoReminder,
             MaxReattempts

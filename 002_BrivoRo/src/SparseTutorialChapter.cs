@@ -163,8 +163,8 @@ public class SparseTutorialChapter : TutorialChapter
         await ReattemptQuestAsync(
             islandChar,
             QuestBehaviour,
-            ReattemptEncouragementDialogue,
             ReattemptStartDialogue,
+            ReattemptEncouragementDialogue,
             AttemptProgressDialogues,
             WakeupAnimoReminder
         );

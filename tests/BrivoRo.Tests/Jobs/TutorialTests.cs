@@ -170,6 +170,7 @@ namespace BrivoRo.Tests.Jobs
             _manager.Anim_OnOverworldEnter();
             Talk();
             Assert.Equal("Waiting for Wake Up.", Phase);
+            Assert.True(CommonSaveData.HasSaidDialogue("Tut_Dense_Reattempt") && !CommonSaveData.HasSaidDialogue("Tut_Dense_Encourage"));
 
             _manager.WakeUpCharacter(data.Id);
             Talk();
@@ -260,6 +261,7 @@ namespace BrivoRo.Tests.Jobs
             _manager.Anim_OnOverworldEnter();
             Talk();
             Assert.Equal("Waiting for Wake Up.", Phase);
+            Assert.True(CommonSaveData.HasSaidDialogue("Tut_Fjord_Reattempt") && !CommonSaveData.HasSaidDialogue("Tut_Fjord_Encourage"));
 
             _manager.WakeUpCharacter(data.Id);
             Talk();
