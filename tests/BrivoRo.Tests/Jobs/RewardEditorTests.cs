@@ -67,6 +67,17 @@ namespace BrivoRo.Tests.Jobs
             Assert.Same(CrystalRewards.Collect, rules[0].Reward);
             Assert.True(rules[0].IsValid && rules[0].Scale > 0);
             Assert.Null(play.WarningText);
+            // Hovering options previews them; closing without a choice leaves the rule as it was.
+            var amount = rules[0].RewardAmount;
+            first.AmountButton.OnSelectorHover(PrefabLibrary.Instance.RewardUIOptions.AmountInfos.FindIndex(a => a.Amount == RewardAmounts.Plus100));
+            first.AmountButton.OnSelectorClose(null);
+            first.SourceButton.OnSelectorHover(_ui.AvailableRewardSources.FindIndex(c => c is MovementRewards));
+            Assert.IsType<MovementRewards>(first.PreviewReward.Category);
+            first.SourceButton.OnSelectorClose(null);
+            GameFixture.RunFrames(1);
+            Assert.Same(rules[0], first.CurrentReward);
+            Assert.True(rules[0].IsValid && rules[0].RewardAmount == amount && rules[0].Reward == CrystalRewards.Collect);
+            Assert.Null(play.WarningText);
 
             var second = panel.RewardList.RewardElements[1];
             second.AddButton.Button.onClick.Invoke();

@@ -118,7 +118,8 @@ namespace BrivoRo.Animo.Unity.UI
             }
             else
             {
-                var reward = UpdateReward(Element.CurrentReward, optionIndex.Value);
+                var current = Element.CurrentReward;
+                var reward = UpdateReward(new RewardFunction { Category = current.Category, Reward = current.Reward, RewardAmount = current.RewardAmount, Target = current.Target }, optionIndex.Value);
                 Element.UpdatePreview(reward);
             }
         }
