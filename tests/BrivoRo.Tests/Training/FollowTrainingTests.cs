@@ -69,7 +69,12 @@ namespace BrivoRo.Tests.Training
             var sessions = new List<string>();
             db.Checkpoints.GetAgentSessions(2, sessions);
             Assert.Empty(sessions);
-            Assert.Equal(AnimoSerializer.ToJson(DefaultAnimoSensorConfigs.GetDefaultSensorConfigs(2)), AnimoSerializer.ToJson(db.Agents.Get(2).SensorConfigs));
+            Application.Quit();
+
+            GameFixture.StartGame(clearData: false);
+            Assert.Empty(GameFixture.Exceptions);
+            Assert.Equal(0, AnimoSystem.Database.Agents.Get(2).SelectedCheckpointTimestamp);
+            Assert.Equal(AnimoSerializer.ToJson(DefaultAnimoSensorConfigs.GetDefaultSensorConfigs(2)), AnimoSerializer.ToJson(AnimoSystem.Database.Agents.Get(2).SensorConfigs));
         }
     }
 }

@@ -381,8 +381,8 @@ namespace BrivoRo.Animo.Data.Database {
         }
         
         /// <summary>
-        /// Deletes the model files and resets the sensor configs to defaults. The agent record is
-        /// not saved here.
+        /// Deletes the model files, resets the sensor configs to defaults and the agent to live mode
+        /// (no checkpoint), and saves the agent record.
         /// </summary>
         public void DeleteAgentBrain(int agentId) {
             string modelPath = Paths.GetAgentModelFilePath(agentId);
@@ -390,9 +390,11 @@ namespace BrivoRo.Animo.Data.Database {
 
             var agent = Agents.Get(agentId);
             agent.SensorConfigs = DefaultAnimoSensorConfigs.GetDefaultSensorConfigs(agentId);
+            agent.SelectedCheckpointTimestamp = 0;
 
             File.Delete(modelPath);
             File.Delete(cpPath);
+            Agents.Update(agent);
         }
         
         /// <summary>
