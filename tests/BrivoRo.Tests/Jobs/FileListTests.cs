@@ -62,9 +62,11 @@ namespace BrivoRo.Tests.Jobs
 
             Shown()[0].DeleteButton.onClick.Invoke();
             Assert.Equal(new[] { "middle", "old" }, Shown().Select(b => b.Label));
+            Shown()[0].DeleteButton.onClick.Invoke();
+            Assert.Equal(new[] { "old" }, Shown().Select(b => b.Label));
             close.onClick.Invoke();
             Assert.False(selector.gameObject.activeSelf);
-            Assert.Equal(new[] { "rename mid.level middle", "delete new.level", "select mid.level", "closed" }, events);
+            Assert.Equal(new[] { "rename mid.level middle", "delete new.level", "select mid.level", "delete mid.level", "select old.level", "closed" }, events);
 
             events.Clear();
             File.WriteAllText(Path.Combine(dir, "latest.level"), "");

@@ -114,19 +114,18 @@ namespace BrivoRo.Animo.Game.UI
             filePathByButton.Remove(fileButton);
             fileButton.Clear();
             availableFileButtons.Push(fileButton);
-            // After a delete the first other button under the anchor is reported as selected, or
-            // null when none is left.
+            // After a delete the first other shown button under the anchor is reported as
+            // selected, or null when none is left.
             FileButton first = null;
             foreach (Transform child in FileButtonAnchor)
             {
-                if (child == fileButton.transform) continue;
+                if (child == fileButton.transform || !child.gameObject.activeSelf) continue;
 
                 first = child.GetComponent<FileButton>();
                 break;
             }
 
             string filePath = null;
-            // A pooled button that is still a child and not in the dictionary gives a null path.
             if (first) filePathByButton.TryGetValue(first, out filePath);
             FileSelected?.Invoke(filePath);
         }
