@@ -1,3 +1,4 @@
+using System.Linq;
 using BrivoRo.Animo;
 using BrivoRo.Animo.HeuristicAI;
 using BrivoRo.Animo.Numerics;
@@ -5,6 +6,7 @@ using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.Crystal;
 using BrivoRo.Animo.Objects.Fire;
 using BrivoRo.Animo.Objects.Tree;
+using BrivoRo.Animo.Tools;
 using BrivoRo.Animo.Unity.UI;
 using UnityEngine;
 using Xunit;
@@ -128,6 +130,26 @@ namespace BrivoRo.Tests.Jobs
             Assert.Equal(garden.OriginalGrid.Objects.Count, GoTo(manager, garden).Grid.Objects.Count);
             Assert.Null(GoTo(manager, library.MainIsland).Grid.GetObjectById(mainCrystal.InstanceId));
             Assert.Equal(main.Objects.Count, manager.Level.Grid.Objects.Count);
+        }
+
+        [Fact]
+        public void AnAnimoPlacedOnAQuestIslandIsTakenOffTheQuestIslandItWasOn()
+        {
+            GameFixture.StartGame();
+            var manager = MainScene.Load(true);
+            var pip = PrefabLibrary.Instance.IntroCharacter.Id;
+            foreach (var id in new[] { "GardenIsland", "DogIsland" })
+            {
+                // As the character tool places it on a quest island.
+                var grid = GoTo(manager, PrefabLibrary.Instance.GetIsland(id)).Grid;
+                manager.RemoveAgentFromIsland(pip);
+                var cell = Enumerable.Range(0, grid.Size.X * grid.Size.Z).Select(i => new Vec2Int(i % grid.Size.X, i / grid.Size.X))
+                    .First(c => grid.CanPlace(new CharacterObject(), c));
+                Assert.NotNull(manager.Level.Controller.TryAddCharacterToGridAndLevel(pip, cell.ToSurfaceTransform(grid), true));
+            }
+            GoTo(manager, PrefabLibrary.Instance.MainIsland);
+            Assert.Null(AnimoSystem.Database.Levels.Get("GardenIsland").SavedGrid.GetCharacter(pip));
+            Assert.NotNull(AnimoSystem.Database.Levels.Get("DogIsland").SavedGrid.GetCharacter(pip));
         }
     }
 }
