@@ -91,10 +91,21 @@ namespace UnityEngine.InputSystem
             Fire(InputActionPhase.Performed, performed);
         }
 
+        /// <summary>As the engine does, an exception thrown by a callback is logged and the others still run.</summary>
         private void Fire(InputActionPhase newPhase, Action<CallbackContext> handlers)
         {
             phase = newPhase;
-            handlers?.Invoke(new CallbackContext(this, newPhase));
+            foreach (var handler in handlers?.GetInvocationList() ?? Array.Empty<Delegate>())
+            {
+                try
+                {
+                    ((Action<CallbackContext>)handler)(new CallbackContext(this, newPhase));
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+            }
         }
 
         public readonly struct CallbackContext

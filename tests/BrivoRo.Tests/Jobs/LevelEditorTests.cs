@@ -115,6 +115,10 @@ namespace BrivoRo.Tests.Jobs
             Point((7, 2), 1);
             Point((7, 2), 6);
             Assert.True(editor.Dragger.IsDragging);
+            // Only rotation applies while dragging: a delete throws in its callback, which is logged, and the drag goes on.
+            Press(Input.Delete);
+            Assert.Contains(GameFixture.Exceptions, e => e.Contains(nameof(System.ArgumentOutOfRangeException)));
+            Assert.True(editor.Dragger.IsDragging);
             Point((4, 6));
             Point((4, 6), 1);
             Input.LeftDragButton.SetValue(0f);
