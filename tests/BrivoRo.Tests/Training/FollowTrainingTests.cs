@@ -62,7 +62,12 @@ namespace BrivoRo.Tests.Training
             var sessions = new List<string>();
             db.Checkpoints.GetAgentSessions(1, sessions);
             Assert.Empty(sessions);
-            Assert.Equal(AnimoSerializer.ToJson(DefaultAnimoSensorConfigs.GetDefaultSensorConfigs(1)), AnimoSerializer.ToJson(db.Agents.Get(1).SensorConfigs));
+            Application.Quit();
+
+            GameFixture.StartGame(clearData: false);
+            Assert.Empty(GameFixture.Exceptions);
+            Assert.Equal(0, AnimoSystem.Database.Agents.Get(1).SelectedCheckpointTimestamp);
+            Assert.Equal(AnimoSerializer.ToJson(DefaultAnimoSensorConfigs.GetDefaultSensorConfigs(1)), AnimoSerializer.ToJson(AnimoSystem.Database.Agents.Get(1).SensorConfigs));
         }
     }
 }
