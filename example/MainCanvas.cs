@@ -12,10 +12,11 @@ namespace BrivoRo.Example
 {
     /// <summary>
     /// The main scene's canvas (its file is not written): AnimoUI with its panels, bars and buttons and UIState,
-    /// built inactive beside <see cref="MainScene"/>'s root. Every empty serialized reference is filled: with the scene's
-    /// own object where the scene holds one of that type, else with a child object carrying that component
-    /// (the game's UI components wired the same way, engine parts plain); "...Prefab" fields get inactive
-    /// templates. Then the canvas is activated.
+    /// built inactive beside <see cref="MainScene"/>'s root. Every empty serialized reference is filled: a game's type, the
+    /// Canvas or a button element's Button with that component of the object or one above it, else with the scene's own
+    /// object where the scene holds one of that type, else with a child object of its own carrying that component (the
+    /// game's UI components wired the same way, engine parts plain); "...Prefab" fields get inactive templates. Then the
+    /// canvas is activated.
     /// </summary>
     internal static class MainCanvas
     {

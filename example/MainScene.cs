@@ -59,7 +59,7 @@ namespace BrivoRo.Example
                 ("DragTarget", Child(editorGo, "DragTarget").transform), ("DragAnchor", Child(editorGo, "DragAnchor").transform));
             var husk = Add<BrivoRo.Animo.HuskUnlockMode>(Child(editorGo, "HuskUnlockMode"));
             husk.Animator = husk.gameObject.AddComponent<Animator>();
-            editor.DiscoverObjectEffectPrefab = Add<DiscoverObjectEffect>(Child(editorGo, "DiscoverObjectEffect", false));
+            editor.DiscoverObjectEffectPrefab = Add<DiscoverObjectEffect>(Child(Child(editorGo, "Prefabs", false), "DiscoverObjectEffect"));
             editor.DiscoverObjectEffectPrefab.Animator = editor.DiscoverObjectEffectPrefab.gameObject.AddComponent<Animator>();
             Set(editor.GridSelection, ("SelectionIndicator", Child(editorGo, "SelectionIndicator").transform));
             Set(editor, ("LevelManager", manager), ("CameraController", cameraController), ("Dragger", dragger), ("HuskUnlockMode", husk),

@@ -62,6 +62,9 @@ namespace BrivoRo.Tests.Jobs
 
             dialogues.TriggerDialogue(a);
             Assert.Null(dialogues.CurrentDialogue);
+            dialogues.TriggerDialogue(null); // an asset's missing dialogue plays the scene's stand-in
+            Assert.Equal("MissingDialogue", dialogues.CurrentDialogue.name);
+            dialogues.MoveNext();
             dialogues.TriggerDialogue(a, true);
             Assert.Same(a, dialogues.CurrentDialogue);
             dialogues.MoveNext();

@@ -84,6 +84,17 @@ namespace BrivoRo.Tests.Jobs
             Assert.Equal(garden.QuestAssets.Length, manager.Overworld.IslandController.QuestBehaviours.Count);
             var crystal = level.Grid.FindObject(o => o is CrystalObject);
             level.Controller.RemoveObjectFromGridAndLevel(crystal, true);
+            // A first visit's discovery, once the intro and its dialogue end, marks the island's key items, each with its effect.
+            manager.Overworld.IslandController.EnableInteraction();
+            GameFixture.RunUntil(() =>
+            {
+                (ui.DialogueBox.IsShowing ? ui.DialogueBox : ui.SecondaryDialogueBox).DialogueButton.onClick.Invoke();
+                return manager.DialogueManager.CurrentDialogue == null;
+            });
+            GameFixture.RunFrames(2);
+            Assert.NotEmpty(manager.Overworld.IslandController.HighlightedItems);
+            Assert.Equal(manager.Overworld.IslandController.HighlightedItems.Count, manager.Editor.DiscoverEffectParent.GetComponentsInChildren<DiscoverObjectEffect>().Length);
+            Assert.DoesNotContain(GameFixture.Exceptions, e => e.Contains(nameof(LevelEditor)));
 
             toMap.onClick.Invoke();
             Assert.Equal(LevelManagerModes.Overworld, manager.Mode); // until the transition's event
