@@ -120,6 +120,15 @@ namespace BrivoRo.Example
                         list.Add(item);
                     }
                 }
+                else if (type.IsArray && value == null && Count(target, field) is var length and > 0)
+                {
+                    var array = Array.CreateInstance(type.GetElementType(), length);
+                    for (var i = 0; i < length; i++)
+                    {
+                        array.SetValue(Make(type.GetElementType(), Child(go, field.Name + i), prefabs, shared, depth + 1), i);
+                    }
+                    field.SetValue(target, array);
+                }
                 else if (value != null && type.IsClass && type.Assembly == typeof(AnimoUI).Assembly && type.IsDefined(typeof(SerializableAttribute)))
                 {
                     Fill(value, go, prefabs, shared, depth);
@@ -135,6 +144,8 @@ namespace BrivoRo.Example
             (CosmeticsPanel, "Carousels") => Enum.GetValues<CosmeticSlotIds>().Length - 1,
             (CosmeticSlotCarousel, "CosmeticBoxes") => Enum.GetValues<CosmeticSlotIds>().Skip(1).Max(s => PrefabLibrary.Instance.GetCosmeticSlot(s)?.Cosmetics.Count ?? 0),
             (InfoPanel, "InfoPages") => 1,
+            (QuestList, "QuestElements") => PrefabLibrary.Instance.QuestIslands.Max(i => i.QuestAssets.Length),
+            (QuestElement, "CompletedCharacterIcons") => PrefabLibrary.Instance.Characters.Count,
             (NaturePanel, "AffinityButtons") => DefaultAnimoSensorConfigs.GetDefaultSensorConfigs(0).Count(c => c.Kind == SensorKinds.Compass),
             (RewardList, "RewardElements") => 5,
             (ItemPanel, "ItemGridBoxes") => PrefabLibrary.Instance.Items.Count,

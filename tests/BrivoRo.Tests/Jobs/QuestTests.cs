@@ -211,13 +211,10 @@ namespace BrivoRo.Tests.Jobs
             var list = ui.InfoPanel.QuestListPage;
             var flags = new[] { "HasBeenCompletedBefore", "IsCompleted", "IsLocked", "IsKeyQuest" };
             var controller = new RuntimeAnimatorController { parameters = flags.Select(n => new AnimatorControllerParameter { name = n }).ToArray() };
-            for (var i = 0; i < 3; i++)
+            foreach (var element in list.QuestElements)
             {
-                var element = GameFixture.Create<QuestElement>("Quest" + i, list.transform, 1, "Arrow");
                 Ui.Get<Animator>(element, "Animator").runtimeAnimatorController = controller;
                 System.Array.ForEach(flags, n => Ui.Set(element, "Anim_" + n, Animator.StringToHash(n)));
-                Ui.Set(element, "CompletedCharacterIcons", new[] { Ui.Child<Image>(element, "Icon1"), Ui.Child<Image>(element, "Icon2") });
-                list.QuestElements.Add(element);
             }
             ui.ShowPanel(Panels.Info);
             ui.InfoPanel.HighlightIsland(quest.IslandController.IslandAsset);
@@ -232,7 +229,7 @@ namespace BrivoRo.Tests.Jobs
             GameFixture.RunFrames(1);
             Assert.True(Flag(0, "IsCompleted") && Flag(0, "HasBeenCompletedBefore") && !Flag(1, "IsLocked"));
             var icons = Ui.Get<Image[]>(list.QuestElements[0], "CompletedCharacterIcons");
-            Assert.Equal(new[] { 1, 2 }.Select(id => id == character.CharacterId), icons.Select(i => i.enabled));
+            Assert.Equal(Enumerable.Range(1, icons.Length).Select(id => id == character.CharacterId), icons.Select(i => i.enabled));
             Assert.Empty(GameFixture.Exceptions);
         }
     }
