@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using BrivoRo.Animo.Numerics;
-using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Rewards.Categories;
 using BrivoRo.Animo.Unity.UI;
 using UnityEngine;
@@ -71,13 +70,10 @@ namespace BrivoRo.Example
                 + (checkpoint != 0 ? $"{checkpoint}, model loaded: {HasModel(animo)}" : "none"));
 
             var rules = AnimoSystem.Database.Agents.Get(animo).CurrentRewards;
-            if (manager.Editor.GridSelection.CurrentGridObject is not CharacterObject)
-            {
-                Console.WriteLine($"[Example] The player selects {Name(animo)}");
-                manager.Editor.SetTool(LevelEditorTools.Select);
-                Click(manager, cloud.Level, cloud.Grid.GetCharacter(animo).Cell);
-                RunFrame(Frame);
-            }
+            Console.WriteLine($"[Example] The player selects {Name(animo)}");
+            manager.Editor.SetTool(LevelEditorTools.Select);
+            Click(manager, cloud.Level, cloud.Grid.GetCharacter(animo).Cell);
+            RunFrame(Frame);
             if (rules.All(r => r == null))
             {
                 var rule = AnimoUI.Instance.AgentSessionPanel.RewardList.RewardElements[0];
