@@ -34,16 +34,16 @@ namespace UnityEngine.InputSystem.Controls
         internal event System.Action Changed;
 
         public bool isPressed => ReadValue() >= 0.5f;
-        public bool wasPressedThisFrame => _pressedFrame == Time.frameCount;
-        public bool wasReleasedThisFrame => _releasedFrame == Time.frameCount;
+        public bool wasPressedThisFrame => _pressedFrame == Time.ProcessFrameCount;
+        public bool wasReleasedThisFrame => _releasedFrame == Time.ProcessFrameCount;
 
         public override void SetValue(float value)
         {
             var was = isPressed;
             base.SetValue(value);
             // As with queued device events, a change counts for the frame after the one it happened in.
-            if (!was && isPressed) _pressedFrame = Time.frameCount + 1;
-            if (was && !isPressed) _releasedFrame = Time.frameCount + 1;
+            if (!was && isPressed) _pressedFrame = Time.ProcessFrameCount + 1;
+            if (was && !isPressed) _releasedFrame = Time.ProcessFrameCount + 1;
             Changed?.Invoke();
         }
 

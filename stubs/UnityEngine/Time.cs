@@ -12,6 +12,9 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static float time { get; private set; }
         public static int frameCount { get; private set; }
+        /// <summary>Frames run in this process: unlike frameCount it outlives <see cref="EngineHost.Reset"/>, so an input
+        /// edge recorded before a reset never falls on a frame after it.</summary>
+        internal static int ProcessFrameCount { get; private set; }
         public static float timeScale { get; set; } = 1f;
         public static float realtimeSinceStartup => (float)_clock.Elapsed.TotalSeconds;
 
@@ -21,6 +24,7 @@ namespace UnityEngine
             deltaTime = dt * timeScale;
             time += deltaTime;
             frameCount++;
+            ProcessFrameCount++;
         }
 
         internal static void Reset()
