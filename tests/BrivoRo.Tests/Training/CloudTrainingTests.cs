@@ -22,9 +22,7 @@ namespace BrivoRo.Tests.Training
             grid.PlaceOnImmediate<CrystalObject>(new Vec2Int(4, 4));
             db.Levels.Update(new LevelData { Id = "Cloud_0", SavedGrid = grid, EndConditions = new EndConditions { StepLimit = 10 } });
             var cloud = TrainingScene.MakeCloud(0);
-            var character = cloud.Level.Controller.GetCharacterBehaviour(animoId);
-            Assert.NotNull(character);
-            character.WillOverrideActionToPreventDeath = true; // its random steps stay on the small cloud
+            Assert.NotNull(cloud.Level.Controller.GetCharacterBehaviour(animoId));
             var before = db.Agents.Get(animoId).SelectedCheckpointTimestamp;
 
             cloud.Play();
@@ -32,6 +30,8 @@ namespace BrivoRo.Tests.Training
             GameFixture.RunUntil(() => manager.GetSessionOnCloud(0)?.State == TrainingSession.States.Training, seconds: 20);
             GameFixture.RunFrames(1); // the cloud plays from its first Update that sees the session
             Assert.True(cloud.Level.IsPlaying);
+            // Play reset the cloud to its saved grid; the new Animo's random steps stay on the small cloud.
+            cloud.Level.Controller.GetCharacterBehaviour(animoId).WillOverrideActionToPreventDeath = true;
             GameFixture.RunUntil(() => AnimoSystem.ModelManager.GetAgentModel(animoId) != null, seconds: 20);
             Assert.True(db.Agents.Get(animoId).SelectedCheckpointTimestamp > before);
 
