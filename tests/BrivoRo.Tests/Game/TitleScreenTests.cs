@@ -40,8 +40,8 @@ namespace BrivoRo.Tests.Game
             GameFixture.RunFrames(1);
             Assert.Equal(AnimoSystemStates.Complete, AnimoSystem.SystemState);
             // Each step shown pairs the stand-in installer's message with its share of the bar (a busy machine may skip some).
-            var steps = new[] { "Checking the system", "Creating the trainer folder", "Finding the trainer", "Checking the trainer runs", "Writing the configuration", "Marking the installation",
-                "Trainer installed" };
+            var steps = new[] { "Checking the system", "Creating the trainer folder", "Finding the trainer", "Checking the trainer runs",
+                "Writing the configuration", "Marking the installation", "Trainer installed" };
             Assert.Contains(shown, s => s.Item2 > 0);
             Assert.All(shown.Where(s => s.Item2 > 0), s => Assert.Equal((Array.IndexOf(steps, s.Item1) + 1) / 7f, s.Item2));
             Assert.Equal(1f, title.InstallationBar.value);
