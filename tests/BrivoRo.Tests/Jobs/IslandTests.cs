@@ -35,6 +35,9 @@ namespace BrivoRo.Tests.Jobs
             Assert.True(level.IsPlaying);
             var intro = grid.GetCharacter(PrefabLibrary.Instance.IntroCharacter.Id);
             Assert.NotNull(intro);
+            // The island gives the Animo a random cell, the pond's deep water among them, where it could not act.
+            grid.RemoveFromGridImmediate(intro);
+            Assert.True(intro.TryAddToGridImmediate(grid, grid.CentreCell, true));
 
             // A husk left to its idle heuristic stands by; fire is set to the tree; the intro Animo acts at random.
             var from = grid.CanPlace(new CharacterObject(), new Vec2Int(6, 3)) ? new Vec2Int(6, 3) : new Vec2Int(7, 5);
