@@ -52,6 +52,8 @@ namespace BrivoRo.Tests.Jobs
             Assert.Equal(from, idler.Cell);
             Assert.Equal(CharacterObject.Actions.IdleTurn, idler.ActionTaken);
             Assert.NotNull(intro.NextAction); // no model: a random pick for the next turn
+            // Then it stands by, so nothing it pushes or throws is still on its way when the views are checked.
+            (intro.ForceHeuristicBehaviour, intro.HeuristicBehaviour) = (true, HeuristicBehaviours.Idle);
 
             GameFixture.RunFrames(new TreeInfo().MaximumBurnAmount, level.StepDelay);
             Assert.True(tree.IsDestroyed);
