@@ -1,14 +1,16 @@
 using System.Reflection;
+using BrivoRo.Animo.Unity.UI;
 using FMODUnity;
 using UnityEngine;
 using UnityEngine.UI;
 
 namespace BrivoRo.Example
 {
-    /// <summary>The loading scene's objects (its file is not written): the AudioManager, IdleAnalytics and the title screen.</summary>
+    /// <summary>The loading scene's objects (its file is not written): the AudioManager, IdleAnalytics and the title screen with its settings.</summary>
     public static class LoadingScene
     {
-        /// <summary>The scene's objects; the title screen's object fields get plain children of their type, its confirm panels their buttons.</summary>
+        /// <summary>The scene's objects; the title screen's object fields get plain children of their type, its confirm panels their buttons, its
+        /// settings panel its controls.</summary>
         public static LoadingScreenController Load()
         {
             var audio = new GameObject("AudioManager");
@@ -32,11 +34,23 @@ namespace BrivoRo.Example
                     field.SetValue(title, type == typeof(GameObject) ? child : child.AddComponent(type));
                 }
             }
+            var settings = title.SettingsScreen;
+            (settings.Animator, settings.Blocker) = (settings.gameObject.AddComponent<Animator>(), Part<Button>(settings, "Blocker"));
+            settings.ControlsPanel = MainScene.Child(settings.gameObject, "Controls", false).AddComponent<ControlsPanel>();
+            MainScene.Set(Part<AudioBusSlider>(settings, "Music"), ("Slider", Part<Slider>(settings, "MusicSlider")));
+            var sound = Part<Toggle>(settings, "SoundButton");
+            sound.gameObject.AddComponent<Animator>();
+            MainScene.Set(Part<SoundToggle>(settings, "Sound"), ("ToggleButton", sound));
+            Part<ToggleFullScreenButton>(settings, "FullScreen");
+            Part<ExitGameButton>(settings, "Exit");
+            Part<ClearSaveDataButton>(settings, "ClearSaveData").Text = Part<TMPro.TextMeshProUGUI>(settings, "ClearSaveDataText");
             MainScene.Child(title.InstallConsent, "ConsentButton").AddComponent<Button>().onClick.AddListener(title.OnConsentProvided);
             MainScene.Child(title.RestartDisclaimer, "ConfirmButton").AddComponent<Button>().onClick.AddListener(title.OnRestartGame);
             MainScene.Child(title.QuitConfirmPanel, "ConfirmButton").AddComponent<Button>().onClick.AddListener(Application.Quit);
             go.SetActive(true);
             return title;
         }
+
+        private static T Part<T>(Component parent, string name) where T : Component => MainScene.Child(parent.gameObject, name).AddComponent<T>();
     }
 }

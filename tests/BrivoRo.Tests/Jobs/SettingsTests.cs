@@ -1,7 +1,5 @@
 using BrivoRo.Animo.Unity.UI;
-using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace BrivoRo.Tests.Jobs
@@ -9,30 +7,10 @@ namespace BrivoRo.Tests.Jobs
     /// <summary>Job 16: the settings panel (as the title screen holds it, without AnimoUI) and its buttons.</summary>
     public class SettingsTests
     {
-        private static T Button<T>(Transform parent) where T : AnimoButtonElement
+        /// <summary>The loading scene with its title screen's settings panel open.</summary>
+        private static SettingsPanel OpenSettings()
         {
-            var element = Ui.Make<T>(typeof(T).Name, parent, false);
-            element.Button = element.gameObject.AddComponent<Button>();
-            element.gameObject.SetActive(true);
-            return element;
-        }
-
-        private static SettingsPanel MakePanel()
-        {
-            var panel = Ui.Make<SettingsPanel>("Settings", null, false);
-            panel.Animator = panel.gameObject.AddComponent<Animator>();
-            panel.Blocker = Ui.Make<Button>("Blocker", panel.transform);
-            panel.ControlsPanel = Ui.Make<ControlsPanel>("Controls", panel.transform, false);
-            var slider = Ui.Make<Slider>("MusicSlider", panel.transform);
-            Ui.Make<AudioBusSlider>("Music", panel.transform, true, ("Slider", slider));
-            var toggle = Ui.Make<Toggle>("SoundButton", panel.transform);
-            toggle.gameObject.AddComponent<Animator>();
-            Ui.Make<SoundToggle>("Sound", panel.transform, true, ("ToggleButton", toggle));
-            Button<ToggleFullScreenButton>(panel.transform);
-            Button<ExitGameButton>(panel.transform);
-            Button<UrlButton>(panel.transform).Url = "https://example.org/";
-            Button<ClearSaveDataButton>(panel.transform).Text = Ui.Make<TextMeshProUGUI>("Text", panel.transform);
-            panel.gameObject.SetActive(true);
+            var panel = Example.LoadingScene.Load().SettingsScreen;
             panel.IsShowing = true;
             return panel;
         }
@@ -41,8 +19,7 @@ namespace BrivoRo.Tests.Jobs
         public void VolumesOutliveARestartAndButtonsDoWhatTheySay()
         {
             GameFixture.StartGame();
-            Example.LoadingScene.Load();
-            var panel = MakePanel();
+            var panel = OpenSettings();
             GameFixture.RunFrames(1);
             var music = panel.GetComponentInChildren<AudioBusSlider>().Slider;
             Assert.Equal(1f, music.value);
@@ -73,9 +50,9 @@ namespace BrivoRo.Tests.Jobs
             Assert.True(EngineHost.QuitRequested);
 
             GameFixture.StartGame(clearData: false);
-            Example.LoadingScene.Load();
+            panel = OpenSettings();
             Assert.False(AudioManager.IsMuted);
-            Assert.Equal(0.25f, MakePanel().GetComponentInChildren<AudioBusSlider>().Slider.value);
+            Assert.Equal(0.25f, panel.GetComponentInChildren<AudioBusSlider>().Slider.value);
         }
 
         [Fact]
@@ -87,7 +64,7 @@ namespace BrivoRo.Tests.Jobs
             CommonSaveData.SetCharacterName(intro, "Zed");
             CommonSaveData.SetTutorialState(TutorialStates.CompletedAll);
             AnimoSystem.Database.Levels.Delete(library.MainIsland.SaveId);
-            var clear = MakePanel().GetComponentInChildren<ClearSaveDataButton>();
+            var clear = OpenSettings().GetComponentInChildren<ClearSaveDataButton>();
 
             clear.Button.onClick.Invoke();
             GameFixture.RunFrames(1);
