@@ -37,10 +37,10 @@ namespace BrivoRo.Example
             var settings = title.SettingsScreen;
             (settings.Animator, settings.Blocker) = (settings.gameObject.AddComponent<Animator>(), Part<Button>(settings, "Blocker"));
             settings.ControlsPanel = MainScene.Child(settings.gameObject, "Controls", false).AddComponent<ControlsPanel>();
-            MainScene.Set(Part<AudioBusSlider>(settings, "Music"), ("Slider", Part<Slider>(settings, "MusicSlider")));
+            Part<AudioBusSlider>(settings, "Music").Slider = Part<Slider>(settings, "MusicSlider");
             var sound = Part<Toggle>(settings, "SoundButton");
             sound.gameObject.AddComponent<Animator>();
-            MainScene.Set(Part<SoundToggle>(settings, "Sound"), ("ToggleButton", sound));
+            Part<SoundToggle>(settings, "Sound").ToggleButton = sound;
             Part<ToggleFullScreenButton>(settings, "FullScreen");
             Part<ExitGameButton>(settings, "Exit");
             Part<ClearSaveDataButton>(settings, "ClearSaveData").Text = Part<TMPro.TextMeshProUGUI>(settings, "ClearSaveDataText");
