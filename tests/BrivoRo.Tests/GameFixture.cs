@@ -101,69 +101,6 @@ namespace BrivoRo.Tests
             }
         }
 
-        /// <summary>
-        /// Makes a component on a new object, wired as a scene would be, then wakes it (Awake and OnEnable run after
-        /// the wiring). Each null serialized field (public or [SerializeField]) of a component type gets that
-        /// component of an object above it (a back-reference), else a plain child object with it (an abstract type:
-        /// its first concrete subclass), itself wired likewise down to <paramref name="depth"/> levels; a
-        /// GameObject field gets an inactive child (a hidden panel). Fields named in <paramref name="leaveEmpty"/>
-        /// stay null (those the game fills at run time).
-        /// </summary>
-        public static T Create<T>(string name = null, Transform parent = null, int depth = 3, params string[] leaveEmpty) where T : Component
-        {
-            var go = new GameObject(name ?? typeof(T).Name);
-            go.SetActive(false);
-            go.transform.SetParent(parent, false);
-            var root = go.AddComponent<T>();
-            var pending = new Queue<(Component Component, int Depth)>();
-            pending.Enqueue((root, depth));
-            while (pending.Count > 0)
-            {
-                var (component, left) = pending.Dequeue();
-                for (var type = component.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
-                {
-                    foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    {
-                        if ((!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null) || Array.IndexOf(leaveEmpty, field.Name) >= 0
-                            || field.GetValue(component) != null || !typeof(UnityEngine.Object).IsAssignableFrom(field.FieldType))
-                        {
-                            continue;
-                        }
-                        var fieldType = field.FieldType.IsAbstract
-                            ? Array.Find(field.FieldType.Assembly.GetTypes(), t => field.FieldType.IsAssignableFrom(t) && !t.IsAbstract)
-                            : field.FieldType;
-                        if (fieldType == typeof(GameObject))
-                        {
-                            var panel = new GameObject(field.Name);
-                            panel.SetActive(false);
-                            panel.transform.SetParent(component.transform, false);
-                            field.SetValue(component, panel);
-                            continue;
-                        }
-                        if (fieldType == null || !typeof(Component).IsAssignableFrom(fieldType))
-                        {
-                            continue;
-                        }
-                        Component existing = null;
-                        for (var up = component.transform.parent; up != null && existing == null && fieldType != typeof(Transform); up = up.parent)
-                        {
-                            existing = up.GetComponent(field.FieldType);
-                        }
-                        if (existing == null && left > 0)
-                        {
-                            var child = new GameObject(field.Name);
-                            child.transform.SetParent(component.transform, false);
-                            existing = child.AddComponent(fieldType);
-                            pending.Enqueue((existing, left - 1));
-                        }
-                        field.SetValue(component, existing);
-                    }
-                }
-            }
-            go.SetActive(true);
-            return root;
-        }
-
         /// <summary>Runs frames of <paramref name="deltaTime"/> until <paramref name="done"/> holds; throws after the time limit (wall clock: scripts run outside).</summary>
         public static void RunUntil(Func<bool> done, float deltaTime = 0.02f, double seconds = 60)
         {

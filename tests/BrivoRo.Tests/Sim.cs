@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects.Character;
@@ -8,6 +10,10 @@ namespace BrivoRo.Tests
     /// <summary>Places objects on a core grid and runs its steps, for the simulation and object tests.</summary>
     internal static class Sim
     {
+        /// <summary>Every cell of the grid, row by row.</summary>
+        public static IEnumerable<Vec2Int> Cells(VoxelGrid grid) =>
+            Enumerable.Range(0, grid.Size.X * grid.Size.Z).Select(i => new Vec2Int(i % grid.Size.X, i / grid.Size.X));
+
         public static T Place<T>(VoxelGrid grid, T obj, Vec2Int cell, Directions facing) where T : GridObject
         {
             Assert.True(grid.PlaceOnImmediate(obj, new GridTransform(grid.GetSurfacePosition(cell), facing)));

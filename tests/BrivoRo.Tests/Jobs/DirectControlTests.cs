@@ -19,9 +19,7 @@ namespace BrivoRo.Tests.Jobs
             GameFixture.StartGame();
             var level = MainScene.Load(true).Level;
             var animo = level.Controller.GetCharacterBehaviour(PrefabLibrary.Instance.IntroCharacter.Id);
-            // The island gives the Animo a random cell, the pond's deep water among them, where it could not act.
-            level.Grid.RemoveFromGridImmediate(animo.Character);
-            Assert.True(animo.Character.TryAddToGridImmediate(level.Grid, level.Grid.CentreCell, true));
+            MainScene.MoveToCentre(animo.Character);
             var player = animo.gameObject.AddComponent<PlayerCharacterController>();
             Ui.Set(player, "BindingGroup", "Keyboard&Mouse");
             player.Initialize(animo);

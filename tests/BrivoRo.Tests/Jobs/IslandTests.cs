@@ -35,9 +35,7 @@ namespace BrivoRo.Tests.Jobs
             Assert.True(level.IsPlaying);
             var intro = grid.GetCharacter(PrefabLibrary.Instance.IntroCharacter.Id);
             Assert.NotNull(intro);
-            // The island gives the Animo a random cell, the pond's deep water among them, where it could not act.
-            grid.RemoveFromGridImmediate(intro);
-            Assert.True(intro.TryAddToGridImmediate(grid, grid.CentreCell, true));
+            MainScene.MoveToCentre(intro);
 
             // A husk left to its idle heuristic stands by; fire is set to the tree; the intro Animo acts at random.
             var from = grid.CanPlace(new CharacterObject(), new Vec2Int(6, 3)) ? new Vec2Int(6, 3) : new Vec2Int(7, 5);
@@ -142,8 +140,7 @@ namespace BrivoRo.Tests.Jobs
                 // As the character tool places it on a quest island.
                 var grid = GoTo(manager, PrefabLibrary.Instance.GetIsland(id)).Grid;
                 manager.RemoveAgentFromIsland(pip);
-                var cell = Enumerable.Range(0, grid.Size.X * grid.Size.Z).Select(i => new Vec2Int(i % grid.Size.X, i / grid.Size.X))
-                    .First(c => grid.CanPlace(new CharacterObject(), c));
+                var cell = Sim.Cells(grid).First(c => grid.CanPlace(new CharacterObject(), c));
                 Assert.NotNull(manager.Level.Controller.TryAddCharacterToGridAndLevel(pip, cell.ToSurfaceTransform(grid), true));
             }
             GoTo(manager, PrefabLibrary.Instance.MainIsland);

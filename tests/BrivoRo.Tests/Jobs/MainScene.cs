@@ -1,3 +1,6 @@
+using BrivoRo.Animo.Objects.Character;
+using Xunit;
+
 namespace BrivoRo.Tests.Jobs
 {
     /// <summary>The main scene as the start (example/) builds it; the game must have started (GameFixture.StartGame).</summary>
@@ -11,6 +14,15 @@ namespace BrivoRo.Tests.Jobs
                 CommonSaveData.SetTutorialState(TutorialStates.CompletedAll);
             }
             return Example.MainScene.Load();
+        }
+
+        /// <summary>Moves the island's Animo to its centre: the island gives it a random cell, the pond's deep water among them,
+        /// where it could not act.</summary>
+        public static void MoveToCentre(CharacterObject animo)
+        {
+            var grid = animo.Grid;
+            grid.RemoveFromGridImmediate(animo);
+            Assert.True(animo.TryAddToGridImmediate(grid, grid.CentreCell, true));
         }
     }
 }

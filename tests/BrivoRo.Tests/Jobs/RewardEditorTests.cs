@@ -38,8 +38,7 @@ namespace BrivoRo.Tests.Jobs
             GameFixture.RunFrames(1);
             var cloud = manager.TrainingCloud.CurrentCloud;
             var grid = cloud.Level.Grid;
-            var free = Enumerable.Range(0, grid.Size.X * grid.Size.Z).Select(i => new BrivoRo.Animo.Numerics.Vec2Int(i % grid.Size.X, i / grid.Size.X))
-                .Where(c => grid.CanPlace(TypeIds.Crystal, c)).ToList();
+            var free = Sim.Cells(grid).Where(c => grid.CanPlace(TypeIds.Crystal, c)).ToList();
             cloud.Level.Controller.TryAddItemToGridAndLevel(new ItemVariantId(TypeIds.Crystal, 0), free[0].ToSurfaceTransform(grid));
             var id = PrefabLibrary.Instance.IntroCharacter.Id;
             var pip = cloud.Level.Controller.TryAddCharacterToGridAndLevel(id, free[1].ToSurfaceTransform(grid));
