@@ -32,8 +32,7 @@ namespace BrivoRo.Example
             canvas.SetActive(false);
             canvas.AddComponent<Canvas>();
             shared[typeof(UIState)] = canvas.AddComponent<UIState>();
-            var prefabs = new GameObject("Prefabs");
-            prefabs.transform.SetParent(canvas.transform, false);
+            var prefabs = Child(canvas, "Prefabs");
             prefabs.SetActive(false);
             var ui = canvas.AddComponent<AnimoUI>();
             shared[typeof(AnimoUI)] = ui;

@@ -243,8 +243,8 @@ public class CharacterBehaviour : ActorBehaviour
             Character.NextAction = CharacterObject.Actions.IdleTurn;
         else if (WillOverrideActionToPreventDeath && Character.NextAction is CharacterObject.Actions.MoveForward or CharacterObject.Actions.Up)
         {
-            // Only forward moves (MoveForward, and the agent's Up) are checked: one cell ahead with an Air ground material is
-            // treated as a fall and replaced by an idle turn.
+            // Only forward moves (MoveForward, and the agent's Up) are checked: one cell ahead with an
+            // Air ground material is treated as a fall and replaced by an idle turn.
             var potentialCell = Character.Cell + Character.Transform.Forward;
             bool isFacingVoid = Grid.GetGroundMaterialAt(potentialCell) == GroundMaterials.Air;
             if (isFacingVoid)
