@@ -9,18 +9,11 @@ namespace BrivoRo.Example
     /// <summary>The loading scene's objects (its file is not written): the AudioManager, IdleAnalytics and the title screen with its settings.</summary>
     public static class LoadingScene
     {
-        /// <summary>The scene's objects; the title screen's object fields get plain children of their type, its confirm panels their buttons, its
-        /// settings panel its controls.</summary>
+        /// <summary>The scene's objects; the title screen's object fields get plain children of their type, its confirm panels their confirm and
+        /// cancel buttons, its settings panel its controls.</summary>
         public static LoadingScreenController Load()
         {
-            var audio = new GameObject("AudioManager");
-            audio.SetActive(false);
-            MainScene.Set(audio.AddComponent<AudioManager>(), ("MusicEmitter", audio.AddComponent<StudioEventEmitter>()),
-                ("AmbianceEmitter", audio.AddComponent<StudioEventEmitter>()), ("Speed2XAudioEvent", audio.AddComponent<StudioEventEmitter>()),
-                ("Speed4XAudioEvent", audio.AddComponent<StudioEventEmitter>()));
-            audio.SetActive(true);
-            new GameObject("IdleAnalytics").AddComponent<IdleAnalytics>();
-
+            Audio();
             var go = new GameObject("LoadingScreen");
             go.SetActive(false);
             var title = go.AddComponent<LoadingScreenController>();
@@ -37,18 +30,43 @@ namespace BrivoRo.Example
             var settings = title.SettingsScreen;
             (settings.Animator, settings.Blocker) = (settings.gameObject.AddComponent<Animator>(), Part<Button>(settings, "Blocker"));
             settings.ControlsPanel = MainScene.Child(settings.gameObject, "Controls", false).AddComponent<ControlsPanel>();
+            Controls(settings);
+            Part<ClearSaveDataButton>(settings, "ClearSaveData").Text = Part<TMPro.TextMeshProUGUI>(settings, "ClearSaveDataText");
+            MainScene.Child(title.InstallConsent, "ConsentButton").AddComponent<Button>().onClick.AddListener(title.OnConsentProvided);
+            MainScene.Child(title.RestartDisclaimer, "ConfirmButton").AddComponent<Button>().onClick.AddListener(title.OnRestartGame);
+            MainScene.Child(title.QuitConfirmPanel, "ConfirmButton").AddComponent<Button>().onClick.AddListener(Application.Quit);
+            foreach (var panel in new[] { title.RestartDisclaimer, title.QuitConfirmPanel })
+            {
+                MainScene.Child(panel, "CancelButton").AddComponent<Button>().onClick.AddListener(() => panel.SetActive(false));
+            }
+            go.SetActive(true);
+            return title;
+        }
+
+        /// <summary>The AudioManager with its emitters, and IdleAnalytics on its object, which it keeps across scene loads. Each scene holds
+        /// one; a copy destroys itself where one is kept.</summary>
+        public static void Audio()
+        {
+            var audio = new GameObject("AudioManager");
+            audio.SetActive(false);
+            MainScene.Set(audio.AddComponent<AudioManager>(), ("MusicEmitter", audio.AddComponent<StudioEventEmitter>()),
+                ("AmbianceEmitter", audio.AddComponent<StudioEventEmitter>()), ("Speed2XAudioEvent", audio.AddComponent<StudioEventEmitter>()),
+                ("Speed4XAudioEvent", audio.AddComponent<StudioEventEmitter>()));
+            audio.AddComponent<IdleAnalytics>();
+            audio.SetActive(true);
+        }
+
+        /// <summary>A settings panel's controls, the title's and the main canvas's alike: music slider, sound toggle, full screen, exit and the
+        /// button that opens its controls page.</summary>
+        public static void Controls(SettingsPanel settings)
+        {
             Part<AudioBusSlider>(settings, "Music").Slider = Part<Slider>(settings, "MusicSlider");
             var sound = Part<Toggle>(settings, "SoundButton");
             sound.gameObject.AddComponent<Animator>();
             Part<SoundToggle>(settings, "Sound").ToggleButton = sound;
             Part<ToggleFullScreenButton>(settings, "FullScreen");
             Part<ExitGameButton>(settings, "Exit");
-            Part<ClearSaveDataButton>(settings, "ClearSaveData").Text = Part<TMPro.TextMeshProUGUI>(settings, "ClearSaveDataText");
-            MainScene.Child(title.InstallConsent, "ConsentButton").AddComponent<Button>().onClick.AddListener(title.OnConsentProvided);
-            MainScene.Child(title.RestartDisclaimer, "ConfirmButton").AddComponent<Button>().onClick.AddListener(title.OnRestartGame);
-            MainScene.Child(title.QuitConfirmPanel, "ConfirmButton").AddComponent<Button>().onClick.AddListener(Application.Quit);
-            go.SetActive(true);
-            return title;
+            Part<ShowControlsButton>(settings, "ShowControls");
         }
 
         private static T Part<T>(Component parent, string name) where T : Component => MainScene.Child(parent.gameObject, name).AddComponent<T>();

@@ -40,12 +40,16 @@ namespace BrivoRo.Example
             // Each wiggle button's part and the speed button's choices, as the scene sets them.
             (ui.TrainingSettingsBar.BlockWiggleButton.WiggleType, ui.TrainingSettingsBar.ItemWiggleButton.WiggleType) = (WiggleTypes.Block, WiggleTypes.Objects);
             ui.TrainingSettingsBar.SpeedButton.Speeds.AddRange(new[] { 1f, 2f, 4f }.Select(m => new SpeedButton.Speed { Multiplier = m }));
-            // The parts that no serialized field holds: the quest bubbles, the guide's portrait, the brain reset and vision buttons.
+            // The parts that no serialized field holds: the quest bubbles, the guide's portrait, the brain reset and vision buttons,
+            // the settings controls, the info panel's topic pages (game data).
             Child(canvas, "QuestBubbles").AddComponent<QuestBubbleContainer>().QuestBubblePrefab = PrefabLibrary.Instance.QuestBubblePrefab;
             Make(typeof(ImogenPortrait), Child(canvas, "ImogenPortrait"), prefabs, shared, 1);
             var reset = (ResetBrainButton)Make(typeof(ResetBrainButton), Child(ui.CharacterPanel.ProgressPanel.gameObject, "ResetBrainButton"), prefabs, shared, 1);
             reset.AreYouSureObject.SetActive(false);
             Make(typeof(VisionButton), Child(ui.CharacterPanel.NaturePanel.gameObject, "VisionButton"), prefabs, shared, 1);
+            LoadingScene.Controls(ui.SettingsPanel);
+            var pages = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("InfoPages"), ui.InfoPanel.TopicView.transform);
+            ui.InfoPanel.InfoPages.AddRange(pages.GetComponentsInChildren<TopicPage>(true));
             canvas.SetActive(true);
             return ui;
         }
@@ -119,7 +123,7 @@ namespace BrivoRo.Example
                         list.Add(item);
                     }
                 }
-                else if (type.IsArray && value == null && Count(target, field) is var length and > 0)
+                else if (type.IsArray && value is null or Array { Length: 0 } && Count(target, field) is var length and > 0)
                 {
                     var array = Array.CreateInstance(type.GetElementType(), length);
                     for (var i = 0; i < length; i++)
@@ -142,10 +146,9 @@ namespace BrivoRo.Example
             (CharacterBar, "CharacterBoxes") => PrefabLibrary.Instance.Characters.Count,
             (CosmeticsPanel, "Carousels") => Enum.GetValues<CosmeticSlotIds>().Length - 1,
             (CosmeticSlotCarousel, "CosmeticBoxes") => Enum.GetValues<CosmeticSlotIds>().Skip(1).Max(s => PrefabLibrary.Instance.GetCosmeticSlot(s)?.Cosmetics.Count ?? 0),
-            (InfoPanel, "InfoPages") => 1,
             (QuestList, "QuestElements") => PrefabLibrary.Instance.QuestIslands.Max(i => i.QuestAssets.Length),
             (QuestElement, "CompletedCharacterIcons") => PrefabLibrary.Instance.Characters.Count,
-            (NaturePanel, "AffinityButtons") => DefaultAnimoSensorConfigs.GetDefaultSensorConfigs(0).Count(c => c.Kind == SensorKinds.Compass),
+            (NaturePanel or StatusPanel, "AffinityButtons") => DefaultAnimoSensorConfigs.GetDefaultSensorConfigs(0).Count(c => c.Kind == SensorKinds.Compass),
             (RewardList, "RewardElements") => 5,
             (ItemPanel, "ItemGridBoxes") => PrefabLibrary.Instance.Items.Count,
             (ItemPanel, "VariantButtons") => PrefabLibrary.Instance.Items.Max(i => i.Variants.Count),

@@ -65,6 +65,7 @@ namespace BrivoRo.Tests
                 }
                 Directory.CreateDirectory(Path.Combine(DataPath, "TrainingSessions"));
             }
+            SetStatic(typeof(PrefabLibrary), "_Instance", null); // reloaded with the assets that it names, as the engine's cache is emptied
             SetStatic(typeof(CommonSaveData), "_Instance", null);
             CommonSaveData.LastUnlockedItem = null;
             SetStatic(typeof(CommonSaveData), "CharacterResetTimes", new System.Collections.Generic.Dictionary<int, float>());

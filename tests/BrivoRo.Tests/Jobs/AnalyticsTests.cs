@@ -19,6 +19,7 @@ namespace BrivoRo.Tests.Jobs
 
             Mouse.current.position.SetValue(Vector2.zero);
             Example.LoadingScene.Load();
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Main"); // idle time on an island counts too
             GameFixture.RunFrames(30, 1f);
             Assert.Empty(recorded);
             GameFixture.RunFrames(35, 1f);

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace BrivoRo.Tests.Jobs
 {
-    /// <summary>Job 15: the info panel of the main scene's canvas lists its topic pages and islands as they unlock.</summary>
+    /// <summary>Job 15: the info panel of the main scene's canvas lists its topic pages (game data) and islands as they unlock.</summary>
     public class InfoPanelTests
     {
         [Fact]
@@ -13,35 +13,37 @@ namespace BrivoRo.Tests.Jobs
         {
             GameFixture.StartGame();
             var library = AnimoSystem.Library;
-            var manager = MainScene.Load(true);
+            MainScene.Load(true);
             var ui = AnimoUI.Instance;
             var panel = ui.InfoPanel;
-            var topic = (InfoPanelTopicButton)panel.TopicList.Buttons.Single();
-            var unlock = ScriptableObject.CreateInstance<Dialogue>();
-            unlock.name = "Topic_Unlock";
-            unlock.Phrases.Add(new DialoguePhrase { Text = "Read about clouds." });
-            topic.TopicPage.UnlockDialogues = new[] { unlock };
-            topic.TopicPage.FallbackUnlockStoryState = library.StoryStates[^1];
+            var topics = panel.TopicList.Buttons.Cast<InfoPanelTopicButton>().ToList();
+            var (open, later) = (topics.Single(t => !t.TopicPage.FallbackUnlockStoryState), topics.Single(t => t.TopicPage.FallbackUnlockStoryState));
             ui.ShowPanel(Panels.Info);
+            panel.Tabs.CurrentValue = InfoPanelTabs.Topic;
             GameFixture.RunFrames(2);
+            Assert.Equal("Rewards", open.TitleText.text);
+            Assert.True(open.IsShowing && open.TopicPage.gameObject.activeSelf);
+            Assert.False(later.IsShowing);
+            Assert.DoesNotContain(panel.InfoPages, p => p.HasAttention);
 
+            panel.Tabs.CurrentValue = InfoPanelTabs.Quest;
+            GameFixture.RunFrames(2);
             var islands = panel.IslandList.Buttons.Cast<InfoPanelIslandButton>().ToList();
             Assert.Equal(library.QuestIslands.Where(i => i.ShowInInfoPanel), islands.Select(b => b.Island));
             Assert.DoesNotContain(islands, b => b.Island == library.TutorialIsland);
             Assert.Equal(new[] { "MainIsland", "GardenIsland" }, islands.Where(b => b.IsShowing).Select(b => b.Island.SaveId).OrderByDescending(s => s));
-            CommonSaveData.SetVisitedIsland("GardenIsland");
+            CommonSaveData.SetVisitedIsland("GardenIsland"); // reaches the later page's story state too
             GameFixture.RunFrames(1);
             Assert.All(islands, b => Assert.True(b.IsShowing));
 
             panel.Tabs.CurrentValue = InfoPanelTabs.Topic;
             GameFixture.RunFrames(2);
-            Assert.False(topic.IsShowing);
-            manager.DialogueManager.TriggerDialogue(unlock);
+            Assert.True(later.IsShowing);
+            Assert.True(later.TopicPage.HasAttention);
+            later.Button.onClick.Invoke();
             GameFixture.RunFrames(2);
-            Assert.True(topic.IsShowing);
-            Assert.True(topic.TopicPage.gameObject.activeSelf);
-            Assert.True(CommonSaveData.HasInfoPanelBeenSeen(topic.TopicPage.name));
-            Assert.False(topic.TopicPage.HasAttention);
+            Assert.False(open.TopicPage.gameObject.activeSelf);
+            Assert.DoesNotContain(panel.InfoPages, p => p.HasAttention);
 
             var cave = islands.Single(b => b.Island.SaveId == "CaveIsland");
             panel.HighlightIsland(cave.Island);

@@ -13,6 +13,7 @@ namespace BrivoRo.Tests.Jobs
             {
                 CommonSaveData.SetTutorialState(TutorialStates.CompletedAll);
             }
+            Example.LoadingScene.Audio(); // the loading scene's AudioManager, which play keeps into the main scene
             return Example.MainScene.Load();
         }
 

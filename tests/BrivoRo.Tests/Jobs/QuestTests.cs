@@ -229,6 +229,7 @@ namespace BrivoRo.Tests.Jobs
             GameFixture.RunFrames(1);
             Assert.True(Flag(0, "IsCompleted") && Flag(0, "HasBeenCompletedBefore") && !Flag(1, "IsLocked"));
             var icons = Ui.Get<Image[]>(list.QuestElements[0], "CompletedCharacterIcons");
+            Assert.Equal(PrefabLibrary.Instance.Characters.Count, icons.Length);
             Assert.Equal(Enumerable.Range(1, icons.Length).Select(id => id == character.CharacterId), icons.Select(i => i.enabled));
             Assert.Empty(GameFixture.Exceptions);
         }
