@@ -68,6 +68,7 @@ namespace BrivoRo.Example
             cameraController.LevelEditor = editor;
             Set(manager, ("CameraController", cameraController), ("Animator", manager.gameObject.AddComponent<Animator>()), ("Editor", editor),
                 ("TrainingCloud", clouds), ("WorldMap", map), ("DialogueManager", dialogue), ("Overworld", overworld));
+            PrefabLibrary.Instance.Cinematics.ForEach(c => UnityEngine.Object.Instantiate(c, root.transform)); // each plays in its story state
             root.SetActive(true);
             MainCanvas.Load(root);
             return manager;

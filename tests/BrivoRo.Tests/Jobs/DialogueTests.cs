@@ -121,26 +121,35 @@ namespace BrivoRo.Tests.Jobs
         public void ACinematicPlaysInItsStoryStateUntilItsTimelineEndsAndIsRemembered()
         {
             GameFixture.StartGame();
-            var library = AnimoSystem.Library;
-            CommonSaveData.ResetStoryState(library.StoryStates[2]);
-            Load(out _);
-            var cinematic = Object.Instantiate(library.Cinematics[0]);
+            var finale = AnimoSystem.Library.Cinematics[0];
+            CommonSaveData.ResetStoryState(finale.StoryState);
+            Assert.Same(finale.StoryState, CommonSaveData.GetCurrentStoryState());
+            Load(out var dialogues);
+            var cinematic = Object.FindObjectOfType<Cinematic>();
             var timeline = Ui.Get<AnimoTimelineReceiver>(cinematic, "Timeline");
-            GameFixture.RunFrames(2);
-            Assert.True(timeline.gameObject.activeSelf);
             Assert.True(Cinematic.IsInCinematic);
             Assert.False(UIState.Instance.IsNavigationEnabled);
 
-            var end = ScriptableObject.CreateInstance<AnimoMarker>();
-            end.Action = AnimoTimelineActions.DeactivateTimeline;
-            timeline.TimelineDirector.Notify(end);
-            GameFixture.RunFrames(2);
+            GameFixture.RunFrames(60); // the dialogue marker is at 1 s
+            Assert.Equal(PlayState.Paused, timeline.TimelineDirector.state);
+            var dialogue = dialogues.CurrentDialogue;
+            Assert.Same(finale, dialogue.Categorization.AssociatedCinematic);
+            for (var i = 0; i < dialogue.Phrases.Count; i++)
+            {
+                Assert.Equal(i, dialogues.CurrentPhraseIndex);
+                GameFixture.RunFrames(30);
+                Assert.Equal(PlayState.Paused, timeline.TimelineDirector.state);
+                dialogues.MoveNext();
+            }
+            GameFixture.RunFrames(60); // the timeline plays on to its end at 2 s
             Assert.False(timeline.gameObject.activeSelf);
             Assert.False(Cinematic.IsInCinematic);
             Assert.True(UIState.Instance.IsNavigationEnabled);
 
             GameFixture.StartGame(clearData: false);
-            Assert.True(CommonSaveData.HasCinematicBeenWatched(cinematic.CinematicId));
+            Load(out _);
+            Assert.True(Object.FindObjectOfType<Cinematic>().HasBeenWatched);
+            Assert.False(Cinematic.IsInCinematic);
         }
     }
 }
