@@ -15,16 +15,6 @@ namespace BrivoRo.Tests.Jobs
     {
         private AnimoUI _ui;
 
-        /// <summary>Opens <paramref name="button"/>'s selector as a click does and clicks its option <paramref name="index"/>.</summary>
-        private void Choose(AnimoButtonElement button, int index)
-        {
-            button.Button.onClick.Invoke();
-            Assert.Same(button, _ui.SelectorPopUp.Source);
-            GameFixture.RunFrames(1);
-            _ui.SelectorPopUp.Buttons[index].Button.onClick.Invoke();
-            GameFixture.RunFrames(1);
-        }
-
         [Fact]
         public void RulesAreEditedIntoTheAgentAndInvalidOrMissingOnesBlockPlay()
         {
@@ -71,10 +61,10 @@ namespace BrivoRo.Tests.Jobs
             Mouse.current.press.Release();
             GameFixture.RunFrames(2);
             Assert.False(_ui.SelectorPopUp.IsShowing);
-            Choose(first.AmountButton, PrefabLibrary.Instance.RewardUIOptions.AmountInfos.FindIndex(a => (int)a.Amount > 0));
-            Choose(first.SourceButton, _ui.AvailableRewardSources.FindIndex(c => c is CrystalRewards));
+            Ui.Choose(first.AmountButton, PrefabLibrary.Instance.RewardUIOptions.AmountInfos.FindIndex(a => (int)a.Amount > 0));
+            Ui.Choose(first.SourceButton, _ui.AvailableRewardSources.FindIndex(c => c is CrystalRewards));
             Assert.Equal(name + " has invalid rewards!", play.WarningText);
-            Choose(first.InteractionButton, 0);
+            Ui.Choose(first.InteractionButton, 0);
             Assert.Same(CrystalRewards.Collect, rules[0].Reward);
             Assert.True(rules[0].IsValid && rules[0].Scale > 0);
             Assert.Null(play.WarningText);
@@ -93,12 +83,12 @@ namespace BrivoRo.Tests.Jobs
             var second = panel.RewardList.RewardElements[1];
             second.AddButton.Button.onClick.Invoke();
             GameFixture.RunFrames(1);
-            Choose(second.AmountButton, 0);
-            Choose(second.SourceButton, _ui.AvailableRewardSources.FindIndex(c => c is MovementRewards));
-            Choose(second.InteractionButton, 0);
+            Ui.Choose(second.AmountButton, 0);
+            Ui.Choose(second.SourceButton, _ui.AvailableRewardSources.FindIndex(c => c is MovementRewards));
+            Ui.Choose(second.InteractionButton, 0);
             Assert.Same(MovementRewards.MoveTowards, rules[1].Reward);
             Assert.Equal(name + " has invalid rewards!", play.WarningText);
-            Choose(second.TargetButton, 0);
+            Ui.Choose(second.TargetButton, 0);
             Assert.True(rules[1].IsValid && rules[1].Target != null && rules[1].Scale < 0);
             Assert.Null(play.WarningText);
             GameFixture.RunFrames(1);
@@ -113,11 +103,11 @@ namespace BrivoRo.Tests.Jobs
             Assert.Equal(name + " doesn't have any Rewards!", play.WarningText);
 
             var bar = _ui.TrainingSettingsBar;
-            Choose(bar.TimeConditionButton, 1);
+            Ui.Choose(bar.TimeConditionButton, 1);
             Assert.Equal(bar.TimeConditionButton.TimeConditions[1].StepCount, cloud.LevelData.EndConditions.StepLimit);
-            Choose(bar.RequiredItemsConditionButton, 1 + _ui.CurrentItemsInLevel.Where(t => t != TypeIds.Wall).ToList().IndexOf(TypeIds.Crystal));
+            Ui.Choose(bar.RequiredItemsConditionButton, 1 + _ui.CurrentItemsInLevel.Where(t => t != TypeIds.Wall).ToList().IndexOf(TypeIds.Crystal));
             Assert.Equal(new[] { TypeIds.Crystal }, cloud.LevelData.EndConditions.RequiredObjects);
-            Choose(bar.RequiredItemsConditionButton, 0);
+            Ui.Choose(bar.RequiredItemsConditionButton, 0);
             Assert.Empty(cloud.LevelData.EndConditions.RequiredObjects);
         }
     }

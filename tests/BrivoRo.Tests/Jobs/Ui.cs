@@ -1,9 +1,12 @@
 using System;
+using BrivoRo.Animo.Unity.UI;
 using UnityEngine;
+using Xunit;
 
 namespace BrivoRo.Tests.Jobs
 {
-    /// <summary>Builds UI objects as a scene holds them: components added while inactive, serialized fields wired, then activated.</summary>
+    /// <summary>Builds UI objects as a scene holds them: components added while inactive, serialized fields wired, then activated; and picks
+    /// options in the canvas's selector pop-up as the player does.</summary>
     internal static class Ui
     {
         public static T Make<T>(string name, Transform parent = null, bool activate = true, params (string field, object value)[] wiring) where T : Component
@@ -29,5 +32,15 @@ namespace BrivoRo.Tests.Jobs
 
         public static T Get<T>(object target, string field) =>
             (T)(Example.MainScene.Field(target.GetType(), field) ?? throw new MissingFieldException(target.GetType().Name, field)).GetValue(target);
+
+        /// <summary>The player opens a button's selector pop-up and picks its option <paramref name="index"/>.</summary>
+        public static void Choose(AnimoButtonElement button, int index)
+        {
+            button.Button.onClick.Invoke();
+            Assert.Same(button, AnimoUI.Instance.SelectorPopUp.Source);
+            GameFixture.RunFrames(1);
+            AnimoUI.Instance.SelectorPopUp.Buttons[index].Button.onClick.Invoke();
+            GameFixture.RunFrames(1);
+        }
     }
 }

@@ -15,15 +15,6 @@ namespace BrivoRo.Tests.Training
     /// <summary>Job 7: the training bar's wiggle, speed, reset and play/pause buttons on the open cloud.</summary>
     public class CloudButtonsTests
     {
-        private static void Choose(AnimoUI ui, AnimoButtonElement button, int index)
-        {
-            button.Button.onClick.Invoke();
-            Assert.Same(button, ui.SelectorPopUp.Source);
-            GameFixture.RunFrames(1);
-            ui.SelectorPopUp.Buttons[index].Button.onClick.Invoke();
-            GameFixture.RunFrames(1);
-        }
-
         [Fact]
         public void WiggleSpeedResetAndPlayPauseDriveTheCloud()
         {
@@ -43,9 +34,9 @@ namespace BrivoRo.Tests.Training
             AnimoSystem.Database.Agents.Get(id).CurrentRewards.Add(new RewardFunction { Reward = CrystalRewards.Collect, RewardAmount = RewardAmounts.Large });
             var bar = ui.TrainingSettingsBar;
 
-            Choose(ui, bar.CharacterWiggleButton, 1);
-            Choose(ui, bar.BlockWiggleButton, 2);
-            Choose(ui, bar.ItemWiggleButton, 1);
+            Ui.Choose(bar.CharacterWiggleButton, 1);
+            Ui.Choose(bar.BlockWiggleButton, 2);
+            Ui.Choose(bar.ItemWiggleButton, 1);
             Assert.Equal(new Wiggle(0.25f, 1), cloud.LevelData.CharacterWiggle);
             Assert.Equal(new Wiggle(0.5f, 2), cloud.LevelData.BlockWiggle);
             Assert.Equal(new Wiggle(0.25f, 1), cloud.LevelData.ObjectWiggle);
@@ -72,7 +63,7 @@ namespace BrivoRo.Tests.Training
             var steps = cloud.Level.StepCount;
             GameFixture.RunFrames(4, 0.25f);
             Assert.Equal(steps + 1, cloud.Level.StepCount);
-            Choose(ui, bar.SpeedButton, 2);
+            Ui.Choose(bar.SpeedButton, 2);
             Assert.Equal(4f, manager.Editor.CloudSpeed);
             steps = cloud.Level.StepCount;
             GameFixture.RunFrames(4, 0.25f);
