@@ -125,15 +125,18 @@ namespace BrivoRo.Tests.Jobs
             CommonSaveData.ResetStoryState(finale.StoryState);
             Assert.Same(finale.StoryState, CommonSaveData.GetCurrentStoryState());
             Load(out var dialogues);
-            var cinematic = Object.FindObjectOfType<Cinematic>();
-            var timeline = Ui.Get<AnimoTimelineReceiver>(cinematic, "Timeline");
+            GameFixture.RunFrames(60); // the dialogue marker is at 1 s
+            Assert.NotNull(dialogues.CurrentDialogue);
+            GameFixture.StartGame(clearData: false); // closed mid-Finale: it plays again, words and all
+            Load(out dialogues);
+            var timeline = Ui.Get<AnimoTimelineReceiver>(Object.FindObjectOfType<Cinematic>(), "Timeline");
             Assert.True(Cinematic.IsInCinematic);
             Assert.False(UIState.Instance.IsNavigationEnabled);
 
-            GameFixture.RunFrames(60); // the dialogue marker is at 1 s
+            GameFixture.RunFrames(60);
             Assert.Equal(PlayState.Paused, timeline.TimelineDirector.state);
             var dialogue = dialogues.CurrentDialogue;
-            Assert.Same(finale, dialogue.Categorization.AssociatedCinematic);
+            Assert.Same(AnimoSystem.Library.Cinematics[0], dialogue.Categorization.AssociatedCinematic);
             for (var i = 0; i < dialogue.Phrases.Count; i++)
             {
                 Assert.Equal(i, dialogues.CurrentPhraseIndex);
