@@ -118,7 +118,7 @@ namespace BrivoRo.Example
                         else if (item is ToolButton toolButton)
                         {
                             toolButton.Tool = (LevelEditorTools)(i + 1);
-                            toolButton.Bar = toolButton.Tool == LevelEditorTools.Item ? Bars.Item : Bars.Character;
+                            toolButton.Bar = toolButton.Tool switch { LevelEditorTools.Character => Bars.Character, LevelEditorTools.Item => Bars.Item, _ => Bars.None };
                         }
                         list.Add(item);
                     }

@@ -69,6 +69,12 @@ namespace BrivoRo.Tests.Jobs
             Assert.Single(panel.VariantButtons, b => b.IsShowing);
             panel.VariantButtons[0].Button.onClick.Invoke();
             Assert.Equal(new ItemVariantId(TypeIds.Ball, 0), panel.ItemVariantId);
+
+            ui.ShowPanel(Panels.None);
+            ui.ToolBar.ToolButtons.Single(b => b.Tool == LevelEditorTools.Character).Button.onClick.Invoke();
+            GameFixture.RunFrames(1);
+            Assert.True(ui.CharacterBar.IsShowing);
+            Assert.False(ui.ItemBar.IsShowing);
         }
     }
 }

@@ -2,6 +2,7 @@ namespace BrivoRo.Animo.Unity.UI
 {
     public enum Bars
     {
+        None,
         Character,
         Item
     }
