@@ -68,10 +68,7 @@ namespace UnityEngine.Playables
             }
         }
 
-        /// <summary>
-        /// A marker passed: tells the receivers on this object, as the timeline does. The host calls it for a
-        /// marker its data lacks.
-        /// </summary>
+        /// <summary>A marker passed: tells the receivers on this object, as the timeline does.</summary>
         public void Notify(INotification notification, object context = null)
         {
             foreach (var receiver in GetComponentsInChildren<INotificationReceiver>(true))

@@ -13,8 +13,8 @@ namespace BrivoRo.Tests.Jobs
 {
     /// <summary>
     /// Job 13: the tutorial island's TutorialQuestController plays its chapters on the player's actions (drags, clicks,
-    /// rewards, play) and on training accuracy (checkpoints put in the database), saving the tutorial state. The
-    /// host's parts: timeline markers passed (PlayableDirector.Notify) and animator events (intro end, cloud enter).
+    /// rewards, play), on its timelines' markers and on training accuracy (checkpoints put in the database), saving the
+    /// tutorial state. The host's part: animator events (intro end, cloud enter).
     /// </summary>
     public class TutorialTests
     {
@@ -71,21 +71,13 @@ namespace BrivoRo.Tests.Jobs
             GameFixture.RunFrames(2);
         }
 
-        private void Pass(string timeline, AnimoTimelineActions action)
-        {
-            var marker = ScriptableObject.CreateInstance<AnimoMarker>();
-            marker.Action = action;
-            Ui.Get<AnimoTimelineReceiver>(Ui.Get<IntroTutorialChapter>(_tutorial, "IntroChapter"), timeline).TimelineDirector.Notify(marker);
-            GameFixture.RunFrames(2);
-        }
-
         [Fact]
         public void IntroAdvancesOnPlacementAndWaterAndARestartResumesAtTheNextChapter()
         {
             GameFixture.StartGame();
             Load(TutorialStates.NotStarted);
             Assert.Equal("WaitForTimelineAction", Phase);
-            Pass("FloatInTimeline", AnimoTimelineActions.Tutorial_WaitForAnimoPlacement);
+            GameFixture.RunUntil(() => Phase != "WaitForTimelineAction"); // the float-in plays to its marker
             var chapter = Ui.Get<IntroTutorialChapter>(_tutorial, "IntroChapter");
             // It floats in where its husk does, on the island's ground, and lands on the highlighted cell.
             Assert.Equal(_manager.Level.View.WorldToGridPosition(Ui.Get<Transform>(chapter, "FloatInAnimoHusk").position).XZ, _intro.Character.Cell);
@@ -97,10 +89,8 @@ namespace BrivoRo.Tests.Jobs
             Drag(target.XZ);
             Assert.Equal(_manager.Level.View.WorldToGridPosition(_tutorial.PositionHighlight.transform.position).XZ, _intro.Character.Cell);
             Assert.Equal("WaitForTimelineAction", Phase);
-            Pass("SoliloquyTimeline", AnimoTimelineActions.Tutorial_DisableImogenStateForce);
-            Pass("SoliloquyTimeline", AnimoTimelineActions.Tutorial_ActivateAnimo);
+            GameFixture.RunUntil(() => Current != null); // the soliloquy plays its markers to its end
             Assert.False(_intro.IsInHuskMode);
-            Pass("SoliloquyTimeline", AnimoTimelineActions.DeactivateTimeline);
             Assert.Equal("Tut_NoticesMovement", Current.name);
             Talk();
             Assert.Equal("WaitForFallInWater", Phase);
