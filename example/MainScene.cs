@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using Cinemachine;
 using UnityEngine;
@@ -10,6 +11,9 @@ namespace BrivoRo.Example
     {
         /// <summary>The space between two training clouds, which stand side by side.</summary>
         private const float CloudGap = 4;
+
+        /// <summary>How far in front of the camera the world map stands, and the space between its dioramas.</summary>
+        private const float MapDistance = 30, DioramaGap = 5;
 
         /// <summary>The main scene's objects, wired as the scene holds them; the level editor's Awake opens the island.</summary>
         public static LevelManager Load()
@@ -44,9 +48,18 @@ namespace BrivoRo.Example
                 cloud.Level = MakeLevel(cloud.gameObject, cloud);
                 clouds.CloudLevels.Add(cloud);
             }
-            var map = Add<WorldMap>(Child(root, "WorldMap"), ("RaycastCamera", camera.GetComponent<Camera>()));
+            var map = Add<WorldMap>(Child(root, "WorldMap"), ("RaycastCamera", camera.GetComponent<Camera>()), ("RaycastLayer", (LayerMask)LayerMask.GetMask("WorldMap")));
+            map.transform.localPosition = new Vector3(0, 0, MapDistance);
             (map.CameraPivotTarget, map.MapAnimator) = (Child(map.gameObject, "Pivot").transform, map.gameObject.AddComponent<Animator>());
             map.HintBubbleAnimator = Child(map.gameObject, "HintBubble").AddComponent<Animator>();
+            map.HintCollider = MapShape(map.HintBubbleAnimator.gameObject, new Vector3(0, DioramaGap, 0));
+            var islands = PrefabLibrary.Instance.QuestIslands.Where(i => i != PrefabLibrary.Instance.TutorialIsland).ToList();
+            for (var i = 0; i < islands.Count; i++)
+            {
+                var diorama = Child(map.gameObject, islands[i].SaveId);
+                MapShape(diorama, new Vector3((i - (islands.Count - 1) / 2f) * DioramaGap, 0, 0));
+                Add<IslandDiorama>(diorama, ("Island", islands[i]), ("WorldMap", map), ("Animator", diorama.AddComponent<Animator>()));
+            }
             var dialogue = Add<DialogueManager>(Child(root, "DialogueManager"));
             dialogue.TalkingEvent = dialogue.gameObject.AddComponent<FMODUnity.StudioEventEmitter>();
             dialogue.MissingDialogue = ScriptableObject.CreateInstance<Dialogue>();
@@ -72,6 +85,16 @@ namespace BrivoRo.Example
             root.SetActive(true);
             MainCanvas.Load(root);
             return manager;
+        }
+
+        /// <summary>A box on the map's layer, apart from its neighbours, where the map's camera (at rest) sees it.</summary>
+        private static Collider MapShape(GameObject go, Vector3 localPosition)
+        {
+            go.layer = LayerMask.NameToLayer("WorldMap");
+            go.transform.localPosition = localPosition;
+            var box = go.AddComponent<BoxCollider>();
+            box.size = Vector3.one * (DioramaGap - 1);
+            return box;
         }
 
         private static Level MakeLevel(GameObject parent, LevelObserver observer)

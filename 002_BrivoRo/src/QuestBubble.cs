@@ -58,6 +58,9 @@ public class QuestBubble : Bubble
 
     public void LateUpdate()
     {
+        // Only a bubble that shows (a state other than 0) takes the pointer.
+        var shape = GetComponent<Collider>();
+        shape.enabled = false;
         // Outside the overworld, with no quest, or while the quest asset is locked, the bubble is
         // hidden.
         if (!LevelManager.IsInOverworld() || QuestBehaviour == null || !QuestBehaviour.QuestAsset.IsUnlocked){ 
@@ -125,6 +128,7 @@ public class QuestBubble : Bubble
 
         var questState = QuestBehaviour.State;
         Animator.TrySetInteger(Anim_States, (int)questState);
+        shape.enabled = questState != QuestStates.Locked;
 
         var draggedAnimo = LevelEditor.Instance?.Dragger.DraggedObjectBehaviour as CharacterBehaviour;
         var isDraggingAnimo = draggedAnimo is not null && draggedAnimo.IsEligibleForQuest;

@@ -25,6 +25,8 @@ public class WakeUpBubble : Bubble
         isShowing &= !CharacterBehaviour.IsPickedUp;
 
         Animator.TrySetBool(Anim_IsActive, isShowing);
+        // Only a bubble that shows takes the pointer.
+        GetComponent<Collider>().enabled = isShowing;
         Animator.TrySetBool(Anim_IsInHusk, isInHusk);
     }
 

@@ -37,6 +37,7 @@ namespace UnityEngine
         internal List<Component> ComponentList => _components;
         internal bool IsLive => !_isAsset && !_destroyed;
         public Transform transform => (Transform)_components[0];
+        public int layer { get; set; }
         public GameObject gameObject => this;
         public bool activeSelf => _activeSelf;
         public bool activeInHierarchy => _activeSelf && !_destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);

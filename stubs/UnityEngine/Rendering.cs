@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (cameras, canvases, renderers, colliders, particles, physics); not the real thing.
-// Nothing is drawn or simulated: values set are kept and read back.
+// Nothing is drawn or simulated but rays against box colliders: values set are kept and read back.
 using System;
 
 namespace UnityEngine
@@ -49,6 +49,44 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
+
+        /// <summary>How far along the ray it enters this collider's shape; a plain collider has none.</summary>
+        internal virtual bool Intersect(Ray ray, out float distance)
+        {
+            distance = 0;
+            return false;
+        }
+    }
+
+    /// <summary>A box in its object's space, around <see cref="center"/>.</summary>
+    public sealed class BoxCollider : Collider
+    {
+        public Vector3 center;
+        public Vector3 size = Vector3.one;
+
+        /// <summary>The ray in the object's space, clipped to the box's three slabs; a ray starting inside hits at 0.</summary>
+        internal override bool Intersect(Ray ray, out float distance)
+        {
+            var origin = transform.InverseTransformPoint(ray.origin) - center;
+            var direction = transform.InverseTransformPoint(ray.origin + ray.direction) - transform.InverseTransformPoint(ray.origin);
+            float tIn = 0, tOut = float.PositiveInfinity;
+            foreach (var (o, d, half) in new[] { (origin.x, direction.x, size.x / 2), (origin.y, direction.y, size.y / 2), (origin.z, direction.z, size.z / 2) })
+            {
+                if (d == 0)
+                {
+                    if (MathF.Abs(o) > half)
+                    {
+                        tOut = -1;
+                    }
+                    continue;
+                }
+                var (a, b) = ((-half - o) / d, (half - o) / d);
+                tIn = MathF.Max(tIn, MathF.Min(a, b));
+                tOut = MathF.Min(tOut, MathF.Max(a, b));
+            }
+            distance = tIn;
+            return tIn <= tOut;
+        }
     }
 
     public class Renderer : Component
@@ -108,13 +146,18 @@ namespace UnityEngine
             var mask = 0;
             foreach (var n in layerNames)
             {
-                if (!_layers.Contains(n))
-                {
-                    _layers.Add(n);
-                }
-                mask |= 1 << (_layers.IndexOf(n) % 32);
+                mask |= 1 << NameToLayer(n);
             }
             return mask;
+        }
+
+        public static int NameToLayer(string layerName)
+        {
+            if (!_layers.Contains(layerName))
+            {
+                _layers.Add(layerName);
+            }
+            return _layers.IndexOf(layerName) % 32;
         }
     }
 
@@ -124,13 +167,23 @@ namespace UnityEngine
         public Transform transform => collider ? collider.transform : null;
     }
 
-    /// <summary>No colliders are simulated, so rays hit nothing.</summary>
+    /// <summary>Rays meet the shapes of colliders; nothing else is simulated.</summary>
     public static class Physics
     {
+        /// <summary>The nearest enabled collider of an active object on a layer of the mask that the ray enters within the distance.</summary>
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
         {
             hitInfo = default;
-            return false;
+            var nearest = maxDistance;
+            foreach (var collider in Object.FindObjectsByType<Collider>(FindObjectsInactive.Exclude, FindObjectsSortMode.None))
+            {
+                if (collider.enabled && (layerMask & (1 << collider.gameObject.layer)) != 0 && collider.Intersect(ray, out var distance) && distance <= nearest)
+                {
+                    nearest = distance;
+                    hitInfo.collider = collider;
+                }
+            }
+            return hitInfo.collider;
         }
     }
 

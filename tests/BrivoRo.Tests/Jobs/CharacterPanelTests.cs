@@ -108,10 +108,11 @@ namespace BrivoRo.Tests.Jobs
             GameFixture.RunFrames(1);
             Assert.True(bubble.Animator.GetBool(bubble.Anim_IsActive));
 
-            // Its click starts the wake-up; declined, the second wake-up plays the repeat dialogue and is accepted.
+            // The pointer released on it, through the camera over the island, starts the wake-up; declined, the second
+            // wake-up plays the repeat dialogue and is accepted.
             foreach (var accept in new[] { false, true })
             {
-                Assert.True(bubble.Click());
+                Ui.Click(manager, bubble);
                 var prompted = false;
                 GameFixture.RunUntil(() =>
                 {
@@ -135,6 +136,11 @@ namespace BrivoRo.Tests.Jobs
             }
             Assert.False(husk.IsInHuskMode);
             GameFixture.RunFrames(1);
+            // Awake, its bubble hides and lets the pointer through: the click selects the Animo.
+            manager.Editor.GridSelection.SelectNull();
+            Ui.Click(manager, bubble);
+            GameFixture.RunFrames(1);
+            Assert.Same(husk.Character, manager.Editor.GridSelection.CurrentGridObject);
             Assert.True(ui.CharacterBar.CharacterBoxes[PrefabLibrary.Instance.Characters.FindIndex(c => c.Id == ember)].IsShowing);
         }
     }

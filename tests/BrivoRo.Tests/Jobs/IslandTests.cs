@@ -9,6 +9,7 @@ using BrivoRo.Animo.Objects.Tree;
 using BrivoRo.Animo.Tools;
 using BrivoRo.Animo.Unity.UI;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 
 namespace BrivoRo.Tests.Jobs
@@ -127,6 +128,44 @@ namespace BrivoRo.Tests.Jobs
             Assert.Equal(garden.OriginalGrid.Objects.Count, GoTo(manager, garden).Grid.Objects.Count);
             Assert.Null(GoTo(manager, library.MainIsland).Grid.GetObjectById(mainCrystal.InstanceId));
             Assert.Equal(main.Objects.Count, manager.Level.Grid.Objects.Count);
+        }
+
+        [Fact]
+        public void OnTheMapThePointerReleasedOnADioramaOpensItsIslandOrTheDemoPopUpAndOnTheHintPlaysIt()
+        {
+            GameFixture.StartGame();
+            CommonSaveData.SetTutorialState(TutorialStates.CompletedAll);
+            CommonSaveData.SetVisitedIsland("GardenIsland"); // the other islands are on the map from here on
+            var manager = MainScene.Load();
+            var (ui, map, dialogues) = (AnimoUI.Instance, manager.WorldMap, manager.DialogueManager);
+            void Talk() => GameFixture.RunUntil(() =>
+            {
+                dialogues.MoveNext();
+                GameFixture.RunFrames(2);
+                return dialogues.CurrentDialogue == null;
+            });
+            void Release(Component target)
+            {
+                Mouse.current.position.SetValue(map.RaycastCamera.WorldToScreenPoint(target.transform.position));
+                Mouse.current.press.Press();
+                GameFixture.RunFrames(1);
+                Mouse.current.press.Release();
+                GameFixture.RunFrames(2);
+            }
+            IslandDiorama Diorama(string island) => map.GetComponentsInChildren<IslandDiorama>().Single(d => d.Island.SaveId == island);
+            GameFixture.RunFrames(2);
+            ui.MapButton.Button.onClick.Invoke();
+            manager.Anim_OnMapEnter();
+            Talk();
+
+            Release(map.HintCollider);
+            Assert.NotNull(dialogues.CurrentDialogue);
+            Talk();
+            Release(Diorama("SportsIsland"));
+            Assert.True(ui.DemoModePopup.gameObject.activeSelf);
+            Release(Diorama("GardenIsland"));
+            manager.Anim_OnOverworldEnter();
+            Assert.Same(Diorama("GardenIsland").Island, manager.Overworld.CurrentIslandAsset);
         }
 
         [Fact]

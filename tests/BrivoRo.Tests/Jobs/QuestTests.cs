@@ -216,9 +216,11 @@ namespace BrivoRo.Tests.Jobs
                 Ui.Get<Animator>(element, "Animator").runtimeAnimatorController = controller;
                 System.Array.ForEach(flags, n => Ui.Set(element, "Anim_" + n, Animator.StringToHash(n)));
             }
-            ui.ShowPanel(Panels.Info);
-            ui.InfoPanel.HighlightIsland(quest.IslandController.IslandAsset);
+            // The pointer released on the quest's bubble, once it is over its marker, opens it in the info panel.
+            GameFixture.RunFrames(1);
+            Ui.Click(LevelManager.Instance, Object.FindObjectOfType<QuestBubbleContainer>().QuestBubbles.Single(b => b.QuestBehaviour == quest && b.MarkerIndex == 0));
             GameFixture.RunFrames(2);
+            Assert.Equal(Panels.Info, ui.CurrentPanel);
             bool Flag(int i, string name) => Ui.Get<Animator>(list.QuestElements[i], "Animator").GetBool(Animator.StringToHash(name));
             Assert.Equal(new[] { "Lava_Sparks", "Lava_Crossing" }, list.QuestElements.Take(2).Select(e => e.Quest.QuestId));
             Assert.False(list.QuestElements[2].IsShowing);

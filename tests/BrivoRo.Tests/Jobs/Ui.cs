@@ -6,7 +6,7 @@ using Xunit;
 namespace BrivoRo.Tests.Jobs
 {
     /// <summary>Builds UI objects as a scene holds them: components added while inactive, serialized fields wired, then activated; and picks
-    /// options in the canvas's selector pop-up as the player does.</summary>
+    /// options in the canvas's selector pop-up and clicks world bubbles as the player does.</summary>
     internal static class Ui
     {
         public static T Make<T>(string name, Transform parent = null, bool activate = true, params (string field, object value)[] wiring) where T : Component
@@ -32,6 +32,22 @@ namespace BrivoRo.Tests.Jobs
 
         public static T Get<T>(object target, string field) =>
             (T)(Example.MainScene.Field(target.GetType(), field) ?? throw new MissingFieldException(target.GetType().Name, field)).GetValue(target);
+
+        /// <summary>The player's pointer, through the camera put over a world bubble, released on the bubble's shape.</summary>
+        public static void Click(LevelManager manager, Bubble bubble)
+        {
+            var shape = bubble.transform.TransformPoint(bubble.GetComponent<BoxCollider>().center);
+            var camera = Camera.main.transform;
+            camera.position = shape + new Vector3(0, 10, -5);
+            camera.rotation = Quaternion.LookRotation(shape - camera.position);
+            var screen = (Vector2)Camera.main.WorldToScreenPoint(shape);
+            var input = Get<Controls>(manager.Editor.GridInteraction, "_controls").LevelEditor;
+            UnityEngine.InputSystem.Mouse.current.position.SetValue(screen);
+            input.PointerPosition.SetValue(screen);
+            GameFixture.RunFrames(1);
+            input.LeftClick.SetValue(1f);
+            input.LeftClick.SetValue(0f);
+        }
 
         /// <summary>The player opens a button's selector pop-up and picks its option <paramref name="index"/>.</summary>
         public static void Choose(AnimoButtonElement button, int index)
