@@ -67,8 +67,9 @@ namespace UnityEngine
         /// <summary>The ray in the object's space, clipped to the box's three slabs; a ray starting inside hits at 0.</summary>
         internal override bool Intersect(Ray ray, out float distance)
         {
-            var origin = transform.InverseTransformPoint(ray.origin) - center;
-            var direction = transform.InverseTransformPoint(ray.origin + ray.direction) - transform.InverseTransformPoint(ray.origin);
+            var localOrigin = transform.InverseTransformPoint(ray.origin);
+            var direction = transform.InverseTransformPoint(ray.origin + ray.direction) - localOrigin;
+            var origin = localOrigin - center;
             float tIn = 0, tOut = float.PositiveInfinity;
             foreach (var (o, d, half) in new[] { (origin.x, direction.x, size.x / 2), (origin.y, direction.y, size.y / 2), (origin.z, direction.z, size.z / 2) })
             {
