@@ -10,7 +10,7 @@ namespace BrivoRo.Example
     public static class LoadingScene
     {
         /// <summary>The scene's objects; the title screen's object fields get plain children of their type, its confirm panels their confirm and
-        /// cancel buttons, its settings panel its controls.</summary>
+        /// cancel buttons, its demo notice a close button (the Demo button opens it), its settings panel its controls.</summary>
         public static LoadingScreenController Load()
         {
             Audio();
@@ -35,10 +35,10 @@ namespace BrivoRo.Example
             MainScene.Child(title.InstallConsent, "ConsentButton").AddComponent<Button>().onClick.AddListener(title.OnConsentProvided);
             MainScene.Child(title.RestartDisclaimer, "ConfirmButton").AddComponent<Button>().onClick.AddListener(title.OnRestartGame);
             MainScene.Child(title.QuitConfirmPanel, "ConfirmButton").AddComponent<Button>().onClick.AddListener(Application.Quit);
-            foreach (var panel in new[] { title.RestartDisclaimer, title.QuitConfirmPanel })
-            {
-                MainScene.Child(panel, "CancelButton").AddComponent<Button>().onClick.AddListener(() => panel.SetActive(false));
-            }
+            Closes(title.RestartDisclaimer, "CancelButton");
+            Closes(title.QuitConfirmPanel, "CancelButton");
+            Closes(title.DemoDisclaimer, "CloseButton");
+            title.DemoButton.onClick.AddListener(() => title.DemoDisclaimer.SetActive(true));
             go.SetActive(true);
             return title;
         }
@@ -68,6 +68,10 @@ namespace BrivoRo.Example
             Part<ExitGameButton>(settings, "Exit");
             Part<ShowControlsButton>(settings, "ShowControls");
         }
+
+        /// <summary>A button of <paramref name="panel"/> that hides it.</summary>
+        public static void Closes(GameObject panel, string button) =>
+            MainScene.Child(panel, button).AddComponent<Button>().onClick.AddListener(() => panel.SetActive(false));
 
         private static T Part<T>(Component parent, string name) where T : Component => MainScene.Child(parent.gameObject, name).AddComponent<T>();
     }

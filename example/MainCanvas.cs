@@ -41,13 +41,15 @@ namespace BrivoRo.Example
             (ui.TrainingSettingsBar.BlockWiggleButton.WiggleType, ui.TrainingSettingsBar.ItemWiggleButton.WiggleType) = (WiggleTypes.Block, WiggleTypes.Objects);
             ui.TrainingSettingsBar.SpeedButton.Speeds.AddRange(new[] { 1f, 2f, 4f }.Select(m => new SpeedButton.Speed { Multiplier = m }));
             // The parts that no serialized field holds: the quest bubbles, the guide's portrait, the brain reset and vision buttons,
-            // the settings controls, the info panel's topic pages (game data).
+            // the settings controls, the demo pop-up's close button, the info panel's topic pages (game data).
             Child(canvas, "QuestBubbles").AddComponent<QuestBubbleContainer>().QuestBubblePrefab = PrefabLibrary.Instance.QuestBubblePrefab;
             Make(typeof(ImogenPortrait), Child(canvas, "ImogenPortrait"), prefabs, shared, 1);
             var reset = (ResetBrainButton)Make(typeof(ResetBrainButton), Child(ui.CharacterPanel.ProgressPanel.gameObject, "ResetBrainButton"), prefabs, shared, 1);
             reset.AreYouSureObject.SetActive(false);
             Make(typeof(VisionButton), Child(ui.CharacterPanel.NaturePanel.gameObject, "VisionButton"), prefabs, shared, 1);
             LoadingScene.Controls(ui.SettingsPanel);
+            ui.DemoModePopup.SetActive(false); // shown on demand
+            LoadingScene.Closes(ui.DemoModePopup, "CloseButton");
             var pages = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("InfoPages"), ui.InfoPanel.TopicView.transform);
             ui.InfoPanel.InfoPages.AddRange(pages.GetComponentsInChildren<TopicPage>(true));
             canvas.SetActive(true);

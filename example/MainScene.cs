@@ -12,8 +12,8 @@ namespace BrivoRo.Example
         /// <summary>The space between two training clouds, which stand side by side.</summary>
         private const float CloudGap = 4;
 
-        /// <summary>How far in front of the camera the world map stands, and the space between its dioramas.</summary>
-        private const float MapDistance = 30, DioramaGap = 5;
+        /// <summary>How high above the world the world map stands, apart from the island and the clouds, and the space between its dioramas.</summary>
+        private const float MapHeight = 1000, DioramaGap = 5;
 
         /// <summary>The main scene's objects, wired as the scene holds them; the level editor's Awake opens the island.</summary>
         public static LevelManager Load()
@@ -49,7 +49,7 @@ namespace BrivoRo.Example
                 clouds.CloudLevels.Add(cloud);
             }
             var map = Add<WorldMap>(Child(root, "WorldMap"), ("RaycastCamera", camera.GetComponent<Camera>()), ("RaycastLayer", (LayerMask)LayerMask.GetMask("WorldMap")));
-            map.transform.localPosition = new Vector3(0, 0, MapDistance);
+            map.transform.localPosition = new Vector3(0, MapHeight, 0);
             (map.CameraPivotTarget, map.MapAnimator) = (Child(map.gameObject, "Pivot").transform, map.gameObject.AddComponent<Animator>());
             map.HintBubbleAnimator = Child(map.gameObject, "HintBubble").AddComponent<Animator>();
             map.HintCollider = MapShape(map.HintBubbleAnimator.gameObject, new Vector3(0, DioramaGap, 0));
@@ -87,7 +87,7 @@ namespace BrivoRo.Example
             return manager;
         }
 
-        /// <summary>A box on the map's layer, apart from its neighbours, where the map's camera (at rest) sees it.</summary>
+        /// <summary>A box on the map's layer, apart from its neighbours, where the camera turned to the map sees it.</summary>
         private static Collider MapShape(GameObject go, Vector3 localPosition)
         {
             go.layer = LayerMask.NameToLayer("WorldMap");

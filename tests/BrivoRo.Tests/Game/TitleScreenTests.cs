@@ -62,6 +62,13 @@ namespace BrivoRo.Tests.Game
         {
             GameFixture.StartGame();
             var title = OpenTitleScreen();
+            Assert.True(title.DemoDisclaimer.activeSelf);
+            title.DemoDisclaimer.GetComponentInChildren<Button>().onClick.Invoke();
+            GameFixture.RunFrames(2);
+            Assert.False(title.DemoDisclaimer.activeSelf);
+            Assert.True(title.DemoButton.gameObject.activeSelf);
+            title.DemoButton.onClick.Invoke();
+            Assert.True(title.DemoDisclaimer.activeSelf);
             Assert.True(title.SkipTutorialButton.gameObject.activeSelf);
             Assert.False(title.RestartFromBeginningButton.gameObject.activeSelf);
 

@@ -144,16 +144,42 @@ namespace BrivoRo.Tests.Jobs
                 GameFixture.RunFrames(2);
                 return dialogues.CurrentDialogue == null;
             });
-            void Release(Component target)
+            void Press(Vector2 screen)
             {
-                Mouse.current.position.SetValue(map.RaycastCamera.WorldToScreenPoint(target.transform.position));
+                Mouse.current.position.SetValue(screen);
                 Mouse.current.press.Press();
                 GameFixture.RunFrames(1);
                 Mouse.current.press.Release();
                 GameFixture.RunFrames(2);
             }
+            // As the camera rig turns to the map's pivot when the map opens: looking at it from in front.
+            void Release(Component target)
+            {
+                var camera = map.RaycastCamera.transform;
+                (camera.position, camera.rotation) = (map.CameraPivotTarget.position - Vector3.forward * 30, Quaternion.identity);
+                Press(map.RaycastCamera.WorldToScreenPoint(target.transform.position));
+            }
             IslandDiorama Diorama(string island) => map.GetComponentsInChildren<IslandDiorama>().Single(d => d.Island.SaveId == island);
             GameFixture.RunFrames(2);
+            // With the island open, the map is out of sight wherever the pointer is released, by the camera at rest or turned to the island.
+            var centre = manager.Level.View.GetCentre();
+            var above = centre + new Vector3(0, 30, -3);
+            foreach (var (eye, look) in new[] { (Vector3.zero, Quaternion.identity), (above, Quaternion.LookRotation(centre - above)) })
+            {
+                (Camera.main.transform.position, Camera.main.transform.rotation) = (eye, look);
+                for (var x = 0.1f; x < 1; x += 0.2f)
+                {
+                    for (var y = 0.1f; y < 1; y += 0.2f)
+                    {
+                        Press(new Vector2(x * Screen.width, y * Screen.height));
+                        Assert.Null(map.HoveredDiorama);
+                    }
+                }
+            }
+            GameFixture.RunFrames(10);
+            Assert.Equal(LevelManagerModes.Overworld, manager.Mode);
+            Assert.Same(PrefabLibrary.Instance.MainIsland, manager.Overworld.CurrentIslandAsset);
+            Assert.Null(dialogues.CurrentDialogue);
             ui.MapButton.Button.onClick.Invoke();
             manager.Anim_OnMapEnter();
             Talk();
@@ -161,8 +187,11 @@ namespace BrivoRo.Tests.Jobs
             Release(map.HintCollider);
             Assert.NotNull(dialogues.CurrentDialogue);
             Talk();
+            Assert.False(ui.DemoModePopup.activeSelf);
             Release(Diorama("SportsIsland"));
-            Assert.True(ui.DemoModePopup.gameObject.activeSelf);
+            Assert.True(ui.DemoModePopup.activeSelf);
+            ui.DemoModePopup.GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.False(ui.DemoModePopup.activeSelf);
             Release(Diorama("GardenIsland"));
             manager.Anim_OnOverworldEnter();
             Assert.Same(Diorama("GardenIsland").Island, manager.Overworld.CurrentIslandAsset);
