@@ -54,7 +54,7 @@ namespace UnityEngine
             else
             {
                 var file = Path.Combine(Folder, path + ".json");
-                result = File.Exists(file) ? (Object)Read(JToken.Parse(File.ReadAllText(file)), type, null) : null;
+                result = File.Exists(file) ? (Object)Read(JToken.Parse(File.ReadAllText(file)), type, null, path) : null;
                 if (result)
                 {
                     var root = result as GameObject ?? (result as Component)?.gameObject;
@@ -103,8 +103,12 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Turns a JSON value into a value of the given type; <paramref name="prefabRoot"/> resolves "/path" references.</summary>
-        private static object Read(JToken token, Type type, GameObject prefabRoot)
+        /// <summary>
+        /// Turns a JSON value into a value of the given type; <paramref name="prefabRoot"/> resolves "/path" references.
+        /// An asset read for <paramref name="cachePath"/> is cached before its fields are read, so assets that name each
+        /// other resolve to the same instances.
+        /// </summary>
+        private static object Read(JToken token, Type type, GameObject prefabRoot, string cachePath = null)
         {
             if (token == null || token.Type == JTokenType.Null)
             {
@@ -137,6 +141,10 @@ namespace UnityEngine
                 }
                 var obj = token is JObject j && j["type"] != null ? ResolveType((string)j["type"]) : type;
                 var asset = (Object)Cloner.NewInstance(obj.IsAbstract ? type : obj);
+                if (cachePath != null)
+                {
+                    _cache[cachePath] = asset;
+                }
                 if (token is JObject fields)
                 {
                     Populate(asset, fields, prefabRoot);

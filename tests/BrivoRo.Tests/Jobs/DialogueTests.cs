@@ -114,6 +114,7 @@ namespace BrivoRo.Tests.Jobs
             Assert.Equal(HintDialogueStates.Hint, portrait.GetHintState());
             portrait.HintBubble.Button.onClick.Invoke();
             Assert.Equal("Story2_HintCave", dialogues.CurrentDialogue.name);
+            Assert.Equal("CaveIsland", ((InfoPanelIslandButton)ui.InfoPanel.IslandList.SelectedButton).Island.SaveId);
             Assert.Equal(HintDialogueStates.Off, portrait.GetHintState());
         }
 
