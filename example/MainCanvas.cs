@@ -48,6 +48,11 @@ namespace BrivoRo.Example
             reset.AreYouSureObject.SetActive(false);
             Make(typeof(VisionButton), Child(ui.CharacterPanel.NaturePanel.gameObject, "VisionButton"), prefabs, shared, 1);
             LoadingScene.Controls(ui.SettingsPanel);
+            // The level editor's Remove, Rotate Right and Rotate Left buttons.
+            foreach (var action in new[] { LevelEditorActions.DeleteSelection, LevelEditorActions.RotateSelectionClockwise, LevelEditorActions.RotateSelectionCounterClockwise })
+            {
+                ((LevelEditorButton)Make(typeof(LevelEditorButton), Child(canvas, action + "Button"), prefabs, shared, 1)).Action = action;
+            }
             var pages = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("InfoPages"), ui.InfoPanel.TopicView.transform);
             ui.InfoPanel.InfoPages.AddRange(pages.GetComponentsInChildren<TopicPage>(true));
             canvas.SetActive(true);

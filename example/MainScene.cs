@@ -75,6 +75,7 @@ namespace BrivoRo.Example
             editor.DiscoverObjectEffectPrefab = Add<DiscoverObjectEffect>(Child(Child(editorGo, "Prefabs", false), "DiscoverObjectEffect"));
             editor.DiscoverObjectEffectPrefab.Animator = editor.DiscoverObjectEffectPrefab.gameObject.AddComponent<Animator>();
             Set(editor.GridSelection, ("SelectionIndicator", Child(editorGo, "SelectionIndicator").transform));
+            Set(editor.GridInteraction, ("CameraTarget", follow));
             Set(editor, ("LevelManager", manager), ("CameraController", cameraController), ("Dragger", dragger), ("HuskUnlockMode", husk),
                 ("TileHighlight", Child(editorGo, "TileHighlight").transform), ("CameraRotationRoot", camera.transform),
                 ("DiscoverEffectParent", Child(editorGo, "Effects").transform));

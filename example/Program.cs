@@ -61,7 +61,7 @@ namespace BrivoRo.Example
                 var id = manager.Editor.CharacterTool.CharacterIdToPlace ?? throw new InvalidOperationException("No Animo to place");
                 var cell = new Vec2Int(cloud.Grid.Size.X / 2, cloud.Grid.Size.Z / 2);
                 Console.WriteLine($"[Example] The player places {Name(id)} on the cloud at {cell}");
-                Click(manager, cloud.Level, cell);
+                Click(cloud.Level, cell);
                 RunFrame(Frame);
             }
             var animo = cloud.Grid.Characters.FirstOrDefault()?.CharacterId ?? throw new InvalidOperationException("No Animo on the cloud");
@@ -72,7 +72,7 @@ namespace BrivoRo.Example
             var rules = AnimoSystem.Database.Agents.Get(animo).CurrentRewards;
             Console.WriteLine($"[Example] The player selects {Name(animo)}");
             manager.Editor.SetTool(LevelEditorTools.Select);
-            Click(manager, cloud.Level, cloud.Grid.GetCharacter(animo).Cell);
+            Click(cloud.Level, cloud.Grid.GetCharacter(animo).Cell);
             RunFrame(Frame);
             if (rules.All(r => r == null))
             {
@@ -149,7 +149,7 @@ namespace BrivoRo.Example
         }
 
         /// <summary>The player's left click on a cell: the camera rig looks down at it and the pointer presses at the screen's middle.</summary>
-        private static void Click(LevelManager manager, Level level, Vec2Int cell)
+        private static void Click(Level level, Vec2Int cell)
         {
             var target = level.View.CellToWorldGroundPosition(cell, GroundCoordinateTypes.Floor);
             var camera = Camera.main.transform;
@@ -157,10 +157,8 @@ namespace BrivoRo.Example
             camera.rotation = Quaternion.LookRotation(target - camera.position, Vector3.forward);
             var screen = new Vector2(Screen.width / 2f, Screen.height / 2f);
             Mouse.current.position.SetValue(screen);
-            var controls = (Controls)MainScene.Field(typeof(GridPointerInteraction), "_controls").GetValue(manager.Editor.GridInteraction);
-            controls.LevelEditor.PointerPosition.SetValue(screen);
-            controls.LevelEditor.LeftClick.SetValue(1f);
-            controls.LevelEditor.LeftClick.SetValue(0f);
+            Mouse.current.press.Press();
+            Mouse.current.press.Release();
         }
 
         /// <summary>The player opens a selector of the reward editor and picks its option <paramref name="index"/>.</summary>

@@ -22,7 +22,20 @@ public class Controls : IDisposable
             LevelEditor.QE, LevelEditor.ZX, LevelEditor.Delete, LevelEditor.RotateCCW, LevelEditor.RotateCW,
             PlayerCharacter.Move, PlayerCharacter.Grab, PlayerCharacter.UseItem,
         };
-        var keyboard = Keyboard.current;
+        var (mouse, keyboard) = (Mouse.current, Keyboard.current);
+        LevelEditor.LeftClick.AddBinding(mouse.press);
+        LevelEditor.RightClick.AddBinding(mouse.rightButton);
+        LevelEditor.LMBHold.AddBinding(mouse.press);
+        LevelEditor.LeftDragButton.AddBinding(mouse.press);
+        LevelEditor.RightDragButton.AddBinding(mouse.rightButton);
+        LevelEditor.PointerPosition.AddBinding(mouse.position);
+        LevelEditor.Scroll.AddBinding(mouse.scroll);
+        LevelEditor.WASD.AddBinding(keyboard.wKey, new Vector2(0, 1)).AddBinding(keyboard.sKey, new Vector2(0, -1))
+            .AddBinding(keyboard.aKey, new Vector2(-1, 0)).AddBinding(keyboard.dKey, new Vector2(1, 0));
+        LevelEditor.QE.AddBinding(keyboard.qKey, keyboard.eKey);
+        LevelEditor.ZX.AddBinding(keyboard.zKey, keyboard.xKey);
+        LevelEditor.Delete.AddBinding(keyboard.deleteKey);
+        // RotateCCW and RotateCW name no key: they stay unbound.
         PlayerCharacter.Move.AddBinding(keyboard.wKey, new Vector2(0, 1)).AddBinding(keyboard.sKey, new Vector2(0, -1))
             .AddBinding(keyboard.aKey, new Vector2(-1, 0)).AddBinding(keyboard.dKey, new Vector2(1, 0));
         PlayerCharacter.Grab.AddBinding(keyboard.eKey);

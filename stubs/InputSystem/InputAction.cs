@@ -1,4 +1,4 @@
-// Stand-in for Unity's Input System actions, not the real thing: the host sets an action's value, which fires its events.
+// Stand-in for Unity's Input System actions, not the real thing: a bound control's change (or the host) sets an action's value, which fires its events.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,6 +21,8 @@ namespace UnityEngine.InputSystem
         private InputControl _activeControl;
 
         private readonly List<(ButtonControl Key, Vector2 Direction)> _keys = new();
+        private readonly List<(InputControl Control, Action Changed)> _bindings = new();
+        private bool _isAxis;
 
         public InputAction(string name = null) => this.name = name;
 
@@ -31,14 +33,34 @@ namespace UnityEngine.InputSystem
         public InputAction AddBinding(ButtonControl key, Vector2 direction = default)
         {
             _keys.Add((key, direction));
-            key.Changed += () =>
+            return Bind(key, () =>
             {
                 var held = _keys.Where(k => k.Key.isPressed).ToArray();
-                if (_keys.All(k => k.Direction == Vector2.zero))
+                var sum = held.Aggregate(Vector2.zero, (total, k) => total + k.Direction);
+                if (_isAxis)
+                    SetValue(sum.x, key);
+                else if (_keys.All(k => k.Direction == Vector2.zero))
                     SetValue(held.Length > 0 ? 1f : 0f, key);
                 else
-                    SetValue(held.Aggregate(Vector2.zero, (sum, k) => sum + k.Direction), key);
-            };
+                    SetValue(sum, key);
+            });
+        }
+
+        /// <summary>Binds two keys as a 1D axis composite: it reads -1 while the first is held, +1 while the second is, 0 with both.</summary>
+        public InputAction AddBinding(ButtonControl negative, ButtonControl positive)
+        {
+            _isAxis = true;
+            return AddBinding(negative, new Vector2(-1, 0)).AddBinding(positive, new Vector2(1, 0));
+        }
+
+        /// <summary>Binds a value control: the action performs with the control's value on each change, and cancels at its default.</summary>
+        public InputAction AddBinding(Vector2Control control) => Bind(control, () => SetValue(control.ReadValue(), control));
+
+        /// <summary>The action hears its controls while enabled only, so a disabled one holds on to no device.</summary>
+        private InputAction Bind(InputControl control, Action changed)
+        {
+            _bindings.Add((control, changed));
+            if (enabled) control.Changed += changed;
             return this;
         }
 
@@ -55,6 +77,8 @@ namespace UnityEngine.InputSystem
             if (enabled) return;
             enabled = true;
             phase = InputActionPhase.Waiting;
+            foreach (var (control, changed) in _bindings)
+                control.Changed += changed;
         }
 
         public void Disable()
@@ -65,6 +89,8 @@ namespace UnityEngine.InputSystem
             enabled = false;
             _value = null;
             phase = InputActionPhase.Disabled;
+            foreach (var (control, changed) in _bindings)
+                control.Changed -= changed;
         }
 
         public TValue ReadValue<TValue>() where TValue : struct => _value is TValue v ? v : default;

@@ -5,6 +5,10 @@ namespace UnityEngine.InputSystem
 {
     public abstract class InputControl
     {
+        /// <summary>Raised after each change of the value, for the actions bound to this control.</summary>
+        internal event System.Action Changed;
+
+        private protected void RaiseChanged() => Changed?.Invoke();
     }
 
     public class InputControl<TValue> : InputControl where TValue : struct
@@ -14,7 +18,11 @@ namespace UnityEngine.InputSystem
         public TValue ReadValue() => _value;
 
         /// <summary>Sets the value the control reads (the host's side of the device).</summary>
-        public virtual void SetValue(TValue value) => _value = value;
+        public virtual void SetValue(TValue value)
+        {
+            _value = value;
+            RaiseChanged();
+        }
     }
 }
 
@@ -30,21 +38,17 @@ namespace UnityEngine.InputSystem.Controls
         private int _pressedFrame = -1;
         private int _releasedFrame = -1;
 
-        /// <summary>Raised after each change of the value, for the actions bound to this control.</summary>
-        internal event System.Action Changed;
-
         public bool isPressed => ReadValue() >= 0.5f;
         public bool wasPressedThisFrame => _pressedFrame == Time.ProcessFrameCount;
         public bool wasReleasedThisFrame => _releasedFrame == Time.ProcessFrameCount;
 
         public override void SetValue(float value)
         {
-            var was = isPressed;
-            base.SetValue(value);
+            var (was, now) = (isPressed, value >= 0.5f);
             // As with queued device events, a change counts for the frame after the one it happened in.
-            if (!was && isPressed) _pressedFrame = Time.ProcessFrameCount + 1;
-            if (was && !isPressed) _releasedFrame = Time.ProcessFrameCount + 1;
-            Changed?.Invoke();
+            if (!was && now) _pressedFrame = Time.ProcessFrameCount + 1;
+            if (was && !now) _releasedFrame = Time.ProcessFrameCount + 1;
+            base.SetValue(value);
         }
 
         public void Press() => SetValue(1);
@@ -74,10 +78,12 @@ namespace UnityEngine.InputSystem
         public KeyControl eKey { get; } = new();
         public KeyControl qKey { get; } = new();
         public KeyControl xKey { get; } = new();
+        public KeyControl zKey { get; } = new();
         public KeyControl wKey { get; } = new();
         public KeyControl sKey { get; } = new();
         public KeyControl dKey { get; } = new();
         public KeyControl spaceKey { get; } = new();
+        public KeyControl deleteKey { get; } = new();
         public KeyControl digit1Key { get; } = new();
         public KeyControl digit2Key { get; } = new();
         public KeyControl digit3Key { get; } = new();
@@ -98,5 +104,8 @@ namespace UnityEngine.InputSystem
     public class Mouse : Pointer
     {
         public new static Mouse current { get; } = new();
+
+        public ButtonControl rightButton { get; } = new();
+        public Vector2Control scroll { get; } = new();
     }
 }

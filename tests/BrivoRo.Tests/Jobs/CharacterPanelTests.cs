@@ -112,7 +112,7 @@ namespace BrivoRo.Tests.Jobs
             // wake-up plays the repeat dialogue and is accepted.
             foreach (var accept in new[] { false, true })
             {
-                Ui.Click(manager, bubble);
+                Ui.Click(bubble);
                 var prompted = false;
                 GameFixture.RunUntil(() =>
                 {
@@ -138,7 +138,7 @@ namespace BrivoRo.Tests.Jobs
             GameFixture.RunFrames(1);
             // Awake, its bubble hides and lets the pointer through: the click selects the Animo.
             manager.Editor.GridSelection.SelectNull();
-            Ui.Click(manager, bubble);
+            Ui.Click(bubble);
             GameFixture.RunFrames(1);
             Assert.Same(husk.Character, manager.Editor.GridSelection.CurrentGridObject);
             Assert.True(ui.CharacterBar.CharacterBoxes[PrefabLibrary.Instance.Characters.FindIndex(c => c.Id == ember)].IsShowing);

@@ -8,6 +8,7 @@ using BrivoRo.Animo.Unity.GridEditor;
 using BrivoRo.Animo.Unity.UI;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.Controls;
 using UnityEngine.UI;
 using Xunit;
 
@@ -16,9 +17,7 @@ namespace BrivoRo.Tests.Jobs
     public class LevelEditorTests
     {
         private LevelManager _manager;
-        private Controls _controls;
         private VoxelGrid Grid => _manager.Level.Grid;
-        private Controls.LevelEditorActions Input => _controls.LevelEditor;
 
         /// <summary>The main scene on the main island, its camera over the grid as the virtual camera would put it.</summary>
         private AnimoUI Open()
@@ -28,7 +27,6 @@ namespace BrivoRo.Tests.Jobs
             _manager = MainScene.Load();
             var ui = AnimoUI.Instance;
             GameFixture.RunFrames(2);
-            _controls = Ui.Get<Controls>(_manager.Editor.GridInteraction, "_controls");
             // The island keeps playing; its Animo, spawned on a random cell, stands still on a cell the test leaves alone.
             foreach (var character in Grid.Characters)
             {
@@ -53,22 +51,24 @@ namespace BrivoRo.Tests.Jobs
             var view = (level ?? _manager.Level).View;
             var screen = (Vector2)Camera.main.WorldToScreenPoint(view.CellToWorldGroundPosition(cell, GroundCoordinateTypes.Floor)) + Vector2.one * nudge;
             Mouse.current.position.SetValue(screen);
-            Input.PointerPosition.SetValue(screen);
             GameFixture.RunFrames(1);
         }
 
-        private void Click(Vec2Int cell, InputAction button = null)
+        private void Click(Vec2Int cell, ButtonControl button = null)
         {
             Point(cell);
-            Press(button ?? Input.LeftClick);
+            Press(button ?? Mouse.current.press);
         }
 
-        private static void Press(InputAction action)
+        private static void Press(ButtonControl button)
         {
-            action.SetValue(1f);
-            action.SetValue(0f);
+            button.Press();
+            button.Release();
             GameFixture.RunFrames(1);
         }
+
+        private static void Press(LevelEditorActions action) =>
+            AnimoUI.Instance.GetComponentsInChildren<LevelEditorButton>(true).Single(b => b.Action == action).Button.onClick.Invoke();
 
         private GridObject At(Vec2Int cell) => Grid.GetObjectsAt(cell).FirstOrDefault();
 
@@ -78,6 +78,14 @@ namespace BrivoRo.Tests.Jobs
             var ui = Open();
             var editor = _manager.Editor;
             Assert.Equal(LevelTypes.MainIsland, _manager.Level.LevelType);
+            // Once the camera's opening blend is over, W pans the view away from the camera.
+            var view = Object.FindObjectOfType<CameraTarget>().transform;
+            GameFixture.RunFrames(50);
+            var start = view.position;
+            Keyboard.current.wKey.Press();
+            GameFixture.RunFrames(5);
+            Keyboard.current.wKey.Release();
+            Assert.True(view.position.z - start.z > 0.1f);
 
             ui.ToolBar.ToolButtons.Single(b => b.Tool == LevelEditorTools.Terrain).Button.onClick.Invoke();
             Click((6, 6));
@@ -87,7 +95,7 @@ namespace BrivoRo.Tests.Jobs
             editor.MaxLevelHeight = 2;
             Click((6, 6));
             Assert.Equal(2, Grid.GetFloorHeight((6, 6)));
-            Click((6, 6), Input.RightClick);
+            Click((6, 6), Mouse.current.rightButton);
             Assert.Equal(1, Grid.GetFloorHeight((6, 6)));
 
             ui.ItemBar.ItemBoxes[0].Button.onClick.Invoke();
@@ -100,34 +108,37 @@ namespace BrivoRo.Tests.Jobs
             Click((0, 0));
             Assert.Equal(2, Grid.Objects.Count(o => o.TypeId == TypeIds.Cactus));
             Assert.Null(At((0, 0)));
-            Click((4, 4), Input.RightClick);
+            Click((4, 4), Mouse.current.rightButton);
             Assert.Null(At((4, 4)));
-            Click((9, 7), Input.RightClick);
+            Click((9, 7), Mouse.current.rightButton);
             Assert.Equal(TypeIds.NpcObstacle, At((9, 7))?.TypeId);
 
             ui.ToolBar.ToolButtons.Single(b => b.Tool == LevelEditorTools.Select).Button.onClick.Invoke();
             var bat = At((5, 2));
             Click((5, 2));
             Assert.Same(bat, editor.GridSelection.CurrentGridObject);
-            Press(Input.RotateCW);
+            var direction = bat.Direction;
+            Press(LevelEditorActions.RotateSelectionClockwise);
             Assert.Equal(Directions.Right, bat.Direction);
-            Press(Input.Delete);
+            Press(LevelEditorActions.RotateSelectionCounterClockwise);
+            Assert.Equal(direction, bat.Direction);
+            Press(Keyboard.current.deleteKey);
             Assert.False(bat.IsOnGrid);
             Assert.Null(editor.GridSelection.CurrentGridObject);
 
             var shovel = At((7, 2));
             Point((7, 2));
-            Input.LeftDragButton.SetValue(1f);
+            Mouse.current.press.Press();
             Point((7, 2), 1);
             Point((7, 2), 6);
             Assert.True(editor.Dragger.IsDragging);
             // Only rotation applies while dragging: a delete throws in its callback, which is logged, and the drag goes on.
-            Press(Input.Delete);
+            Press(Keyboard.current.deleteKey);
             Assert.Contains(GameFixture.Exceptions, e => e.Contains(nameof(System.ArgumentOutOfRangeException)));
             Assert.True(editor.Dragger.IsDragging);
             Point((4, 6));
             Point((4, 6), 1);
-            Input.LeftDragButton.SetValue(0f);
+            Mouse.current.press.Release();
             GameFixture.RunFrames(1);
             Assert.False(editor.Dragger.IsDragging);
             Assert.Equal(new Vec2Int(4, 6), shovel.Cell);
@@ -146,10 +157,10 @@ namespace BrivoRo.Tests.Jobs
             Assert.Equal(LevelEditorTools.Select, editor.CurrentToolType);
             Assert.Same(placed, editor.GridSelection.CurrentGridObject);
             UIState.Instance.IsErasingAnimoEnabled = false;
-            Press(Input.Delete);
+            Press(Keyboard.current.deleteKey);
             Assert.True(placed.IsOnGrid);
             UIState.Instance.IsErasingAnimoEnabled = true;
-            Press(Input.Delete);
+            Press(Keyboard.current.deleteKey);
             Assert.False(placed.IsOnGrid);
         }
 
@@ -163,7 +174,7 @@ namespace BrivoRo.Tests.Jobs
             var cloud = _manager.TrainingCloud.CloudLevels[2].Level;
             LookAt(cloud);
             Point((6, 6), level: cloud);
-            Press(Input.LeftClick);
+            Press(Mouse.current.press);
             Assert.Equal(LevelManagerModes.TrainingCloud, _manager.Mode);
             Assert.Equal(2, _manager.TrainingCloud.CurrentIndex);
         }

@@ -218,7 +218,7 @@ namespace BrivoRo.Tests.Jobs
             }
             // The pointer released on the quest's bubble, once it is over its marker, opens it in the info panel.
             GameFixture.RunFrames(1);
-            Ui.Click(LevelManager.Instance, Object.FindObjectOfType<QuestBubbleContainer>().QuestBubbles.Single(b => b.QuestBehaviour == quest && b.MarkerIndex == 0));
+            Ui.Click(Object.FindObjectOfType<QuestBubbleContainer>().QuestBubbles.Single(b => b.QuestBehaviour == quest && b.MarkerIndex == 0));
             GameFixture.RunFrames(2);
             Assert.Equal(Panels.Info, ui.CurrentPanel);
             bool Flag(int i, string name) => Ui.Get<Animator>(list.QuestElements[i], "Animator").GetBool(Animator.StringToHash(name));

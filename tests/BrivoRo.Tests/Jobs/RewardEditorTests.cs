@@ -50,15 +50,17 @@ namespace BrivoRo.Tests.Jobs
             GameFixture.RunFrames(1);
             Assert.NotNull(rules[0]);
             Assert.Equal(name + " has invalid rewards!", play.WarningText);
-            // The pop-up stays open while an option is hovered, and a press beside it closes it without a choice.
+            // The pop-up stays open while an option is hovered, and a press beside it (on the panel, not the grid) closes it without a choice.
             first.AmountButton.Button.onClick.Invoke();
             GameFixture.RunFrames(1);
             _ui.SelectorPopUp.Buttons[0].OnPointerEnter(null);
             GameFixture.RunFrames(2);
             Assert.True(_ui.SelectorPopUp.IsShowing);
             _ui.SelectorPopUp.Buttons[0].OnPointerExit(null);
+            panel.OnPointerEnter(null);
             Mouse.current.press.Press();
             Mouse.current.press.Release();
+            panel.OnPointerExit(null);
             GameFixture.RunFrames(2);
             Assert.False(_ui.SelectorPopUp.IsShowing);
             Ui.Choose(first.AmountButton, PrefabLibrary.Instance.RewardUIOptions.AmountInfos.FindIndex(a => (int)a.Amount > 0));

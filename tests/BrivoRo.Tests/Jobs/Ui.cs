@@ -34,19 +34,18 @@ namespace BrivoRo.Tests.Jobs
             (T)(Example.MainScene.Field(target.GetType(), field) ?? throw new MissingFieldException(target.GetType().Name, field)).GetValue(target);
 
         /// <summary>The player's pointer, through the camera put over a world bubble, released on the bubble's shape.</summary>
-        public static void Click(LevelManager manager, Bubble bubble)
+        public static void Click(Bubble bubble)
         {
             var shape = bubble.transform.TransformPoint(bubble.GetComponent<BoxCollider>().center);
             var camera = Camera.main.transform;
             camera.position = shape + new Vector3(0, 10, -5);
             camera.rotation = Quaternion.LookRotation(shape - camera.position);
             var screen = (Vector2)Camera.main.WorldToScreenPoint(shape);
-            var input = Get<Controls>(manager.Editor.GridInteraction, "_controls").LevelEditor;
-            UnityEngine.InputSystem.Mouse.current.position.SetValue(screen);
-            input.PointerPosition.SetValue(screen);
+            var mouse = UnityEngine.InputSystem.Mouse.current;
+            mouse.position.SetValue(screen);
             GameFixture.RunFrames(1);
-            input.LeftClick.SetValue(1f);
-            input.LeftClick.SetValue(0f);
+            mouse.press.Press();
+            mouse.press.Release();
         }
 
         /// <summary>The player opens a button's selector pop-up and picks its option <paramref name="index"/>.</summary>
