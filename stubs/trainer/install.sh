@@ -6,18 +6,20 @@ dir="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
 home="${BRIVORO_DATA_PATH:-$HOME/.brivoro}/Trainer"
 
 fail() { echo "LLMFAIL::$1::$2"; exit 1; }
+# Each step takes a moment, as an installer's do, so the title screen's progress bar shows it.
+step() { echo "LLM::$1::$2"; sleep 0.1; }
 
-echo "LLM::1::Checking the system"
+step 1 "Checking the system"
 command -v "${DOTNET_HOST_PATH:-dotnet}" >/dev/null 2>&1 || fail 1 "The .NET runtime is missing"
-echo "LLM::2::Creating the trainer folder"
+step 2 "Creating the trainer folder"
 mkdir -p "$home" || fail 2 "Cannot create $home"
-echo "LLM::3::Finding the trainer"
+step 3 "Finding the trainer"
 [ -f "$dir/trainer/BrivoRo.Trainer.dll" ] || fail 3 "The trainer program is missing from $dir/trainer"
-echo "LLM::4::Checking the trainer runs"
+step 4 "Checking the trainer runs"
 "${DOTNET_HOST_PATH:-dotnet}" "$dir/trainer/BrivoRo.Trainer.dll" >/dev/null 2>&1
 [ $? -eq 2 ] || fail 4 "The trainer program does not start"
-echo "LLM::5::Writing the configuration"
+step 5 "Writing the configuration"
 echo "trainer=$dir/trainer/BrivoRo.Trainer.dll" > "$home/trainer.cfg" || fail 5 "Cannot write the configuration"
-echo "LLM::6::Marking the installation"
+step 6 "Marking the installation"
 date -u +%Y-%m-%dT%H:%M:%SZ > "$home/installed" || fail 6 "Cannot write the installation mark"
 echo "LLMSUCCESS::7::Trainer installed"
