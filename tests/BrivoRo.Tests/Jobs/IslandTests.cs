@@ -155,18 +155,18 @@ namespace BrivoRo.Tests.Jobs
             // As the camera rig turns to the map's pivot when the map opens: looking at it from in front.
             void Release(Component target)
             {
-                var camera = map.RaycastCamera.transform;
-                (camera.position, camera.rotation) = (map.CameraPivotTarget.position - Vector3.forward * 30, Quaternion.identity);
+                Ui.LookAt(map.CameraPivotTarget.position, new Vector3(0, 0, -30));
                 Press(map.RaycastCamera.WorldToScreenPoint(target.transform.position));
             }
             IslandDiorama Diorama(string island) => map.GetComponentsInChildren<IslandDiorama>().Single(d => d.Island.SaveId == island);
             GameFixture.RunFrames(2);
             // With the island open, the map is out of sight wherever the pointer is released, by the camera at rest or turned to the island.
-            var centre = manager.Level.View.GetCentre();
-            var above = centre + new Vector3(0, 30, -3);
-            foreach (var (eye, look) in new[] { (Vector3.zero, Quaternion.identity), (above, Quaternion.LookRotation(centre - above)) })
+            foreach (var turnedToIsland in new[] { false, true })
             {
-                (Camera.main.transform.position, Camera.main.transform.rotation) = (eye, look);
+                if (turnedToIsland)
+                {
+                    Ui.LookAt(manager.Level.View.GetCentre(), new Vector3(0, 30, -3));
+                }
                 for (var x = 0.1f; x < 1; x += 0.2f)
                 {
                     for (var y = 0.1f; y < 1; y += 0.2f)

@@ -38,12 +38,7 @@ namespace BrivoRo.Tests.Jobs
             return ui;
         }
 
-        private static void LookAt(Level level)
-        {
-            var centre = level.View.GetCentre();
-            Camera.main.transform.position = centre + new Vector3(0, 30, -3);
-            Camera.main.transform.rotation = Quaternion.LookRotation(centre - Camera.main.transform.position);
-        }
+        private static void LookAt(Level level) => Ui.LookAt(level.View.GetCentre(), new Vector3(0, 30, -3));
 
         /// <summary>Moves the pointer over a cell (a few pixels off with <paramref name="nudge"/>) and lets a frame pass.</summary>
         private void Point(Vec2Int cell, float nudge = 0, Level level = null)

@@ -33,13 +33,18 @@ namespace BrivoRo.Tests.Jobs
         public static T Get<T>(object target, string field) =>
             (T)(Example.MainScene.Field(target.GetType(), field) ?? throw new MissingFieldException(target.GetType().Name, field)).GetValue(target);
 
+        /// <summary>The camera, as the camera rig puts it, at <paramref name="offset"/> from <paramref name="target"/> and looking at it.</summary>
+        public static void LookAt(Vector3 target, Vector3 offset)
+        {
+            Camera.main.transform.position = target + offset;
+            Camera.main.transform.rotation = Quaternion.LookRotation(-offset);
+        }
+
         /// <summary>The player's pointer, through the camera put over a world bubble, released on the bubble's shape.</summary>
         public static void Click(Bubble bubble)
         {
             var shape = bubble.transform.TransformPoint(bubble.GetComponent<BoxCollider>().center);
-            var camera = Camera.main.transform;
-            camera.position = shape + new Vector3(0, 10, -5);
-            camera.rotation = Quaternion.LookRotation(shape - camera.position);
+            LookAt(shape, new Vector3(0, 10, -5));
             var screen = (Vector2)Camera.main.WorldToScreenPoint(shape);
             var mouse = UnityEngine.InputSystem.Mouse.current;
             mouse.position.SetValue(screen);
