@@ -23,9 +23,9 @@ public class Controls : IDisposable
             PlayerCharacter.Move, PlayerCharacter.Grab, PlayerCharacter.UseItem,
         };
         var (mouse, keyboard) = (Mouse.current, Keyboard.current);
-        LevelEditor.LeftClick.AddBinding(mouse.press);
-        LevelEditor.RightClick.AddBinding(mouse.rightButton);
-        LevelEditor.LMBHold.AddBinding(mouse.press);
+        LevelEditor.LeftClick.AddReleaseBinding(mouse.press);
+        LevelEditor.RightClick.AddReleaseBinding(mouse.rightButton);
+        LevelEditor.LMBHold.AddHoldBinding(mouse.press);
         LevelEditor.LeftDragButton.AddBinding(mouse.press);
         LevelEditor.RightDragButton.AddBinding(mouse.rightButton);
         LevelEditor.PointerPosition.AddBinding(mouse.position);

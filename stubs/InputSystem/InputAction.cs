@@ -24,6 +24,9 @@ namespace UnityEngine.InputSystem
         private readonly List<(InputControl Control, Action Changed)> _bindings = new();
         private bool _isAxis;
 
+        /// <summary>The actions whose hold is running, each with the time its button was pressed and the hold time.</summary>
+        private static readonly Dictionary<InputAction, (float PressTime, float Duration)> _holds = new();
+
         public InputAction(string name = null) => this.name = name;
 
         /// <summary>
@@ -56,6 +59,63 @@ namespace UnityEngine.InputSystem
         /// <summary>Binds a value control: the action performs with the control's value on each change, and cancels at its default.</summary>
         public InputAction AddBinding(Vector2Control control) => Bind(control, () => SetValue(control.ReadValue(), control));
 
+        /// <summary>Binds a button with a press interaction that acts on release only: the action starts at the press and performs at the release.</summary>
+        public InputAction AddReleaseBinding(ButtonControl button) => Bind(button, () =>
+        {
+            _activeControl = button;
+            if (button.isPressed)
+                Start();
+            else if (phase == InputActionPhase.Started)
+            {
+                Fire(InputActionPhase.Performed, performed);
+                (_value, phase) = (null, InputActionPhase.Waiting);
+            }
+        });
+
+        /// <summary>
+        /// Binds a button with a hold interaction: the action starts at the press, performs once the button has been held
+        /// for <paramref name="duration"/> seconds of unscaled frame time (the Input System's default hold time), and cancels at the release.
+        /// </summary>
+        public InputAction AddHoldBinding(ButtonControl button, float duration = 0.4f) => Bind(button, () =>
+        {
+            _activeControl = button;
+            if (button.isPressed)
+            {
+                if (Start())
+                    _holds[this] = (Time.unscaledTime, duration);
+            }
+            else
+                Cancel();
+        });
+
+        /// <summary>Performs each hold that has lasted its hold time; the host runs it at the start of each frame, as the input update comes before the scripts'.</summary>
+        internal static void UpdateHolds()
+        {
+            foreach (var (action, hold) in _holds.ToArray())
+            {
+                if (Time.unscaledTime - hold.PressTime < hold.Duration) continue;
+                _holds.Remove(action);
+                action.Fire(InputActionPhase.Performed, action.performed);
+            }
+        }
+
+        private bool Start()
+        {
+            if (phase != InputActionPhase.Waiting) return false;
+            _value = 1f;
+            Fire(InputActionPhase.Started, started);
+            return true;
+        }
+
+        private void Cancel()
+        {
+            _holds.Remove(this);
+            _value = null;
+            if (phase is InputActionPhase.Started or InputActionPhase.Performed)
+                Fire(InputActionPhase.Canceled, canceled);
+            phase = InputActionPhase.Waiting;
+        }
+
         /// <summary>The action hears its controls while enabled only, so a disabled one holds on to no device.</summary>
         private InputAction Bind(InputControl control, Action changed)
         {
@@ -84,10 +144,8 @@ namespace UnityEngine.InputSystem
         public void Disable()
         {
             if (!enabled) return;
-            if (phase is InputActionPhase.Started or InputActionPhase.Performed)
-                Fire(InputActionPhase.Canceled, canceled);
+            Cancel();
             enabled = false;
-            _value = null;
             phase = InputActionPhase.Disabled;
             foreach (var (control, changed) in _bindings)
                 control.Changed -= changed;
@@ -105,10 +163,7 @@ namespace UnityEngine.InputSystem
             _activeControl = control;
             if (value.Equals(default(TValue)))
             {
-                _value = null;
-                if (phase is InputActionPhase.Started or InputActionPhase.Performed)
-                    Fire(InputActionPhase.Canceled, canceled);
-                phase = InputActionPhase.Waiting;
+                Cancel();
                 return;
             }
             _value = value;

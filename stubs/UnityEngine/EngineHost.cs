@@ -36,6 +36,7 @@ namespace UnityEngine
         {
             InstallContext();
             Time.Advance(deltaTime);
+            InputSystem.InputAction.UpdateHolds();
             for (_fixedTime += Time.deltaTime; _fixedTime >= FixedStep; _fixedTime -= FixedStep)
             {
                 ForEachBehaviour("FixedUpdate", b => b._started);

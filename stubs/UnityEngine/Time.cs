@@ -11,6 +11,7 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float time { get; private set; }
+        public static float unscaledTime { get; private set; }
         public static int frameCount { get; private set; }
         /// <summary>Frames run in this process: unlike frameCount it outlives <see cref="EngineHost.Reset"/>, so an input
         /// edge recorded before a reset never falls on a frame after it.</summary>
@@ -23,13 +24,14 @@ namespace UnityEngine
             unscaledDeltaTime = dt;
             deltaTime = dt * timeScale;
             time += deltaTime;
+            unscaledTime += dt;
             frameCount++;
             ProcessFrameCount++;
         }
 
         internal static void Reset()
         {
-            deltaTime = unscaledDeltaTime = time = 0f;
+            deltaTime = unscaledDeltaTime = time = unscaledTime = 0f;
             frameCount = 0;
             timeScale = 1f;
         }

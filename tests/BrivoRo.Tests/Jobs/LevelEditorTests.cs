@@ -92,6 +92,16 @@ namespace BrivoRo.Tests.Jobs
             Assert.Equal(2, Grid.GetFloorHeight((6, 6)));
             Click((6, 6), Mouse.current.rightButton);
             Assert.Equal(1, Grid.GetFloorHeight((6, 6)));
+            // A right drag pans the view; its press and release are no click on the cell where it began.
+            start = view.position;
+            Point((6, 6));
+            Mouse.current.rightButton.Press();
+            Point((6, 6), 1);
+            Point((6, 6), 6);
+            Point((6, 6), 30);
+            Mouse.current.rightButton.Release();
+            Assert.NotEqual(start, view.position);
+            Assert.Equal(1, Grid.GetFloorHeight((6, 6)));
 
             ui.ItemBar.ItemBoxes[0].Button.onClick.Invoke();
             Assert.Equal(LevelEditorTools.Item, editor.CurrentToolType);
@@ -110,8 +120,14 @@ namespace BrivoRo.Tests.Jobs
 
             ui.ToolBar.ToolButtons.Single(b => b.Tool == LevelEditorTools.Select).Button.onClick.Invoke();
             var bat = At((5, 2));
-            Click((5, 2));
+            // A click selects at its release and lifts nothing; a second click on the selection focuses the camera on it.
+            Point((5, 2));
+            Mouse.current.press.Press();
+            Assert.False(editor.Dragger.IsDragging);
+            Mouse.current.press.Release();
             Assert.Same(bat, editor.GridSelection.CurrentGridObject);
+            Click((5, 2));
+            Assert.Same(editor.GridSelection.CurrentBehaviour.CameraPivotAnchor, Ui.Get<Transform>(view.GetComponent<CameraTarget>(), "_followTarget"));
             var direction = bat.Direction;
             Press(LevelEditorActions.RotateSelectionClockwise);
             Assert.Equal(Directions.Right, bat.Direction);
@@ -122,6 +138,17 @@ namespace BrivoRo.Tests.Jobs
             Assert.Null(editor.GridSelection.CurrentGridObject);
 
             var shovel = At((7, 2));
+            // A press held still lifts the object once held for the hold time, and the release drops it.
+            Point((7, 2));
+            Mouse.current.press.Press();
+            GameFixture.RunFrames(15);
+            Assert.False(editor.Dragger.IsDragging);
+            GameFixture.RunFrames(10);
+            Assert.True(editor.Dragger.IsDragging);
+            Mouse.current.press.Release();
+            GameFixture.RunFrames(1);
+            Assert.False(editor.Dragger.IsDragging);
+            Assert.Same(shovel, At((7, 2)));
             Point((7, 2));
             Mouse.current.press.Press();
             Point((7, 2), 1);
