@@ -9,8 +9,9 @@ namespace BrivoRo.Example
     /// <summary>The main scene's objects (its file is not written), built and wired by name as a scene load does.</summary>
     public static class MainScene
     {
-        /// <summary>The space between two training clouds, which stand side by side.</summary>
-        private const float CloudGap = 4;
+        /// <summary>How far beside the island the training clouds stand, beyond the reach of a pointer's ray cast over the island
+        /// (GridRaycaster.MaxDistance), and the space between two clouds, which stand side by side.</summary>
+        private const float CloudDistance = 2000, CloudGap = 4;
 
         /// <summary>How high above the world the world map stands, apart from the island and the clouds, and the space between its dioramas.</summary>
         private const float MapHeight = 1000, DioramaGap = 5;
@@ -24,7 +25,7 @@ namespace BrivoRo.Example
             var manager = Add<LevelManager>(Child(root, "LevelManager"));
             var camera = Child(root, "Camera");
             camera.AddComponent<Camera>();
-            var follow = Add<CameraTarget>(Child(camera, "FollowTarget"));
+            var follow = Add<CameraTarget>(Child(root, "FollowTarget"));
             CameraController.CameraMode CameraMode(string name) => new CameraController.CameraMode
             {
                 Camera = Add<CinemachineVirtualCamera>(Child(camera, name + "Camera")), Cart = Add<CinemachineDollyCart>(Child(camera, name + "Cart")),
@@ -36,6 +37,7 @@ namespace BrivoRo.Example
             var overworld = Add<Overworld>(Child(root, "Overworld"));
             overworld.Level = MakeLevel(overworld.gameObject, overworld);
             var clouds = Add<TrainingCloud>(Child(root, "TrainingCloud"));
+            clouds.transform.localPosition = new Vector3(0, 0, CloudDistance);
             (clouds.TrainingEnvironmentController, clouds.CameraPivotTarget) = (Child(clouds.gameObject, "Environment"), Child(clouds.gameObject, "Pivot").transform);
             for (var i = 0; i < PrefabLibrary.Instance.CloudCount; i++)
             {

@@ -81,6 +81,18 @@ namespace BrivoRo.Tests.Jobs
             GameFixture.RunFrames(5);
             Keyboard.current.wKey.Release();
             Assert.True(view.position.z - start.z > 0.1f);
+            // Turning with Q and zooming with the scroll move the camera about the point it looks at, which stays put.
+            GameFixture.RunFrames(20);
+            start = view.position;
+            Keyboard.current.qKey.Press();
+            GameFixture.RunFrames(5);
+            Keyboard.current.qKey.Release();
+            Mouse.current.scroll.SetValue(new Vector2(0, 1));
+            GameFixture.RunFrames(1);
+            Mouse.current.scroll.SetValue(Vector2.zero);
+            GameFixture.RunFrames(20);
+            Assert.True(Vector3.Distance(start, view.position) < 0.001f);
+            LookAt(_manager.Level);
 
             ui.ToolBar.ToolButtons.Single(b => b.Tool == LevelEditorTools.Terrain).Button.onClick.Invoke();
             Click((6, 6));
@@ -92,6 +104,8 @@ namespace BrivoRo.Tests.Jobs
             Assert.Equal(2, Grid.GetFloorHeight((6, 6)));
             Click((6, 6), Mouse.current.rightButton);
             Assert.Equal(1, Grid.GetFloorHeight((6, 6)));
+            Click((5, 9), Mouse.current.rightButton);
+            Assert.Equal(0, Grid.GetFloorHeight((5, 9)));
 
             ui.ItemBar.ItemBoxes[0].Button.onClick.Invoke();
             Assert.Equal(LevelEditorTools.Item, editor.CurrentToolType);
@@ -122,6 +136,8 @@ namespace BrivoRo.Tests.Jobs
             Assert.Null(editor.GridSelection.CurrentGridObject);
 
             var shovel = At((7, 2));
+            // Seen low from in front, the pointer over the lowered 5,9 passes just above 5,8, lowered too, where only a block of another level would meet it.
+            Ui.LookAt(_manager.Level.View.CellToWorldGroundPosition((5, 9), GroundCoordinateTypes.Floor), new Vector3(0, 5, -10));
             Point((7, 2));
             Mouse.current.press.Press();
             Point((7, 2), 1);
@@ -131,14 +147,15 @@ namespace BrivoRo.Tests.Jobs
             Press(Keyboard.current.deleteKey);
             Assert.Contains(GameFixture.Exceptions, e => e.Contains(nameof(System.ArgumentOutOfRangeException)));
             Assert.True(editor.Dragger.IsDragging);
-            Point((4, 6));
-            Point((4, 6), 1);
+            Point((5, 9));
+            Point((5, 9), 1);
             Mouse.current.press.Release();
             GameFixture.RunFrames(1);
             Assert.False(editor.Dragger.IsDragging);
-            Assert.Equal(new Vec2Int(4, 6), shovel.Cell);
-            Assert.Same(shovel, At((4, 6)));
+            Assert.Equal(new Vec2Int(5, 9), shovel.Cell);
+            Assert.Same(shovel, At((5, 9)));
             Assert.Null(At((7, 2)));
+            LookAt(_manager.Level);
 
             ui.ToolBar.ToolButtons.Single(b => b.Tool == LevelEditorTools.Character).Button.onClick.Invoke();
             Assert.Equal(LevelEditorTools.Select, editor.CurrentToolType);
