@@ -1,6 +1,7 @@
 using System;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Numerics;
+using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Unity.UI;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -29,7 +30,7 @@ public class GridRaycaster
         public Vec3Int? HitBlock;
         public float HitBlockDistance;
 
-        /// <summary>The nearest object with a behaviour in front of any block.</summary>
+        /// <summary>The nearest object with a behaviour in front of any block; within a cell, a character before what lies under it.</summary>
         public GridObject HitGridObject;
         public GridObjectBehaviour HitObjectBehaviour;
         public float HitObjectDistance;
@@ -56,7 +57,8 @@ public class GridRaycaster
     public ref Result Raycast(Vector2 screenPosition)
     {
         _result = default;
-        _result.DidHitUI = AnimoUI.Instance && AnimoUI.Instance.HoveredElements.Count > 0;
+        // As the canvas blocks the grid: while a panel is open its blocker takes the pointer wherever it is.
+        _result.DidHitUI = AnimoUI.Instance && (AnimoUI.Instance.IsPanelOpen || AnimoUI.Instance.HoveredElements.Count > 0);
 
         var camera = Camera.main;
         if (!camera)
@@ -149,13 +151,17 @@ public class GridRaycaster
             {
                 foreach (var obj in grid.GetObjectsAt(cell))
                 {
+                    // All share one box: a character standing in the cell is met before what lies there (a quest marker, paint, an item), whichever comes first.
+                    if (hit.DidHitObject && obj is not CharacterObject)
+                        continue;
                     var behaviour = level.Controller.GetObjectBehaviour(obj);
                     if (behaviour == null || !ClipToHeight(o.y, d.y, surface, surface + ObjectHeight, cellIn, cellOut, out var objectIn))
                         continue;
                     hit.HitGridObject = obj;
                     hit.HitObjectBehaviour = behaviour;
                     hit.HitObjectDistance = objectIn;
-                    break;
+                    if (obj is CharacterObject)
+                        break;
                 }
             }
 

@@ -40,27 +40,11 @@ namespace BrivoRo.Tests.Jobs
 
         private static void LookAt(Level level) => Ui.LookAt(level.View.GetCentre(), new Vector3(0, 30, -3));
 
-        /// <summary>Moves the pointer over a cell (a few pixels off with <paramref name="nudge"/>) and lets a frame pass.</summary>
-        private void Point(Vec2Int cell, float nudge = 0, Level level = null)
-        {
-            var view = (level ?? _manager.Level).View;
-            var screen = (Vector2)Camera.main.WorldToScreenPoint(view.CellToWorldGroundPosition(cell, GroundCoordinateTypes.Floor)) + Vector2.one * nudge;
-            Mouse.current.position.SetValue(screen);
-            GameFixture.RunFrames(1);
-        }
+        private void Point(Vec2Int cell, float nudge = 0, Level level = null) => Ui.Point(level ?? _manager.Level, cell, nudge);
 
-        private void Click(Vec2Int cell, ButtonControl button = null)
-        {
-            Point(cell);
-            Press(button ?? Mouse.current.press);
-        }
+        private void Click(Vec2Int cell, ButtonControl button = null) => Ui.Click(_manager.Level, cell, button);
 
-        private static void Press(ButtonControl button)
-        {
-            button.Press();
-            button.Release();
-            GameFixture.RunFrames(1);
-        }
+        private static void Press(ButtonControl button) => Ui.Press(button);
 
         private static void Press(LevelEditorActions action) =>
             AnimoUI.Instance.GetComponentsInChildren<LevelEditorButton>(true).Single(b => b.Action == action).Button.onClick.Invoke();
@@ -92,6 +76,11 @@ namespace BrivoRo.Tests.Jobs
             Assert.Equal(2, Grid.GetFloorHeight((6, 6)));
             Click((6, 6), Mouse.current.rightButton);
             Assert.Equal(1, Grid.GetFloorHeight((6, 6)));
+            // An open panel's blocker takes a click beside it: the grid keeps its cells and its selection.
+            ui.SettingsButton.Button.onClick.Invoke();
+            Click((6, 6));
+            Assert.Equal(1, Grid.GetFloorHeight((6, 6)));
+            ui.SettingsButton.Button.onClick.Invoke();
 
             ui.ItemBar.ItemBoxes[0].Button.onClick.Invoke();
             Assert.Equal(LevelEditorTools.Item, editor.CurrentToolType);
@@ -112,6 +101,10 @@ namespace BrivoRo.Tests.Jobs
             var bat = At((5, 2));
             Click((5, 2));
             Assert.Same(bat, editor.GridSelection.CurrentGridObject);
+            ui.SettingsButton.Button.onClick.Invoke();
+            Click((7, 2));
+            Assert.Same(bat, editor.GridSelection.CurrentGridObject);
+            ui.SettingsButton.Button.onClick.Invoke();
             var direction = bat.Direction;
             Press(LevelEditorActions.RotateSelectionClockwise);
             Assert.Equal(Directions.Right, bat.Direction);

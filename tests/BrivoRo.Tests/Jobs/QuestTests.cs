@@ -7,6 +7,7 @@ using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.QuestMarker;
 using BrivoRo.Animo.Unity.UI;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
 using Actions = BrivoRo.Animo.Objects.Character.CharacterObject.Actions;
@@ -77,11 +78,29 @@ namespace BrivoRo.Tests.Jobs
             Assert.Equal(quest.IslandController.QuestBehaviours.Sum(q => q.MarkerCount), bubbles.QuestBubbles.Count);
             var bubble = bubbles.QuestBubbles.Single(b => b.QuestBehaviour == quest && b.MarkerIndex == 0);
             Assert.Equal(characters[0].BubblePivotAnchor.position, bubble.transform.position);
-            level.Controller.RemoveObjectFromGridAndLevel(characters[0], false, true);
+            // The player's pointer picks it up: a click on its cell selects it where it stands on its marker (the sports quests take theirs
+            // off), and a drag from there lifts it.
+            var cell = characters[0].GridObject.Cell;
+            // From a slant, the pointer on its cell passes beside the bubble over its head.
+            Ui.LookAt(level.View.CellToWorldGroundPosition(cell, GroundCoordinateTypes.Floor), new Vector3(0, 10, -4));
+            if (level.Grid.GetObjectAt<QuestMarkerObject>(cell) != null)
+            {
+                Ui.Click(level, cell);
+                Assert.Same(characters[0].GridObject, LevelEditor.Instance.GridSelection.CurrentGridObject);
+                // A click off the island clears the selection, so that the drag's press is no second click on it where a click performs at the press.
+                Ui.Click(level, (cell.X, -3));
+                Assert.Null(LevelEditor.Instance.GridSelection.CurrentGridObject);
+            }
+            Ui.Point(level, cell);
+            Mouse.current.press.Press();
+            Ui.Point(level, cell, 1);
+            Ui.Point(level, cell, 6);
+            Assert.True(LevelEditor.Instance.Dragger.IsDragging);
             Assert.Equal(QuestResults.Failed, quest.Result);
             Assert.False(quest.FailedQuietly);
             Assert.Equal(QuestStates.Active, quest.State);
             Assert.False(quest.QuestAsset.HasBeenCompleted);
+            Mouse.current.press.Release();
         }
 
         /// <summary>

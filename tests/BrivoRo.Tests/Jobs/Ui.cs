@@ -1,12 +1,15 @@
 using System;
+using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Unity.UI;
 using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.Controls;
 using Xunit;
 
 namespace BrivoRo.Tests.Jobs
 {
     /// <summary>Builds UI objects as a scene holds them: components added while inactive, serialized fields wired, then activated; and picks
-    /// options in the canvas's selector pop-up and clicks world bubbles as the player does.</summary>
+    /// options in the canvas's selector pop-up, clicks world bubbles and points at and clicks cells as the player does.</summary>
     internal static class Ui
     {
         public static T Make<T>(string name, Transform parent = null, bool activate = true, params (string field, object value)[] wiring) where T : Component
@@ -51,6 +54,27 @@ namespace BrivoRo.Tests.Jobs
             GameFixture.RunFrames(1);
             mouse.press.Press();
             mouse.press.Release();
+        }
+
+        /// <summary>Moves the pointer over a cell of the level (a few pixels off with <paramref name="nudge"/>) and lets a frame pass.</summary>
+        public static void Point(Level level, Vec2Int cell, float nudge = 0)
+        {
+            var screen = (Vector2)Camera.main.WorldToScreenPoint(level.View.CellToWorldGroundPosition(cell, GroundCoordinateTypes.Floor)) + Vector2.one * nudge;
+            Mouse.current.position.SetValue(screen);
+            GameFixture.RunFrames(1);
+        }
+
+        public static void Click(Level level, Vec2Int cell, ButtonControl button = null)
+        {
+            Point(level, cell);
+            Press(button ?? Mouse.current.press);
+        }
+
+        public static void Press(ButtonControl button)
+        {
+            button.Press();
+            button.Release();
+            GameFixture.RunFrames(1);
         }
 
         /// <summary>The player opens a button's selector pop-up and picks its option <paramref name="index"/>.</summary>
