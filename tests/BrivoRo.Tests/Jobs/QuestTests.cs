@@ -7,6 +7,7 @@ using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.QuestMarker;
 using BrivoRo.Animo.Unity.UI;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
 using Actions = BrivoRo.Animo.Objects.Character.CharacterObject.Actions;
@@ -77,11 +78,24 @@ namespace BrivoRo.Tests.Jobs
             Assert.Equal(quest.IslandController.QuestBehaviours.Sum(q => q.MarkerCount), bubbles.QuestBubbles.Count);
             var bubble = bubbles.QuestBubbles.Single(b => b.QuestBehaviour == quest && b.MarkerIndex == 0);
             Assert.Equal(characters[0].BubblePivotAnchor.position, bubble.transform.position);
-            level.Controller.RemoveObjectFromGridAndLevel(characters[0], false, true);
+            // The player's pointer picks it up: a click on its cell selects it where it stands on its marker (the sports quests take theirs
+            // off), and a drag from there lifts it.
+            var cell = characters[0].GridObject.Cell;
+            // From a slant, the pointer on its cell passes beside the bubble over its head.
+            Ui.LookAt(level.View.CellToWorldGroundPosition(cell, GroundCoordinateTypes.Floor), new Vector3(0, 10, -4));
+            Ui.Click(level, cell);
+            Assert.Same(characters[0].GridObject, LevelEditor.Instance.GridSelection.CurrentGridObject);
+            Assert.Equal(QuestStates.InProgress, quest.State);
+            Ui.Point(level, cell);
+            Mouse.current.press.Press();
+            Ui.Point(level, cell, 1);
+            Ui.Point(level, cell, 6);
+            Assert.True(LevelEditor.Instance.Dragger.IsDragging);
             Assert.Equal(QuestResults.Failed, quest.Result);
             Assert.False(quest.FailedQuietly);
             Assert.Equal(QuestStates.Active, quest.State);
             Assert.False(quest.QuestAsset.HasBeenCompleted);
+            Mouse.current.press.Release();
         }
 
         /// <summary>
