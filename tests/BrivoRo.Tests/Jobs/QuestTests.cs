@@ -79,7 +79,7 @@ namespace BrivoRo.Tests.Jobs
             var bubble = bubbles.QuestBubbles.Single(b => b.QuestBehaviour == quest && b.MarkerIndex == 0);
             Assert.Equal(characters[0].BubblePivotAnchor.position, bubble.transform.position);
             // The player's pointer picks it up: a click on its cell selects it where it stands on its marker (the sports quests take theirs
-            // off), and a drag from there lifts it.
+            // off) and lifts nothing, and a drag from there lifts it.
             var cell = characters[0].GridObject.Cell;
             // From a slant, the pointer on its cell passes beside the bubble over its head.
             Ui.LookAt(level.View.CellToWorldGroundPosition(cell, GroundCoordinateTypes.Floor), new Vector3(0, 10, -4));
