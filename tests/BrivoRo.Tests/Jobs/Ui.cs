@@ -48,19 +48,18 @@ namespace BrivoRo.Tests.Jobs
         {
             var shape = bubble.transform.TransformPoint(bubble.GetComponent<BoxCollider>().center);
             LookAt(shape, new Vector3(0, 10, -5));
-            var screen = (Vector2)Camera.main.WorldToScreenPoint(shape);
-            var mouse = UnityEngine.InputSystem.Mouse.current;
-            mouse.position.SetValue(screen);
-            GameFixture.RunFrames(1);
-            mouse.press.Press();
-            mouse.press.Release();
+            Point(shape);
+            Mouse.current.press.Press();
+            Mouse.current.press.Release();
         }
 
         /// <summary>Moves the pointer over a cell of the level (a few pixels off with <paramref name="nudge"/>) and lets a frame pass.</summary>
-        public static void Point(Level level, Vec2Int cell, float nudge = 0)
+        public static void Point(Level level, Vec2Int cell, float nudge = 0) =>
+            Point(level.View.CellToWorldGroundPosition(cell, GroundCoordinateTypes.Floor), nudge);
+
+        private static void Point(Vector3 world, float nudge = 0)
         {
-            var screen = (Vector2)Camera.main.WorldToScreenPoint(level.View.CellToWorldGroundPosition(cell, GroundCoordinateTypes.Floor)) + Vector2.one * nudge;
-            Mouse.current.position.SetValue(screen);
+            Mouse.current.position.SetValue((Vector2)Camera.main.WorldToScreenPoint(world) + Vector2.one * nudge);
             GameFixture.RunFrames(1);
         }
 
