@@ -83,9 +83,9 @@ public abstract class QuestBehaviour : MonoBehaviour
         for (var i = 0; i < MarkerCount; i++) {
             var marker = Markers[i];
             var markerId = QuestAsset.QuestMarkers.List[i].InstanceId;
-            // Markers whose behaviour did not exist at Initialize are looked up again each frame
-            // until found.
-            if (marker is null) {
+            // Markers whose behaviour is missing or was destroyed (markers put back are new objects)
+            // are looked up again each frame until found.
+            if (marker == null) {
                 marker = Level.Controller.GetObjectBehaviour(markerId, false) as QuestMarkerBehaviour;
                 if (marker != null) {
                     var otherQuest = marker.QuestBehaviour;

@@ -213,6 +213,14 @@ namespace BrivoRo.Tests.Jobs
                 Assert.Equal(goals, (scoreboard.RedScore, scoreboard.BlueScore));
             }
             Assert.Equal(QuestStates.InProgress, quest.State);
+            // The player lifts an Animo off: the attempt fails and the markers come back as new objects; an Animo on each starts the next.
+            level.Controller.RemoveObjectFromGridAndLevel(characters[0], true, isUserSource: true);
+            Assert.Equal(QuestResults.Failed, quest.Result);
+            GameFixture.RunFrames(3, level.StepDelay);
+            Join(level, quest);
+            GameFixture.RunFrames(1, 0.01f);
+            Assert.Equal(QuestStates.InProgress, quest.State);
+            Assert.Equal(2, CommonSaveData.GetQuestAttempts(quest.QuestId));
             Assert.Empty(GameFixture.Exceptions);
         }
 
