@@ -110,6 +110,9 @@ namespace BrivoRo.Tests.Jobs
 
             // The pointer released on it, through the camera over the island, starts the wake-up; declined, the second
             // wake-up plays the repeat dialogue and is accepted.
+            // Woken, it is asked for its name: the name field opens with its Imogen name, and the name typed there is saved.
+            var asset = PrefabLibrary.Instance.GetCharacterAsset(ember);
+            string opened = null;
             foreach (var accept in new[] { false, true })
             {
                 Ui.Click(bubble);
@@ -125,6 +128,11 @@ namespace BrivoRo.Tests.Jobs
                     {
                         husk.Animation.OnExitedHuskMode();
                     }
+                    else if (ui.CharacterPanel.NameField is { IsEditing: true } field && !DialogueManager.Instance.IsDialogueEnqueued(asset.AskForNameDialogue))
+                    {
+                        opened = field.TextField.text;
+                        field.TextField.onEndEdit.Invoke("Spark");
+                    }
                     else
                     {
                         ui.OnPointerClick(null);
@@ -135,6 +143,8 @@ namespace BrivoRo.Tests.Jobs
                 Assert.Equal(accept, CommonSaveData.IsCharacterUnlocked(ember));
             }
             Assert.False(husk.IsInHuskMode);
+            Assert.Equal(asset.ImogenName, opened);
+            Assert.Equal("Spark", CommonSaveData.GetCharacterName(ember));
             GameFixture.RunFrames(1);
             // Awake, its bubble hides and lets the pointer through: the click selects the Animo.
             manager.Editor.GridSelection.SelectNull();
