@@ -73,10 +73,14 @@ public class GridRaycaster
             : null;
         SetHoveredBubble(bubble);
 
+        // Only the clouds' overview picks among the levels (a click there opens a cloud); otherwise
+        // the tools act on the current level alone.
+        var manager = LevelManager.Instance;
+        var current = manager && manager.Mode != LevelManagerModes.MultiCloud ? manager.Level : null;
         var nearest = float.PositiveInfinity;
         foreach (var level in Object.FindObjectsByType<Level>(FindObjectsInactive.Exclude, FindObjectsSortMode.None))
         {
-            if (level.Grid == null || !level.View)
+            if (level.Grid == null || !level.View || current && level != current)
                 continue;
             var hit = new Result { DidHitUI = _result.DidHitUI };
             CastIntoLevel(level, ray, ref hit);

@@ -2,12 +2,14 @@ using System.Linq;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Data;
+using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Rewards;
 using BrivoRo.Animo.Rewards.Categories;
 using BrivoRo.Animo.Tools;
 using BrivoRo.Animo.Unity.UI;
 using BrivoRo.Tests.Jobs;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 
 namespace BrivoRo.Tests.Training
@@ -28,7 +30,22 @@ namespace BrivoRo.Tests.Training
             var cloud = manager.TrainingCloud.CurrentCloud;
             var grid = cloud.Level.Grid;
             var free = Sim.Cells(grid).Where(c => grid.CanPlace(TypeIds.Crystal, c)).ToList();
-            cloud.Level.Controller.TryAddItemToGridAndLevel(new ItemVariantId(TypeIds.Crystal, 0), free[0].ToSurfaceTransform(grid));
+            var crystal = cloud.Level.Controller.TryAddItemToGridAndLevel(new ItemVariantId(TypeIds.Crystal, 0), free[0].ToSurfaceTransform(grid));
+            // The player drags it along a row to the cloud's edge and releases it over the next cloud: it stays on a cell of the
+            // open cloud that the pointer crossed, not on the one with the next cloud's coordinates.
+            var row = free.Where(c => c.Z == grid.CentreCell.Z).OrderBy(c => c.X).TakeLast(3).ToList();
+            grid.RemoveFromGridImmediate(crystal.GridObject);
+            Assert.True(grid.PlaceOnImmediate(crystal.GridObject, row[0].ToSurfaceTransform(grid)));
+            Ui.LookAt(cloud.Level.View.CellToWorldGroundPosition(row[1], GroundCoordinateTypes.Floor), new Vector3(0, 12, -4));
+            Ui.Point(cloud.Level, row[0]);
+            Mouse.current.press.Press();
+            row.ForEach(c => Ui.Point(cloud.Level, c, 1));
+            Ui.Point(manager.TrainingCloud.CloudLevels[1].Level, new Vec2Int(1, grid.CentreCell.Z), 1);
+            Ui.Point(manager.TrainingCloud.CloudLevels[1].Level, new Vec2Int(1, grid.CentreCell.Z), 2);
+            Mouse.current.press.Release();
+            GameFixture.RunFrames(1);
+            Assert.Contains(crystal.GridObject.Cell, row);
+            Assert.Same(crystal.GridObject, grid.GetObjectAt(crystal.GridObject.Cell));
             var id = PrefabLibrary.Instance.IntroCharacter.Id;
             cloud.Level.Controller.TryAddCharacterToGridAndLevel(id, free[^1].ToSurfaceTransform(grid));
             AnimoSystem.Database.Agents.Get(id).CurrentRewards.Add(new RewardFunction { Reward = CrystalRewards.Collect, RewardAmount = RewardAmounts.Large });
