@@ -23,9 +23,12 @@ namespace BrivoRo.Example
             root.SetActive(false); // woken once wired, as a scene load does
             Child(root, "EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
             var manager = Add<LevelManager>(Child(root, "LevelManager"));
-            var camera = Child(root, "Camera");
-            camera.AddComponent<Camera>();
             var follow = Add<CameraTarget>(Child(root, "FollowTarget"));
+            // The upright rig the view turns, standing at the follow target and carrying the camera, so a turn swings the camera around the target
+            // and a pan or a focus carries it along.
+            var rig = Child(follow.gameObject, "CameraRig");
+            var camera = Child(rig, "Camera");
+            camera.AddComponent<Camera>();
             CameraController.CameraMode CameraMode(string name) => new CameraController.CameraMode
             {
                 Camera = Add<CinemachineVirtualCamera>(Child(camera, name + "Camera")), Cart = Add<CinemachineDollyCart>(Child(camera, name + "Cart")),
@@ -79,7 +82,7 @@ namespace BrivoRo.Example
             Set(editor.GridSelection, ("SelectionIndicator", Child(editorGo, "SelectionIndicator").transform));
             Set(editor.GridInteraction, ("CameraTarget", follow));
             Set(editor, ("LevelManager", manager), ("CameraController", cameraController), ("Dragger", dragger), ("HuskUnlockMode", husk),
-                ("TileHighlight", Child(editorGo, "TileHighlight").transform), ("CameraRotationRoot", camera.transform),
+                ("TileHighlight", Child(editorGo, "TileHighlight").transform), ("CameraRotationRoot", rig.transform),
                 ("DiscoverEffectParent", Child(editorGo, "Effects").transform));
             cameraController.LevelEditor = editor;
             Set(manager, ("CameraController", cameraController), ("Animator", manager.gameObject.AddComponent<Animator>()), ("Editor", editor),

@@ -52,8 +52,12 @@ namespace BrivoRo.Example
             PlayTurns(island, 5, "Island");
 
             Console.WriteLine("[Example] The player goes to training cloud 0");
+            var arrived = false;
+            manager.Editor.CameraController.BlendCompleted += () => arrived = true;
             manager.OpenCloud(0);
             manager.Anim_OnCloudEnter();
+            // The view blends to the cloud, carrying the camera, and the game takes no clicks until it is there.
+            RunUntil("the view to reach the cloud", () => arrived, 10);
             var cloud = manager.TrainingCloud.CurrentCloud;
             if (cloud.Grid.Characters.Count == 0)
             {

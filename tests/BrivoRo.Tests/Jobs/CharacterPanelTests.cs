@@ -135,7 +135,9 @@ namespace BrivoRo.Tests.Jobs
                 Assert.Equal(accept, CommonSaveData.IsCharacterUnlocked(ember));
             }
             Assert.False(husk.IsInHuskMode);
-            GameFixture.RunFrames(1);
+            // Once the view, which carries the camera, has come to the woken Animo.
+            var view = Object.FindObjectOfType<CameraTarget>().transform;
+            GameFixture.RunUntil(() => Vector3.Distance(view.position, husk.CameraPivotAnchor.position) < 0.01f);
             // Awake, its bubble hides and lets the pointer through: the click selects the Animo.
             manager.Editor.GridSelection.SelectNull();
             Ui.Click(bubble);

@@ -183,6 +183,8 @@ namespace BrivoRo.Tests.Jobs
             ui.MapButton.Button.onClick.Invoke();
             manager.Anim_OnMapEnter();
             Talk();
+            // The view's blend to the map's pivot, which carries the camera, takes a second.
+            GameFixture.RunFrames(50);
 
             Release(map.HintCollider);
             Assert.NotNull(dialogues.CurrentDialogue);

@@ -65,12 +65,18 @@ namespace BrivoRo.Tests.Jobs
             GameFixture.RunFrames(5);
             Keyboard.current.wKey.Release();
             Assert.True(view.position.z - start.z > 0.1f);
-            // Turning with Q and zooming with the scroll move the camera about the point it looks at, which stays put.
+            // Turning with Q and zooming with the scroll move the camera about the point it looks at, which stays put; the turn swings the
+            // camera around that point, as far from it and seeing it at the same place on the screen.
             GameFixture.RunFrames(20);
             start = view.position;
+            var camera = Camera.main;
+            var (from, distance, seen) = (camera.transform.position, Vector3.Distance(camera.transform.position, start), camera.WorldToScreenPoint(start));
             Keyboard.current.qKey.Press();
             GameFixture.RunFrames(5);
             Keyboard.current.qKey.Release();
+            Assert.True(Vector3.Distance(from, camera.transform.position) > 0.1f);
+            Assert.Equal(distance, Vector3.Distance(camera.transform.position, start), 2);
+            Assert.True(Vector3.Distance(seen, camera.WorldToScreenPoint(start)) < 1);
             Mouse.current.scroll.SetValue(new Vector2(0, 1));
             GameFixture.RunFrames(1);
             Mouse.current.scroll.SetValue(Vector2.zero);
@@ -129,6 +135,8 @@ namespace BrivoRo.Tests.Jobs
             Assert.False(editor.Dragger.IsDragging);
             Mouse.current.press.Release();
             Assert.Same(bat, editor.GridSelection.CurrentGridObject);
+            // The first click also unlocks the bat's item, which carries the view to it; the second comes once the view is at rest.
+            GameFixture.RunFrames(30);
             Click((5, 2));
             Assert.Same(editor.GridSelection.CurrentBehaviour.CameraPivotAnchor, Ui.Get<Transform>(view.GetComponent<CameraTarget>(), "_followTarget"));
             ui.SettingsButton.Button.onClick.Invoke();
