@@ -157,7 +157,6 @@ namespace BrivoRo.Example
             camera.rotation = Quaternion.LookRotation(target - camera.position, Vector3.forward);
             var screen = new Vector2(Screen.width / 2f, Screen.height / 2f);
             Mouse.current.position.SetValue(screen);
-            RunFrame(Frame);
             Mouse.current.press.Press();
             Mouse.current.press.Release();
         }

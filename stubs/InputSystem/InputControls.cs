@@ -1,4 +1,5 @@
-// Stand-in for Unity's Input System devices and controls, not the real thing: the host sets what they read.
+// Stand-in for Unity's Input System devices and controls, not the real thing: the host sets what they read, from the start of the next frame.
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace UnityEngine.InputSystem
@@ -8,7 +9,24 @@ namespace UnityEngine.InputSystem
         /// <summary>Raised after each change of the value, for the actions bound to this control.</summary>
         internal event System.Action Changed;
 
+        /// <summary>The host's changes since the last frame, in the order made.</summary>
+        private static readonly List<System.Action> _held = new();
+
         private protected void RaiseChanged() => Changed?.Invoke();
+
+        private protected static void Hold(System.Action change) => _held.Add(change);
+
+        /// <summary>
+        /// Applies the held changes in order: the host runs it at the start of each frame, as the engine's input update
+        /// delivers the device events of the time between frames before the scripts' Update.
+        /// </summary>
+        internal static void ApplyHeldChanges()
+        {
+            var changes = _held.ToArray();
+            _held.Clear();
+            foreach (var change in changes)
+                change();
+        }
     }
 
     public class InputControl<TValue> : InputControl where TValue : struct
@@ -17,8 +35,10 @@ namespace UnityEngine.InputSystem
 
         public TValue ReadValue() => _value;
 
-        /// <summary>Sets the value the control reads (the host's side of the device).</summary>
-        public virtual void SetValue(TValue value)
+        /// <summary>Sets the value the control reads (the host's side of the device), held until the start of the next frame.</summary>
+        public void SetValue(TValue value) => Hold(() => Apply(value));
+
+        private protected virtual void Apply(TValue value)
         {
             _value = value;
             RaiseChanged();
@@ -42,13 +62,12 @@ namespace UnityEngine.InputSystem.Controls
         public bool wasPressedThisFrame => _pressedFrame == Time.ProcessFrameCount;
         public bool wasReleasedThisFrame => _releasedFrame == Time.ProcessFrameCount;
 
-        public override void SetValue(float value)
+        private protected override void Apply(float value)
         {
             var (was, now) = (isPressed, value >= 0.5f);
-            // As with queued device events, a change counts for the frame after the one it happened in.
-            if (!was && now) _pressedFrame = Time.ProcessFrameCount + 1;
-            if (was && !now) _releasedFrame = Time.ProcessFrameCount + 1;
-            base.SetValue(value);
+            if (!was && now) _pressedFrame = Time.ProcessFrameCount;
+            if (was && !now) _releasedFrame = Time.ProcessFrameCount;
+            base.Apply(value);
         }
 
         public void Press() => SetValue(1);

@@ -36,6 +36,7 @@ namespace UnityEngine
         {
             InstallContext();
             Time.Advance(deltaTime);
+            InputSystem.InputControl.ApplyHeldChanges();
             InputSystem.InputAction.UpdateHolds();
             for (_fixedTime += Time.deltaTime; _fixedTime >= FixedStep; _fixedTime -= FixedStep)
             {
@@ -65,7 +66,7 @@ namespace UnityEngine
             SceneManager.ApplyPending();
         }
 
-        /// <summary>Destroys every live object and clears time, scene, timers and queued continuations.</summary>
+        /// <summary>Destroys every live object, delivers the held device changes and clears time, scene, timers and queued continuations.</summary>
         public static void Reset()
         {
             InstallContext();
@@ -73,6 +74,7 @@ namespace UnityEngine
             {
                 Object.DestroyImmediate(go);
             }
+            InputSystem.InputControl.ApplyHeldChanges();
             _objects.Clear();
             _behaviours.Clear();
             _coroutines.Clear();

@@ -11,6 +11,7 @@ namespace BrivoRo.Tests.Jobs
         {
             foreach (var key in keys) key.Press();
             foreach (var key in keys) key.Release();
+            GameFixture.RunFrames(1);
         }
 
         [Fact]

@@ -96,6 +96,7 @@ namespace BrivoRo.Tests.Jobs
             Point((6, 6), 6);
             Point((6, 6), 30);
             Mouse.current.rightButton.Release();
+            GameFixture.RunFrames(1);
             Assert.NotEqual(start, view.position);
             Assert.Equal(1, Grid.GetFloorHeight((6, 6)));
             Click((5, 9), Mouse.current.rightButton);
@@ -126,8 +127,10 @@ namespace BrivoRo.Tests.Jobs
             // A click selects at its release and lifts nothing; a second click on the selection focuses the camera on it.
             Point((5, 2));
             Mouse.current.press.Press();
+            GameFixture.RunFrames(1);
             Assert.False(editor.Dragger.IsDragging);
             Mouse.current.press.Release();
+            GameFixture.RunFrames(1);
             Assert.Same(bat, editor.GridSelection.CurrentGridObject);
             Click((5, 2));
             Assert.Same(editor.GridSelection.CurrentBehaviour.CameraPivotAnchor, Ui.Get<Transform>(view.GetComponent<CameraTarget>(), "_followTarget"));
@@ -167,8 +170,8 @@ namespace BrivoRo.Tests.Jobs
             Press(Keyboard.current.deleteKey);
             Assert.Contains(GameFixture.Exceptions, e => e.Contains(nameof(System.ArgumentOutOfRangeException)));
             Assert.True(editor.Dragger.IsDragging);
+            // The drag's last move ends on 5,9; the release, frames later, drops the shovel there.
             Point((5, 9));
-            Point((5, 9), 1);
             Mouse.current.press.Release();
             GameFixture.RunFrames(1);
             Assert.False(editor.Dragger.IsDragging);

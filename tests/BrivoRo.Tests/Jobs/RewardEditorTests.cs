@@ -58,8 +58,7 @@ namespace BrivoRo.Tests.Jobs
             Assert.True(_ui.SelectorPopUp.IsShowing);
             _ui.SelectorPopUp.Buttons[0].OnPointerExit(null);
             panel.OnPointerEnter(null);
-            Mouse.current.press.Press();
-            Mouse.current.press.Release();
+            Ui.Press(Mouse.current.press);
             panel.OnPointerExit(null);
             GameFixture.RunFrames(2);
             Assert.False(_ui.SelectorPopUp.IsShowing);

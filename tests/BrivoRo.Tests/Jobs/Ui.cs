@@ -43,14 +43,13 @@ namespace BrivoRo.Tests.Jobs
             Camera.main.transform.rotation = Quaternion.LookRotation(-offset);
         }
 
-        /// <summary>The player's pointer, through the camera put over a world bubble, released on the bubble's shape.</summary>
+        /// <summary>The player's pointer, through the camera put over a world bubble, released on the bubble's shape, and a frame passes.</summary>
         public static void Click(Bubble bubble)
         {
             var shape = bubble.transform.TransformPoint(bubble.GetComponent<BoxCollider>().center);
             LookAt(shape, new Vector3(0, 10, -5));
             Point(shape);
-            Mouse.current.press.Press();
-            Mouse.current.press.Release();
+            Press(Mouse.current.press);
         }
 
         /// <summary>Moves the pointer over a cell of the level (a few pixels off with <paramref name="nudge"/>) and lets a frame pass.</summary>
