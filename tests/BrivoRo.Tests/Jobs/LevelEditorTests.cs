@@ -102,6 +102,7 @@ namespace BrivoRo.Tests.Jobs
             Point((6, 6), 6);
             Point((6, 6), 30);
             Mouse.current.rightButton.Release();
+            GameFixture.RunFrames(1);
             Assert.NotEqual(start, view.position);
             Assert.Equal(1, Grid.GetFloorHeight((6, 6)));
             Click((5, 9), Mouse.current.rightButton);
@@ -132,8 +133,10 @@ namespace BrivoRo.Tests.Jobs
             // A click selects at its release and lifts nothing; a second click on the selection focuses the camera on it.
             Point((5, 2));
             Mouse.current.press.Press();
+            GameFixture.RunFrames(1);
             Assert.False(editor.Dragger.IsDragging);
             Mouse.current.press.Release();
+            GameFixture.RunFrames(1);
             Assert.Same(bat, editor.GridSelection.CurrentGridObject);
             // The first click also unlocks the bat's item, which carries the view to it; the second comes once the view is at rest.
             GameFixture.RunFrames(30);
@@ -175,8 +178,8 @@ namespace BrivoRo.Tests.Jobs
             Press(Keyboard.current.deleteKey);
             Assert.Contains(GameFixture.Exceptions, e => e.Contains(nameof(System.ArgumentOutOfRangeException)));
             Assert.True(editor.Dragger.IsDragging);
+            // The drag's last move ends on 5,9; the release, frames later, drops the shovel there.
             Point((5, 9));
-            Point((5, 9), 1);
             Mouse.current.press.Release();
             GameFixture.RunFrames(1);
             Assert.False(editor.Dragger.IsDragging);
