@@ -41,7 +41,6 @@ namespace BrivoRo.Tests.Training
             Mouse.current.press.Press();
             row.ForEach(c => Ui.Point(cloud.Level, c, 1));
             Ui.Point(manager.TrainingCloud.CloudLevels[1].Level, new Vec2Int(1, grid.CentreCell.Z), 1);
-            Ui.Point(manager.TrainingCloud.CloudLevels[1].Level, new Vec2Int(1, grid.CentreCell.Z), 2);
             Mouse.current.press.Release();
             GameFixture.RunFrames(1);
             Assert.Contains(crystal.GridObject.Cell, row);
