@@ -24,6 +24,8 @@ namespace BrivoRo.Tests.Training
             var manager = MainScene.Load(afterTutorial: true);
             var ui = AnimoUI.Instance;
             GameFixture.RunFrames(2);
+            var arrived = false;
+            manager.Editor.CameraController.BlendCompleted += () => arrived = true;
             manager.OpenCloud(0);
             manager.Anim_OnCloudEnter();
             GameFixture.RunFrames(1);
@@ -36,9 +38,11 @@ namespace BrivoRo.Tests.Training
             var row = free.Where(c => c.Z == grid.CentreCell.Z).OrderBy(c => c.X).TakeLast(3).ToList();
             grid.RemoveFromGridImmediate(crystal.GridObject);
             Assert.True(grid.PlaceOnImmediate(crystal.GridObject, row[0].ToSurfaceTransform(grid)));
+            GameFixture.RunUntil(() => arrived); // the view, which carries the camera, comes to the cloud
             Ui.LookAt(cloud.Level.View.CellToWorldGroundPosition(row[1], GroundCoordinateTypes.Floor), new Vector3(0, 12, -4));
             Ui.Point(cloud.Level, row[0]);
             Mouse.current.press.Press();
+            Ui.Point(cloud.Level, row[0], 6);
             row.ForEach(c => Ui.Point(cloud.Level, c, 1));
             Ui.Point(manager.TrainingCloud.CloudLevels[1].Level, new Vec2Int(1, grid.CentreCell.Z), 1);
             Mouse.current.press.Release();
