@@ -138,8 +138,11 @@ namespace BrivoRo.Tests.Jobs
             Mouse.current.press.Release();
             GameFixture.RunFrames(1);
             Assert.Same(bat, editor.GridSelection.CurrentGridObject);
-            // The first click also unlocks the bat's item, which carries the view to it; the second comes once the view is at rest.
+            // The first click also unlocks the bat's item, which carries the view to it; a pan lets it go, and the second click comes
+            // once the view is at rest.
+            Press(Keyboard.current.wKey);
             GameFixture.RunFrames(30);
+            Assert.Null(Ui.Get<Transform>(view.GetComponent<CameraTarget>(), "_followTarget"));
             Click((5, 2));
             Assert.Same(editor.GridSelection.CurrentBehaviour.CameraPivotAnchor, Ui.Get<Transform>(view.GetComponent<CameraTarget>(), "_followTarget"));
             ui.SettingsButton.Button.onClick.Invoke();
