@@ -32,12 +32,10 @@ namespace BrivoRo.Tests.Training
             var cloud = manager.TrainingCloud.CurrentCloud;
             var grid = cloud.Level.Grid;
             var free = Sim.Cells(grid).Where(c => grid.CanPlace(TypeIds.Crystal, c)).ToList();
-            var crystal = cloud.Level.Controller.TryAddItemToGridAndLevel(new ItemVariantId(TypeIds.Crystal, 0), free[0].ToSurfaceTransform(grid));
+            var row = free.Where(c => c.Z == grid.CentreCell.Z).OrderBy(c => c.X).TakeLast(3).ToList();
+            var crystal = cloud.Level.Controller.TryAddItemToGridAndLevel(new ItemVariantId(TypeIds.Crystal, 0), row[0].ToSurfaceTransform(grid));
             // The player drags it along a row to the cloud's edge and releases it over the next cloud: it stays on a cell of the
             // open cloud that the pointer crossed, not on the one with the next cloud's coordinates.
-            var row = free.Where(c => c.Z == grid.CentreCell.Z).OrderBy(c => c.X).TakeLast(3).ToList();
-            grid.RemoveFromGridImmediate(crystal.GridObject);
-            Assert.True(grid.PlaceOnImmediate(crystal.GridObject, row[0].ToSurfaceTransform(grid)));
             GameFixture.RunUntil(() => arrived); // the view, which carries the camera, comes to the cloud
             Ui.LookAt(cloud.Level.View.CellToWorldGroundPosition(row[1], GroundCoordinateTypes.Floor), new Vector3(0, 12, -4));
             Ui.Point(cloud.Level, row[0]);
