@@ -130,6 +130,14 @@ public class CloudLevel : LevelObserver
         if (LevelEditor.Instance != null)
             LevelEditor.Instance.SetTool(LevelEditorTools.Select);
         
+        // A running play (without training, or of a session just stopped) is ended at the saved grid
+        // first, since SaveLevel throws during play.
+        if (Level.IsPlaying)
+        {
+            Level.Pause();
+            PerformReset();
+        }
+
         // Saved before the session is created so the session uses the current grid.
         SaveLevel();
 

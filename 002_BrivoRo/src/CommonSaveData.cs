@@ -709,9 +709,7 @@ public class CommonSaveData
                     continue;
 
                 var charId = charBehaviour.Character.CharacterId;
-                // Overwritten on each loop pass, so only the result for the last non-null
-                // character decides both the save and whether the quest entry is dropped.
-                changed = completedQuestIds.Remove(charId);
+                changed |= completedQuestIds.Remove(charId);
             }
 
             if (changed && completedQuestIds.Count == 0)
@@ -773,9 +771,8 @@ public class CommonSaveData
 
     public static void ClearManualUnlocks()
     {
-        // Does not call Save, so the cleared set reaches disk only with a later change that marks
-        // the data dirty.
         Instance.ManualConditionUnlocks.Clear();
+        Save();
     }
     
     // This is the major user-side state tracking of the story which drives story progression.

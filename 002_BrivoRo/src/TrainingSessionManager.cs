@@ -72,7 +72,7 @@ public class TrainingSessionManager
 
         {
             Analytics.TrainingStarted(cloudIndex);
-            MonitorSessionEnd(session);
+            MonitorSessionEnd(session, cloudIndex);
         }
     }
 
@@ -106,13 +106,14 @@ public class TrainingSessionManager
     }
 
     /// <summary>
-    /// Frees the slot when the session exits, so the cloud can take a new session.
+    /// Frees the slot when the session exits, so the cloud can take a new session; a new session
+    /// that already took the stopped one's slot stays.
     /// </summary>
-    private async void MonitorSessionEnd(TrainingSession session)
+    private async void MonitorSessionEnd(TrainingSession session, int index)
     {
         await session.WaitForExit();
-        var index = Array.IndexOf(_sessions, session);
-        _sessions[index] = null;
+        if (_sessions[index] == session)
+            _sessions[index] = null;
         {
             // Timestamp is in microseconds since 1970 (UTC), as checkpoint timestamps are.
             var startTime = DateTime.UnixEpoch.AddTicks(session.Timestamp * 10);
@@ -132,7 +133,7 @@ public class TrainingSessionManager
         
         foreach (var session in _sessions)
         {
-            if (session is null) continue;
+            if (session is null or { State: TrainingSession.States.Stopped }) continue;
             foreach (var agent in session.Agents)
                 if (agent.Id == charId)
                     return true;

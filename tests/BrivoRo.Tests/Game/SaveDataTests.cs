@@ -3,6 +3,8 @@ using System.Linq;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Data;
+using BrivoRo.Animo.Numerics;
+using BrivoRo.Animo.Tools;
 using UnityEngine;
 using Xunit;
 
@@ -57,6 +59,34 @@ namespace BrivoRo.Tests.Game
             Assert.NotNull(AnimoSystem.Database.Agents.Get(character));
             var savedLevel = AnimoSystem.Database.Levels.Get(library.MainIsland.SaveId);
             Assert.Equal(4, savedLevel.SavedGrid.GetFloorHeight(savedLevel.SavedGrid.CentreCell));
+        }
+
+        [Fact]
+        public void ClearedUnlocksAndAQuestUncompletedForSeveralAnimoAreSavedOnTheirOwn()
+        {
+            GameFixture.StartGame();
+            var level = Jobs.MainScene.Load(true).Level;
+            var grid = level.Grid;
+            var pip = level.Controller.GetCharacterBehaviour(PrefabLibrary.Instance.IntroCharacter.Id);
+            var free = GridUtils.IterateByDistance(grid.Size.X).Select(o => grid.CentreCell + o).First(c => grid.CanPlace(TypeIds.UI_Character, c));
+            var other = level.Controller.TryAddCharacterToGridAndLevel(pip.Character.CharacterId + 1, new GridTransform(grid.GetSurfacePosition(free)));
+            Assert.NotNull(other);
+            CommonSaveData.SetQuestCompleted("race", new List<CharacterBehaviour> { pip }, true);
+            CommonSaveData.SetManualUnlockClear("gate", true);
+            GameFixture.RunFrames(1);
+
+            // Each change below is the last one before quitting.
+            CommonSaveData.SetQuestCompleted("race", new List<CharacterBehaviour> { pip, other }, false);
+            Assert.False(CommonSaveData.HasQuestBeenCompleted("race"));
+            Application.Quit();
+            GameFixture.StartGame(clearData: false);
+            Assert.False(CommonSaveData.HasQuestBeenCompleted("race"));
+            Assert.True(CommonSaveData.GetManualUnlockClear("gate"));
+
+            CommonSaveData.ClearManualUnlocks();
+            Application.Quit();
+            GameFixture.StartGame(clearData: false);
+            Assert.False(CommonSaveData.GetManualUnlockClear("gate"));
         }
     }
 }

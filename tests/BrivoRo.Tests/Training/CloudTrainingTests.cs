@@ -25,8 +25,12 @@ namespace BrivoRo.Tests.Training
             Assert.NotNull(cloud.Level.Controller.GetCharacterBehaviour(animoId));
             var before = db.Agents.Get(animoId).SelectedCheckpointTimestamp;
 
+            // Training starts while the cloud plays without training.
+            cloud.PlayWithoutTraining();
+            GameFixture.RunFrames(2, cloud.Level.StepDelay);
             cloud.Play();
             var manager = TrainingSessionManager.Instance;
+            Assert.NotNull(manager.GetSessionOnCloud(0));
             GameFixture.RunUntil(() => manager.GetSessionOnCloud(0)?.State == TrainingSession.States.Training, seconds: 20);
             GameFixture.RunFrames(1); // the cloud plays from its first Update that sees the session
             Assert.True(cloud.Level.IsPlaying);

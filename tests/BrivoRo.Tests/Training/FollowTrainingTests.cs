@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Data;
+using BrivoRo.Animo.Numerics;
+using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Rewards;
 using BrivoRo.Animo.Serialization;
 using BrivoRo.Animo.Unity.UI;
@@ -52,6 +54,16 @@ namespace BrivoRo.Tests.Training
             Assert.Equal(0f, graph.ZeroLinePosition);
 
             var reset = progress.GetComponentInChildren<ResetBrainButton>();
+            // Training starts while the confirmation is open: confirming it then deletes nothing.
+            reset.Button.onClick.Invoke();
+            var grid = VoxelGrid.CreateFlat(new Vec2Int(4, 4));
+            grid.PlaceOnImmediate(new CharacterObject(1, 1), new Vec2Int(1, 1));
+            var created = TrainingSessionManager.Instance.CreateSession(new LevelData { Id = "Cloud_0", SavedGrid = grid }, 0);
+            reset.YesSureButton.onClick.Invoke();
+            Assert.True(File.Exists(db.Paths.GetAgentModelFilePath(1)));
+            TrainingSessionManager.Instance.GetSessionOnCloud(0).Stop();
+            GameFixture.RunUntil(() => created.IsCompleted && TrainingSessionManager.Instance.GetSessionOnCloud(0) == null, seconds: 10);
+
             reset.Button.onClick.Invoke();
             Assert.True(reset.AreYouSureObject.activeSelf);
             reset.YesSureButton.onClick.Invoke();

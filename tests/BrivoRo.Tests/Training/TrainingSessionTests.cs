@@ -43,6 +43,16 @@ namespace BrivoRo.Tests.Training
             GameFixture.RunUntil(() => stopped.IsCompleted && manager.GetSessionOnCloud(0) == null, seconds: 10);
             Assert.Equal(TrainingSession.States.Stopped, session.State);
             Assert.False(manager.IsAgentTraining(animoId));
+
+            // A stopped session whose slot is not freed yet keeps neither its agent nor the slot from a new session.
+            var first = manager.CreateSession(level, 0);
+            manager.GetSessionOnCloud(0).Stop();
+            var second = manager.CreateSession(level, 0);
+            manager.GetSessionOnCloud(0).Stop();
+            GameFixture.RunUntil(() => first.IsCompleted && second.IsCompleted && manager.GetSessionOnCloud(0) == null, seconds: 10);
+            second.GetAwaiter().GetResult();
+            GameFixture.RunFrames(1);
+            Assert.Empty(GameFixture.Exceptions);
         }
     }
 }

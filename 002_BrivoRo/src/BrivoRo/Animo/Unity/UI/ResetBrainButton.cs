@@ -40,6 +40,8 @@ namespace BrivoRo.Animo.Unity.UI
         {
             if (AnimoUI.SelectedCharacterId == null) return;
             AreYouSureObject.SetActive(false);
+            // Training may have started while the confirmation was open.
+            if (TrainingSessionManager.Instance.IsAgentTraining(AnimoUI.SelectedCharacterId)) return;
 
             var id = AnimoUI.SelectedCharacterId.Value;
 
