@@ -261,6 +261,7 @@ using BrivoRo.Animo.Data;
 
    public static void TrainingSettingsOpened() {
      using var report = AnalyticsManager.StartReport("trainingSettingsOpened");
+     report.Send();
    }
 
    public static void TrainingSettingsRewardTabPressed() {

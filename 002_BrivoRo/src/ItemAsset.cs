@@ -42,7 +42,7 @@ public class ItemAsset : ScriptableObject
             var variant = Variants[i];
             // Variants whose prefab uses a different simulation type are cleared, because the
             // ObjectType of every variant id comes from the main prefab.
-            if (variant.Prefab && variant.Prefab.SimulationType != SimulationType)
+            if (Prefab && variant.Prefab && variant.Prefab.SimulationType != SimulationType)
             {
                 Debug.LogError("Bad Variant. It uses a different ItemBehaviour than the main prefab");
                 variant.Prefab = null;

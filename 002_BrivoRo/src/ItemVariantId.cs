@@ -68,7 +68,7 @@ public struct ItemVariantId : IEquatable<ItemVariantId>
         var split = keyString.Split('$');
         // Item names match case-insensitively, and an unknown name throws.
         key.Item = (TypeIds) Enum.Parse(typeof(TypeIds), split[0], true);
-        key.VariantIndex = split.Length > 1 ? int.Parse(split[1]) : int.Parse(split[0]);
+        key.VariantIndex = split.Length > 1 ? int.Parse(split[1]) : 0;
 
         return key;
     }

@@ -180,7 +180,8 @@ public class TrainingGraph : AnimoUIElement {
     MinY = _initialMinY;
     MaxY = _initialMaxY;
 
-    // An empty texture, so the shader draws no data.
+    // An empty texture, so the shader draws no data; the previous one is released.
+    Destroy(GraphData);
     GraphData = new Texture2D(0, 0);
     material.SetTexture(_shader_graphData, GraphData);
     // Data start 1 puts the data at the far right edge, which leaves nothing visible.
@@ -248,6 +249,7 @@ public class TrainingGraph : AnimoUIElement {
     var rewardCount = _checkpoints.Count > ZeroCheckpointOffet ? _checkpoints[ZeroCheckpointOffet].RewardFunctions.Count : 0;
     var xCount = IncrementCount;
     var yCount = rewardCount + 1;
+    Destroy(GraphData);
     GraphData = new Texture2D(xCount, yCount, TextureFormat.RGBA32, 0, true);
     var meanRewardBufferPositive = new float[xCount];
     var meanRewardBufferNegative = new float[xCount];

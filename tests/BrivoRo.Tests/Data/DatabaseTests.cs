@@ -103,10 +103,38 @@ namespace BrivoRo.Tests.Data
             Assert.Null(reread.Checkpoints.Get(4, 100));
             Assert.Equal(new[] { 5 }, Open().Agents.Select(it => it.Id));
 
+            reread.Checkpoints.Update(Checkpoint(5, 100, "s", 1));
             reread.Clear();
+            Assert.Equal(0, reread.Checkpoints.GetAgentSessions(5, null));
             Assert.Empty(reread.Agents);
             Assert.Empty(Directory.EnumerateFileSystemEntries(reread.Paths.AgentsDirectory));
             Assert.Empty(Open().Agents);
+        }
+
+        [Fact]
+        public async Task SavedBrainsDeletesAndPartialFoldersAreHandledOnce()
+        {
+            var db = Open();
+            db.Agents.Update(new AgentData { Id = 6 });
+            await db.UpdateAgentModel(Checkpoint(6, 100, "s1", 1), new byte[] { 1 }, new byte[] { 2 });
+            db.SaveHistoricModelIfNecessary(6);
+            await db.UpdateAgentModel(Checkpoint(6, 200, "s1", 2), new byte[] { 1 }, new byte[] { 3 });
+            db.SaveHistoricModelIfNecessary(6);
+            var saved = Path.Combine(db.Paths.GetSessionSavedBrainsDirectory(6, "s1"), AnimoFilePaths.ModelFileName);
+            Assert.Equal(new byte[] { 3 }, File.ReadAllBytes(saved));
+            Assert.Equal(0, db.Checkpoints.GetAgentRewardsForSession(null, 6, null));
+
+            var deletes = 0;
+            db.Checkpoints.TableModified += (_, type) => deletes += type == ModificationType.Delete ? 1 : 0;
+            db.Checkpoints.Delete(new CheckpointId(6, 100));
+            Assert.Equal(1, deletes);
+
+            // The selected checkpoint's history file is gone, and agent 7's folder has no data file.
+            File.Delete(db.Paths.GetCheckpointDataPath(6, 200));
+            Directory.CreateDirectory(db.Paths.GetAgentCheckpointsDirectory(7));
+            var reread = Open();
+            Assert.Equal(new[] { 6 }, reread.Agents.Select(it => it.Id));
+            reread.SaveHistoricModelIfNecessary(6);
         }
     }
 }

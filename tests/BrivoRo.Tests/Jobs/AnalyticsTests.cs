@@ -39,6 +39,9 @@ namespace BrivoRo.Tests.Jobs
             Assert.Equal(3f, checkpoint["meanPositiveReward"]);
             Assert.Equal(-2f, checkpoint["meanNegativeReward"]);
             Assert.Equal(1f, checkpoint["meanReward"]);
+
+            Analytics.TrainingSettingsOpened();
+            Assert.Single(recorded, e => e.Name == "trainingSettingsOpened");
         }
     }
 }

@@ -48,6 +48,9 @@ namespace BrivoRo.Tests.Jobs
             CommonSaveData.SetItemUnlocked(new ItemVariantId(TypeIds.Ball, 1), true, false);
             GameFixture.RunFrames(1);
             Assert.Equal(new ItemVariantId(TypeIds.Ball, 0), ui.ItemBar.ItemBoxes[1].ItemVariantId);
+            // Key text is the item, then '$' and the variant; a plain item name is its first variant.
+            Assert.Equal(new ItemVariantId(TypeIds.Ball, 1), ItemVariantId.FromString("Ball$1"));
+            Assert.Equal(new ItemVariantId(TypeIds.Ball, 0), ItemVariantId.FromString("Ball"));
 
             Assert.Equal(LevelEditorTools.Item, editor.CurrentToolType);
             ui.ItemBar.ItemBoxes[0].Button.onClick.Invoke();

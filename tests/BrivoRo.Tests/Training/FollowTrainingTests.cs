@@ -50,6 +50,13 @@ namespace BrivoRo.Tests.Training
             Assert.Equal((10, 2), (graph.GraphData.width, graph.GraphData.height));
             Assert.Equal(30f, graph.MaxY);
             Assert.Equal(0f, graph.ZeroLinePosition);
+            var drawn = graph.GraphData;
+            var fourth = db.UpdateAgentModel(new CheckpointData(1, 4_000_000L, "session-1") { RewardFunctions = rewards, Episodes = new[] { new EpisodeData(10, new[] { 40f }, new[] { 4 }) } },
+                new byte[] { 1 }, File.ReadAllBytes(modelPath));
+            GameFixture.RunUntil(() => fourth.IsCompleted, seconds: 5);
+            GameFixture.RunFrames(1);
+            Assert.False(drawn); // the graph redrawn for the new checkpoint releases its old texture
+            Assert.True(graph.GraphData);
 
             var reset = progress.GetComponentInChildren<ResetBrainButton>();
             reset.Button.onClick.Invoke();

@@ -186,6 +186,9 @@ namespace BrivoRo.Animo.Data.Database {
         /// </summary>
         private void ReadAgentFromDisk(int agentId) {
             var path = Paths.GetAgentDataFilePath(agentId);
+            // A folder without its data file holds no agent.
+            if (!File.Exists(path))
+                return;
             _agentModTimes.TryGetValue(agentId, out long lastWriteTicks);
             long ticks = File.GetLastWriteTimeUtc(path).Ticks;
             if (ticks == lastWriteTicks)
@@ -366,7 +369,10 @@ namespace BrivoRo.Animo.Data.Database {
             }
 
             var checkpoint = Checkpoints.Get(agentId, agent.SelectedCheckpointTimestamp);
-            string sessionId = checkpoint.TrainingSessionId;
+            // Without the checkpoint's record or its session there is no folder to copy into.
+            string sessionId = checkpoint?.TrainingSessionId;
+            if (sessionId == null)
+                return;
             string sessionDirectory = Paths.GetSessionSavedBrainsDirectory(agentId, sessionId);
             if (!Directory.Exists(sessionDirectory))
                 Directory.CreateDirectory(sessionDirectory);
@@ -375,9 +381,9 @@ namespace BrivoRo.Animo.Data.Database {
 
             string sourceModel = Paths.GetAgentModelFilePath(agentId);
             string sourceCheckpoint = Paths.GetAgentCheckpointFilePath(agentId);
-            // File.Copy without overwrite throws if this session already holds a saved model.
-            File.Copy(sourceModel, destinationModel);
-            File.Copy(sourceCheckpoint, destinationCheckpoint);
+            // A model this session already holds is replaced by the current one.
+            File.Copy(sourceModel, destinationModel, true);
+            File.Copy(sourceCheckpoint, destinationCheckpoint, true);
         }
         
         /// <summary>

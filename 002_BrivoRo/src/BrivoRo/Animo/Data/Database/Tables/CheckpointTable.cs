@@ -51,8 +51,14 @@ namespace BrivoRo.Animo.Data.Database.Tables {
                 RemoveFromCache(_checkpointsByAgent, data.AgentId, data);
             if (!string.IsNullOrEmpty(data.TrainingSessionId)) 
                 RemoveFromCache(_checkpointsBySession, data.TrainingSessionId, data);
-            notifier.Notify(data, ModificationType.Delete);
             return data;
+        }
+
+        public override void Clear() {
+            using var notifier = GetNotifier();
+            base.Clear();
+            _checkpointsByAgent.Clear();
+            _checkpointsBySession.Clear();
         }
 
         /// <summary>
@@ -143,6 +149,8 @@ namespace BrivoRo.Animo.Data.Database.Tables {
         /// Only the first matching checkpoint is read. Returns the count of its reward functions.
         /// </summary>
         public int GetAgentRewardsForSession(string sessionId, int agentId, [CanBeNull] List<RewardFunction> outRewards) {
+            if (sessionId == null) // Fix a bug where I forgot to initialize session id for previous checkpoints
+                return 0;
             if (!_checkpointsBySession.ContainsKey(sessionId))
                 return 0;
             int numFound = 0;
