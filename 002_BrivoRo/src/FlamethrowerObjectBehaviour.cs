@@ -30,13 +30,10 @@ public class FlamethrowerObjectBehaviour : HoldableObjectBehaviour
     protected override void Update()
     {
         base.Update();
-        // Positions only need refreshing while the effect is playing, and the miss flag is skipped
-        // too until then.
-        if (!FireFX.IsPlaying)
-            return;
-
+        // Positions only need refreshing while the effect is playing; the miss flag follows every
+        // spray, played or not.
         var flamethrower = (FlamethrowerObject)GridObject;
-        if (flamethrower.EndPosition != null)
+        if (FireFX.IsPlaying && flamethrower.EndPosition != null)
         {
             FireFX.Update(flamethrower.Position, flamethrower.EndPosition.Value);
         }

@@ -155,8 +155,8 @@ public class GiftFlowerToAutonimoQuestBehaviour : QuestBehaviour<GiftFlowerToAut
             ForceHeuristicBehaviour = autonimo.ForceHeuristicBehaviour,
             HeuristicBehaviour = autonimo.HeuristicBehaviour,
         };
-        // This first attempt places by Cell while the retry places by Transform.
-        if (Grid.PlaceOnImmediate(actualAutonimo, autonimo.Cell) ||
+        // Both attempts place by Transform, so the copy keeps the original's facing.
+        if (Grid.PlaceOnImmediate(actualAutonimo, autonimo.Transform) ||
             TryFixOverlaps(actualAutonimo, autonimo.Cell) &&
             Grid.PlaceOnImmediate(actualAutonimo, autonimo.Transform))
         {
@@ -178,7 +178,7 @@ public class GiftFlowerToAutonimoQuestBehaviour : QuestBehaviour<GiftFlowerToAut
         // never completed twice.
         if (State != QuestStates.InProgress) return;
 
-        // Never assigned, so Complete always receives null here.
+        // The character whose gift completed the quest, handed to Complete.
         CharacterBehaviour? completer = null;
         bool foundCompleter = false;
         // Quest can be completed by any character
@@ -206,6 +206,7 @@ public class GiftFlowerToAutonimoQuestBehaviour : QuestBehaviour<GiftFlowerToAut
             if (intent.Receiver != ActualAutonimo)
                 continue;
 
+            completer = character;
             foundCompleter = true;
             break;
         }

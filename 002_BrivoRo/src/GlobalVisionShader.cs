@@ -14,6 +14,8 @@ public class GlobalVisionShader : MonoBehaviour
 
     public float FadeLerp = .1f;
     public static Vector2 Min = Vector2.zero;
+    /// <summary> The origin Pixels were last drawn from, in whole texels, so the mask can follow Min down. </summary>
+    private static Vector2 _pixelsMin = Vector2.zero;
     public static float   DelayedAmount = 0f;
 
     public static bool IsVisionEnabled { get; set; }
@@ -56,20 +58,25 @@ public class GlobalVisionShader : MonoBehaviour
         // enabled from outside before this can report true.
         IsVisionEnabled = CalculateVision();
 
-        // Min only ever moves down, so earlier points keep their texel positions from frame to
-        // frame.
+        // Min only ever moves down, and the mask is shifted up by as many whole texels, so earlier
+        // points keep their world positions from frame to frame.
         foreach (var point in Points)
         {
             if (point.x < Min.x) Min.x = point.x;
             if (point.y < Min.y) Min.y = point.y;
         }
 
-        for (int y = 0; y < sizeY; y++)
+        int shiftX = Mathf.RoundToInt(_pixelsMin.x - Min.x);
+        int shiftY = Mathf.RoundToInt(_pixelsMin.y - Min.y);
+        _pixelsMin -= new Vector2(shiftX, shiftY);
+
+        // Runs from the last texel back, so each texel is read before the shift overwrites it.
+        for (int y = sizeY - 1; y >= 0; y--)
         {
-            for (int x = 0; x < sizeX; x++)
+            for (int x = sizeX - 1; x >= 0; x--)
             {
                 int index = y * sizeX + x;
-                byte current = Pixels[index];
+                byte current = x >= shiftX && y >= shiftY ? Pixels[index - shiftY * sizeX - shiftX] : (byte)0;
                 // With FadeLerp 0.1 and current 255, the step is floor(-25.5) = -26, giving 229;
                 // flooring a negative value keeps each step at least 1 and lets small values reach
                 // 0.
@@ -81,11 +88,13 @@ public class GlobalVisionShader : MonoBehaviour
 
         foreach (var point in Points)
         {
-            // Points sit in world XZ units offset by Min, so one world unit maps to one texel.
+            // Points sit in world XZ units offset by Min, so one world unit maps to one texel; a
+            // point 64 or more units past Min lies outside the mask and is not drawn.
             var v = point - Min;
 
             int x = (int)Mathf.Floor(v.x);
             int y = (int)Mathf.Floor(v.y);
+            if (x >= sizeX || y >= sizeY) continue;
             int index = y * sizeX + x;
 
             Pixels[index] = 255;

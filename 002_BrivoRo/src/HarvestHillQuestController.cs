@@ -97,7 +97,7 @@ public class HarvestHillQuestController : QuestIslandController
             && _chopAutonimoQuestBehaviour.ActualAutonimo is { WasDestroyedOrTransformed: false })
         {
             // if quest not completed, but character was unlocked somehow
-            Level.Controller.RemoveObjectFromGridAndLevel(_actualAutonimo);
+            Level.Controller.RemoveObjectFromGridAndLevel(_chopAutonimoQuestBehaviour.ActualAutonimo);
         }
     }
 }

@@ -20,6 +20,7 @@ public class LargeSnowballObjectBehaviour : GridObjectBehaviour
         // Rolls before the base removal so the final move still plays.
         TryRoll();
         base.OnRemovedFromLevel(level, isUserSource);
+        Animation.AnimatorMoved -= OnAnimatorMoved;
     }
 
     public override void AfterStep()

@@ -88,7 +88,7 @@ public class LightTorchesQuestBehaviour : QuestBehaviour<LightTorchesQuest>
         };
         // If placement still fails after TryFixOverlaps, ActualAutonimo stays null and
         // RequiresQuestReset asks for another reset.
-        if (Grid.PlaceOnImmediate(actualAutonimo, autonimo.Cell) ||
+        if (Grid.PlaceOnImmediate(actualAutonimo, autonimo.Transform) ||
             TryFixOverlaps(actualAutonimo, autonimo.Cell) &&
             Grid.PlaceOnImmediate(actualAutonimo, autonimo.Transform))
         {

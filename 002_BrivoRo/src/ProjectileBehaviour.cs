@@ -55,7 +55,7 @@ public abstract class ProjectileBehaviour : HoldableObjectBehaviour
         HomePosition = Pivot.localPosition;
         // Taken in Awake before anything moves, so it is the pivot height above the object's floor
         // and is added to every converted path point.
-        _ballRadius = HomePosition.y - transform.position.y;
+        _ballRadius = Pivot.position.y - transform.position.y;
     }
 
     /// <summary>
@@ -313,6 +313,7 @@ public abstract class ProjectileBehaviour : HoldableObjectBehaviour
             lineSegment.StartIndex = i;
             lineSegment.StartPoint = startToTileWorldPos;
             lineSegment.HighestPoint = startToTileWorldPos;
+            pointsAddedToHighest = 1;
         }
 
         return lineSegmentsCount;

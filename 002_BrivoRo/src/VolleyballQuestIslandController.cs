@@ -47,7 +47,7 @@ public class VolleyballQuestIslandController : QuestIslandController
         }
         
         bool ballIsCurrentlyValid = actualBall is { WasDestroyedOrTransformed: false };
-        bool ballIsOnGround = Grid.GetGroundMaterialAt(actualBall.Cell) == Constants.GroundMaterials.Grass;
+        bool ballIsOnGround = ballIsCurrentlyValid && Grid.GetGroundMaterialAt(actualBall.Cell) == Constants.GroundMaterials.Grass;
         // A live ball that is not on grass keeps play going; a destroyed ball or one on grass ends
         // the rally.
         if (ballIsCurrentlyValid && !ballIsOnGround) return;

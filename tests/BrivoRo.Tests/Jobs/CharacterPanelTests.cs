@@ -155,5 +155,32 @@ namespace BrivoRo.Tests.Jobs
             Assert.Same(husk.Character, manager.Editor.GridSelection.CurrentGridObject);
             Assert.True(ui.CharacterBar.CharacterBoxes[PrefabLibrary.Instance.Characters.FindIndex(c => c.Id == ember)].IsShowing);
         }
+
+        /// <summary>
+        /// The vision mask (one texel a world unit from its origin) keeps a fading trail at its world cell when a later point
+        /// lowers the origin, and leaves out a point past its 64 texels.
+        /// </summary>
+        [Fact]
+        public void TheVisionMaskKeepsItsTrailInPlaceAndLeavesOutFarPoints()
+        {
+            Open(out _);
+            new GameObject("Vision").AddComponent<GlobalVisionShader>();
+            GlobalVisionShader.Points.Clear();
+            GameFixture.RunFrames(1);
+            var min = GlobalVisionShader.Min;
+            GlobalVisionShader.SetPoint(new Vector3(min.x + 5.5f, 0, min.y + 5.5f));
+            GameFixture.RunFrames(1);
+            GlobalVisionShader.SetPoint(new Vector3(min.x - 3f, 0, min.y + 5.5f));
+            GameFixture.RunFrames(1);
+            Assert.Equal(min.x - 3f, GlobalVisionShader.Min.x);
+            Assert.Equal(new byte[] { 255, 0, 229 }, new[] { 0, 5, 8 }.Select(x => GlobalVisionShader.Pixels[5 * 64 + x]));
+
+            min = GlobalVisionShader.Min;
+            GlobalVisionShader.SetPoint(new Vector3(min.x + 70.5f, 0, min.y + 0.5f));
+            GlobalVisionShader.SetPoint(new Vector3(min.x + 0.5f, 0, min.y + 70.5f));
+            GameFixture.RunFrames(1);
+            Assert.Equal(0, GlobalVisionShader.Pixels[64 + 6]);
+            Assert.Empty(GameFixture.Exceptions);
+        }
     }
 }

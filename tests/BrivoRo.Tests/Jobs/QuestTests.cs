@@ -3,7 +3,9 @@ using System.Linq;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Numerics;
+using BrivoRo.Animo.Objects.Ball;
 using BrivoRo.Animo.Objects.Character;
+using BrivoRo.Animo.Objects.Flamethrower;
 using BrivoRo.Animo.Objects.QuestMarker;
 using BrivoRo.Animo.Unity.UI;
 using UnityEngine;
@@ -222,6 +224,57 @@ namespace BrivoRo.Tests.Jobs
             Assert.Equal(QuestStates.InProgress, quest.State);
             Assert.Equal(2, CommonSaveData.GetQuestAttempts(quest.QuestId));
             Assert.Empty(GameFixture.Exceptions);
+        }
+
+        /// <summary>An attempt's start puts back the quest's Autonimo where and as the island's grid has it, facing its way.</summary>
+        [Theory]
+        [InlineData("Cave_Torches")]
+        [InlineData("Garden_Gift")]
+        public void AnAttemptPutsBackTheAutonimoFacingAsAuthored(string questName)
+        {
+            var (level, quest) = Open(questName);
+            var authored = (quest.QuestAsset is LightTorchesQuest torches ? torches.SelectedAutonimo : ((GiftFlowerToAutonimoQuest)quest.QuestAsset).SelectedAutonimo)
+                .GetObject(quest.Island.OriginalGrid);
+            authored.RotateImmediate(Vec2Int.Left);
+            Join(level, quest);
+            var actual = quest is LightTorchesQuestBehaviour lit ? lit.ActualAutonimo : ((GiftFlowerToAutonimoQuestBehaviour)quest).ActualAutonimo;
+            Assert.Equal(QuestStates.InProgress, quest.State);
+            Assert.Equal(authored.Transform, actual.Transform);
+        }
+
+        /// <summary>The volleyball court puts a ball back when the ball it tracks is not on the island's grid.</summary>
+        [Fact]
+        public void TheVolleyballCourtPutsBackAMissingBall()
+        {
+            var (level, quest) = Open("Sports_Volleyball");
+            var court = (VolleyballQuestIslandController)quest.IslandController.QuestController;
+            var balls = level.Grid.Objects.Count(o => o is BallObject);
+            level.Controller.RemoveObjectFromGridAndLevel(court.SelectedBall.GetObject(level.Grid), true);
+            // Set up as on an island whose grid no longer holds the authored ball.
+            court.Initialize(quest.IslandController, quest.IslandController.QuestBehaviours);
+            GameFixture.RunFrames(1, level.StepDelay);
+            Assert.Equal(balls, level.Grid.Objects.Count(o => o is BallObject));
+            Assert.Empty(GameFixture.Exceptions);
+        }
+
+        /// <summary>A flamethrower sprayed off the island's edge reaches no cell, so its fire never plays, and shows its miss.</summary>
+        [Fact]
+        public void AFlamethrowerSprayedOffTheEdgeShowsItsMiss()
+        {
+            var (level, _) = Open("Cave_Torches");
+            var grid = level.Grid;
+            var flamethrower = (FlamethrowerObject)grid.FindObject(o => o is FlamethrowerObject);
+            var view = level.Controller.GetObjectBehaviour(flamethrower);
+            var animator = Ui.Get<Animator>(view, "Animator");
+            animator.runtimeAnimatorController = new RuntimeAnimatorController { parameters = new[] { new AnimatorControllerParameter { name = "DidUseMiss" } } };
+            Ui.Set(view, "Anim_DidUseMiss", Animator.StringToHash("DidUseMiss"));
+            var character = level.Controller.TryAddCharacterToGridAndLevel(1, new GridTransform(grid.GetSurfacePosition(new Vec2Int(0, 0)), Directions.Left)).Character;
+            Assert.True(character.TryHoldImmediate(flamethrower));
+            character.NextAction = Actions.UseItem;
+            GameFixture.RunFrames(1, level.StepDelay);
+            GameFixture.RunFrames(1, 0.01f);
+            Assert.False(flamethrower.FindIssuedIntent<SprayFireIntent>().DidSucceed);
+            Assert.True(animator.GetBool(Animator.StringToHash("DidUseMiss")));
         }
 
         /// <summary>The info panel's quest page lists the island's quests key quest first, locked until their quests are done, and shows who won one.</summary>
