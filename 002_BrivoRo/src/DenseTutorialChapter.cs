@@ -209,6 +209,8 @@ public class DenseTutorialChapter : TutorialChapter
                 // never added twice.
                 if (endConditions.RequiredObjects.Count <= 0) 
                     endConditions.RequiredObjects.Add(TypeIds.Crystal);
+                AnimoUI.Instance.AgentSessionPanel.RewardList.RewardElements[0]
+                    .AddButton.SetHighlight(false);
 
                 var session = TrainingSessionManager.Instance.GetSessionOnCloud(0);
                 if (session != null) break;

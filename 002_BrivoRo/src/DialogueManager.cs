@@ -43,10 +43,10 @@ public class DialogueManager : MonoBehaviour
     private int? _currentPhraseIndex;
 
     /// <summary>
-    /// Resolved through LevelManager each call, so it is only valid while a LevelManager instance
+    /// Resolved through LevelManager each call, so it is null while no LevelManager instance
     /// exists.
     /// </summary>
-    public static DialogueManager Instance => LevelManager.Instance.DialogueManager;
+    public static DialogueManager Instance => LevelManager.Instance ? LevelManager.Instance.DialogueManager : null;
 
     public int? CurrentPhraseIndex => _currentPhraseIndex;
 
@@ -166,10 +166,11 @@ public class DialogueManager : MonoBehaviour
 
         var pos = transform.position;
         var isImogen2D = false;
-        // Only the first entry is looked at, whether or not it is active; the loop always breaks
-        // after one pass.
+        // Only the first active and enabled entry is looked at, as for Imogen; the loop breaks
+        // after it.
         foreach (var imogen in Imogens)
         {
+            if (!imogen.isActiveAndEnabled) continue;
             if (imogen.IsPhotoBooth && LevelEditor.Instance != null)
             {
                 // The photo booth version is placed in 2D at the secondary dialogue box, turned

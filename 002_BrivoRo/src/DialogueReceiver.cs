@@ -64,5 +64,6 @@ public class DialogueReceiver: MonoBehaviour, INotificationReceiver
         if(DialogueManager.IsDialogueEnqueued(CurrentWaitingDialogue)) return;
         
         Director.Play();
+        CurrentWaitingDialogue = null;
     }
 }

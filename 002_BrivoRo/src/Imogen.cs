@@ -86,6 +86,8 @@ public class Imogen : MonoBehaviour
 
     void OnDisable()
     {
+        if (!DialogueManager.Instance) return;
+
         DialogueManager.Instance.Imogens.Remove(this);
         DialogueManager.Instance.DialoguePhraseStarted -= OnPhraseStarted;
     }

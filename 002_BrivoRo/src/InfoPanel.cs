@@ -35,8 +35,9 @@ public class InfoPanel : AnimoPanelElement
             infoPill.List = TopicList;
             TopicList.Buttons.Add(infoPill);
         }
-        // Throws if InfoPages is empty, and likewise below if no island is shown in the panel.
-        TopicList.SelectedButton = TopicList.Buttons[0];
+        // The first topic shown is selected, or none while all are locked, so the list picks the
+        // first to show later. Throws below if no island is shown in the panel.
+        TopicList.SelectedButton = TopicList.Buttons.Find(it => it.ShouldShow);
 
         foreach (var island in PrefabLibrary.Instance.QuestIslands)
         {

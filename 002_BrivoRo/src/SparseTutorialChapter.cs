@@ -181,9 +181,6 @@ public class SparseTutorialChapter : TutorialChapter
     {
         float totalTooFewTime = 0f;
         float totalTooManyTime = 0f;
-        // The spacing check only runs after the player has once placed too many crystals, so a
-        // valid count reached without that detour keeps the loop waiting.
-        bool hasDoneTooMany = false;
         float totalTooCloseTime = 0f;
         Tutorial.State.AreToolsEnabled = true;
 
@@ -216,13 +213,8 @@ public class SparseTutorialChapter : TutorialChapter
             if (tooManyTime != null)
             {
                 totalTooManyTime = tooManyTime.Value;
-                hasDoneTooMany = true;
                 continue;
             }
-
-            // Keeps waiting until the too-many branch has run at least once, even when the count
-            // is already within range.
-            if (!hasDoneTooMany) continue;
 
             var tooCloseTime = await CheckConditionAsync(totalTooCloseTime, TooCloseReminder, TooCloseDialogue, AreCrystalsTooClose(crystalPool.List));
             if (tooCloseTime != null)

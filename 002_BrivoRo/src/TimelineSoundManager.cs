@@ -20,9 +20,9 @@ public class TimelineSoundManager : MonoBehaviour, INotificationReceiver
         if (notification is not AudioOverrideMarker and not AudioOneShotMarker) return;
         if (notification is AudioOverrideMarker tm)
         {
-            // A marker different from the current override is cancelled before being set.
+            // A marker different from the current override cancels that override before being set.
             if (CurrentOverride != tm)
-                AudioManager.CancelOverride(tm);
+                AudioManager.CancelOverride(CurrentOverride);
             AudioManager.SetOverride(tm);
             CurrentOverride = tm;
             return;

@@ -24,7 +24,8 @@ public class TopicPage : MonoBehaviour
             }
 
             // Reached only when no unlock dialogue was said. Unlocked once the current story state
-            // is at or past the fallback, by library order.
+            // is at or past the fallback, by library order; locked when there is no fallback.
+            if (!FallbackUnlockStoryState) return false;
             int fallbackStoryInd = FallbackUnlockStoryState.Index();
             int currentStoryInd = CommonSaveData.GetCurrentStoryState().Index();
             return currentStoryInd >= fallbackStoryInd;

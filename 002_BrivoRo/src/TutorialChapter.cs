@@ -147,8 +147,7 @@ public abstract class TutorialChapter
         {
             var centre = tutorialLevelGrid.Size / 2;
             var introChar = new CharacterObject(IntroCharacter.Id, IntroCharacter.HuskId);
-            introChar.TryAddToGridImmediate(tutorialLevelGrid, centre, false);
-            if (introChar == null) throw new Exception("Could not spawn a character required for tutorial");
+            if (!introChar.TryAddToGridImmediate(tutorialLevelGrid, centre, false)) throw new Exception("Could not spawn a character required for tutorial");
         }
 
         CloudLevel.LevelData.SavedGrid = tutorialLevelGrid;
@@ -353,9 +352,9 @@ public abstract class TutorialChapter
             {
                 foreach (var dialogue in accuracyGatedDialogues)
                 {
-                    // The inclusive lower bound can replay a dialogue whose threshold equals the
-                    // progress already reached.
-                    if (dialogue.Accuracy >= progress && dialogue.Accuracy <= quest.Progress)
+                    // Only thresholds crossed since the last rise play, so a dialogue whose
+                    // threshold equals the progress already reached does not replay.
+                    if (dialogue.Accuracy > progress && dialogue.Accuracy <= quest.Progress)
                         await TriggerAndWaitForDialogueEndAsync(dialogue.Dialogue);
                 }
 

@@ -314,12 +314,16 @@ public class TutorialQuestController : QuestIslandController
 
     /// <summary>
     /// With no argument it hides whatever is current; with one, only if that one is current.
-    /// CurrentReminder stays set either way.
+    /// The hidden reminder is no longer current, so activating it again shows it.
     /// </summary>
     public void DeactivateReminder(GameObject reminder = null)
     {
         if (CurrentReminder == null) return;
-        if (reminder == CurrentReminder || reminder == null) CurrentReminder.SetActive(false);
+        if (reminder == CurrentReminder || reminder == null)
+        {
+            CurrentReminder.SetActive(false);
+            CurrentReminder = null;
+        }
     }
 
     void Awake()

@@ -82,6 +82,21 @@ namespace BrivoRo.Tests.Jobs
             dialogues.MoveNext();
             GameFixture.RunFrames(1);
             Assert.Equal(PlayState.Playing, director.state);
+            director.Pause(); // the timeline ends and stops: the said dialogue no longer plays it
+            GameFixture.RunFrames(1);
+            Assert.Equal(PlayState.Paused, director.state);
+
+            // The scene's list of Imogens starts with one switched off: the sound is where the other one speaks.
+            var off = new GameObject("Off");
+            off.SetActive(false);
+            dialogues.Imogens.Insert(0, off.AddComponent<Imogen>());
+            var on = new GameObject("On").AddComponent<Imogen>();
+            on.transform.position = new Vector3(3, 0, 1);
+            GameFixture.RunFrames(1);
+            Assert.Equal(on.transform.position, dialogues.TalkingEvent.transform.position);
+            LevelEditor.GoToTitle(); // the scene goes, this Imogen after the manager
+            GameFixture.RunFrames(1);
+            Assert.DoesNotContain(GameFixture.Exceptions, e => e.Contains("Imogen.OnDisable"));
 
             GameFixture.StartGame(clearData: false);
             Assert.True(a.HasBeenSaid && b.HasBeenSaid && marker.Dialogue.HasBeenSaid);

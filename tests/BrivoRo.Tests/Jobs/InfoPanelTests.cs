@@ -13,6 +13,10 @@ namespace BrivoRo.Tests.Jobs
         {
             GameFixture.StartGame();
             var library = AnimoSystem.Library;
+            // Here the first page opens on a dialogue that is not yet said, and has no fallback story state.
+            var unlock = ScriptableObject.CreateInstance<Dialogue>();
+            unlock.name = "Topic_Rewards";
+            Resources.Load<GameObject>("InfoPages").GetComponentsInChildren<TopicPage>(true)[0].UnlockDialogues = new[] { unlock };
             MainScene.Load(true);
             var ui = AnimoUI.Instance;
             var panel = ui.InfoPanel;
@@ -21,6 +25,11 @@ namespace BrivoRo.Tests.Jobs
             ui.ShowPanel(Panels.Info);
             panel.Tabs.CurrentValue = InfoPanelTabs.Topic;
             GameFixture.RunFrames(2);
+            Assert.False(open.TopicPage.IsUnlocked || open.IsShowing || open.TopicPage.gameObject.activeSelf);
+            Assert.Null(panel.TopicList.SelectedButton);
+            CommonSaveData.SetSaidDialogue(unlock.DialogueId, true);
+            GameFixture.RunFrames(2);
+            Assert.Same(open, panel.TopicList.SelectedButton);
             Assert.Equal("Rewards", open.TitleText.text);
             Assert.True(open.IsShowing && open.TopicPage.gameObject.activeSelf);
             Assert.False(later.IsShowing);

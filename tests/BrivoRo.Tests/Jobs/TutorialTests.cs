@@ -4,6 +4,7 @@ using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Rewards;
 using BrivoRo.Animo.Rewards.Categories;
+using BrivoRo.Animo.Serialization;
 using BrivoRo.Animo.Tools;
 using BrivoRo.Animo.Unity.UI;
 using UnityEngine;
@@ -134,11 +135,14 @@ namespace BrivoRo.Tests.Jobs
             _manager.Anim_OnCloudEnter();
             Talk();
             Assert.Equal("WaitForSessionCreate", Phase);
+            var add = _ui.AgentSessionPanel.RewardList.RewardElements[0].AddButton.Arrow;
+            Assert.True(add.IsShowing); // no reward yet: the add button is pointed at
 
             var data = AnimoSystem.Database.Agents.Get(_intro.Character.CharacterId);
             data.CurrentRewards.Add(new RewardFunction { Reward = CrystalRewards.Collect, RewardAmount = RewardAmounts.Large });
             GameFixture.RunFrames(2);
             Assert.True(UIState.Instance.AreTrainingSettingsEnabled);
+            Assert.False(add.IsShowing);
             _manager.TrainingCloud.CloudLevels[0].Play();
             GameFixture.RunUntil(() => TrainingSessionManager.Instance.GetSessionOnCloud(0)?.State == TrainingSession.States.Training);
             Talk();
@@ -190,6 +194,31 @@ namespace BrivoRo.Tests.Jobs
         }
 
         [Fact]
+        public void ACloudBuiltWithoutTheAnimoThatCannotTakeItsCentreEndsTheTutorial()
+        {
+            GameFixture.StartGame();
+            Load(TutorialStates.CompletedIntro);
+            // The dense chapter's prebuilt cloud saved without the Animo, and with a hole at its centre.
+            var chapter = Ui.Get<DenseTutorialChapter>(_tutorial, "DenseChapter");
+            var level = AnimoSerializer.FromJson<LevelData>(Ui.Get<TextAsset>(chapter, "CrystalPrebuiltLevel").text);
+            level.SavedGrid.RemoveFromGridImmediate(level.SavedGrid.Characters[0]);
+            Assert.True(level.SavedGrid.TrySetFloorHeightImmediateAt(level.SavedGrid.Size / 2, null));
+            Ui.Set(chapter, "CrystalPrebuiltLevel", new TextAsset(AnimoSerializer.ToJson(level)));
+            Talk();
+            Drag(_manager.Overworld.IslandController.GetQuestBehaviour("Tutorial_Dense").Markers[0].GridObject.Cell);
+            GameFixture.RunUntil(() =>
+            {
+                if (Current?.name == "Tut_Dense_Reset") Talk();
+                return Current?.name == "Tut_Dense_End";
+            }, _manager.Level.StepDelay);
+            Talk();
+            _manager.Anim_OnCloudEnter();
+            Talk();
+            Assert.Contains(GameFixture.Exceptions, e => e.Contains("Could not spawn a character required for tutorial"));
+            Assert.Equal(TutorialStates.CompletedAll, CommonSaveData.GetTutorialState());
+        }
+
+        [Fact]
         public void FjordChapterAdvancesOnTheBuiltCloudRewardsAccuracyAndAttemptsToCompletedAll()
         {
             GameFixture.StartGame();
@@ -209,17 +238,29 @@ namespace BrivoRo.Tests.Jobs
             Assert.Equal("Tut_Fjord_TooSmall", Current?.name);
             Talk();
             Assert.Equal("WaitForTilesSet", Phase);
+            var tooSmall = Ui.Get<GameObject>(Ui.Get<FjordTutorialChapter>(_tutorial, "FjordChapter"), "TooSmallReminder");
+            GameFixture.RunFrames(2, _tutorial.ReminderDelaySecs); // its reminder shows after a while
+            Assert.True(tooSmall.activeSelf);
 
             var cloud = _manager.TrainingCloud.CloudLevels[0].Level;
             var c = cloud.Grid.Size / 2;
-            for (var z = -1; z <= 1; z++)
+            void Side(int? height)
             {
-                cloud.Controller.TrySetFloorHeight(c + new Vec2Int(2, z), 1);
+                for (var z = -1; z <= 1; z += 2)
+                {
+                    cloud.Controller.TrySetFloorHeight(c + new Vec2Int(2, z), height);
+                }
+                GameFixture.RunFrames(3);
             }
+            cloud.Controller.TrySetFloorHeight(c + new Vec2Int(2, 0), 1);
             cloud.Controller.TrySetFloorHeight(c + new Vec2Int(3, 0), 1);
-            GameFixture.RunFrames(3);
+            Side(1);
             Assert.Equal("Tut_Fjord_TooFew", Current?.name);
             Talk();
+            Assert.False(tooSmall.activeSelf);
+            Side(null); // too small again: its reminder shows again
+            Assert.True(tooSmall.activeSelf);
+            Side(1);
             cloud.Controller.TryAddItemToGridAndLevel(new ItemVariantId(TypeIds.Crystal), (c - Vec2Int.One).ToSurfaceTransform(cloud.Grid), true);
             cloud.Controller.TryAddItemToGridAndLevel(new ItemVariantId(TypeIds.Crystal), (c + new Vec2Int(3, 0)).ToSurfaceTransform(cloud.Grid), true);
             GameFixture.RunFrames(3);
