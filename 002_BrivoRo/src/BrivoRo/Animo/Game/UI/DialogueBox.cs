@@ -115,7 +115,7 @@ namespace BrivoRo.Animo.Game.UI
             TextPlayer.ShowText(string.Empty);
             TextPlayer.SkipTypewriter();
             IsTalking = false;
-            DialogueManager.Instance.DialogueBoxes.Remove(this);
+            if (DialogueManager.Instance) DialogueManager.Instance.DialogueBoxes.Remove(this);
         }
     }
 }
