@@ -32,8 +32,9 @@ public class SoundToggle :  MonoBehaviour
 
     private void Update()
     {
-        // Polled each frame so mute changes made elsewhere show on the toggle; setting isOn to a
-        // different value fires SetSoundOn again.
-        ToggleButton.isOn = !AudioManager.IsMuted;
+        // Polled each frame so mute changes made elsewhere show on the toggle, without firing
+        // SetSoundOn, which is for the player's clicks.
+        ToggleButton.SetIsOnWithoutNotify(!AudioManager.IsMuted);
+        _soundToggleAnimator.SetBool(Anim_IsOn, ToggleButton.isOn);
     }
 }

@@ -93,6 +93,9 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(value);
             }
         }
+
+        /// <summary>Sets the value without sending it to onValueChanged.</summary>
+        public void SetIsOnWithoutNotify(bool value) => m_IsOn = value;
     }
 
     public class GridLayoutGroup : MonoBehaviour

@@ -1,4 +1,5 @@
 using System.Linq;
+using BrivoRo.Animo.Data;
 using BrivoRo.Animo.Unity.UI;
 using UnityEngine;
 using Xunit;
@@ -25,6 +26,14 @@ namespace BrivoRo.Tests.Jobs
             var boxes = ui.CharacterBar.CharacterBoxes;
             Assert.True(boxes[0].IsShowing);
             Assert.False(boxes[1].IsShowing);
+            // The box's new-checkpoint trigger fires on a new checkpoint only (on a controller that has it; the art's is blank).
+            var box = boxes[0];
+            box.Anim_OnNewCheckpointReceived = Animator.StringToHash("OnNewCheckpointReceived");
+            box.Animator.runtimeAnimatorController = new RuntimeAnimatorController { parameters = new[] { new AnimatorControllerParameter { name = "OnNewCheckpointReceived" } } };
+            GameFixture.RunFrames(1);
+            Assert.False(box.Animator.GetBool(box.Anim_OnNewCheckpointReceived));
+            AnimoSystem.Database.Checkpoints.Update(new CheckpointData(pip, 1700000000, "s1"));
+            Assert.True(box.Animator.GetBool(box.Anim_OnNewCheckpointReceived));
 
             boxes[0].Button.onClick.Invoke();
             GameFixture.RunFrames(2);

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using BrivoRo.Animo;
@@ -6,6 +7,7 @@ using BrivoRo.Animo.Rewards;
 using BrivoRo.Animo.Rewards.Categories;
 using BrivoRo.Animo.Tools;
 using BrivoRo.Animo.Unity.UI;
+using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
 
@@ -63,6 +65,13 @@ namespace BrivoRo.Tests.Jobs
             GameFixture.RunFrames(2);
             Assert.False(_ui.SelectorPopUp.IsShowing);
             Ui.Choose(first.AmountButton, PrefabLibrary.Instance.RewardUIOptions.AmountInfos.FindIndex(a => (int)a.Amount > 0));
+            // The source pop-up's divider after the second option stands between the second and third buttons (laid out here).
+            first.SourceButton.Button.onClick.Invoke();
+            GameFixture.RunFrames(1);
+            var popUp = _ui.SelectorPopUp;
+            for (var i = 0; i < popUp.Buttons.Count; i++) popUp.Buttons[i].transform.position = new Vector3(100 * i, 0, 0);
+            GameFixture.RunFrames(1);
+            Assert.InRange(popUp.Dividers[0].position.x, 100f, 200f);
             Ui.Choose(first.SourceButton, _ui.AvailableRewardSources.FindIndex(c => c is CrystalRewards));
             Assert.Equal(name + " has invalid rewards!", play.WarningText);
             Ui.Choose(first.InteractionButton, 0);
@@ -108,8 +117,35 @@ namespace BrivoRo.Tests.Jobs
             Assert.Equal(bar.TimeConditionButton.TimeConditions[1].StepCount, cloud.LevelData.EndConditions.StepLimit);
             Ui.Choose(bar.RequiredItemsConditionButton, 1 + _ui.CurrentItemsInLevel.Where(t => t != TypeIds.Wall).ToList().IndexOf(TypeIds.Crystal));
             Assert.Equal(new[] { TypeIds.Crystal }, cloud.LevelData.EndConditions.RequiredObjects);
+            // The Animo, on the grid, is offered too though no item asset describes it.
+            Ui.Choose(bar.RequiredItemsConditionButton, 1 + _ui.CurrentItemsInLevel.Where(t => t != TypeIds.Wall).ToList().IndexOf(TypeIds.Character));
+            Assert.Equal(new[] { TypeIds.Character }, cloud.LevelData.EndConditions.RequiredObjects);
             Ui.Choose(bar.RequiredItemsConditionButton, 0);
             Assert.Empty(cloud.LevelData.EndConditions.RequiredObjects);
+            Assert.Empty(GameFixture.Exceptions);
+
+            // A tooltip goes left or down of where it would stand only as its element asks.
+            var at = new List<Vector3>();
+            foreach (var (left, down) in new[] { (false, false), (true, false), (false, true) })
+            {
+                (play.ForceTooltipLeft, play.ForceTooltipDown) = (left, down);
+                play.OnPointerEnter(null);
+                GameFixture.RunFrames(1);
+                at.Add(_ui.Tooltip.Anchor.position);
+                play.OnPointerExit(null);
+            }
+            Assert.True(at[1].x < at[0].x && at[1].y == at[0].y);
+            Assert.True(at[2].x == at[0].x && at[2].y < at[0].y);
+
+            // Back on the island the bar hides (on a controller that has the flag; the art's is blank).
+            bar.Anim_IsVisible = Animator.StringToHash("IsVisible");
+            bar.Animator.runtimeAnimatorController = new RuntimeAnimatorController { parameters = new[] { new AnimatorControllerParameter { name = "IsVisible", type = AnimatorControllerParameterType.Bool } } };
+            GameFixture.RunFrames(1);
+            Assert.True(bar.Animator.GetBool(bar.Anim_IsVisible));
+            _ui.ReturnToIslandButton.Button.onClick.Invoke();
+            manager.Anim_OnOverworldEnter();
+            GameFixture.RunFrames(1);
+            Assert.False(bar.IsShowing || bar.Animator.GetBool(bar.Anim_IsVisible));
         }
     }
 }

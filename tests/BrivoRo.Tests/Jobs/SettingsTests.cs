@@ -1,4 +1,6 @@
+using System.Linq;
 using BrivoRo.Animo.Unity.UI;
+using Unity.Services.Analytics;
 using UnityEngine;
 using Xunit;
 
@@ -31,6 +33,14 @@ namespace BrivoRo.Tests.Jobs
             GameFixture.RunFrames(1);
             Assert.True(AudioManager.IsMuted);
             Assert.False(sound.GetComponent<Animator>().GetBool(Animator.StringToHash("IsOn")));
+            // Unmuted elsewhere, the toggle follows and reports no click of its own.
+            int Reports() { lock (AnalyticsService.RecordedEvents) return AnalyticsService.RecordedEvents.Count(e => e.Name == "soundToggle"); }
+            var reports = Reports();
+            AudioManager.IsMuted = false;
+            GameFixture.RunFrames(1);
+            Assert.True(sound.isOn && sound.GetComponent<Animator>().GetBool(Animator.StringToHash("IsOn")));
+            Assert.Equal(reports, Reports());
+            sound.isOn = false;
 
             var fullScreen = panel.GetComponentInChildren<ToggleFullScreenButton>().Button;
             var mode = Screen.fullScreenMode;

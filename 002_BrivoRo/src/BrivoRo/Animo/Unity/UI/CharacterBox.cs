@@ -119,9 +119,6 @@ namespace BrivoRo.Animo.Unity.UI {
             // only the character's other island does.
             Animator.TrySetBool(Anim_IsTraining, openisland && trainingcloudisopen ? LevelManager.TrainingCloud.CurrentIndex != isslot : openisland);
             Animator.TrySetBool(Anim_RequiresAttention, isslot != null && charobject && charobject.IsHelpless);
-            // Set true every frame; the checkpoint trigger itself fires only from
-            // OnCheckpointModified.
-            Animator.TrySetBool(Anim_OnNewCheckpointReceived, true);
             Animator.TrySetBool(Anim_IsOnThisIsland, charobject);
             Animator.TrySetBool(Anim_IsSelectedTool, IsSelectedTool);
             Animator.TrySetBool(Anim_IsSelectedOnGrid, IsSelectedOnGrid);

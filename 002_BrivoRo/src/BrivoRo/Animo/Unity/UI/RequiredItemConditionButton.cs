@@ -108,7 +108,7 @@ namespace BrivoRo.Animo.Unity.UI
                 using var enumerator = reqItems.GetEnumerator();
                 enumerator.MoveNext();
                 _requiredItem = enumerator.Current;
-                SelectedImage.sprite = PrefabLibrary.Instance.GetItemAsset(_requiredItem.Value).Icon;
+                SelectedImage.sprite = PrefabLibrary.Instance.GetItemAsset(_requiredItem.Value)?.Icon ?? NoneSprite;
             }
         }
     }

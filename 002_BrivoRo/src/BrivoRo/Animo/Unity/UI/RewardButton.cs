@@ -129,8 +129,9 @@ namespace BrivoRo.Animo.Unity.UI
             if (optionIndex != null)
             {
                 // The preview is cleared before the edit is reported, and an edit is reported only
-                // when an option was actually chosen.
-                var reward = UpdateReward(Element.CurrentReward, optionIndex.Value);
+                // when an option was actually chosen. The option edits a copy, as the hover does.
+                var current = Element.CurrentReward;
+                var reward = UpdateReward(new RewardFunction { Category = current.Category, Reward = current.Reward, RewardAmount = current.RewardAmount, Target = current.Target }, optionIndex.Value);
                 Element.UpdatePreview(null);
                 Element.ReportRewardEdit(reward);
             }

@@ -140,8 +140,11 @@ namespace BrivoRo.Animo.Unity.UI
 		
 		public void ReportRewardEdit(RewardFunction reward)
 		{
-			// The buttons edit CurrentReward in place and return it, so every chosen option is
+			// Reference comparison: the buttons return an edited copy, so every chosen option is
 			// reported, and the agent that holds the rule is saved.
+			if (reward == CurrentReward)
+				return;
+			
 			CurrentReward = reward;
 			OnRewardEdited?.Invoke(this, reward);
 		}

@@ -145,8 +145,8 @@ namespace BrivoRo.Animo.Unity.UI
                     continue;
                 }
 
-                // Placed on the right edge of button dividerIndex, shifted by DividerOffset.
-                var prevRectTransform = (Buttons[dividerIndex].transform as RectTransform)!;
+                // Placed on the right edge of the button before it, shifted by DividerOffset.
+                var prevRectTransform = (Buttons[dividerIndex - 1].transform as RectTransform)!;
                 var wallPos = prevRectTransform.position;
                 wallPos.x += prevRectTransform.sizeDelta.x / 2;
                 

@@ -32,7 +32,7 @@ namespace BrivoRo.Animo.Unity.UI
         {
             if (PopUp == null)
                 PopUp = GetComponentInParent<SelectorPopUp>();
-            base.Awake();
+            base.Reset();
         }
 
         public void SetInfo(string tooltip, Sprite sprite)

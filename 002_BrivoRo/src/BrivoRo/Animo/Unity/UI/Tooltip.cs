@@ -68,7 +68,7 @@ namespace BrivoRo.Animo.Unity.UI
             Transform anchor = currentElement.TooltipAnchor;
             Vector3 anchorPosition = anchor ? anchor.position : elementRectTransform.TransformPoint(new Vector3(rect.xMax,  rect.yMax, 0f));
             bool anchorLeftSide = currentElement.ForceTooltipLeft;
-            bool anchorBottomSide = currentElement.ForceTooltipLeft;
+            bool anchorBottomSide = currentElement.ForceTooltipDown;
 
             Vector3 tooltipSize = elementRectTransform.TransformVector(w, h, 0f);
             Vector3 anchorSize = anchor ? elementRectTransform.TransformVector(rect.width, rect.height, 0f) : Vector3.zero;

@@ -30,6 +30,7 @@ namespace BrivoRo.Animo.Unity.UI
 
 		private void Update()
 		{
+			Animator.TrySetBool(Anim_IsVisible, IsShowing);
 			if (!IsShowing) return;
 
 			var isPlaying = LevelEditor.Level is {IsPlaying: true};
@@ -41,7 +42,6 @@ namespace BrivoRo.Animo.Unity.UI
 			var shouldShowEndCondition = EndConditionStoryState.Index() <= CommonSaveData.GetCurrentStoryState().Index();
 			var shouldShowWiggle = WiggleStoryState.Index() <= CommonSaveData.GetCurrentStoryState().Index();
 			
-			Animator.TrySetBool(Anim_IsVisible, IsShowing);
 			Animator.TrySetBool(Anim_IsPlaying, isPlaying);
 			Animator.TrySetBool(Anim_ShowReset, shouldShowReset);
 			Animator.TrySetBool(Anim_ShowSpeedup, shouldShowSpeedup);
