@@ -31,7 +31,8 @@ public class CharacterTool : LevelEditorTool
         if(Level.LevelType == LevelTypes.QuestIsland)
         {            
             // On quest islands the character is first taken off any other island, so it exists in
-            // one place only.
+            // one place only; a tile it can't be placed on leaves it where it is.
+            if (!Grid.CanPlace(BrivoRo.Animo.Constants.TypeIds.UI_Character, cell)) return false;
             LevelManager.RemoveAgentFromIsland(CharacterIdToPlace!.Value);
         }
 

@@ -52,7 +52,6 @@ public class IslandDiorama : MonoBehaviour
         var isEnabled = islandStoryState <= currentStoryState;
         Animator.TrySetBool(Anim_IsEnabled, isEnabled);
         Animator.TrySetBool(Anim_IsHovered, WorldMap.HoveredDiorama == this);
-        UpdateTargetGroup(isEnabled);
 
         Animator.TrySetBool(Anim_IsHinted, WorldMap.HintedIsland && WorldMap.HintedIsland == Island);
         UpdateTargetGroup(isEnabled);

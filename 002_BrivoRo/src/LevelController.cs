@@ -171,8 +171,11 @@ public class LevelController : MonoBehaviour
         // The spawn animation only plays for placements the user made.
         if (isUserSource)
             behaviour.Animation.TriggerSpawn();
-        TryAddObjectToGridAndLevel(behaviour, targetPos, isUserSource);
-        return behaviour;
+        if (TryAddObjectToGridAndLevel(behaviour, targetPos, isUserSource) is (true, false))
+            return behaviour;
+        // Not placed, or destroyed or transformed on placement: the unused behaviour is dropped.
+        Destroy(behaviour.gameObject);
+        return null;
     }
 
     public GridObjectBehaviour TryAddItemToGridAndLevel(GridObject gridObject, GridTransform targetPos, bool isUserSource = false)
@@ -187,8 +190,10 @@ public class LevelController : MonoBehaviour
             return null;
         }
         
-        TryAddObjectToGridAndLevel(behaviour, targetPos, isUserSource);
-        return behaviour;
+        if (TryAddObjectToGridAndLevel(behaviour, targetPos, isUserSource) is (true, false))
+            return behaviour;
+        Destroy(behaviour.gameObject);
+        return null;
     }
 
     public GridObjectBehaviour TryAddItemToGridAndLevel(ItemVariantId itemId, GridTransform targetPos, bool isUserSource = false)
@@ -203,9 +208,13 @@ public class LevelController : MonoBehaviour
             return null;
 
         var behaviour = PrefabLibrary.Instance.SpawnObjectBehaviour(gridObj);
+        if (behaviour == null)
+            return null;
 
-        TryAddObjectToGridAndLevel(behaviour, targetPos, isUserSource);
-        return behaviour;
+        if (TryAddObjectToGridAndLevel(behaviour, targetPos, isUserSource) is (true, false))
+            return behaviour;
+        Destroy(behaviour.gameObject);
+        return null;
     }
 
     /// <returns>Whether the object was placed on the grid, and whether placing it destroyed or transformed it</returns>

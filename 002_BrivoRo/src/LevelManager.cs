@@ -324,11 +324,15 @@ public class LevelManager : MonoBehaviour
         // The saved copy is edited and written back; when that island is open, the live copy has
         // to be removed too, or it would be saved again on close.
         var data = AnimoSystem.Database.Levels.Get(loc.islandLocation);
-        var character = data.SavedGrid.GetCharacter(characterId);
+        var character = data?.SavedGrid.GetCharacter(characterId);
         
-        character.DestroyImmediate();
+        // The open island may hold a character that its saved copy doesn't have yet.
+        if (character != null)
+        {
+            character.DestroyImmediate();
 
-        AnimoSystem.Database.Levels.Update(data);
+            AnimoSystem.Database.Levels.Update(data);
+        }
 
         if (Overworld.CurrentIslandAsset.SaveId == loc.islandLocation)
         {

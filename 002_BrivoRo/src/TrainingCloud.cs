@@ -40,7 +40,8 @@ public class TrainingCloud : MonoBehaviour
         if (CloudLevels.Count != correctCount)
         {
             Debug.LogError("Update CloudCount in Prefab Library to add more clouds");
-            CloudLevels.RemoveRange(correctCount, CloudLevels.Count-correctCount);
+            if (CloudLevels.Count > correctCount)
+                CloudLevels.RemoveRange(correctCount, CloudLevels.Count-correctCount);
         }
     }
 

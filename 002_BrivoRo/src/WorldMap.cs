@@ -101,6 +101,9 @@ public class WorldMap : MonoBehaviour
 
     private void OnDioramaClick(IslandDiorama diorama)
     {
+        // A click while a switch is already scheduled is ignored, so only one switch runs.
+        if (ClickedDiorama) return;
+
         // Islands not usable in the demo show the demo popup instead of opening.
         if (diorama && diorama.Island && diorama.Island.UsableInDemo)
         {

@@ -1,5 +1,6 @@
 using System.Linq;
 using BrivoRo.Animo;
+using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.HeuristicAI;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects.Character;
@@ -68,6 +69,13 @@ namespace BrivoRo.Tests.Jobs
                 }
             }
             Assert.Null(level.Controller.GetObjectBehaviour(tree));
+
+            // A shovel set on the pond's deep water sinks as it lands: it is not placed, and no view of it is left.
+            var views = Object.FindObjectsByType<GridObjectBehaviour>(FindObjectsInactive.Include, FindObjectsSortMode.None).Length;
+            var deep = Sim.Cells(grid).First(c => grid.GetGroundMaterialAt(c) == GroundMaterials.DeepWater && grid.CanPlace(TypeIds.Shovel, c));
+            Assert.Null(level.Controller.TryAddItemToGridAndLevel(new ItemVariantId(TypeIds.Shovel), deep.ToSurfaceTransform(grid), true));
+            GameFixture.RunFrames(1, 0.01f);
+            Assert.Equal(views, Object.FindObjectsByType<GridObjectBehaviour>(FindObjectsInactive.Include, FindObjectsSortMode.None).Length);
         }
     
         [Fact]
@@ -121,13 +129,19 @@ namespace BrivoRo.Tests.Jobs
             Assert.Same(level, manager.Level);
             Assert.True(manager.Overworld.IsOpen && level.IsPlaying);
 
-            // The main island is read back from its saved level; quest islands start again from their asset.
+            // The main island and the quest islands are read back from their saved levels.
             var main = GoTo(manager, library.MainIsland).Grid;
             var mainCrystal = main.FindObject(o => o is CrystalObject);
             manager.Level.Controller.RemoveObjectFromGridAndLevel(mainCrystal, true);
-            Assert.Equal(garden.OriginalGrid.Objects.Count, GoTo(manager, garden).Grid.Objects.Count);
+            Assert.Null(GoTo(manager, garden).Grid.GetObjectById(crystal.InstanceId));
             Assert.Null(GoTo(manager, library.MainIsland).Grid.GetObjectById(mainCrystal.InstanceId));
             Assert.Equal(main.Objects.Count, manager.Level.Grid.Objects.Count);
+
+            // A scene with fewer clouds than the library counts keeps them, and only logs the error.
+            var fewer = Ui.Make<TrainingCloud>("Clouds", null, true, ("CloudLevels", manager.TrainingCloud.CloudLevels.Take(2).ToList()));
+            Assert.Equal(2, fewer.CloudLevels.Count);
+            Assert.DoesNotContain(GameFixture.Exceptions, e => e.Contains(nameof(TrainingCloud)));
+            Object.Destroy(fewer.gameObject);
         }
 
         [Fact]
@@ -194,9 +208,21 @@ namespace BrivoRo.Tests.Jobs
             Assert.True(ui.DemoModePopup.activeSelf);
             ui.DemoModePopup.GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
             Assert.False(ui.DemoModePopup.activeSelf);
-            Release(Diorama("GardenIsland"));
+            // An open island's diorama eases its weight in the map camera's target group by its rate once a frame.
+            var garden = Diorama("GardenIsland");
+            garden.TargetGroup = Ui.Make<Cinemachine.CinemachineTargetGroup>("Group");
+            GameFixture.RunFrames(1);
+            var weight = garden.TargetGroup.m_Targets.Single().weight;
+            GameFixture.RunFrames(1);
+            Assert.Equal(Mathf.Lerp(weight, 1, garden.LerpRate), garden.TargetGroup.m_Targets.Single().weight, 4);
+            // Released twice while its click plays, it switches to its island once.
+            map.PostClickDelaySecs = 0.5f;
+            Release(garden);
+            Release(garden);
+            GameFixture.RunFrames(30);
             manager.Anim_OnOverworldEnter();
-            Assert.Same(Diorama("GardenIsland").Island, manager.Overworld.CurrentIslandAsset);
+            Assert.Same(garden.Island, manager.Overworld.CurrentIslandAsset);
+            Assert.DoesNotContain(GameFixture.Exceptions, e => e.Contains(nameof(WorldMap)));
         }
 
         [Fact]
@@ -212,7 +238,20 @@ namespace BrivoRo.Tests.Jobs
                 manager.RemoveAgentFromIsland(pip);
                 var cell = Sim.Cells(grid).First(c => grid.CanPlace(new CharacterObject(), c));
                 Assert.NotNull(manager.Level.Controller.TryAddCharacterToGridAndLevel(pip, cell.ToSurfaceTransform(grid), true));
+                // Taken off again while only the open island's live grid holds it, as the tool does before placing it anew.
+                manager.RemoveAgentFromIsland(pip);
+                Assert.Null(grid.GetCharacter(pip));
+                Assert.NotNull(manager.Level.Controller.TryAddCharacterToGridAndLevel(pip, cell.ToSurfaceTransform(grid), true));
             }
+            // The character tool's click on another quest island's tile taken by its Autonimo leaves it where it is.
+            var garden = GoTo(manager, PrefabLibrary.Instance.GetIsland("GardenIsland"));
+            manager.Editor.SetTool(LevelEditorTools.Character);
+            manager.Editor.CharacterTool.CharacterIdToPlace = pip;
+            GameFixture.RunFrames(50); // the view's blend to the island
+            Ui.LookAt(garden.View.GetCentre(), new Vector3(0, 30, -3));
+            Ui.Click(garden, garden.Grid.Characters.Single().Cell);
+            Assert.Null(garden.Grid.GetCharacter(pip));
+            Assert.Equal(pip, manager.Editor.CharacterTool.CharacterIdToPlace);
             GoTo(manager, PrefabLibrary.Instance.MainIsland);
             Assert.Null(AnimoSystem.Database.Levels.Get("GardenIsland").SavedGrid.GetCharacter(pip));
             Assert.NotNull(AnimoSystem.Database.Levels.Get("DogIsland").SavedGrid.GetCharacter(pip));
