@@ -142,6 +142,7 @@ public class CameraController : MonoBehaviour
 
     private void CaptureZoomAnalytic()
     {
+        _timeInZoom += Time.deltaTime;
         if (_lastZoom != _zoom)
         {
             if (_timeInZoom > 0.5f)

@@ -144,16 +144,14 @@ public class CameraTarget : MonoBehaviour
                 //Apply Acceleration
                 NonDragVelocity = Vector3.MoveTowards(NonDragVelocity, _nonDragMoveDirection * NonDragMoveSpeed, NonDragAcceleration * Time.deltaTime);
 
-                // Velocity is added once per frame, not scaled by deltaTime, so the distance per
-                // second depends on frame rate.
-                transform.position += NonDragVelocity;
+                transform.position += NonDragVelocity * Time.deltaTime;
             }
             else if (NonDragVelocity.sqrMagnitude > Mathf.Epsilon)
             {
                 //Apply Deceleration
                 NonDragVelocity = Vector3.MoveTowards(NonDragVelocity, Vector3.zero, NonDragDeceleration * Time.deltaTime);
 
-                transform.position += NonDragVelocity;
+                transform.position += NonDragVelocity * Time.deltaTime;
             }
             
             _oldPosition = transform.position;

@@ -16,6 +16,10 @@ public static class EditorPrefUtils
 
     public static bool SelectHierarchyOnGameSelect { get; set; }
 
+#if UNITY_EDITOR
+    private static System.Action _onSelectionChanged;
+#endif
+
     public static void SelectObject(Component behaviour)
     {
 #if UNITY_EDITOR
@@ -26,11 +30,14 @@ public static class EditorPrefUtils
         }
         else
         {
-            Selection.selectionChanged += () =>
+            // Only the latest object's handler stays subscribed.
+            Selection.selectionChanged -= _onSelectionChanged;
+            _onSelectionChanged = () =>
             {
                 if (SelectHierarchyOnGameSelect && Application.isPlaying)
                     HierarchySelectionHistory.Instance.SelectObject(behaviour.gameObject);
             };
+            Selection.selectionChanged += _onSelectionChanged;
         }
 #endif
     }

@@ -154,6 +154,7 @@ public class GridPointerInteraction
     public void Dispose()
     {
         _controls.Disable();
+        _controls.Dispose();
         _leftDragDetector.Dispose();
         _rightDragDetector.Dispose();
     }

@@ -184,7 +184,8 @@ public class GridView : MonoBehaviour
 
     public Vec3Int LocalToGridPosition(Vector3 localPosition)
     {
-        var gridPosition = localPosition.RoundToInt().ToAnimo();
+        // Undoes the block size scaling, e.g. a local height of 1 is grid height 2.
+        var gridPosition = new Vector3(localPosition.x / BlockSize.x, localPosition.y / BlockSize.y, localPosition.z / BlockSize.z).RoundToInt().ToAnimo();
         return gridPosition;
     }
 

@@ -471,8 +471,8 @@ public class LevelEditor : MonoBehaviour
 
     public bool PerformAction(LevelEditorActions action)
     {
-        // While dragging, only rotation applies to the dragged object; a delete action throws
-        // here.
+        // While dragging, only rotation applies to the dragged object; a delete action is
+        // ignored.
         if (Dragger.IsDragging)
         {
             switch (action)
@@ -483,6 +483,8 @@ public class LevelEditor : MonoBehaviour
                 case LevelEditorActions.RotateSelectionCounterClockwise:
                     Dragger.RotateTarget(false);
                     return true;
+                case LevelEditorActions.DeleteSelection:
+                    return false;
                 default:
                     throw new ArgumentOutOfRangeException();
             }

@@ -105,11 +105,11 @@ public abstract class LevelEditorTool
             return candidateCount;
 
         var surfaceObjects = Level.Grid.GetObjectsAt(gridCell.Value);
-        // Can list the directly hit object a second time if it also sits on the cell.
+        // The directly hit object is not listed a second time if it also sits on the cell.
         foreach (var obj in surfaceObjects)
         {
             var behaviour = Level.Controller.GetObjectBehaviour(obj);
-            if (behaviour == null)
+            if (behaviour == null || behaviour == objectUnderCursor)
                 continue;
             if (!CanInteractWith(behaviour))
                 continue;

@@ -100,7 +100,10 @@ public class SelectTool : LevelEditorTool
         // Clicking the already selected object cycles through the other objects stacked on that
         // cell.
         if (previousObject == currentObject)
+        {
             Target = CycleInteractionTarget(ref raycast);
+            currentObject = Target?.ObjectBehaviour;
+        }
 
         LevelEditor.UnlockItem(currentObject);
         EditorPrefUtils.SelectObject(currentObject);

@@ -4,8 +4,10 @@ using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.HeuristicAI;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects.Character;
+using BrivoRo.Animo.Tools;
 using BrivoRo.Animo.Unity.GridEditor;
 using BrivoRo.Animo.Unity.UI;
+using Unity.Services.Analytics;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.Controls;
@@ -57,17 +59,17 @@ namespace BrivoRo.Tests.Jobs
             var ui = Open();
             var editor = _manager.Editor;
             Assert.Equal(LevelTypes.MainIsland, _manager.Level.LevelType);
-            // Once the camera's opening blend is over, W pans the view away from the camera.
+            // Once the camera's opening blend is over, W pans the view away from the camera, speeding up to its speed of a unit a second.
             var view = Object.FindObjectOfType<CameraTarget>().transform;
             GameFixture.RunFrames(50);
             var start = view.position;
             Keyboard.current.wKey.Press();
-            GameFixture.RunFrames(5);
+            GameFixture.RunFrames(25);
             Keyboard.current.wKey.Release();
-            Assert.True(view.position.z - start.z > 0.1f);
+            Assert.InRange(view.position.z - start.z, 0.1f, 0.5f);
             // Turning with Q and zooming with the scroll move the camera about the point it looks at, which stays put; the turn swings the
             // camera around that point, as far from it and seeing it at the same place on the screen.
-            GameFixture.RunFrames(20);
+            GameFixture.RunFrames(30);
             start = view.position;
             var camera = Camera.main;
             var (from, distance, seen) = (camera.transform.position, Vector3.Distance(camera.transform.position, start), camera.WorldToScreenPoint(start));
@@ -77,16 +79,21 @@ namespace BrivoRo.Tests.Jobs
             Assert.True(Vector3.Distance(from, camera.transform.position) > 0.1f);
             Assert.Equal(distance, Vector3.Distance(camera.transform.position, start), 2);
             Assert.True(Vector3.Distance(seen, camera.WorldToScreenPoint(start)) < 1);
+            // The zoom, held since the start, is reported as lingered on once it changes.
+            var lingers = AnalyticsService.RecordedEvents.Count(e => e.Name == "zoomLinger");
             Mouse.current.scroll.SetValue(new Vector2(0, 1));
             GameFixture.RunFrames(1);
             Mouse.current.scroll.SetValue(Vector2.zero);
             GameFixture.RunFrames(20);
             Assert.True(Vector3.Distance(start, view.position) < 0.001f);
+            Assert.Equal(lingers + 1, AnalyticsService.RecordedEvents.Count(e => e.Name == "zoomLinger"));
             LookAt(_manager.Level);
 
             ui.ToolBar.ToolButtons.Single(b => b.Tool == LevelEditorTools.Terrain).Button.onClick.Invoke();
             Click((6, 6));
             Assert.Equal(2, Grid.GetFloorHeight((6, 6)));
+            var top = new Vec3Int(6, 2, 6);
+            Assert.Equal(top, _manager.Level.View.WorldToGridPosition(_manager.Level.View.GridToWorldPosition(top)));
             Click((5, 8));
             Assert.Equal(0, Grid.GetFloorHeight((5, 8)));
             editor.MaxLevelHeight = 2;
@@ -99,7 +106,7 @@ namespace BrivoRo.Tests.Jobs
             Point((6, 6));
             Mouse.current.rightButton.Press();
             Point((6, 6), 1);
-            Point((6, 6), 6);
+            Point((6, 6), 12);
             Point((6, 6), 30);
             Mouse.current.rightButton.Release();
             GameFixture.RunFrames(1);
@@ -172,14 +179,17 @@ namespace BrivoRo.Tests.Jobs
             Assert.Same(shovel, At((7, 2)));
             // Seen low from in front, the pointer over the lowered 5,9 passes just above 5,8, lowered too, where only a block of another level would meet it.
             Ui.LookAt(_manager.Level.View.CellToWorldGroundPosition((5, 9), GroundCoordinateTypes.Floor), new Vector3(0, 5, -10));
+            // A move of a few pixels is no drag yet; one past the slop of a tenth of an inch lifts the object.
             Point((7, 2));
             Mouse.current.press.Press();
             Point((7, 2), 1);
-            Point((7, 2), 6);
+            Point((7, 2), 5);
+            Assert.False(editor.Dragger.IsDragging);
+            Point((7, 2), 10);
             Assert.True(editor.Dragger.IsDragging);
-            // Only rotation applies while dragging: a delete throws in its callback, which is logged, and the drag goes on.
+            // Only rotation applies while dragging: a delete is ignored, and the drag goes on.
             Press(Keyboard.current.deleteKey);
-            Assert.Contains(GameFixture.Exceptions, e => e.Contains(nameof(System.ArgumentOutOfRangeException)));
+            Assert.DoesNotContain(GameFixture.Exceptions, e => e.Contains(nameof(System.ArgumentOutOfRangeException)));
             Assert.True(editor.Dragger.IsDragging);
             // The drag's last move ends on 5,9; the release, frames later, drops the shovel there.
             Point((5, 9));
@@ -189,6 +199,18 @@ namespace BrivoRo.Tests.Jobs
             Assert.Equal(new Vec2Int(5, 9), shovel.Cell);
             Assert.Same(shovel, At((5, 9)));
             Assert.Null(At((7, 2)));
+            LookAt(_manager.Level);
+            // On the cell it shares with the shovel, a click selects the Autonimo, and a second one goes on to the shovel.
+            editor.Dragger.OnDragStarted(shovel);
+            editor.Dragger.OnDragUpdated(autonimo.Cell.ToSurface(Grid));
+            editor.Dragger.OnDragCompleted();
+            Assert.Equal(autonimo.Cell, shovel.Cell);
+            Click(autonimo.Cell);
+            Assert.Same(autonimo, editor.GridSelection.CurrentGridObject);
+            Click(autonimo.Cell);
+            Assert.Same(shovel, editor.GridSelection.CurrentGridObject);
+            Press(Keyboard.current.wKey); // lets go of the view, which the clicks carried to the shovel
+            GameFixture.RunFrames(30);
             LookAt(_manager.Level);
 
             ui.ToolBar.ToolButtons.Single(b => b.Tool == LevelEditorTools.Character).Button.onClick.Invoke();
@@ -208,6 +230,38 @@ namespace BrivoRo.Tests.Jobs
             UIState.Instance.IsErasingAnimoEnabled = true;
             Press(Keyboard.current.deleteKey);
             Assert.False(placed.IsOnGrid);
+        }
+
+        [Fact]
+        public void AFlungViewCoastsAsFarAtAnyFrameRate()
+        {
+            Open();
+            var rig = _manager.Editor.CameraRotationRoot;
+            // A quick drag beside the island, turning the view at its top speed, lets it go to coast on until it stops.
+            float Fling(float deltaTime)
+            {
+                Mouse.current.position.SetValue(new Vector2(50, 50));
+                GameFixture.RunFrames(1, deltaTime);
+                Mouse.current.press.Press();
+                foreach (var x in new[] { 51f, 80f, 20000f, 40000f })
+                {
+                    Mouse.current.position.SetValue(new Vector2(x, 50));
+                    GameFixture.RunFrames(1, deltaTime);
+                }
+                Mouse.current.press.Release();
+                var turned = 0f;
+                for (var last = rig.forward; ; last = rig.forward)
+                {
+                    GameFixture.RunFrames(1, deltaTime);
+                    var step = System.MathF.Abs(System.MathF.Atan2(last.x * rig.forward.z - last.z * rig.forward.x, Vector3.Dot(last, rig.forward)));
+                    if (step == 0)
+                        return turned;
+                    turned += step * Mathf.Rad2Deg;
+                }
+            }
+            var at60 = Fling(1 / 60f);
+            Assert.True(at60 > 90);
+            Assert.InRange(Fling(1 / 240f), at60 * 0.9f, at60 * 1.1f);
         }
 
         [Fact]

@@ -89,7 +89,7 @@ namespace BrivoRo.Tests.Jobs
             Ui.Point(level, cell);
             Mouse.current.press.Press();
             Ui.Point(level, cell, 1);
-            Ui.Point(level, cell, 6);
+            Ui.Point(level, cell, 12);
             Assert.True(LevelEditor.Instance.Dragger.IsDragging);
             Assert.Equal(QuestResults.Failed, quest.Result);
             Assert.False(quest.FailedQuietly);

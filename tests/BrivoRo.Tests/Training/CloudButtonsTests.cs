@@ -40,7 +40,7 @@ namespace BrivoRo.Tests.Training
             Ui.LookAt(cloud.Level.View.CellToWorldGroundPosition(row[1], GroundCoordinateTypes.Floor), new Vector3(0, 12, -4));
             Ui.Point(cloud.Level, row[0]);
             Mouse.current.press.Press();
-            Ui.Point(cloud.Level, row[0], 6);
+            Ui.Point(cloud.Level, row[0], 12);
             row.ForEach(c => Ui.Point(cloud.Level, c, 1));
             Ui.Point(manager.TrainingCloud.CloudLevels[1].Level, new Vec2Int(1, grid.CentreCell.Z), 1);
             Mouse.current.press.Release();

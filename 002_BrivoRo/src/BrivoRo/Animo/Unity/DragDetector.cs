@@ -77,11 +77,9 @@ namespace BrivoRo.Animo.Unity
                 // the press itself.
                 if (pressPosition == null) pressPosition = lastPosition;
 
-                var sqrDistance = (lastPosition - pressPosition.Value).sqrMagnitude;
+                var distance = (lastPosition - pressPosition.Value).magnitude;
 
-                // The squared pixel distance is passed to the inches conversion as it is, with no
-                // square root taken.
-                if (InputUtility.PixelsToInches(sqrDistance) >= slopInches)
+                if (InputUtility.PixelsToInches(distance) >= slopInches)
                     StartDrag(lastPosition);
             }
             else

@@ -124,9 +124,10 @@ namespace BrivoRo.Animo.Unity.GridEditor
             //Apply damping
             if (Mathf.Abs(angularVelocity) > DampThreshold)
             {
-                // At 60 fps the lerp factor is 1, so velocity is multiplied by DampMultiplier, 0.5
-                // by default; at 30 fps the factor is 2 and Lerp clamps it to 1.
-                var lerpedDampMultiplier = DampMultiplier * Mathf.Lerp(0, 1.0f, Time.unscaledDeltaTime * 60);
+                // At 60 fps the exponent is 1, so velocity is multiplied by DampMultiplier, 0.5
+                // by default; at 120 fps it is 0.5, giving the same damping per second over two
+                // frames; at 30 fps it is 2 and Lerp clamps it to 1.
+                var lerpedDampMultiplier = Mathf.Pow(DampMultiplier, Mathf.Lerp(0, 1.0f, Time.unscaledDeltaTime * 60));
                 angularVelocity *= lerpedDampMultiplier;
             }
         }
