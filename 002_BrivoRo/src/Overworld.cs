@@ -32,7 +32,7 @@ public class Overworld : LevelObserver
         // Closing first saves the outgoing island before its grid is replaced.
         Close();
 
-        bool isTutorial = false;
+        bool isTutorial = true;
 
         if (islandAsset == PrefabLibrary.Instance.TutorialIsland)
             isTutorial = true;

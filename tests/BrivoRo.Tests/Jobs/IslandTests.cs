@@ -129,11 +129,11 @@ namespace BrivoRo.Tests.Jobs
             Assert.Same(level, manager.Level);
             Assert.True(manager.Overworld.IsOpen && level.IsPlaying);
 
-            // The main island and the quest islands are read back from their saved levels.
+            // The main island is read back from its saved level; quest islands start again from their asset.
             var main = GoTo(manager, library.MainIsland).Grid;
             var mainCrystal = main.FindObject(o => o is CrystalObject);
             manager.Level.Controller.RemoveObjectFromGridAndLevel(mainCrystal, true);
-            Assert.Null(GoTo(manager, garden).Grid.GetObjectById(crystal.InstanceId));
+            Assert.Equal(garden.OriginalGrid.Objects.Count, GoTo(manager, garden).Grid.Objects.Count);
             Assert.Null(GoTo(manager, library.MainIsland).Grid.GetObjectById(mainCrystal.InstanceId));
             Assert.Equal(main.Objects.Count, manager.Level.Grid.Objects.Count);
 

@@ -242,6 +242,29 @@ namespace BrivoRo.Tests.Jobs
             Assert.Equal(authored.Transform, actual.Transform);
         }
 
+        /// <summary>Left mid-attempt for the main island and entered again, the quest's island is its asset's again: an attempt starts with the quest's objects.</summary>
+        [Theory]
+        [InlineData("Cave_Torches")]
+        [InlineData("Garden_Gift")]
+        public void AQuestLeftMidAttemptStartsAgainOnReturn(string questName)
+        {
+            var (level, quest) = Open(questName);
+            var characters = Join(level, quest);
+            characters.ForEach(c => c.Character.NextAction = Actions.IdleTurn);
+            GameFixture.RunFrames(2, level.StepDelay);
+            var manager = LevelManager.Instance;
+            foreach (var island in new[] { PrefabLibrary.Instance.MainIsland, quest.Island })
+            {
+                manager.OpenOverworld(island);
+                manager.Anim_OnOverworldEnter();
+            }
+            GameFixture.RunFrames(1, 0.01f);
+            quest = manager.Overworld.IslandController.GetQuestBehaviour(questName);
+            Join(level, quest);
+            Assert.Equal(QuestStates.InProgress, quest.State);
+            Assert.Empty(GameFixture.Exceptions);
+        }
+
         /// <summary>The volleyball court puts a ball back when the ball it tracks is not on the island's grid.</summary>
         [Fact]
         public void TheVolleyballCourtPutsBackAMissingBall()
