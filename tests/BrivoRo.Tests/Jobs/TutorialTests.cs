@@ -63,6 +63,17 @@ namespace BrivoRo.Tests.Jobs
             GameFixture.RunFrames(2);
         }
 
+        /// <summary>Lets the chapter's quest attempts run, talking through each reset, until its end dialogue is said.</summary>
+        private void PlayTheQuestToItsEnd(string chapter)
+        {
+            GameFixture.RunUntil(() =>
+            {
+                if (Current?.name == $"Tut_{chapter}_Reset") Talk();
+                return Current?.name == $"Tut_{chapter}_End";
+            }, _manager.Level.StepDelay);
+            Talk();
+        }
+
         private void Drag(Vec2Int cell)
         {
             var dragger = _manager.Editor.Dragger;
@@ -125,12 +136,7 @@ namespace BrivoRo.Tests.Jobs
             var marker = quest.Markers[0].GridObject.Cell;
             Drag(marker);
             Assert.Equal(QuestStates.InProgress, quest.State);
-            GameFixture.RunUntil(() =>
-            {
-                if (Current?.name == "Tut_Dense_Reset") Talk();
-                return Current?.name == "Tut_Dense_End";
-            }, _manager.Level.StepDelay);
-            Talk();
+            PlayTheQuestToItsEnd("Dense");
             Assert.Equal("SetUpCloud", Phase);
             _manager.Anim_OnCloudEnter();
             Talk();
@@ -206,12 +212,7 @@ namespace BrivoRo.Tests.Jobs
             Ui.Set(chapter, "CrystalPrebuiltLevel", new TextAsset(AnimoSerializer.ToJson(level)));
             Talk();
             Drag(_manager.Overworld.IslandController.GetQuestBehaviour("Tutorial_Dense").Markers[0].GridObject.Cell);
-            GameFixture.RunUntil(() =>
-            {
-                if (Current?.name == "Tut_Dense_Reset") Talk();
-                return Current?.name == "Tut_Dense_End";
-            }, _manager.Level.StepDelay);
-            Talk();
+            PlayTheQuestToItsEnd("Dense");
             _manager.Anim_OnCloudEnter();
             Talk();
             Assert.Contains(GameFixture.Exceptions, e => e.Contains("Could not spawn a character required for tutorial"));
@@ -227,12 +228,7 @@ namespace BrivoRo.Tests.Jobs
             var quest = _manager.Overworld.IslandController.GetQuestBehaviour("Tutorial_Fjord");
             var marker = quest.Markers[0].GridObject.Cell;
             Drag(marker);
-            GameFixture.RunUntil(() =>
-            {
-                if (Current?.name == "Tut_Fjord_Reset") Talk();
-                return Current?.name == "Tut_Fjord_End";
-            }, _manager.Level.StepDelay);
-            Talk();
+            PlayTheQuestToItsEnd("Fjord");
             _manager.Anim_OnCloudEnter();
             Talk();
             Assert.Equal("Tut_Fjord_TooSmall", Current?.name);
