@@ -118,8 +118,7 @@ namespace BrivoRo.Animo.Unity.UI
             }
             else
             {
-                var current = Element.CurrentReward;
-                var reward = UpdateReward(new RewardFunction { Category = current.Category, Reward = current.Reward, RewardAmount = current.RewardAmount, Target = current.Target }, optionIndex.Value);
+                var reward = UpdateCopyOfReward(optionIndex.Value);
                 Element.UpdatePreview(reward);
             }
         }
@@ -129,9 +128,8 @@ namespace BrivoRo.Animo.Unity.UI
             if (optionIndex != null)
             {
                 // The preview is cleared before the edit is reported, and an edit is reported only
-                // when an option was actually chosen. The option edits a copy, as the hover does.
-                var current = Element.CurrentReward;
-                var reward = UpdateReward(new RewardFunction { Category = current.Category, Reward = current.Reward, RewardAmount = current.RewardAmount, Target = current.Target }, optionIndex.Value);
+                // when an option was actually chosen.
+                var reward = UpdateCopyOfReward(optionIndex.Value);
                 Element.UpdatePreview(null);
                 Element.ReportRewardEdit(reward);
             }
@@ -139,6 +137,16 @@ namespace BrivoRo.Animo.Unity.UI
             {
                 Element.UpdatePreview(null);
             }
+        }
+
+        /// <summary>
+        /// The option is applied to a copy, so the element's current reward changes only when the
+        /// edit is reported.
+        /// </summary>
+        private RewardFunction UpdateCopyOfReward(int optionIndex)
+        {
+            var current = Element.CurrentReward;
+            return UpdateReward(new RewardFunction { Category = current.Category, Reward = current.Reward, RewardAmount = current.RewardAmount, Target = current.Target }, optionIndex);
         }
 
         protected abstract RewardFunction UpdateReward(RewardFunction currentReward, int optionIndex);
