@@ -171,11 +171,7 @@ public class LevelController : MonoBehaviour
         // The spawn animation only plays for placements the user made.
         if (isUserSource)
             behaviour.Animation.TriggerSpawn();
-        if (TryAddObjectToGridAndLevel(behaviour, targetPos, isUserSource) is (true, false))
-            return behaviour;
-        // Not placed, or destroyed or transformed on placement: the unused behaviour is dropped.
-        Destroy(behaviour.gameObject);
-        return null;
+        return AddedOrDropped(behaviour, targetPos, isUserSource);
     }
 
     public GridObjectBehaviour TryAddItemToGridAndLevel(GridObject gridObject, GridTransform targetPos, bool isUserSource = false)
@@ -190,10 +186,7 @@ public class LevelController : MonoBehaviour
             return null;
         }
         
-        if (TryAddObjectToGridAndLevel(behaviour, targetPos, isUserSource) is (true, false))
-            return behaviour;
-        Destroy(behaviour.gameObject);
-        return null;
+        return AddedOrDropped(behaviour, targetPos, isUserSource);
     }
 
     public GridObjectBehaviour TryAddItemToGridAndLevel(ItemVariantId itemId, GridTransform targetPos, bool isUserSource = false)
@@ -211,6 +204,15 @@ public class LevelController : MonoBehaviour
         if (behaviour == null)
             return null;
 
+        return AddedOrDropped(behaviour, targetPos, isUserSource);
+    }
+
+    /// <summary>
+    /// The behaviour once its object is placed and intact; not placed, or destroyed or transformed
+    /// on placement, the unused behaviour is dropped and null returned.
+    /// </summary>
+    private T AddedOrDropped<T>(T behaviour, GridTransform targetPos, bool isUserSource) where T : GridObjectBehaviour
+    {
         if (TryAddObjectToGridAndLevel(behaviour, targetPos, isUserSource) is (true, false))
             return behaviour;
         Destroy(behaviour.gameObject);
