@@ -215,9 +215,10 @@ namespace BrivoRo.Tests.Jobs
                 Assert.Equal(goals, (scoreboard.RedScore, scoreboard.BlueScore));
             }
             Assert.Equal(QuestStates.InProgress, quest.State);
-            // The player lifts an Animo off: the attempt fails and the markers come back as new objects; an Animo on each starts the next.
+            // The player lifts the Animo off: the attempt fails at the first and the markers come back as new objects; an Animo on each starts the next.
             level.Controller.RemoveObjectFromGridAndLevel(characters[0], true, isUserSource: true);
             Assert.Equal(QuestResults.Failed, quest.Result);
+            level.Controller.RemoveObjectFromGridAndLevel(characters[1], true, isUserSource: true); // else its random steps may take a marker
             GameFixture.RunFrames(3, level.StepDelay);
             Join(level, quest);
             GameFixture.RunFrames(1, 0.01f);
