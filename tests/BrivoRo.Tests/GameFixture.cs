@@ -25,6 +25,9 @@ namespace BrivoRo.Tests
         internal static void SetDataPath()
         {
             Environment.SetEnvironmentVariable("BRIVORO_DATA_PATH", DataPath);
+            // The scripts' output is read on pool threads; on a small, busy machine a pool grown one thread at a time
+            // delivered the installer's steps only after it ended.
+            ThreadPool.SetMinThreads(16, 16);
             Console.SetError(new ExceptionRecorder(Console.Error));
         }
 

@@ -32,7 +32,7 @@ namespace BrivoRo.Tests.Training
             var manager = TrainingSessionManager.Instance;
             Assert.NotNull(manager.GetSessionOnCloud(0));
             GameFixture.RunUntil(() => manager.GetSessionOnCloud(0)?.State == TrainingSession.States.Training, seconds: 20);
-            GameFixture.RunFrames(1); // the cloud plays from its first Update that sees the session
+            GameFixture.RunFrames(2); // Update ends the play without training that Play paused, then plays for the session
             Assert.True(cloud.Level.IsPlaying);
             // Play reset the cloud to its saved grid; the new Animo's random steps stay on the small cloud.
             cloud.Level.Controller.GetCharacterBehaviour(animoId).WillOverrideActionToPreventDeath = true;
