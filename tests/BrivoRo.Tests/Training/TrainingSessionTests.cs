@@ -46,10 +46,9 @@ namespace BrivoRo.Tests.Training
 
             // A stopped session whose slot is not freed yet keeps neither its agent nor the slot from a new session.
             var first = manager.CreateSession(level, 0);
-            var firstSession = manager.GetSessionOnCloud(0);
-            firstSession.Stop();
             // The trainer may have started already (its initializer written at once); it is stopped when it has exited.
-            GameFixture.RunUntil(() => firstSession.State == TrainingSession.States.Stopped, seconds: 10);
+            var firstStopped = manager.GetSessionOnCloud(0).Stop();
+            GameFixture.RunUntil(() => firstStopped.IsCompleted, seconds: 10);
             var second = manager.CreateSession(level, 0);
             manager.GetSessionOnCloud(0).Stop();
             GameFixture.RunUntil(() => first.IsCompleted && second.IsCompleted && manager.GetSessionOnCloud(0) == null, seconds: 10);
