@@ -259,31 +259,31 @@ public class DialogueManager : MonoBehaviour
             return;
         }
 
-        var level = LevelManager.Instance;
-        switch (level.Mode)
+        var levelManager = LevelManager.Instance;
+        switch (levelManager.Mode)
         {
             case LevelManagerModes.MultiCloud:
             case LevelManagerModes.WorldMap:
-                Debug.LogError($"Tried to spawn item in invalid mode: {level.Mode}");
+                Debug.LogError($"Tried to spawn item in invalid mode: {levelManager.Mode}");
                 return;
         }
 
-        var quest = LevelManager.Instance.Level;
+        var level = LevelManager.Instance.Level;
 
-        if (quest == null)
+        if (level == null)
         {
             Debug.LogError("Tried to spawn item when level is null");
             return;
         }
 
-        var grid = quest.Grid;
+        var grid = level.Grid;
         // Default start is the grid middle; on the overworld a random island spawn point is used,
         // or the centre cell if there is none.
         var startCell = grid.Size / 2;
-        if (level.Mode == LevelManagerModes.Overworld)
+        if (levelManager.Mode == LevelManagerModes.Overworld)
         {
-            var staging = level.Overworld.CurrentIslandAsset;
-            startCell = staging.ItemSpawnPositions.Pick()?.ToAnimo().XZ ?? quest.Grid.CentreCell;
+            var islandAsset = levelManager.Overworld.CurrentIslandAsset;
+            startCell = islandAsset.ItemSpawnPositions.Pick()?.ToAnimo().XZ ?? level.Grid.CentreCell;
         }
 
         var item = itemList[index];
@@ -314,17 +314,17 @@ public class DialogueManager : MonoBehaviour
 
         var spawnTransform = startCell.ToSurfaceTransform(grid);
 
-        quest.Controller.TryAddItemToGridAndLevel(item, spawnTransform, true);
+        level.Controller.TryAddItemToGridAndLevel(item, spawnTransform, true);
     }
 
     private static void HandlePanelAction(PhraseActions action)
     {
         var editor = LevelEditor.Instance;
         var ui = AnimoUI.Instance;
-        var lvl = UIState.Instance;
+        var uiState = UIState.Instance;
         // Panel actions need the editor, UI and UI state, plus a selected character; otherwise
         // they do nothing.
-        if (editor == null || ui == null || lvl == null) return;
+        if (editor == null || ui == null || uiState == null) return;
 
         if ((editor.GridSelection.CurrentBehaviour as CharacterBehaviour) is not { } curAgent) return;
         var agentId = curAgent.Character.CharacterId;
@@ -332,7 +332,7 @@ public class DialogueManager : MonoBehaviour
         switch (action)
         {
             case PhraseActions.AnimoPanel_OpenActions:
-                lvl.IsAnimoPanelEnabled = true;
+                uiState.IsAnimoPanelEnabled = true;
                 // The panel is shown before and after setting tab and page, keeping the same
                 // ordering in each open case.
                 ui.ShowPanel(Panels.Character);
@@ -343,7 +343,7 @@ public class DialogueManager : MonoBehaviour
 
             // AnimoPanel_Min is the vision page action, as the bottom of the panel range.
             case PhraseActions.AnimoPanel_Min:
-                lvl.IsAnimoPanelEnabled = true;
+                uiState.IsAnimoPanelEnabled = true;
                 ui.ShowPanel(Panels.Character);
                 ui.CharacterPanel.CurrentTab = CharacterPanelTabs.Nature;
                 ui.CharacterPanel.NaturePanel.CurrentPage = NaturePages.Vision;
@@ -351,7 +351,7 @@ public class DialogueManager : MonoBehaviour
                 break;
 
             case PhraseActions.AnimoPanel_OpenNetwork:
-                lvl.IsAnimoPanelEnabled = true;
+                uiState.IsAnimoPanelEnabled = true;
                 ui.ShowPanel(Panels.Character);
                 ui.CharacterPanel.CurrentTab = CharacterPanelTabs.Nature;
                 ui.CharacterPanel.NaturePanel.CurrentPage = NaturePages.Network;
@@ -363,7 +363,7 @@ public class DialogueManager : MonoBehaviour
                 // field for editing.
                 var characterAsset = PrefabLibrary.Instance.GetCharacterAsset(agentId);
                 CommonSaveData.SetCharacterName(agentId, characterAsset.ImogenName);
-                lvl.IsAnimoPanelEnabled = true;
+                uiState.IsAnimoPanelEnabled = true;
                 ui.ShowPanel(Panels.Character);
                 ui.CharacterPanel.NameField.Update();
                 ui.CharacterPanel.NameField.OnEditClicked();
@@ -371,9 +371,9 @@ public class DialogueManager : MonoBehaviour
                 break;
 
             case PhraseActions.AnimoPanel_OpenCosmetics:
-                lvl.IsAnimoPanelEnabled = true;
+                uiState.IsAnimoPanelEnabled = true;
                 ui.ShowPanel(Panels.Character);
-                lvl.IsCosmeticsTabEnabled = true;
+                uiState.IsCosmeticsTabEnabled = true;
                 editor.GridSelection.SelectCharacter(agentId);
                 ui.CharacterPanel.CurrentTab = CharacterPanelTabs.Cosmetics;
                 ui.ShowPanel(Panels.Character);
@@ -414,13 +414,13 @@ public class DialogueManager : MonoBehaviour
 
         if (questIndex is not { } value) return;
 
-        var qb = LevelManager.Instance.Overworld.IslandController.GetQuestBehaviour(value);
+        var questBehaviour = LevelManager.Instance.Overworld.IslandController.GetQuestBehaviour(value);
         // Focus targets the first marker of the quest behaviour; a missing behaviour means no
         // focus.
-        var behaviour = qb == null ? null : qb.Markers[0];
+        var marker = questBehaviour == null ? null : questBehaviour.Markers[0];
 
-        if (behaviour != null)
-            LevelEditor.Instance.CameraController.Focus(behaviour, 0f);
+        if (marker != null)
+            LevelEditor.Instance.CameraController.Focus(marker, 0f);
     }
 
     private static void SpawnIntroCharacter(Level level)
