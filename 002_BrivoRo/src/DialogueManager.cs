@@ -80,13 +80,13 @@ public class DialogueManager : MonoBehaviour
     /// <summary>
     /// Dialogue waits while either notification is showing; a missing UI counts as not showing.
     /// </summary>
-    public bool ShouldShowDialogue => (!Notif1 || !Notif1.IsShowing) &&
-                                      (!Notif2 || !Notif2.IsShowing) &&
+    public bool ShouldShowDialogue => (!CosmeticNotification || !CosmeticNotification.IsShowing) &&
+                                      (!DiscoverItemNotification || !DiscoverItemNotification.IsShowing) &&
                                       CurrentDialogue;
 
-    public CosmeticUnlockNotification Notif1 =>   AnimoUI.Instance?.CosmeticNotification;
+    public CosmeticUnlockNotification CosmeticNotification =>   AnimoUI.Instance?.CosmeticNotification;
 
-    public DiscoverItemNotification Notif2 => AnimoUI.Instance?.DiscoverItemNotification;
+    public DiscoverItemNotification DiscoverItemNotification => AnimoUI.Instance?.DiscoverItemNotification;
 
     /// <summary>
     /// The first active and enabled entry wins, so list order decides which one speaks.
