@@ -75,12 +75,12 @@ public class DefeatSnowpalQuestBehaviour : QuestBehaviour<DefeatSnowpalQuest>
 
             // Large snowballs made during the attempt are removed so they do not carry over into
             // the next one.
-            foreach (var ls in CreatedLargeSnowBalls)
+            foreach (var largeSnowball in CreatedLargeSnowBalls)
             {
-                if (ls is null) continue;
+                if (largeSnowball is null) continue;
 
-                if (ls.WasDestroyedOrTransformed) continue;
-                ls.DestroyImmediate();
+                if (largeSnowball.WasDestroyedOrTransformed) continue;
+                largeSnowball.DestroyImmediate();
             }
 
             CreatedLargeSnowBalls.Clear();
