@@ -186,19 +186,19 @@ public class DogAnimation : ActorAnimation
     /// Gets coordinates that are relative to the dog's previous coordinate system. Used to smoothly interpolate the
     /// signal of each intent.
     /// </summary>
-    private static (Vector3 position, Quaternion rotation) GetMoveOffset(DogMoveIntent i)
+    private static (Vector3 position, Quaternion rotation) GetMoveOffset(DogMoveIntent moveIntent)
     {
         // Each offset undoes one move: a forward step sits one block behind, and a turn is the
         // inverse of facing the new direction, so the animation can interpolate back to zero.
-        return i == null ? (position: Vector3.zero, rotation: Quaternion.identity) : i.MoveResult switch
+        return moveIntent == null ? (position: Vector3.zero, rotation: Quaternion.identity) : moveIntent.MoveResult switch
         {
             DogMoveIntent.DogMoveResults.NotStarted or DogMoveIntent.DogMoveResults.Failed => (Vector3.zero, Quaternion.identity),
             DogMoveIntent.DogMoveResults.MovedForward => (position: ToUnityOffset(Vec3Int.Back), Quaternion.identity),
             DogMoveIntent.DogMoveResults.TeleportedDrop or DogMoveIntent.DogMoveResults.TeleportedDescend => (position: 
-                ToUnityOffset(new Vec3Int(0, -i.MoveDelta.Y, -1)), Quaternion.identity),
+                ToUnityOffset(new Vec3Int(0, -moveIntent.MoveDelta.Y, -1)), Quaternion.identity),
             DogMoveIntent.DogMoveResults.Turned => 
                 (position: Vector3.zero, 
-                    rotation: Quaternion.Inverse(Quaternion.LookRotation(((Vec2Int)(i.EffectiveAction switch
+                    rotation: Quaternion.Inverse(Quaternion.LookRotation(((Vec2Int)(moveIntent.EffectiveAction switch
                     {
                         DogObject.Actions.LeftTurn => Directions.Left,
                         DogObject.Actions.RightTurn => Directions.Right,
