@@ -37,8 +37,8 @@ public class DogBoneIslandQuestController : QuestIslandController
 
         var behaviour = GetQuestBehaviour(InterruptedQuest.QuestId);
         if (behaviour?.State == QuestStates.InProgress) return;
-        var cb = GetQuestBehaviour(InterruptedQuest.QuestId) as PetDogQuestBehaviour;
-        var dog = cb?.ActualDog;
+        var petDogQuestBehaviour = GetQuestBehaviour(InterruptedQuest.QuestId) as PetDogQuestBehaviour;
+        var dog = petDogQuestBehaviour?.ActualDog;
         if (dog == null || dog.WasDestroyedOrTransformed) return;
 
         var trash = TrashCan.GetObject(level.Grid);
@@ -48,14 +48,14 @@ public class DogBoneIslandQuestController : QuestIslandController
         if (destination == null) return;
         
         dog.ForceMove(destination.Cell, true);
-        if(level.Controller.GetObjectBehaviour(dog, false) is DogObjectBehaviour d)
+        if(level.Controller.GetObjectBehaviour(dog, false) is DogObjectBehaviour dogBehaviour)
         {
-            d.ForceNextBark = true;
+            dogBehaviour.ForceNextBark = true;
             if (!HasTargetedDog && LevelEditor.Instance != null)
             {
                 HasTargetedDog = true;
-                d.ForceNextBark = true;
-                LevelEditor.Instance.CameraController.Focus(d, DogZoom);
+                dogBehaviour.ForceNextBark = true;
+                LevelEditor.Instance.CameraController.Focus(dogBehaviour, DogZoom);
             }
         }
 
@@ -68,10 +68,10 @@ public class DogBoneIslandQuestController : QuestIslandController
                 level.Controller.RemoveObjectFromGridAndLevel(trash, true, false);
                 // The character takes the can's transform, so it appears exactly where the can
                 // stood.
-                var bh = level.Controller.TryAddCharacterToGridAndLevel(TrashCharacter.Id, trash.Transform, false);
-                if (bh == null) return;
-                bh.IsInHuskMode = true;
-                bh.CanBeUnlocked = true;
+                var character = level.Controller.TryAddCharacterToGridAndLevel(TrashCharacter.Id, trash.Transform, false);
+                if (character == null) return;
+                character.IsInHuskMode = true;
+                character.CanBeUnlocked = true;
             }
 
         }
