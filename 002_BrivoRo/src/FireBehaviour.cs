@@ -38,8 +38,8 @@ public class FireBehaviour : GridObjectBehaviour
             return;
         }
 
-        var it = Grid.GetObjectAt(GridObject.Cell, x => x.Info.CanReceiveEffect(Effects.Fire));
-        var behaviour = Level.Controller.GetObjectBehaviour(it);
+        var burningObject = Grid.GetObjectAt(GridObject.Cell, x => x.Info.CanReceiveEffect(Effects.Fire));
+        var behaviour = Level.Controller.GetObjectBehaviour(burningObject);
 
         // The lookup uses resolve: false, and a missing object or behaviour gives id 0, the same
         // value used for no fire.
