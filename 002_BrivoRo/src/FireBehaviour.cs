@@ -22,8 +22,7 @@ public class FireBehaviour : GridObjectBehaviour
 
         var fire = (FireObject)GridObject;
         // NormalizedIntensity goes straight into the animator float with no scaling.
-        float intensity = fire.NormalizedIntensity;
-        Animator.TrySetFloat(Anim_Intensity, intensity);
+        Animator.TrySetFloat(Anim_Intensity, fire.NormalizedIntensity);
     }
 
     protected override void Update()
