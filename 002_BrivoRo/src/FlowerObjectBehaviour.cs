@@ -28,6 +28,6 @@ public class FlowerObjectBehaviour : HoldableObjectBehaviour
 
         // Maps 50 or more steps left to 0 wilt and 0 steps to full wilt. For example, 10 steps
         // left gives 1 - 0.2 = 0.8.
-        Animator.SetFloat(Anim_WiltedAmount, 1.0f - Mathf.Clamp01((float)Flower.StepsBeforeFlowerWilts/(float)50));
+        Animator.SetFloat(Anim_WiltedAmount, 1.0f - Mathf.Clamp01((float)Flower.StepsBeforeFlowerWilts/FlowerObject.StepsToWilt));
     }
 }
