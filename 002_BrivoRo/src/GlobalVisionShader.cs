@@ -121,11 +121,11 @@ public class GlobalVisionShader : MonoBehaviour
     {
         if (!IsVisionEnabled) return false;
 
-        var main = LevelEditor.Instance;
+        var levelEditor = LevelEditor.Instance;
 
-        if (main == null) return false;
-        if (main.GridSelection.CurrentBehaviour is not CharacterBehaviour) return false;
-        if (main.Dragger.IsDragging) return false;
+        if (levelEditor == null) return false;
+        if (levelEditor.GridSelection.CurrentBehaviour is not CharacterBehaviour) return false;
+        if (levelEditor.Dragger.IsDragging) return false;
         if (AnimoUI.Instance.IsPanelOpen) return false;
 
         return true;
