@@ -80,7 +80,7 @@ public class GlobalVisionShader : MonoBehaviour
                 // With FadeLerp 0.1 and current 255, the step is floor(-25.5) = -26, giving 229;
                 // flooring a negative value keeps each step at least 1 and lets small values reach
                 // 0.
-                byte toZero = (byte)(current + (int)Mathf.FloorToInt(FadeLerp * (0 - current)));
+                byte toZero = (byte)(current + Mathf.FloorToInt(FadeLerp * (0 - current)));
 
                 Pixels[index] = toZero;
             }
