@@ -93,7 +93,7 @@ public class GridPointerInteraction
         ViewRotator.LevelEditor = levelEditor;
     }
 
-    public void OnScroll(InputAction.CallbackContext obj)
+    public void OnScroll(InputAction.CallbackContext context)
     {
         // Scroll is dropped entirely while the pointer is over UI, so UI scrolling does not also
         // zoom the view.
@@ -106,33 +106,33 @@ public class GridPointerInteraction
         };
         // With the default settings, a raw scroll of 1 becomes 1 * 2 = 2 on Windows and 1 * 2 * 2
         // = 4 on macOS.
-        ViewRotator.OnScroll((obj.ReadValue<Vector2>() * ScrollSpeed) * macScrollModifier);
+        ViewRotator.OnScroll((context.ReadValue<Vector2>() * ScrollSpeed) * macScrollModifier);
     }
 
-    private void OnQeUpdate(InputAction.CallbackContext obj)
+    private void OnQeUpdate(InputAction.CallbackContext context)
     {
         if (AnimoUI.IsEditingText) return;
         ViewRotator.NonDragRotate(_controls.LevelEditor.QE.ReadValue<float>() * KeyboardRotateSpeed);
     }
 
-    private void OnDelete(InputAction.CallbackContext obj)
+    private void OnDelete(InputAction.CallbackContext context)
     {
         if (AnimoUI.IsEditingText) return;
         LevelEditor.PerformAction(LevelEditorActions.DeleteSelection);
     }
 
-    private void OnRotateCW(InputAction.CallbackContext obj)
+    private void OnRotateCW(InputAction.CallbackContext context)
     {
         if (AnimoUI.IsEditingText) return;
         LevelEditor.PerformAction(LevelEditorActions.RotateSelectionClockwise);
     }
-    private void OnRotateCCW(InputAction.CallbackContext obj)
+    private void OnRotateCCW(InputAction.CallbackContext context)
     {
         if (AnimoUI.IsEditingText) return;
         LevelEditor.PerformAction(LevelEditorActions.RotateSelectionCounterClockwise);
     }
 
-    private void OnWasdUpdate(InputAction.CallbackContext obj)
+    private void OnWasdUpdate(InputAction.CallbackContext context)
     {
         if (AnimoUI.IsEditingText) return;
         // Panning clears any leftover rotation momentum, so the view does not keep spinning while
