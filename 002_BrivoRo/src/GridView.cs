@@ -335,8 +335,8 @@ public class GridView : MonoBehaviour
             if (lerpEndTime < Time.time && TargetHeight == FloorHeight && TargetHeight == ObjectFloorHeight) return;
 
             var lerpValue = MathHelpers.Clamp(Mathf.InverseLerp(_lerpStartTime, lerpEndTime, Time.time), 0, 1);
-            float floorHeightValue = liftingDown ? 1 - rr(View.FloorLowerCurve, lerpValue) : rr(View.FloorRaiseCurve, lerpValue);
-            float objFloorValue = liftingDown ? 1 - rr(View.ObjectLowerCurve, lerpValue) : rr(View.ObjectRaiseCurve, lerpValue);
+            float floorHeightValue = liftingDown ? 1 - EvaluateRounded(View.FloorLowerCurve, lerpValue) : EvaluateRounded(View.FloorRaiseCurve, lerpValue);
+            float objFloorValue = liftingDown ? 1 - EvaluateRounded(View.ObjectLowerCurve, lerpValue) : EvaluateRounded(View.ObjectRaiseCurve, lerpValue);
             var targetHeight = TargetHeight;
 
             FloorHeight = Mathf.LerpUnclamped(_startFloor, targetHeight, floorHeightValue);
@@ -371,7 +371,7 @@ public class GridView : MonoBehaviour
         /// At the exact ends of the lerp the curve value is rounded, so the animation starts and
         /// stops on whole heights even if the curve is slightly off.
         /// </summary>
-        internal static float rr(AnimationCurve curve, float f)
+        internal static float EvaluateRounded(AnimationCurve curve, float f)
         {
             var y = (curve.Evaluate(f));
             if (f == 0 || f == 1)
