@@ -156,8 +156,7 @@ public class GridView : MonoBehaviour
     public Vec3Int WorldToGridPosition(Vector3 worldPosition)
     {
         var local = transform.InverseTransformPoint(worldPosition);
-        var gridPosition = LocalToGridPosition(local);
-        return gridPosition;
+        return LocalToGridPosition(local);
     }
 
     public Vector3 GridToWorldPosition(Vec3Int gridPosition, GroundCoordinateTypes coordinateType = GroundCoordinateTypes.Raw)
@@ -185,8 +184,7 @@ public class GridView : MonoBehaviour
     public Vec3Int LocalToGridPosition(Vector3 localPosition)
     {
         // Undoes the block size scaling, e.g. a local height of 1 is grid height 2.
-        var gridPosition = new Vector3(localPosition.x / BlockSize.x, localPosition.y / BlockSize.y, localPosition.z / BlockSize.z).RoundToInt().ToAnimo();
-        return gridPosition;
+        return new Vector3(localPosition.x / BlockSize.x, localPosition.y / BlockSize.y, localPosition.z / BlockSize.z).RoundToInt().ToAnimo();
     }
 
     public Vector3 CellToLocalPosition(Vec2Int gridPosition) => GridToLocalPosition(gridPosition.X0Z, GroundCoordinateTypes.Raw);
