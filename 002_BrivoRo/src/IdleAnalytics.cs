@@ -20,7 +20,7 @@ public class IdleAnalytics : MonoBehaviour
   void Update()
   {
     var pos = Mouse.current.position.ReadValue();
-    var delta = (float) ((pos - _oldPosition).magnitude);
+    var delta = (pos - _oldPosition).magnitude;
     _oldPosition = pos;
 
     // delta is already a magnitude and cannot be negative, so Abs has no effect.
