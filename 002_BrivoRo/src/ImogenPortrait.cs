@@ -119,7 +119,7 @@ public class ImogenPortrait : AnimoUIElement
         else
         {
             // Pooled list is returned when the scope ends.
-            using var shorty = PooledList<HintDialogues>.Acquire(out var possibleDialogues);
+            using var _ = PooledList<HintDialogues>.Acquire(out var possibleDialogues);
             storyState.GetCurrentHintDialogues(possibleDialogues);
             // Pick may give null on an empty list, in which case nothing is triggered.
             var pickedDialogue = possibleDialogues.Pick();
