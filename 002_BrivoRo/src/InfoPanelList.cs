@@ -15,9 +15,9 @@ public class InfoPanelList : AnimoUIElement
     
     public Transform ButtonAnchor;
 
-    public void OnButtonClick(InfoPanelListButton infoTopicButton)
+    public void OnButtonClick(InfoPanelListButton button)
     {
-        SelectedButton = infoTopicButton;
+        SelectedButton = button;
         
     }
 
