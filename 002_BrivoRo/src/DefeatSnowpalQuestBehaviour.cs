@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using BrivoRo.Animo;
 using BrivoRo.Animo.Intents;
-using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.SnowPal;
 using BrivoRo.Animo.Tools;
 using BrivoRo.Animo.Objects.LargeSnowball;

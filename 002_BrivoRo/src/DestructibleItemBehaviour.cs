@@ -1,5 +1,4 @@
 using System;
-using UnityEngine;
 using BrivoRo.Animo.Objects.DestructibleProp;
 
 /// <summary>

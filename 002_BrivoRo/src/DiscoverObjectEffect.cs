@@ -1,4 +1,3 @@
-using BrivoRo.Animo.Objects;
 using UnityEngine;
 
 public class DiscoverObjectEffect : MonoBehaviour

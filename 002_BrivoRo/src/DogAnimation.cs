@@ -1,15 +1,12 @@
 using System;
-using FMODUnity;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Intents;
 using BrivoRo.Animo.Numerics;
-using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.Dog;
 using BrivoRo.Animo.Objects.Fire;
 using BrivoRo.Animo.Tools;
 using UnityEngine;
-using Object = UnityEngine.Object;
 
 /// <summary>
 /// Animation controller for Dog. Handles animation state, and moving to a new grid position.

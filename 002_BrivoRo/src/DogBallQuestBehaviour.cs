@@ -1,7 +1,5 @@
-using BrivoRo.Animo;
 using BrivoRo.Animo.Intents;
 using BrivoRo.Animo.Objects.Ball;
-using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.Dog;
 using BrivoRo.Animo.Tools;
 

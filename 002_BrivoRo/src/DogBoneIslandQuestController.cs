@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Objects.DestructibleProp;
-using BrivoRo.Animo.Objects.Dog;
 using UnityEngine;
 
 /// <summary>

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using BrivoRo.Animo.Objects.Fire;
 using BrivoRo.Animo.Constants;
-using UnityEngine.Serialization;
 
 /// <summary>
 /// Drives the fire animator from the fire's intensity and from the type of the object burning in

@@ -1,10 +1,8 @@
-using FMODUnity;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
-using BrivoRo.Animo.Data;
 using BrivoRo.Animo.Learning;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects.Character;
@@ -14,7 +12,6 @@ using BrivoRo.Animo.Rewards.Categories;
 using BrivoRo.Animo.Tools;
 using BrivoRo.Animo.Unity.UI;
 using UnityEngine;
-using UnityEngine.Events;
 
 /// <summary>
 /// Tutorial chapter where players build a cloud island with straits and crystals, set rewards,

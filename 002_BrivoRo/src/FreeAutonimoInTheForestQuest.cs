@@ -1,6 +1,5 @@
 using BrivoRo.Animo;
 using BrivoRo.Animo.Objects.Character;
-using UnityEngine;
 
 public class FreeAutonimoInTheForestQuest : QuestAsset<FreeAutonimoInTheForestQuestBehaviour>
 {

@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using BrivoRo.Animo;
-using BrivoRo.Animo.Extensions;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Tools;
-using UnityEngine;
 
 public class FreeAutonimoInTheForestQuestBehaviour : QuestBehaviour<FreeAutonimoInTheForestQuest>
 {

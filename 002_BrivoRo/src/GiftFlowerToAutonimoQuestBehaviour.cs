@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
-using BrivoRo.Animo;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.Flower;
 using BrivoRo.Animo.Objects.WaterGun;
 using BrivoRo.Animo.Objects.WiltedFlower;
 using BrivoRo.Animo.Tools;
-using UnityEngine;
 
 /// <summary>
 ///     <see cref="QuestBehaviour"/> for <see cref="GiftFlowerToAutonimoQuestAsset"/> (for TITLE-TBD level only).

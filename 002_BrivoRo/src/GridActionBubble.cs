@@ -1,6 +1,4 @@
-using BrivoRo.Animo;
 using UnityEngine;
-using BrivoRo.Animo.Tools;
 
 /// <summary>
 /// Level-editor action bubble that follows whatever the grid selection currently holds.

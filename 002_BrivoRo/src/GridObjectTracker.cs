@@ -1,6 +1,5 @@
 using BrivoRo.Animo;
 using UnityEngine;
-using UnityEngine.Serialization;
 using Debug = UnityEngine.Debug;
 
 /// <summary>

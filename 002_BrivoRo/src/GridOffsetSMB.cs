@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Serialization;
 
 /// <summary>
 /// Sends animator state enter and exit to an IGridOffsetReceiver on the animator's object, if there

@@ -1,5 +1,4 @@
 using System;
-using BrivoRo.Animo;
 using BrivoRo.Animo.Unity;
 using BrivoRo.Animo.Unity.GridEditor;
 using BrivoRo.Animo.Unity.UI;

@@ -1,6 +1,5 @@
 using System;
 using BrivoRo.Animo;
-using BrivoRo.Animo.Objects;
 using UnityEngine;
 
 [Serializable]

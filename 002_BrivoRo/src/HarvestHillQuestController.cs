@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using BrivoRo.Animo.Numerics;
 using UnityEngine;
 
 /// <summary>

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
-using FMODUnity;
 using TMPro;
 using BrivoRo.Animo.Unity.UI;
 using UnityEngine;
-using Random = UnityEngine.Random;
 
 /// <summary>
 /// Rewrites its animator parameters every frame from the current dialogue phrase. When no phrase is

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using BrivoRo.Animo.Tools;
 using BrivoRo.Animo.Unity.UI;
 
 using UnityEngine;

@@ -1,5 +1,4 @@
 using TMPro;
-using UnityEngine;
 
 public class InfoPanelIslandButton : InfoPanelListButton
 {

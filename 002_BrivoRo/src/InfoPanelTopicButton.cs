@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using BrivoRo.Animo.Tools;
-
 using TMPro;
 
 public class InfoPanelTopicButton : InfoPanelListButton
