@@ -16,8 +16,8 @@ namespace BrivoRo.Animo.Objects.BlockMaker
         {
             // The as-cast yields null for any other intent type, so non-block actions return false
             // instead of throwing.
-            var forward = intentCausedByCharacter as MakeBlockIntent;
-            return forward != null && forward.DidSucceed;
+            var makeBlockIntent = intentCausedByCharacter as MakeBlockIntent;
+            return makeBlockIntent != null && makeBlockIntent.DidSucceed;
         }
     }
 }
