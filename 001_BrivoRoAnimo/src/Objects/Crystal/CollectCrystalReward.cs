@@ -15,10 +15,9 @@ namespace BrivoRo.Animo.Objects.Crystal
 		public override bool EvaluateOnIntentExecute(CharacterObject character, Intent intentCausedByCharacter, RewardTarget? target)
 		{
 			CollectCrystalIntent collectCrystalIntent = intentCausedByCharacter as CollectCrystalIntent;
-			// The object casts force reference identity, so only the character that is the
-			// collector gets the reward. An overloaded equality operator is skipped, and a null
-			// intent or other intent type yields false.
-			return collectCrystalIntent != null && (object)collectCrystalIntent.Collector == (object)character;
+			// Only the character that is the collector gets the reward; a null intent or other
+			// intent type yields false.
+			return collectCrystalIntent != null && collectCrystalIntent.Collector == character;
 		}
 	}
 }
