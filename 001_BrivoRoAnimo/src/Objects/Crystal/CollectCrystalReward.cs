@@ -10,7 +10,7 @@ namespace BrivoRo.Animo.Objects.Crystal
 	public class CollectCrystalReward : Reward
 	{
 		public CollectCrystalReward(string categoryId, string rewardId) : base(categoryId, rewardId)
-		{; }
+		{ }
 		
 		public override bool EvaluateOnIntentExecute(CharacterObject character, Intent intentCausedByCharacter, RewardTarget? target)
 		{

@@ -8,7 +8,7 @@ namespace BrivoRo.Animo.Objects.Dog
 	public class PetDogReward : Reward
 	{
 		public PetDogReward(string categoryId, string rewardId) : base(categoryId, rewardId)
-		{; }
+		{ }
 		
 		public override bool EvaluateOnIntentExecute(CharacterObject character, Intent intentCausedByCharacter, RewardTarget? target)
 		{
