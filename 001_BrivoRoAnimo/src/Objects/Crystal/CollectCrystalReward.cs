@@ -1,9 +1,7 @@
 using BrivoRo.Animo.Rewards;
-using BrivoRo.Animo.Objects;
 using BrivoRo.Animo.Objects.Character;
 
 using BrivoRo.Animo.Intents;
-using BrivoRo.Animo.Objects.Crystal;
 
 namespace BrivoRo.Animo.Objects.Crystal
 {

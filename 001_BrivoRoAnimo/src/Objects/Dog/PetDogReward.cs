@@ -1,6 +1,5 @@
 using BrivoRo.Animo.Rewards;
 using BrivoRo.Animo.Intents;
-using BrivoRo.Animo.Objects;
 using BrivoRo.Animo.Objects.Character;
 
 namespace BrivoRo.Animo.Objects.Dog
