@@ -76,7 +76,7 @@ namespace BrivoRo.Animo.Learning.Sensors
 
         public bool TryGetBoolOption(string option, out bool value, bool defaultValue = false)
         {
-            var found = this[option] is bool b;
+            var found = this[option] is bool;
             value = found ? (bool)this[option] : defaultValue;
             return found;
         }
