@@ -11,7 +11,7 @@ namespace BrivoRo.Animo.Constants
         Default = None,
 
         /// <summary>
-        /// The Animo character; every name the files use for a character is this kind.
+        /// The Animo character; every name a character goes by is this kind.
         /// </summary>
         Character = 1,
         Player = Character,
