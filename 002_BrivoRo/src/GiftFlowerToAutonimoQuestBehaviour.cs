@@ -7,7 +7,7 @@ using BrivoRo.Animo.Objects.WiltedFlower;
 using BrivoRo.Animo.Tools;
 
 /// <summary>
-///     <see cref="QuestBehaviour"/> for <see cref="GiftFlowerToAutonimoQuestAsset"/> (for TITLE-TBD level only).
+///     <see cref="QuestBehaviour"/> for <see cref="GiftFlowerToAutonimoQuest"/> (for TITLE-TBD level only).
 /// </summary>
 /// <remarks>
 ///     There is a case in testing where the level gets stuck due to this quest never being completed. As follows:
