@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
@@ -6,7 +5,6 @@ using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Tools;
 using BrivoRo.Animo.Unity;
-using BrivoRo.Animo.Unity.UI;
 using UnityEngine;
 
 /// <summary>

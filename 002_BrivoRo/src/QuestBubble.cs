@@ -1,4 +1,3 @@
-using System;
 using BrivoRo.Animo.Unity;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -1,7 +1,5 @@
 using System;
-using BrivoRo.Animo.Intents;
 using BrivoRo.Animo.Objects.Paint;
-using UnityEngine;
 
 /// <summary>
 /// Links the red paint simulation object to its view.

@@ -1,6 +1,5 @@
 using BrivoRo.Animo.Tools;
 using BrivoRo.Animo.Unity.GridEditor;
-using UnityEngine;
 
 [System.Serializable]
 public class SelectTool : LevelEditorTool

@@ -1,6 +1,5 @@
 using System;
 using BrivoRo.Animo.Objects.SmallSnowball;
-using UnityEngine;
 
 /// <summary>
 /// Snowball that uses the shared projectile flight animation.

@@ -1,15 +1,11 @@
-using System;
 using System.Collections.Generic;
-using FMODUnity;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Intents;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects.Fire;
-using BrivoRo.Animo.Objects.SmallSnowball;
 using BrivoRo.Animo.Objects.SnowPal;
 using UnityEngine;
-using Object = UnityEngine.Object;
 
 public class SnowPalAnimation : ActorAnimation
 {

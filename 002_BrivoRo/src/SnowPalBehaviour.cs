@@ -1,7 +1,5 @@
 using System;
-using FMODUnity;
 using BrivoRo.Animo;
-using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects.SnowPal;
 using UnityEngine;
 

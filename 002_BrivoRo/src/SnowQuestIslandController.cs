@@ -2,9 +2,7 @@ using System.Linq;
 using System.Collections.Generic;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Numerics;
-using BrivoRo.Animo.Objects.SnowPal;
 using BrivoRo.Animo.Tools;
-using UnityEngine;
 
 public class SnowQuestIslandController : QuestIslandController
 {

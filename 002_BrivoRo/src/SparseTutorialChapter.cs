@@ -4,13 +4,10 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using BrivoRo.Animo.Constants;
-using System.Linq;
 using BrivoRo.Animo.Unity.UI;
-using BrivoRo.Animo.Serialization;
 using BrivoRo.Animo.Tools;
 using BrivoRo.Animo.Objects.Crystal;
 using BrivoRo.Animo.Rewards.Categories;
-using BrivoRo.Animo.Data;
 
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects;

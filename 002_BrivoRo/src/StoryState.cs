@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Serialization;
 
 /// <summary>
 /// One step of the story: its dialogues, Imogen's setup, unlock conditions and world map hints.

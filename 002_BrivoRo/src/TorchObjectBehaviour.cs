@@ -1,8 +1,6 @@
 using System;
-using BrivoRo.Animo.Intents;
 using BrivoRo.Animo.Objects.Fire;
 using BrivoRo.Animo.Objects.Torch;
-using UnityEngine;
 
 /// <summary>
 /// Copies lit state and fire from the simulation every frame so they show in the inspector.

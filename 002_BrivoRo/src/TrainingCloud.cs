@@ -1,13 +1,10 @@
 using System.Collections.Generic;
-using System.Diagnostics;
 using FMODUnity;
 using Quest;
 using BrivoRo.Animo;
 using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 using BrivoRo.Animo.Unity.UI;
-using Debug = UnityEngine.Debug;
 
 /// <summary>
 /// Holds the training cloud levels, opens and closes them together and finds the index of a cloud

@@ -1,4 +1,3 @@
-using UnityEngine;
 using System.Diagnostics;
 using BrivoRo.Animo;
 

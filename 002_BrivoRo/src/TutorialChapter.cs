@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using UnityEngine;
-using UnityEngine.Events;
 using System;
 using System.Linq;
 using System.Collections.Generic;
@@ -8,19 +7,14 @@ using BrivoRo.Animo;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Serialization;
 using BrivoRo.Animo.Data;
-using BrivoRo.Animo.Objects;
 using BrivoRo.Animo.Objects.Character;
-using BrivoRo.Animo.Learning;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Objects.Crystal;
-using BrivoRo.Animo.Rewards;
 using System.Runtime.CompilerServices;
-using BrivoRo.Animo.Tools;
 using BrivoRo.Animo.Unity.UI;
 using BrivoRo.Animo.Rewards.Categories;
 using BrivoRo.Animo.Data.Database;
 
-using Unity.Barracuda;
 
 #pragma warning disable IDE0051 // Remove unused private members
 /// <summary>

@@ -1,15 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
-using BrivoRo.Animo.Data;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.Crystal;
-using BrivoRo.Animo.Rewards;
 using BrivoRo.Animo.Rewards.Categories;
-using BrivoRo.Animo.Tools;
 using BrivoRo.Animo.Unity.UI;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,5 +1,3 @@
-using UnityEngine;
-
 /// <summary>
 /// Every listed requirement must hold; null entries and items of type None are skipped, so empty
 /// arrays impose nothing.

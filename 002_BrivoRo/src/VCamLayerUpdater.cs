@@ -1,5 +1,4 @@
 using Cinemachine;
-using BrivoRo.Animo.Unity;
 using UnityEngine;
 
 /// <summary>

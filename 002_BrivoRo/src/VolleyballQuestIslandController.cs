@@ -1,11 +1,9 @@
 using System.Collections.Generic;
-using FMODUnity;
 using Quest;
 using Quest.Quests;
 using UnityEngine;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Numerics;
-using BrivoRo.Animo.Objects;
 using BrivoRo.Animo.Tools;
 using BrivoRo.Animo.Objects.Ball;
 

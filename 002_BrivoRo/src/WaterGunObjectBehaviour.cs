@@ -1,5 +1,4 @@
 using System;
-using BrivoRo.Animo.Intents;
 using BrivoRo.Animo.Objects.WaterGun;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BrivoRo.Animo.Tools;
 using UnityEngine;
 
 /// <summary>

@@ -1,9 +1,7 @@
-using FMODUnity;
 using System;
 using System.Threading.Tasks;
 using BrivoRo.Animo.Unity.UI;
 using BrivoRo.Animo.Tools;
-using FMOD.Studio;
 using UnityEngine;
 using UnityEngine.InputSystem;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
-using BrivoRo.Animo.Learning;
 using BrivoRo.Animo.Learning.Sensors;
 using BrivoRo.Animo.Learning.Sensors.Attention;
 using BrivoRo.Animo.Learning.Sensors.Grid;

@@ -1,5 +1,4 @@
 using BrivoRo.MicroMLAgents.Sensors;
-using BrivoRo.MicroMLAgents.Actuators;
 
 namespace Training
 {

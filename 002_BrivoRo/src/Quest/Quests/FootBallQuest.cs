@@ -1,8 +1,6 @@
 using BrivoRo.Animo;
-using BrivoRo.Animo.Intents;
 using BrivoRo.Animo.Objects.Ball;
 using BrivoRo.Animo.Objects.QuestMarker;
-using UnityEngine;
 
 namespace Quest.Quests
 {

@@ -2,7 +2,6 @@ using BrivoRo.Animo;
 using BrivoRo.Animo.Objects.PaintBrush;
 using BrivoRo.Animo.Objects.QuestMarker;
 using BrivoRo.Animo.Objects.WaterGun;
-using BrivoRo.Animo.Tools;
 using UnityEngine;
 
 namespace Quest.Quests

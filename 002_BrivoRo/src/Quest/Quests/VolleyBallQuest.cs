@@ -2,7 +2,6 @@ using BrivoRo.Animo;
 using BrivoRo.Animo.Objects.Ball;
 using BrivoRo.Animo.Objects.Paint;
 using BrivoRo.Animo.Objects.QuestMarker;
-using UnityEngine;
 
 namespace Quest.Quests
 {
