@@ -346,7 +346,7 @@ public class TrainingGraph : AnimoUIElement {
       // StartAtZero, the first real checkpoint is never chosen by hover.
       if (targetPositionIndex > PaddingPrefix) {
         var checkpointId = targetPositionIndex - PaddingPrefix;
-        TargetCheckpoint = _checkpoints[(int)checkpointId];
+        TargetCheckpoint = _checkpoints[checkpointId];
       } else {
         TargetCheckpoint = _zeroCheckpoint;
       }
