@@ -93,7 +93,7 @@ public class TrainingGraph : AnimoUIElement {
   /// </summary>
   public int PaddingPrefix => Mathf.Max(0, MinIncrements - _checkpoints.Count);
 
-  public int ZeroCheckpointOffet => StartAtZero ? 1 : 0;
+  public int ZeroCheckpointOffset => StartAtZero ? 1 : 0;
 
   public CheckpointData TargetCheckpoint { get; private set; }
 
@@ -246,7 +246,7 @@ public class TrainingGraph : AnimoUIElement {
 
     // The row count comes from the first real checkpoint. Later checkpoints with more reward
     // functions have their extra entries dropped, and those with fewer get 0.
-    var rewardCount = _checkpoints.Count > ZeroCheckpointOffet ? _checkpoints[ZeroCheckpointOffet].RewardFunctions.Count : 0;
+    var rewardCount = _checkpoints.Count > ZeroCheckpointOffset ? _checkpoints[ZeroCheckpointOffset].RewardFunctions.Count : 0;
     var xCount = IncrementCount;
     var yCount = rewardCount + 1;
     Destroy(GraphData);
