@@ -255,19 +255,19 @@ public class TrainingGraph : AnimoUIElement {
     var meanRewardBufferNegative = new float[xCount];
     var meanRewardBufferIgnore = new float[xCount];
 
-    for (var x = 0; x < rewardCount; ++x) {
+    for (var y = 0; y < rewardCount; ++y) {
       bool isPositiveMean = true;
-      for (var y = 0; y < _checkpoints.Count; ++y) {
-        var checkpoint = _checkpoints[y];
+      for (var x = 0; x < _checkpoints.Count; ++x) {
+        var checkpoint = _checkpoints[x];
         var meanReward = 0.0f;
-        if (x < checkpoint.RewardFunctions.Count) {
+        if (y < checkpoint.RewardFunctions.Count) {
           // The sign is taken from the last checkpoint that has this reward, and that sign then
           // applies to every column of the row.
-          isPositiveMean = checkpoint.RewardFunctions[x]?.Scale > 0;
-          meanReward = checkpoint.MeanRewardByIndex(x);
+          isPositiveMean = checkpoint.RewardFunctions[y]?.Scale > 0;
+          meanReward = checkpoint.MeanRewardByIndex(y);
         }
 
-        var xIndex = PaddingPrefix + y;
+        var xIndex = PaddingPrefix + x;
         // Padding columns stay 0. They are still fed to the smoothing filter along with the data.
         meanRewardBufferPositive[xIndex] = meanReward;
       }
@@ -284,8 +284,8 @@ public class TrainingGraph : AnimoUIElement {
           break;
       }
 
-      for (var y = 0; y < _checkpoints.Count; ++y) {
-        var xIndex = PaddingPrefix + y;
+      for (var x = 0; x < _checkpoints.Count; ++x) {
+        var xIndex = PaddingPrefix + x;
         var meanReward = meanRewardBufferPositive[xIndex];
 
         float r, g;
@@ -303,13 +303,13 @@ public class TrainingGraph : AnimoUIElement {
           g = Mathf.InverseLerp(MinY, MaxY, accumulatedMean);
           meanRewardBufferIgnore[xIndex] += meanReward;
         }
-        GraphData.SetPixel(xIndex, x, new Color(r, g, 0, 0));
+        GraphData.SetPixel(xIndex, y, new Color(r, g, 0, 0));
       }
     }
 
     // The last row holds the net total, positive stack plus negative stack, for each column.
-    for (var y = 0; y < _checkpoints.Count; ++y) {
-      var xIndex = PaddingPrefix + y;
+    for (var x = 0; x < _checkpoints.Count; ++x) {
+      var xIndex = PaddingPrefix + x;
       var accumulatedMean = meanRewardBufferNegative[xIndex] + meanRewardBufferIgnore[xIndex];
       var r = Mathf.InverseLerp(MinY, MaxY, accumulatedMean);
       GraphData.SetPixel(xIndex, rewardCount, new Color(r, 0, 0, 0));
