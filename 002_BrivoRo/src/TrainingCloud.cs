@@ -61,11 +61,11 @@ public class TrainingCloud : MonoBehaviour
     /// <summary>
     /// Returns null when no cloud owns the given level.
     /// </summary>
-    public int? GetCloudIndex(Level lastHitHitLevel)
+    public int? GetCloudIndex(Level level)
     {
         for (int i = 0; i < CloudLevels.Count; i++)
         {
-            if (CloudLevels[i].Level == lastHitHitLevel) 
+            if (CloudLevels[i].Level == level) 
                 return i;
         }
 
