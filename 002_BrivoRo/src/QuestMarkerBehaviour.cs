@@ -25,14 +25,14 @@ public class QuestMarkerBehaviour : GridObjectBehaviour
         Animator.TrySetBool(Anim_IsAnimoPickedUp, LevelEditor.Instance?.Dragger.DraggedObjectBehaviour is CharacterBehaviour);
 
         var state = (int)(QuestBehaviour == null ? QuestStates.Locked : QuestBehaviour.State);
-        var newState = QuestBehaviour == null ? -1 : QuestBehaviour.Options.QuestNumber;
+        var questNumber = QuestBehaviour == null ? -1 : QuestBehaviour.Options.QuestNumber;
         // The previous state is written only on a change, so the animator can tell which state it
         // came from.
         if (_lastState != state) Animator.TrySetInteger(Anim_PrevState, _lastState);
         _lastState = state;
 
         Animator.TrySetInteger(Anim_State, state);
-        Animator.TrySetInteger(Anim_QuestNumber, newState);
+        Animator.TrySetInteger(Anim_QuestNumber, questNumber);
     }
 
     /// <summary>
@@ -43,7 +43,7 @@ public class QuestMarkerBehaviour : GridObjectBehaviour
     {
         if (QuestBehaviour == null) return null;
         if (QuestBehaviour.State == QuestStates.Locked) return null;
-        var questNumber = QuestBehaviour.AddCharacter(this, characterBehaviour);
-        return (QuestBehaviour, questNumber);
+        var markerIndex = QuestBehaviour.AddCharacter(this, characterBehaviour);
+        return (QuestBehaviour, markerIndex);
     }
 }
