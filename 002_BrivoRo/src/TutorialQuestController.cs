@@ -190,14 +190,14 @@ public class TutorialQuestController : QuestIslandController
     /// Applies the tutorial side effect tagged on each dialogue phrase as it starts; untagged
     /// actions do nothing.
     /// </summary>
-    void PhraseActions(Dialogue arg1, DialoguePhrase arg2)
+    void PhraseActions(Dialogue dialogue, DialoguePhrase phrase)
     {
         var levelEditor = LevelEditor;
         var manager = levelEditor.LevelManager;
 
         int id = IntroCharacter.Id;
 
-        switch (arg2.Action)
+        switch (phrase.Action)
         {
             case global::PhraseActions.Tutorial_SelectAnimo:
                 levelEditor.GridSelection.SelectCharacter(id);
@@ -244,8 +244,8 @@ public class TutorialQuestController : QuestIslandController
     /// </summary>
     static void PutAnimoToSleep(LevelManager manager, CharacterAsset characterAsset)
     {
-        var (_, id) = manager.GetAgentLocation(characterAsset.Id);
-        if (id != null) return;
+        var (_, cloudLocation) = manager.GetAgentLocation(characterAsset.Id);
+        if (cloudLocation != null) return;
 
         if (manager.Mode != LevelManagerModes.Overworld) return;
         var cloudLevel = manager.TrainingCloud.CloudLevels[0];
