@@ -43,27 +43,27 @@ public class WaterWiltedFlowersQuestBehaviour : QuestBehaviour<WaterWiltedFlower
     
     public override void OnReset()
     {
-        foreach (WiltedFlowerObject treeLike in this.ActualWiltedFlowers)
+        foreach (WiltedFlowerObject wiltedFlower in this.ActualWiltedFlowers)
         {   
             // A revived flower has been transformed, so its result is removed; an untouched one is
             // removed directly.
-            if (treeLike != null && treeLike.WasDestroyedOrTransformed)
+            if (wiltedFlower != null && wiltedFlower.WasDestroyedOrTransformed)
             {
-                var transformedInto = treeLike.TransformedInto;
+                var transformedInto = wiltedFlower.TransformedInto;
                 if (transformedInto != null && !transformedInto.WasDestroyedOrTransformed)
                 {
-                    treeLike.TransformedInto.DestroyImmediate();
+                    wiltedFlower.TransformedInto.DestroyImmediate();
                 }
             }
-            else if (treeLike != null && !treeLike.WasDestroyedOrTransformed)
+            else if (wiltedFlower != null && !wiltedFlower.WasDestroyedOrTransformed)
             {
-                treeLike.DestroyImmediate();
+                wiltedFlower.DestroyImmediate();
             }
         }
         this.ActualWiltedFlowers.Clear();
 
 
-        using var _selectedTreeLikesPooled = PooledList<WiltedFlowerObject>.Acquire(out List<WiltedFlowerObject> selectedWiltedFlowers);
+        using var _selectedWiltedFlowersPooled = PooledList<WiltedFlowerObject>.Acquire(out List<WiltedFlowerObject> selectedWiltedFlowers);
         QuestAsset.SelectedWiltedFlowers.GetObjects(this.Island.OriginalGrid, selectedWiltedFlowers);
 
         foreach (WiltedFlowerObject selectedWiltedFlower in selectedWiltedFlowers)
