@@ -209,15 +209,15 @@ namespace Quest.Quests
             var originalBall = QuestAsset.SelectedBall.GetObject(Island.OriginalGrid);
             // ActualBall changes only if placing succeeds, either directly or after overlaps at
             // the original cell are fixed.
-            var blueBall = new BallObject()
+            var newBall = new BallObject()
             {
                 VariantId = originalBall.VariantId,
             };
 
             // This tries to let the ball stay on the physical segment, rather than freaking out about floating in the air.
-            if(Grid.PlaceOnImmediate(blueBall, originalBall.Transform) || 
-               TryFixOverlaps(blueBall, originalBall.Cell) && Grid.PlaceOnImmediate(blueBall, originalBall.Transform))
-                ActualBall = blueBall;
+            if(Grid.PlaceOnImmediate(newBall, originalBall.Transform) || 
+               TryFixOverlaps(newBall, originalBall.Cell) && Grid.PlaceOnImmediate(newBall, originalBall.Transform))
+                ActualBall = newBall;
         }
 
         /// <summary>

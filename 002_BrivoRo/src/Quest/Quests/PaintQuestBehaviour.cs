@@ -165,12 +165,12 @@ namespace Quest.Quests
                     ActualRedPaintBrush.DestroyImmediate();
 
                 var originalRedPaintBrush = QuestAsset.SelectedRedPaintBrush.GetObject(Island.OriginalGrid);
-                var blueRedPaintBrush=new RedPaintBrushObject();
+                var newRedPaintBrush=new RedPaintBrushObject();
 
                 // This tries to let the paint brush stay on the physical segment, rather than freaking out about floating in the air.
-                if(Grid.PlaceOnImmediate(blueRedPaintBrush, originalRedPaintBrush.Transform) || 
-                   TryFixOverlaps(blueRedPaintBrush, originalRedPaintBrush.Cell) && Grid.PlaceOnImmediate(blueRedPaintBrush, originalRedPaintBrush.Transform))
-                    ActualRedPaintBrush = blueRedPaintBrush;
+                if(Grid.PlaceOnImmediate(newRedPaintBrush, originalRedPaintBrush.Transform) || 
+                   TryFixOverlaps(newRedPaintBrush, originalRedPaintBrush.Cell) && Grid.PlaceOnImmediate(newRedPaintBrush, originalRedPaintBrush.Transform))
+                    ActualRedPaintBrush = newRedPaintBrush;
             }
             
             // Remove blue paint brush and replace it
@@ -181,12 +181,12 @@ namespace Quest.Quests
                     ActualBluePaintBrush.DestroyImmediate();
 
                 var originalBluePaintBrush = QuestAsset.SelectedBluePaintBrush.GetObject(Island.OriginalGrid);
-                var redBluePaintBrush=new BluePaintBrushObject();
+                var newBluePaintBrush=new BluePaintBrushObject();
 
                 // This tries to let the paint brush stay on the physical segment, rather than freaking out about floating in the air.
-                if(Grid.PlaceOnImmediate(redBluePaintBrush, originalBluePaintBrush.Transform) || 
-                   TryFixOverlaps(redBluePaintBrush, originalBluePaintBrush.Cell) && Grid.PlaceOnImmediate(redBluePaintBrush, originalBluePaintBrush.Transform))
-                    ActualBluePaintBrush = redBluePaintBrush;
+                if(Grid.PlaceOnImmediate(newBluePaintBrush, originalBluePaintBrush.Transform) || 
+                   TryFixOverlaps(newBluePaintBrush, originalBluePaintBrush.Cell) && Grid.PlaceOnImmediate(newBluePaintBrush, originalBluePaintBrush.Transform))
+                    ActualBluePaintBrush = newBluePaintBrush;
             }
 
             // Remove water gun and replace it
@@ -198,12 +198,12 @@ namespace Quest.Quests
                     ActualWaterGun.DestroyImmediate();
                 
                 var originalWg = QuestAsset.SelectedWaterGun.GetObject(Island.OriginalGrid);
-                var blueWg = new WaterGunObject();
+                var newWg = new WaterGunObject();
 
                 // This tries to let the water gun stay on the physical segment, rather than freaking out about floating in the air.
-                if(Grid.PlaceOnImmediate(blueWg, originalWg.Transform) || 
-                   TryFixOverlaps(blueWg, originalWg.Cell) && Grid.PlaceOnImmediate(blueWg, originalWg.Transform))
-                    ActualWaterGun = blueWg;
+                if(Grid.PlaceOnImmediate(newWg, originalWg.Transform) || 
+                   TryFixOverlaps(newWg, originalWg.Cell) && Grid.PlaceOnImmediate(newWg, originalWg.Transform))
+                    ActualWaterGun = newWg;
             }
             
             // Markers come off the grid only after their cells were used above to find the team
