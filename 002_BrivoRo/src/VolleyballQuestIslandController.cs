@@ -71,7 +71,7 @@ public class VolleyballQuestIslandController : QuestIslandController
 
         Vec2Int cell = DefaultBallSpawnPosition.ToAnimo().XZ;
 
-        var _ = PooledList<Vec3Int>.Acquire(out var candidateCells);
+        var pooledList = PooledList<Vec3Int>.Acquire(out var candidateCells);
         try
         {
             // Cells are visited nearest first out to distance 5, and the loop stops once 6 free
@@ -95,7 +95,7 @@ public class VolleyballQuestIslandController : QuestIslandController
         }
         finally
         {
-            _.Dispose();
+            pooledList.Dispose();
         }
     }
     
