@@ -242,7 +242,7 @@ public abstract class QuestBehaviour : MonoBehaviour
     {
         // Character ids are collected before Characters is cleared, since Initialize replaces the
         // marker and character lists.
-        using var markerPoolList = PooledList<int>.Acquire(out var characterIds);
+        using var pooledList = PooledList<int>.Acquire(out var characterIds);
 
         foreach (var character in Characters) {
             if (character != null)
