@@ -194,7 +194,7 @@ public class SparseTutorialChapter : TutorialChapter
                 if (it.Grid.GetGroundMaterialAt(it.Cell) == GroundMaterials.Lava) continue; // ignore crystals in lava
 
                 crystalPool.List.Add(c);
-            };
+            }
 
             // Each check returns the accumulated time in that state, or null when the condition no
             // longer holds; a non-null result restarts the loop so only one reminder is handled
