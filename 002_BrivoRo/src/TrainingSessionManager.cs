@@ -43,7 +43,6 @@ public class TrainingSessionManager
         var agentList = new List<AgentData>();
         foreach (var characterObject in level.SavedGrid.Characters)
         {
-            {
             var characterId = characterObject.CharacterId;
             // Characters with id below 1 are skipped and not trained.
             if (characterId < 1) continue; // no new agents supported right now.
@@ -59,7 +58,6 @@ public class TrainingSessionManager
 
             
             agentList.Add(agent);
-            }
         }
 
         var session = new TrainingSession(level, agentList);
