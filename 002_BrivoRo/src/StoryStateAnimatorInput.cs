@@ -13,7 +13,7 @@ public class StoryStateAnimatorInput : MonoBehaviour
     void Update()
     {
         // A preview state set in the inspector overrides the saved story state.
-        StoryState = !!PreviewStoryState ? PreviewStoryState : CommonSaveData.GetCurrentStoryState();
+        StoryState = PreviewStoryState ? PreviewStoryState : CommonSaveData.GetCurrentStoryState();
 
         // Passes 0 to the animator when there is no story state.
         Animator.TrySetInteger(Anim_StoryState, StoryState?.AnimationId ?? 0);
