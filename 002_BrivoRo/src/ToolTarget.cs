@@ -50,7 +50,7 @@ public struct ToolTarget {
     {
         // When both a floor and a block are hit, the nearer hit wins. An object hit is used only
         // when no block or floor was hit.
-        Vec2Int? cell = raycast switch
+        return raycast switch
         {
             {DidHitBlock: true, DidHitFloor: true} when
                 raycast.HitFloorDistance < raycast.HitBlockDistance => raycast.HitFloorCell!.Value,
@@ -59,6 +59,5 @@ public struct ToolTarget {
             {DidHitObject: true} => raycast.HitGridObject?.Cell,
             _ => null,
         };
-        return cell;
     }
 }
