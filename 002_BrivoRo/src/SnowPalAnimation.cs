@@ -72,7 +72,7 @@ public class SnowPalAnimation : ActorAnimation
         Animator.TrySetInteger(Anim_State, (int)SnowPal.State);
 
         // Health runs from 1 at zero hits down to 0 at three hits, and goes negative beyond that.
-        Animator.TrySetFloat(Anim_Health, 1f - SnowPal.HitCount / 3f);
+        Animator.TrySetFloat(Anim_Health, 1f - SnowPal.HitCount / (float)SnowPalObject.MaxHits);
         Animator.TrySetBool(Anim_IsSleeping, SnowPal.IsSleeping);
     }
 
