@@ -251,9 +251,9 @@ public class TrainingGraph : AnimoUIElement {
     var yCount = rewardCount + 1;
     Destroy(GraphData);
     GraphData = new Texture2D(xCount, yCount, TextureFormat.RGBA32, 0, true);
-    var meanRewardBufferPositive = new float[xCount];
-    var meanRewardBufferNegative = new float[xCount];
-    var meanRewardBufferIgnore = new float[xCount];
+    var rowMeanRewards = new float[xCount];
+    var positiveStack = new float[xCount];
+    var negativeStack = new float[xCount];
 
     for (var y = 0; y < rewardCount; ++y) {
       bool isPositiveMean = true;
@@ -269,39 +269,39 @@ public class TrainingGraph : AnimoUIElement {
 
         var xIndex = PaddingPrefix + x;
         // Padding columns stay 0. They are still fed to the smoothing filter along with the data.
-        meanRewardBufferPositive[xIndex] = meanReward;
+        rowMeanRewards[xIndex] = meanReward;
       }
 
       switch (SmoothingMode) {
         case TrainingGraphSmoothingMode.Threshold:
           // Compares the full column count, padding included, with the threshold, not the
           // checkpoint count.
-          if(meanRewardBufferPositive.Length < SmoothingThreshold)
+          if(rowMeanRewards.Length < SmoothingThreshold)
             break;
           goto case TrainingGraphSmoothingMode.Always;
         case TrainingGraphSmoothingMode.Always:
-          meanRewardBufferPositive = _smoothingFilter.Process(meanRewardBufferPositive);
+          rowMeanRewards = _smoothingFilter.Process(rowMeanRewards);
           break;
       }
 
       for (var x = 0; x < _checkpoints.Count; ++x) {
         var xIndex = PaddingPrefix + x;
-        var meanReward = meanRewardBufferPositive[xIndex];
+        var meanReward = rowMeanRewards[xIndex];
 
         float r, g;
         // Positive rewards stack upward from 0 in one buffer and negative rewards stack downward
         // in another. Each pixel stores the band's lower edge in r and upper edge in g, both
         // normalized to MinY..MaxY.
         if (isPositiveMean) {
-          var accumulatedMean = meanRewardBufferNegative[xIndex];
+          var accumulatedMean = positiveStack[xIndex];
           r = Mathf.InverseLerp(MinY, MaxY, accumulatedMean);
           g = Mathf.InverseLerp(MinY, MaxY, accumulatedMean + meanReward);
-          meanRewardBufferNegative[xIndex] += meanReward;
+          positiveStack[xIndex] += meanReward;
         } else {
-          var accumulatedMean = meanRewardBufferIgnore[xIndex];
+          var accumulatedMean = negativeStack[xIndex];
           r = Mathf.InverseLerp(MinY, MaxY, accumulatedMean + meanReward);
           g = Mathf.InverseLerp(MinY, MaxY, accumulatedMean);
-          meanRewardBufferIgnore[xIndex] += meanReward;
+          negativeStack[xIndex] += meanReward;
         }
         GraphData.SetPixel(xIndex, y, new Color(r, g, 0, 0));
       }
@@ -310,7 +310,7 @@ public class TrainingGraph : AnimoUIElement {
     // The last row holds the net total, positive stack plus negative stack, for each column.
     for (var x = 0; x < _checkpoints.Count; ++x) {
       var xIndex = PaddingPrefix + x;
-      var accumulatedMean = meanRewardBufferNegative[xIndex] + meanRewardBufferIgnore[xIndex];
+      var accumulatedMean = positiveStack[xIndex] + negativeStack[xIndex];
       var r = Mathf.InverseLerp(MinY, MaxY, accumulatedMean);
       GraphData.SetPixel(xIndex, rewardCount, new Color(r, 0, 0, 0));
     }
