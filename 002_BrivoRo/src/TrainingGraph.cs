@@ -325,9 +325,8 @@ public class TrainingGraph : AnimoUIElement {
   private void UpdateGuideline() {
     var targetPosition = -1f;
     var isAgentTraining = TrainingSessionManager.Instance.IsAgentTraining(AgentId);
-    // Without hover, the target is the newest checkpoint unless the agent is known not to be
-    // training. The null result of IsAgentTraining counts as training.
-    TargetCheckpoint = _checkpoints.Count >= 1 && isAgentTraining != false ? _checkpoints[^1] : default;
+    // Without hover, the target is the newest checkpoint while the agent is training.
+    TargetCheckpoint = _checkpoints.Count >= 1 && isAgentTraining ? _checkpoints[^1] : default;
 
     if (IsHovered) {
       var screenPosition = Pointer.current.position.ReadValue();
