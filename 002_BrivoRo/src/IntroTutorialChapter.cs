@@ -1,12 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using BrivoRo.Animo;
-using BrivoRo.Animo.Data;
-using BrivoRo.Animo.Numerics;
-using BrivoRo.Animo.Objects.Character;
-using BrivoRo.Animo.Rewards;
-using BrivoRo.Animo.Rewards.Categories;
-using BrivoRo.Animo.Unity.UI;
 using UnityEngine;
 using UnityEngine.Playables;
 

@@ -1,16 +1,11 @@
 using System;
 using System.Collections.Generic;
 using FMODUnity;
-using Newtonsoft.Json;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Data;
 using BrivoRo.Animo.Data.Database;
-using BrivoRo.Animo.Numerics;
 using UnityEngine;
-using UnityEngine.Playables;
 using UnityEngine.Serialization;
-using UnityEngine.Timeline;
-using Random = UnityEngine.Random;
 
 /// <summary>
 /// SaveId is overwritten with the asset name on validate, so renaming the asset changes the level's

@@ -1,15 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using FMODUnity;
-using Newtonsoft.Json;
 using TMPro;
-using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Numerics;
-using BrivoRo.Animo.Objects;
-using BrivoRo.Animo.Objects.Character;
-using BrivoRo.Animo.Serialization;
 using BrivoRo.Animo.Tools;
 using BrivoRo.Animo.Unity;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System.Linq;
 using Cinemachine;
-using BrivoRo.Animo;
 using UnityEngine;
 
 /// <summary>

@@ -1,6 +1,4 @@
 using System;
-using FMODUnity;
-using BrivoRo.Animo;
 using UnityEngine;
 
 public class IslandScoreboard : MonoBehaviour

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using BrivoRo.Animo.Numerics;
-using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Objects.Obstacle;
 using BrivoRo.Animo.Tools;

@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
 
 [Serializable]

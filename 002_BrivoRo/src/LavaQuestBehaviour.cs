@@ -1,9 +1,7 @@
 using BrivoRo.Animo.Objects.Axe;
 using BrivoRo.Animo.Objects.BlockMaker;
-using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.Crystal;
 using System.Collections.Generic;
-using System.Linq;
 using BrivoRo.Animo.Tools;
 
 /// <summary>

@@ -1,11 +1,9 @@
 using UnityEngine;
-using System.Collections.Generic;
 
 using BrivoRo.Animo;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Tools;
-using BrivoRo.MicroMLAgents.Inference;
 using Debug = UnityEngine.Debug;
 
 /// <summary>

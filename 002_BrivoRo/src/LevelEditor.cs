@@ -8,9 +8,7 @@ using BrivoRo.Animo.Unity.GridEditor;
 using BrivoRo.Animo.Unity.UI;
 using UnityEngine;
 using UnityEngine.Serialization;
-using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
-using UnityEngine.EventSystems;
 
 public class LevelEditor : MonoBehaviour
 {

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-using BrivoRo.Animo.Tools;
 using BrivoRo.Animo.Unity.UI;
 
 public class LevelEditorButton : AnimoButtonElement

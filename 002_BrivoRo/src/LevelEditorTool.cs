@@ -1,4 +1,3 @@
-using BrivoRo.Animo.Tools;
 using System.Collections.Generic;
 using BrivoRo.Animo;
 

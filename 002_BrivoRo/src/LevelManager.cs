@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using JetBrains.Annotations;
-using BrivoRo.Animo;
-using BrivoRo.Animo.Data;
 using BrivoRo.Animo.Objects.Character;
-using BrivoRo.Animo.Unity.UI;
 using UnityEngine;
 
 /// <summary>

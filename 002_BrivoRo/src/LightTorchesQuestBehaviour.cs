@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.Fire;

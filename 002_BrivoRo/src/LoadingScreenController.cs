@@ -1,12 +1,8 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.Text;
-using FMODUnity;
-using JetBrains.Annotations;
 using Newtonsoft.Json.Linq;
 using TMPro;
-using BrivoRo.Animo;
 using BrivoRo.Animo.Unity.UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;

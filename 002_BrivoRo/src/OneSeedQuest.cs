@@ -1,6 +1,3 @@
-using BrivoRo.Animo.Constants;
-using BrivoRo.Animo.Objects.Tree;
-
 /// <summary>
 ///     The QuestAsset for the OneSeedQuest.
 /// </summary>

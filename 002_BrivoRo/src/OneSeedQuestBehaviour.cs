@@ -1,10 +1,5 @@
-using System;
-using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
-using BrivoRo.Animo.Objects.Tree;
-using BrivoRo.Animo.Objects.WiltedFlower;
 using BrivoRo.Animo.Tools;
-using UnityEngine;
 
 /// The QuestBehaviour for the OneSeedQuest
 public class OneSeedQuestBehaviour : QuestBehaviour<OneSeedQuest>

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
-using BrivoRo.Animo;
 using BrivoRo.Animo.Data.Database.Tables;
-using UnityEngine;
 
 /// <summary>
 /// Observer for the island level: loads island assets into the shared Level, saves on close and

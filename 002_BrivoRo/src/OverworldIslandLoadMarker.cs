@@ -1,8 +1,3 @@
-using BrivoRo.Animo;
-using BrivoRo.Animo.Constants;
-using BrivoRo.Animo.Objects.Character;
-using BrivoRo.Animo.Tools;
-using BrivoRo.Animo.Unity;
 using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.Timeline;

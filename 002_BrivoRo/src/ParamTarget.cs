@@ -1,5 +1,4 @@
 using System;
-using FMODUnity;
 
 // Fmod Event attached to parameters and values to set
 [Serializable]

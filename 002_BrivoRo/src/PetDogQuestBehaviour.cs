@@ -1,9 +1,5 @@
-using System;
-using System.Linq;
-using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.Dog;
 using BrivoRo.Animo.Tools;
-using UnityEngine;
 
 public class PetDogQuestBehaviour : QuestBehaviour<PetDogQuest>
 {

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Intents;

@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Intents;
-using BrivoRo.Animo.Objects.Ball;
 using BrivoRo.Animo.Tools;
 using UnityEngine;
 using UnityEngine.Serialization;
-using Vec3Int = BrivoRo.Animo.Numerics.Vec3Int;
 
 /// <summary>
 /// Animates a held object along the path of its roll or arc intent during a turn, spinning the

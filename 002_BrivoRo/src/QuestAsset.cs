@@ -1,9 +1,7 @@
 using System;
 using JetBrains.Annotations;
 using BrivoRo.Animo;
-using BrivoRo.Animo.Objects;
 using BrivoRo.Animo.Objects.QuestMarker;
-using BrivoRo.Animo.Unity;
 using UnityEngine;
 
 /// <summary>
