@@ -41,7 +41,7 @@ public class LevelEditor : MonoBehaviour
     public static LevelEditor Instance { get; set; }
     public GridObjectBehaviour HoveredBehaviour => CurrentTool?.Target?.ObjectBehaviour;
     public LevelEditorTool CurrentTool { get; set; }
-    public LevelEditorTools CurrentToolType => (LevelEditorTools)(CurrentTool?.ToolType ?? LevelEditorTools.None);
+    public LevelEditorTools CurrentToolType => CurrentTool?.ToolType ?? LevelEditorTools.None;
     public GridRaycaster Raycaster => GridInteraction.Raycaster;
 
     private List<LevelEditorTool> _tools;
@@ -338,8 +338,7 @@ public class LevelEditor : MonoBehaviour
         if (tool == null)
             return false;
         
-        var toolResult = tool.Interact(gesture, ref lastHit, mouseButton);
-        return toolResult;
+        return tool.Interact(gesture, ref lastHit, mouseButton);
     }
 
     /// <summary>
