@@ -205,12 +205,10 @@ public abstract class ProjectileBehaviour : HoldableObjectBehaviour
             case ProjectileIntent.PathPointTypes.MoveToTile:
             case ProjectileIntent.PathPointTypes.RollingMiddle:
                 var moveToWorldPos = level.View.GridToWorldPosition(pathPoint.Position, GroundCoordinateTypes.Floor);
-                var position1 = moveToWorldPos + Vector3.up * _ballRadius;
-                return position1;
+                return moveToWorldPos + Vector3.up * _ballRadius;
             case ProjectileIntent.PathPointTypes.Point:
                 var pointWorldPos = level.View.GridToWorldPosition(pathPoint.Position, GroundCoordinateTypes.Raw);
-                var position = pointWorldPos + Vector3.up * _ballRadius;
-                return position;
+                return pointWorldPos + Vector3.up * _ballRadius;
             case ProjectileIntent.PathPointTypes.ArcMiddle:
                 var lineWorldPos = level.View.GridToWorldPosition(pathPoint.Position, GroundCoordinateTypes.Raw) + Vector3.up * _ballRadius;
                 // An arc middle lies halfway between its own raw position and the previous point,
