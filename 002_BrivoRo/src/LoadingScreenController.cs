@@ -144,10 +144,10 @@ public class LoadingScreenController : MonoBehaviour
         UpdateButtonVisibility();
 
         // Any audio override left over from a game scene is cancelled on the title screen.
-        var overridenAudio = AudioManager.Instance?.Override;
+        var overriddenAudio = AudioManager.Instance?.Override;
 
-        if (overridenAudio != null)
-            AudioManager.CancelOverride(overridenAudio);
+        if (overriddenAudio != null)
+            AudioManager.CancelOverride(overriddenAudio);
 
         var state = AnimoSystem.SystemState;
         
