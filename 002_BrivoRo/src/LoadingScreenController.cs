@@ -167,7 +167,7 @@ public class LoadingScreenController : MonoBehaviour
              state == AnimoSystemStates.InitializingAnalytics);
 
         // ReSharper disable once ConvertSwitchStatementToSwitchExpression (it's not happy sometimes)
-        string s = state switch
+        string statusText = state switch
         {
             AnimoSystemStates.InitializingAnalytics => "Initializing Analytics",
             AnimoSystemStates.Installing            => RuntimeTrainerInstaller.Phase switch
@@ -183,8 +183,8 @@ public class LoadingScreenController : MonoBehaviour
             _                                       => null
         };
 
-        InstallationText.text = s;
-        InstallationText.gameObject.SetActive(s != null);
+        InstallationText.text = statusText;
+        InstallationText.gameObject.SetActive(statusText != null);
         InstallationBar.gameObject.SetActive(state == AnimoSystemStates.Installing);
         InstallationBar.value = RuntimeTrainerInstaller.GetProgress();
         
