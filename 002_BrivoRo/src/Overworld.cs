@@ -60,9 +60,9 @@ public class Overworld : LevelObserver
             // Destroy already unlocked characters:
             var list = Level.Grid.Characters.ToList();
 
-            foreach (var cho in list)
+            foreach (var character in list)
             {
-                if (CommonSaveData.IsCharacterUnlocked(cho.CharacterId)) cho.DestroyImmediate();
+                if (CommonSaveData.IsCharacterUnlocked(character.CharacterId)) character.DestroyImmediate();
             }
         }
 
@@ -110,14 +110,14 @@ public class Overworld : LevelObserver
 
     private void SaveLevel()
     {
-        LevelTable lt = AnimoSystem.Database.Levels;
+        LevelTable levels = AnimoSystem.Database.Levels;
 
         // The first save of an island creates its record with the asset's save id.
-        var dt = lt.Get(CurrentIslandAsset.SaveId) ?? new() { Id = CurrentIslandAsset.SaveId };
+        var data = levels.Get(CurrentIslandAsset.SaveId) ?? new() { Id = CurrentIslandAsset.SaveId };
 
-        dt.SavedGrid = Level.Grid;
+        data.SavedGrid = Level.Grid;
 
-        lt.Update(dt);
+        levels.Update(data);
     }
 
     public void Play()
@@ -138,61 +138,61 @@ public class Overworld : LevelObserver
 
             foreach (var test in CurrentIslandAsset.AnimationTest.AnimoTests)
             {
-                var com = test.Commands;
+                var commands = test.Commands;
 
                 // Past the end of a script, characters receive a blank action.
-                var next = com.Count <= step
+                var next = commands.Count <= step
                     ? BrivoRo.Animo.Objects.Character.CharacterObject.Actions.Blank
-                    : com[step];
+                    : commands[step];
 
-                var cho = level.Controller.GetCharacterBehaviour(test.Id);
+                var characterBehaviour = level.Controller.GetCharacterBehaviour(test.Id);
 
-                if (cho == null)
+                if (characterBehaviour == null)
                     continue;
 
-                cho.Character.NextAction = next;
+                characterBehaviour.Character.NextAction = next;
             }
 
             foreach (var test in CurrentIslandAsset.AnimationTest.DogTests)
             {
-                var com = test.Commands;
+                var commands = test.Commands;
 
                 var next = new DogTestInstruction.DecisionPair(){ Enabled = false};
 
-                if (com.Count > step)
-                    next = com[step];
+                if (commands.Count > step)
+                    next = commands[step];
 
-                var cho = level.Grid.GetObjectById<BrivoRo.Animo.Objects.Dog.DogObject>(test.Id.InstanceId);
+                var dog = level.Grid.GetObjectById<BrivoRo.Animo.Objects.Dog.DogObject>(test.Id.InstanceId);
 
-                if (cho == null)
+                if (dog == null)
                     continue;
 
                 // Disabled steps leave the previous override in place.
                 if (!next.Enabled)
                     continue;
                 
-                cho.firstActionOverride = next.First;
-                cho.secondActionOverride = next.Second;
+                dog.firstActionOverride = next.First;
+                dog.secondActionOverride = next.Second;
             }
             
             foreach (var test in CurrentIslandAsset.AnimationTest.SnowpalTests)
             {
-                var com = test.Commands;
+                var commands = test.Commands;
 
                 var next = new SnowpalTestInstruction.Command(){ Enabled = false};
 
-                if (com.Count > step)
-                    next = com[step];
+                if (commands.Count > step)
+                    next = commands[step];
 
-                var cho = level.Grid.GetObjectById<BrivoRo.Animo.Objects.SnowPal.SnowPalObject>(test.Id.InstanceId);
+                var snowpal = level.Grid.GetObjectById<BrivoRo.Animo.Objects.SnowPal.SnowPalObject>(test.Id.InstanceId);
 
-                if (cho == null)
+                if (snowpal == null)
                     continue;
 
                 if (!next.Enabled)
                     continue;
                 
-                cho.ActionOverride = next.Actions;
+                snowpal.ActionOverride = next.Actions;
             }
         }
         
