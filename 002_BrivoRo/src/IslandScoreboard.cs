@@ -22,7 +22,7 @@ public class IslandScoreboard : MonoBehaviour
     {
         // Zero maps to 10, presumably a separate slot in the digit material, so 0 does not collide
         // with the material's index 0.
-        static int fh(int value) => value == 0 ? 10 : value;
+        static int DigitSlot(int value) => value == 0 ? 10 : value;
         
         var redOnesValue = RedScore % 10;
         // Only two digits are shown: a score of 123 displays as 2 and 3. A negative score gives
@@ -34,9 +34,9 @@ public class IslandScoreboard : MonoBehaviour
 
         // Renderer.material instantiates a per-renderer material copy on first access, so digits
         // do not leak into the shared asset.
-        RedOnesRenderer.material.SetInt(_numberParamId, fh(redOnesValue));
-        RedTensRenderer.material.SetInt(_numberParamId, fh(redTensValue));
-        BlueOnesRenderer.material.SetInt(_numberParamId, fh(blueOnesValue));
-        BlueTensRenderer.material.SetInt(_numberParamId, fh(blueTensValue));
+        RedOnesRenderer.material.SetInt(_numberParamId, DigitSlot(redOnesValue));
+        RedTensRenderer.material.SetInt(_numberParamId, DigitSlot(redTensValue));
+        BlueOnesRenderer.material.SetInt(_numberParamId, DigitSlot(blueOnesValue));
+        BlueTensRenderer.material.SetInt(_numberParamId, DigitSlot(blueTensValue));
     }
 }
