@@ -158,8 +158,8 @@ public class ItemTool : LevelEditorTool
             
             // Iterates over a pooled copy because RemoveFromGridImmediate changes the cell's
             // object list during the loop.
-            using var pyl = Grid.GetObjectsAt(position).GetPooledCopy();
-            foreach (var it in pyl.List)
+            using var pooledObjects = Grid.GetObjectsAt(position).GetPooledCopy();
+            foreach (var it in pooledObjects.List)
             {
                 if (!Grid.CanOverlap(it.TypeId, itemId))
                     Grid.RemoveFromGridImmediate(it);
