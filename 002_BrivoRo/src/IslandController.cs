@@ -277,17 +277,17 @@ public class IslandController : MonoBehaviour
             }
 
             var focusTime = PrefabLibrary.Instance.DiscoveryTimeSecs;
-            var dialogue = PrefabLibrary.Instance.DiscoveryDialogues;
+            var dialogues = PrefabLibrary.Instance.DiscoveryDialogues;
             // DiscoveryTimer is nullable. If it were ever null, this comparison would be false and
             // hints would stop.
             if (DiscoveryTimer > focusTime)
             {
-                var characterOnTime = HighlightedItems.PickRandom();
-                if(characterOnTime != null) 
-                    LevelEditor.Instance?.CameraController.Focus(characterOnTime, PrefabLibrary.Instance.DiscoveryZoom);
+                var highlightedItem = HighlightedItems.PickRandom();
+                if(highlightedItem != null) 
+                    LevelEditor.Instance?.CameraController.Focus(highlightedItem, PrefabLibrary.Instance.DiscoveryZoom);
                 
-                var text = dialogue.PickRandom();
-                DialogueManager.Instance.TriggerDialogue(text, true);
+                var hintDialogue = dialogues.PickRandom();
+                DialogueManager.Instance.TriggerDialogue(hintDialogue, true);
                 DiscoveryTimer = 0;
             }
             
