@@ -29,12 +29,12 @@ public class LimitFollowTarget : MonoBehaviour
         // Target distances from 0 to MaxTargetDistance map onto 0 to 1; e.g. with linear curves, 5
         // of 10 gives an offset of 0.5 * MaxDistance.
         var t = Mathf.InverseLerp(0f, MaxTargetDistance, mag);
-        var lft = LerpCurve.Evaluate(Mathf.Clamp01(t));
+        var curvedT = LerpCurve.Evaluate(Mathf.Clamp01(t));
         // The curve is applied twice on purpose, so shaping compounds; a linear curve leaves the
         // value unchanged.
-        var lt = LerpCurve.Evaluate(lft) * MaxDistance;
+        var offsetDistance = LerpCurve.Evaluate(curvedT) * MaxDistance;
 
         // Offset is in local space around the home position captured in Awake.
-        transform.localPosition = Home + (targetPositionLocal.normalized * lt);
+        transform.localPosition = Home + (targetPositionLocal.normalized * offsetDistance);
     }
 }
