@@ -344,10 +344,10 @@ public class LevelManager : MonoBehaviour
     {
         for (var i = 0; i < TrainingCloud.CloudLevels.Count; i++)
         {
-            var cl = TrainingCloud.CloudLevels[i];
+            var cloudLevel = TrainingCloud.CloudLevels[i];
             
             // Remove from saved levels
-            var saved = cl.LevelData?.SavedGrid.GetCharacter(characterId);
+            var saved = cloudLevel.LevelData?.SavedGrid.GetCharacter(characterId);
             saved?.DestroyImmediate();
         }
     }
