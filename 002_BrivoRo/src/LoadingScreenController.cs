@@ -162,10 +162,6 @@ public class LoadingScreenController : MonoBehaviour
         BadDatabaseNotice.SetActive(state == AnimoSystemStates.BadDatabase);
         InstallErrorNotice.SetActive(state == AnimoSystemStates.FailedInitialization);
 
-        var showTextAndBar =
-            (state == AnimoSystemStates.Installing ||
-             state == AnimoSystemStates.InitializingAnalytics);
-
         // ReSharper disable once ConvertSwitchStatementToSwitchExpression (it's not happy sometimes)
         string statusText = state switch
         {
