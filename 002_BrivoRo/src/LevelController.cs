@@ -323,7 +323,6 @@ public class LevelController : MonoBehaviour
     public void TrySetFloorHeight(Vec2Int positionXZ, int? newFloorHeight)
     {
         using var pooledEvents = PooledList<BrivoRo.Animo.Intents.Intent>.Acquire(out var events);
-        using var pooledDestroyed = PooledList<GridObject>.Acquire(out var destroyed);
         Grid.TrySetFloorHeightAt(positionXZ, newFloorHeight, events);
     }
     
