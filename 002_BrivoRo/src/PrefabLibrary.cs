@@ -207,9 +207,9 @@ public class PrefabLibrary : ScriptableObject
         if (targetCategories == null)
             return null;
 
-        foreach (var crt in targetCategories.Infos)
-            if (crt.Id == target.Value.Id)
-                return crt.GetInfo();
+        foreach (var targetInfo in targetCategories.Infos)
+            if (targetInfo.Id == target.Value.Id)
+                return targetInfo.GetInfo();
 
         return null;
     }
