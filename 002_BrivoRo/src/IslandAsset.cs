@@ -89,8 +89,8 @@ public class IslandAsset : ScriptableObject
     {
         // Runs on every validate. It also migrates legacy names in the animo tests to numeric ids.
         SaveId = name;
-        foreach (CharacterTestInstruction ins in AnimationTest.AnimoTests)
-            ins.UpdateId();
+        foreach (CharacterTestInstruction instruction in AnimationTest.AnimoTests)
+            instruction.UpdateId();
     }
 }
 [Serializable]
