@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using BrivoRo.Animo.Game;
-
 namespace BrivoRo.Animo
 {
     /// <summary>

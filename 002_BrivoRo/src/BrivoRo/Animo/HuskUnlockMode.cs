@@ -1,4 +1,3 @@
-using BrivoRo.Animo.Unity.UI;
 using UnityEngine;
 
 namespace BrivoRo.Animo

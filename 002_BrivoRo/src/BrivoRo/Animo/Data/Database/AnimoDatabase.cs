@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Threading.Tasks;
-using I2.Loc.SimpleJSON;
 using Newtonsoft.Json;
 using BrivoRo.Animo.Data.Database.Internal;
 using BrivoRo.Animo.Data.Database.Tables;
-using BrivoRo.Animo.Rewards;
 using BrivoRo.Animo.Tools;
 using UnityEngine;
 

@@ -1,17 +1,9 @@
-using System;
-using System.Collections.Generic;
-
 using Febucci.UI;
 
 using UnityEngine;
 using UnityEngine.UI;
 
 using BrivoRo.Animo.Unity.UI;
-
-using FMODUnity;
-using System.Diagnostics.CodeAnalysis;
-
-using Random = UnityEngine.Random;
 
 namespace BrivoRo.Animo.Game.UI
 {

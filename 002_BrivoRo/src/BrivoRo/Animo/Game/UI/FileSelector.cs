@@ -1,12 +1,9 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 
 using UnityEngine;
 using UnityEngine.UI;
-
-using Random = System.Random;
 
 namespace BrivoRo.Animo.Game.UI
 {

@@ -1,5 +1,3 @@
-using System;
-using BrivoRo.Animo.Unity.UI;
 using UnityEngine.UI;
 
 namespace BrivoRo.Animo.Unity.UI

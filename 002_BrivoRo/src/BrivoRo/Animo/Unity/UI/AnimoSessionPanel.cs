@@ -3,11 +3,8 @@ using System.Linq;
 using TMPro;
 using BrivoRo.Animo.Data;
 using BrivoRo.Animo.Data.Database;
-using BrivoRo.Animo.Data.Database.Internal;
 using BrivoRo.Animo.Tools;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
-using Object = UnityEngine.Object;
 
 namespace BrivoRo.Animo.Unity.UI
 {

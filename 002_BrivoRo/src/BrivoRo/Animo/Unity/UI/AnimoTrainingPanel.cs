@@ -1,9 +1,5 @@
-using System.Linq;
-using BrivoRo.Animo.Data;
 using BrivoRo.Animo.Data.Database;
 using BrivoRo.Animo.Rewards;
-using BrivoRo.Animo.Unity;
-using TMPro;
 using UnityEngine;
 
 namespace BrivoRo.Animo.Unity.UI

@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
-using FMODUnity;
-using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Game.UI;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Rewards.Categories;
 using BrivoRo.Animo.Tools;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 

@@ -1,6 +1,5 @@
 using System;
 using BrivoRo.Animo.Objects.Character;
-using UnityEngine;
 
 namespace BrivoRo.Animo.Unity.UI
 {

@@ -1,12 +1,9 @@
 #region
-using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Data;
 using BrivoRo.Animo.Data.Database;
-using BrivoRo.Animo.Objects.Character;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
-using Debug=UnityEngine.Debug;
 #endregion
 
 namespace BrivoRo.Animo.Unity.UI {

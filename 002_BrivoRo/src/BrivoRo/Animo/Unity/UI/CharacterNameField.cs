@@ -1,7 +1,6 @@
 #region
 using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 #endregion
 
 namespace BrivoRo.Animo.Unity.UI {

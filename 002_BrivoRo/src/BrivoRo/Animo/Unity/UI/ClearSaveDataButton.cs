@@ -1,6 +1,4 @@
 using TMPro;
-using UnityEngine;
-using UnityEngine.UI;
 
 namespace BrivoRo.Animo.Unity.UI {
     /// <summary>

@@ -1,11 +1,7 @@
 #region
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using BrivoRo.Animo.Constants;
-using BrivoRo.Animo.Data;
-using BrivoRo.Animo.Learning.Sensors;
-using BrivoRo.Animo.Objects.Character;
 using UnityEngine;
 using UnityEngine.UI;
 using Debug = UnityEngine.Debug;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using TMPro;
-using BrivoRo.Animo.Constants;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using BrivoRo.Animo.Constants;
-using BrivoRo.Animo.Learning.Sensors;
 using UnityEngine;
 using UnityEngine.UI;
 

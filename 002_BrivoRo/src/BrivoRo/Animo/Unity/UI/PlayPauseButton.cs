@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using BrivoRo.Animo.Constants;
 using UnityEngine;
 
 namespace BrivoRo.Animo.Unity.UI

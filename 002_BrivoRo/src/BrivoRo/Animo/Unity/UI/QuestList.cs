@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using BrivoRo.Animo.Tools;
-using UnityEngine;
 
 namespace BrivoRo.Animo.Unity.UI
 {

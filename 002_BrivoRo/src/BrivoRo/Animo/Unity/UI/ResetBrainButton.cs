@@ -1,4 +1,3 @@
-using BrivoRo.Animo.Data;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,13 +1,8 @@
 using System;
 using JoshH.UI;
 using TMPro;
-using BrivoRo.Animo;
 using BrivoRo.Animo.Rewards;
-using BrivoRo.Animo.Rewards.Categories;
-using BrivoRo.Animo.Tools;
 using UnityEngine;
-using UnityEngine.InputSystem;
-using UnityEngine.UI;
 
 namespace BrivoRo.Animo.Unity.UI
 {

@@ -1,12 +1,8 @@
 using System;
 using System.Linq;
-using JoshH.UI;
-using BrivoRo.Animo;
 using BrivoRo.Animo.Rewards;
 using BrivoRo.Animo.Rewards.Categories;
 using UnityEngine;
-using UnityEngine.InputSystem;
-using UnityEngine.UI;
 
 namespace BrivoRo.Animo.Unity.UI
 {

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using JoshH.UI;
-using BrivoRo.Animo;
 using BrivoRo.Animo.Rewards;
 using BrivoRo.Animo.Rewards.Categories;
 using UnityEngine;

@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using JoshH.UI;
-using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Rewards;

@@ -1,18 +1,8 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Runtime.CompilerServices;
-using JoshH.UI;
-using BrivoRo.Animo;
-using BrivoRo.Animo.Rewards;
-using BrivoRo.Animo.Rewards.Categories;
 using BrivoRo.Animo.Tools;
-using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
-using Button = UnityEngine.UI.Button;
 
 namespace BrivoRo.Animo.Unity.UI
 {

@@ -1,5 +1,3 @@
-using JoshH.UI;
-using BrivoRo.Animo;
 using UnityEngine;
 using UnityEngine.UI;
 

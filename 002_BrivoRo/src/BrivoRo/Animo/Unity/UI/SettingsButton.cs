@@ -1,5 +1,3 @@
-using UnityEngine;
-
 namespace BrivoRo.Animo.Unity.UI
 {
 	public class SettingsButton : AnimoButtonElement

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using TMPro;
 using BrivoRo.Animo.Constants;
-using BrivoRo.Animo.Data.Database;
-using BrivoRo.Animo.Objects.Character;
 using UnityEngine;
 using UnityEngine.UI;
 

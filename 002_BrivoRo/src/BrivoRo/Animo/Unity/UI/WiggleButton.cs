@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using BrivoRo.Animo.Tools;
 using UnityEngine;
-using UnityEngine.Serialization;
 using UnityEngine.UI;
 
 namespace BrivoRo.Animo.Unity.UI

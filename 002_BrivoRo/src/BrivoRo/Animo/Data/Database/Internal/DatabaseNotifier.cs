@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BrivoRo.Animo.Data.Database.Tables;
 
 namespace BrivoRo.Animo.Data.Database.Internal
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using BrivoRo.Animo.Rewards;
-using BrivoRo.Animo.Tools;
 
 namespace BrivoRo.Animo.Data.Database.Tables {
     public class AgentTable : Table<int, AgentData> {

@@ -1,4 +1,3 @@
-
 namespace BrivoRo.Animo.Data.Database.Tables {
     public class LevelTable : Table<string, LevelData> {
         public LevelTable(AnimoDatabase database) : base(database) { }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using BrivoRo.Animo.Data.Database.Internal;
 
 namespace BrivoRo.Animo.Data.Database.Tables
