@@ -20,12 +20,12 @@ namespace BrivoRo.Animo.Data.Database.Tables {
         /// </summary>
         public override AgentData Delete(int id) {
             using var notifier = GetNotifier();
-            var rt = base.Delete(id);
+            var deleted = base.Delete(id);
             Checkpoints.DeleteAgentCheckpoints(id);
             // Also removes a checkpoint with timestamp 0, which DeleteAgentCheckpoints finds only
             // if it is cached.
             Checkpoints.Delete(new CheckpointId(id, 0));
-            return rt;
+            return deleted;
         }
     }
 }

@@ -29,8 +29,8 @@ namespace BrivoRo.Animo.Data.Database.Tables {
             if (agent == null)
                 throw new ArgumentException("Checkpoint Agent not found");
             // Inserts only. Replacing an existing checkpoint means deleting it first.
-            var getExisting = Get(cp.Id);
-            if (getExisting != null)
+            var existing = Get(cp.Id);
+            if (existing != null)
                 throw new Exception("Checkpoint already exists. Delete first if replacing");
             base.Update(cp);
             // An agent id of 0 is never indexed by agent, and an empty session id is never indexed

@@ -40,7 +40,7 @@ namespace BrivoRo.Animo.Data.Database.Tables
         /// </summary>
         public virtual TValue Update(TValue newItem)
         {
-            using var _ = GetNotifier();
+            using var notifier = GetNotifier();
             var oldItem = Get(GetId(newItem));
             var modificationType = ReferenceEquals(oldItem, newItem) ? ModificationType.Update 
                 : oldItem == null ? ModificationType.New : ModificationType.Overwrite;
@@ -51,18 +51,18 @@ namespace BrivoRo.Animo.Data.Database.Tables
             // Validation runs after the row is stored, so a throwing Validate leaves the new row
             // in the table; the queued notification is still flushed when the scope is disposed.
             Validate(newItem);
-            _.Notify(newItem, modificationType);
+            notifier.Notify(newItem, modificationType);
             return newItem;
         }
 
         public virtual TValue Delete(TKey id)
         {
-            using var _ = GetNotifier();
+            using var notifier = GetNotifier();
             var value = Get(id);
             // A missing id returns null and queues no notification.
             if (value == null) return null;
             _itemDict.Remove(id);
-            _.Notify(value, ModificationType.Delete);
+            notifier.Notify(value, ModificationType.Delete);
             return value;
         }
 
@@ -72,11 +72,11 @@ namespace BrivoRo.Animo.Data.Database.Tables
 
         public virtual void Clear()
         {
-            using var _ = GetNotifier();
+            using var notifier = GetNotifier();
             // Delete notifications are queued before the dictionary is emptied, while the
             // enumeration is still valid; subscribers get them only at flush, when the table is
             // already empty.
-            foreach (var value in this) _.Notify(value, ModificationType.Delete);
+            foreach (var value in this) notifier.Notify(value, ModificationType.Delete);
             _itemDict.Clear();
         }
         
