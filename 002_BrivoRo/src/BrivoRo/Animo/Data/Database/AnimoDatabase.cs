@@ -244,8 +244,7 @@ namespace BrivoRo.Animo.Data.Database {
             }
             
             string json = File.ReadAllText(path);
-            var checkpointData = JsonConvert.DeserializeObject<CheckpointData>(json, SerializerSettings);
-            return checkpointData;
+            return JsonConvert.DeserializeObject<CheckpointData>(json, SerializerSettings);
         }
 
         private void WriteCheckpointToDisk(CheckpointData cp) {

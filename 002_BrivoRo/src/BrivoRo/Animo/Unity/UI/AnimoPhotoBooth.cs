@@ -59,8 +59,7 @@ namespace BrivoRo.Animo.Unity.UI
                 if (prefab != null)
                 {
                     CurrentCharacter = Instantiate(prefab, Root);
-                    var huskId = TargetHuskId.Value;
-                    CurrentCharacter.InitializePhotoBooth(huskId);
+                    CurrentCharacter.InitializePhotoBooth(TargetHuskId.Value);
                     _spawnedCharacters.Add(TargetHuskId.Value, CurrentCharacter);
                 }
             }

@@ -133,8 +133,7 @@ namespace BrivoRo.Animo.Unity.UI
                 }
 
                 actionBox.IsShowing = true;
-                var action = asset.Actions[i];
-                actionBox.Action = action;
+                actionBox.Action = asset.Actions[i];
             }
 
             // Only unlocked variants are copied, so button i is the i-th unlocked variant, not

@@ -145,9 +145,7 @@ namespace BrivoRo.Animo.Unity.UI
             }
 
 
-            var selectorPos = Source.GetSelectorAnchor().position;
-            
-            SelectorAnchor.transform.position = selectorPos;
+            SelectorAnchor.transform.position = Source.GetSelectorAnchor().position;
 
             int? hovered = null;
             for (var i = 0; i < Buttons.Count; i++)

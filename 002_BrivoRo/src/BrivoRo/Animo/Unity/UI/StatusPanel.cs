@@ -94,8 +94,7 @@ namespace BrivoRo.Animo.Unity.UI
 			if (!characterBehaviour) return;
 
 			var characterAction = characterBehaviour.Character.ActionTaken;
-			var instance = PrefabLibrary.Instance;
-			var actionInfo = instance.GetActionInfo(characterAction);
+			var actionInfo = PrefabLibrary.Instance.GetActionInfo(characterAction);
 			if (ActionImage)
 				ActionImage.sprite = actionInfo.Icon;
 		}

@@ -141,8 +141,7 @@ namespace BrivoRo.Animo.Data.Database.Tables {
         public string GetLastSessionForAgent(int agentId) {
             if (!_checkpointsByAgent.ContainsKey(agentId))
                 return null;
-            var firstCp = _checkpointsByAgent[agentId].LastOrDefault();
-            return firstCp?.TrainingSessionId;
+            return _checkpointsByAgent[agentId].LastOrDefault()?.TrainingSessionId;
         }
 
         /// <summary>
