@@ -94,29 +94,29 @@ namespace BrivoRo.Animo.Unity.UI {
         private void OnZZZPressed() {
             if (LevelManager.Overworld.CurrentIslandAsset == PrefabLibrary.Instance.TutorialIsland) return;
             if (_characterId == null) return;
-            var char_island_id = LevelManager.GetAgentLocation(_characterId.Value).cloudLocation;
-            LevelManager.OpenCloud(char_island_id);
+            var charIsland = LevelManager.GetAgentLocation(_characterId.Value).cloudLocation;
+            LevelManager.OpenCloud(charIsland);
         }
 
         private void Update() {
             var level= LevelManager.Level;
             // With no loaded level there is no body, so the husk, attention and on-island flags
             // all read false.
-            var charobject= !level ? null : level.Controller.GetCharacterBehaviour(_characterId);
-            IsHusk = charobject && charobject.IsInHuskMode;
+            var characterBehaviour= !level ? null : level.Controller.GetCharacterBehaviour(_characterId);
+            IsHusk = characterBehaviour && characterBehaviour.IsInHuskMode;
 
             Animator.TrySetBool(Anim_IsActive, true);
             Animator.TrySetBool(Anim_IsHovered, IsHovered);
             // A non-null island id means the character has a training island; a box with no
             // character counts as having none.
-            int? isslot = _characterId is {} _charid ? LevelManager.GetAgentLocation(_charid).cloudLocation : null;
-            bool openisland= isslot != null;
-            bool trainingcloudisopen = LevelManager.Mode == LevelManagerModes.TrainingCloud;
+            int? cloudSlot = _characterId is {} charId ? LevelManager.GetAgentLocation(charId).cloudLocation : null;
+            bool hasCloudSlot= cloudSlot != null;
+            bool isTrainingCloudOpen = LevelManager.Mode == LevelManagerModes.TrainingCloud;
             // While the training cloud is open, the island being viewed does not show as training;
             // only the character's other island does.
-            Animator.TrySetBool(Anim_IsTraining, openisland && trainingcloudisopen ? LevelManager.TrainingCloud.CurrentIndex != isslot : openisland);
-            Animator.TrySetBool(Anim_RequiresAttention, isslot != null && charobject && charobject.IsHelpless);
-            Animator.TrySetBool(Anim_IsOnThisIsland, charobject);
+            Animator.TrySetBool(Anim_IsTraining, hasCloudSlot && isTrainingCloudOpen ? LevelManager.TrainingCloud.CurrentIndex != cloudSlot : hasCloudSlot);
+            Animator.TrySetBool(Anim_RequiresAttention, cloudSlot != null && characterBehaviour && characterBehaviour.IsHelpless);
+            Animator.TrySetBool(Anim_IsOnThisIsland, characterBehaviour);
             Animator.TrySetBool(Anim_IsSelectedTool, IsSelectedTool);
             Animator.TrySetBool(Anim_IsSelectedOnGrid, IsSelectedOnGrid);
             Animator.TrySetBool(Anim_IsHusk, IsHusk);

@@ -61,12 +61,12 @@ namespace BrivoRo.Animo.Unity.UI {
 
             var aid = AnimoUI.SelectedCharacterId;
             var level = LevelManager.Level;
-            var charobject = level? level.Controller.GetCharacterBehaviour(aid) : null;
-            bool hasBody = charobject != null;
-            var character = hasBody ? charobject.Character : null;
+            var characterBehaviour = level? level.Controller.GetCharacterBehaviour(aid) : null;
+            bool hasBody = characterBehaviour != null;
+            var character = hasBody ? characterBehaviour.Character : null;
             // A character with no body in the level never counts as a husk, so the regular right
             // side shows.
-            bool isHusk = hasBody && (charobject.IsInHuskMode || (character.ForceHeuristicBehaviour));
+            bool isHusk = hasBody && (characterBehaviour.IsInHuskMode || (character.ForceHeuristicBehaviour));
             if(AnimoRightSide) AnimoRightSide.SetActive(!isHusk);
             if(AutonimoRightSide) AutonimoRightSide.SetActive(isHusk);
 

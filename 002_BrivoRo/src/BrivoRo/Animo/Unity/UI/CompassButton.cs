@@ -51,7 +51,7 @@ namespace BrivoRo.Animo.Unity.UI {
         #endregion
         #region Private Properties
 
-        private bool IsCharTraining => AnimoUI.SelectedCharacterId is {} _charid && TrainingSessionManager.Instance.IsAgentTraining(_charid);
+        private bool IsCharTraining => AnimoUI.SelectedCharacterId is {} charId && TrainingSessionManager.Instance.IsAgentTraining(charId);
 
         private string GetDataDisplayName() {
             if (_data == null) return string.Empty;
