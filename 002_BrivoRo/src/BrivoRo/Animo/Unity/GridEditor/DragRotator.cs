@@ -132,12 +132,12 @@ namespace BrivoRo.Animo.Unity.GridEditor
             }
         }
 
-        public void OnScroll(Vector2 readValue)
+        public void OnScroll(Vector2 scrollDelta)
         {
             if (!UIState.Instance.IsCameraMoveEnabled)
                 return;
 
-            LevelEditor.CameraController.DeltaZoom += readValue;
+            LevelEditor.CameraController.DeltaZoom += scrollDelta;
         }
     }
 }

@@ -211,8 +211,8 @@ namespace BrivoRo.Animo.Unity.UI
             LevelEditor.GridInteraction.IsBlockedByUI = IsPanelOpen || HoveredElements.Count > 0;
 
             var (charId, huskId) = GetCurrentSelectedCharacter();
-            var showCharacter = PrefabLibrary.Instance.GetCharacterAsset(charId);
-            StatusPanel.IsShowing = uiState.IsAnimoStatusEnabled && showCharacter != null && !CharacterPanel.IsShowing && !ItemPanel.IsShowing;
+            var selectedCharacterAsset = PrefabLibrary.Instance.GetCharacterAsset(charId);
+            StatusPanel.IsShowing = uiState.IsAnimoStatusEnabled && selectedCharacterAsset != null && !CharacterPanel.IsShowing && !ItemPanel.IsShowing;
 
             PhotoBooth.TargetHuskId = huskId;
             PhotoBooth.CanSwap = !StatusPanel.IsShowingPanel;

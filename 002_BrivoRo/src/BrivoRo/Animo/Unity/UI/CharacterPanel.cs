@@ -52,7 +52,7 @@ namespace BrivoRo.Animo.Unity.UI {
 
         #region Event Callbacks
 
-        private void OnTabClick(PanelTabButton obj) => Tabs.CurrentTab = obj;
+        private void OnTabClick(PanelTabButton tabButton) => Tabs.CurrentTab = tabButton;
 
         #endregion
         

@@ -44,8 +44,8 @@ namespace BrivoRo.Animo.Unity.UI {
 
         #region Callbacks
 
-        private void OnCosmeticBoxClicked(CosmeticBox obj) {
-            OnCosmeticSelected?.Invoke(this, obj);
+        private void OnCosmeticBoxClicked(CosmeticBox box) {
+            OnCosmeticSelected?.Invoke(this, box);
         }
 
         #endregion

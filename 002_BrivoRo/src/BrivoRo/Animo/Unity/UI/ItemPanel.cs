@@ -97,16 +97,16 @@ namespace BrivoRo.Animo.Unity.UI
                 }
 
                 // Check visibility
-                var enumItem = items[i];
+                var itemAsset = items[i];
 
                 // Dev mode also shows unlocked items that are otherwise marked as not unlockable.
-                var isUnlocked = CommonSaveData.IsItemUnlocked(enumItem.ObjectType) &&
-                                 (enumItem.CanBeUnlocked || EditorPrefUtils.IsDevMode);
+                var isUnlocked = CommonSaveData.IsItemUnlocked(itemAsset.ObjectType) &&
+                                 (itemAsset.CanBeUnlocked || EditorPrefUtils.IsDevMode);
                 box.IsShowing = isUnlocked;
                 // Compares item types, so every variant of the selected item marks its box; it
                 // uses the id set in the previous frame.
                 box.IsSelected = ItemVariantId.Item == box.ItemVariantId?.Item;
-                box.SetItem(enumItem.GetVariantId());
+                box.SetItem(itemAsset.GetVariantId());
             }
 
             //
@@ -125,15 +125,15 @@ namespace BrivoRo.Animo.Unity.UI
 
             for (var i = 0; i < ActionBadges.Count; i++)
             {
-                var actionBox = ActionBadges[i];
+                var actionBadge = ActionBadges[i];
                 if (i >= asset.Actions.Count)
                 {
-                    actionBox.IsShowing = false;
+                    actionBadge.IsShowing = false;
                     continue;
                 }
 
-                actionBox.IsShowing = true;
-                actionBox.Action = asset.Actions[i];
+                actionBadge.IsShowing = true;
+                actionBadge.Action = asset.Actions[i];
             }
 
             // Only unlocked variants are copied, so button i is the i-th unlocked variant, not

@@ -25,20 +25,20 @@ namespace BrivoRo.Animo.Unity.UI
             var questAssets = islandData.QuestAssets;
             // This sorts a pooled copy, so the island's own quest order is never changed.
             // Disposing the copy at the end of the scope returns it to the pool.
-            using var questIndicesPacked = questAssets.GetPooledCopy(it => it);
+            using var sortedQuests = questAssets.GetPooledCopy(it => it);
 
-            questIndicesPacked.List.Sort(QuestSortComparison);
+            sortedQuests.List.Sort(QuestSortComparison);
 
             for (var i = 0; i < QuestElements.Count; i++)
             {
                 var questElement = QuestElements[i];
-                if (i >= questIndicesPacked.List.Count)
+                if (i >= sortedQuests.List.Count)
                 {
                     questElement.IsShowing = false;
                     continue;
                 }
 
-                var questData = questIndicesPacked.List[i];
+                var questData = sortedQuests.List[i];
                 questElement.IsShowing = true;
                 questElement.Quest = questData;
             }

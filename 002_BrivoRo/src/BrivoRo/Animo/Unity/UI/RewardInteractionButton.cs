@@ -46,15 +46,15 @@ namespace BrivoRo.Animo.Unity.UI
             }
 
             var validIndex = 0;
-            foreach (var t in Category.Rewards)
+            foreach (var interaction in Category.Rewards)
             {
-                if (!UIState.Instance.InteractionFilter(t))
+                if (!UIState.Instance.InteractionFilter(interaction))
                 {
                     continue;
                 }
 
                 if (validIndex == optionIndex)
-                    return t;
+                    return interaction;
                 
                 validIndex++;
             }

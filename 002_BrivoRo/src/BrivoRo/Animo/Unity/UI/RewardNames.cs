@@ -35,14 +35,14 @@ namespace BrivoRo.Animo.Unity.UI
         
         public static string RewardName(RewardFunction reward)
         {
-            if (CachedNames.TryGetValue(ToTuple(reward), out var val))
-                return val;
+            if (CachedNames.TryGetValue(ToTuple(reward), out var name))
+                return name;
 
             // The shared builder is cleared at the start of each build, and ToString copies the
             // text out before the next use.
-            val = Builder.BuildRewardName(reward).ToString();
-            CachedNames.Add(ToTuple(reward), val);
-            return val;
+            name = Builder.BuildRewardName(reward).ToString();
+            CachedNames.Add(ToTuple(reward), name);
+            return name;
         }
         
         /// <summary>

@@ -70,11 +70,11 @@ namespace BrivoRo.Animo.Unity.UI
 
                         break;
                     case RewardTargetTypes.Ground:
-                        foreach (var groundMaterials in EnumUtils<GroundMaterials>.Values)
+                        foreach (var groundMaterial in EnumUtils<GroundMaterials>.Values)
                         {
-                            if (!targetedReward.TargetGroundMaterialFilter(groundMaterials))
+                            if (!targetedReward.TargetGroundMaterialFilter(groundMaterial))
                                 continue;
-                            switch (groundMaterials)
+                            switch (groundMaterial)
                             {
                                 // The Empty ground material is never offered, even when the filter
                                 // accepts it.
@@ -82,7 +82,7 @@ namespace BrivoRo.Animo.Unity.UI
                                     continue;
                             }
                             
-                            _targets.Add(RewardTarget.Ground(groundMaterials));
+                            _targets.Add(RewardTarget.Ground(groundMaterial));
                         }
 
                         break;
@@ -138,10 +138,10 @@ namespace BrivoRo.Animo.Unity.UI
                         }
                         break;
                     case RewardTargetTypes.Height:
-                        var customTargetInfoCategory = PrefabLibrary.Instance.RewardUIOptions.GetTargetInfoCategory(RewardTargetTypes.Height)?.Infos;
-                        if (customTargetInfoCategory == null)
+                        var customTargetInfos = PrefabLibrary.Instance.RewardUIOptions.GetTargetInfoCategory(RewardTargetTypes.Height)?.Infos;
+                        if (customTargetInfos == null)
                             break;
-                        foreach (var customTargetInfo in customTargetInfoCategory)
+                        foreach (var customTargetInfo in customTargetInfos)
                         {
                             if (!targetedReward.TargetHeightsFilter(customTargetInfo.Id))
                                 continue;

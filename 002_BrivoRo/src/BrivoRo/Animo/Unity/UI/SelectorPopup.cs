@@ -66,14 +66,14 @@ namespace BrivoRo.Animo.Unity.UI
         /// </summary>
         void OnCancel() => OnSelectorClose(null);
 
-        void OnSelectorClose(int? x)
+        void OnSelectorClose(int? optionIndex)
         {
             if (Source == null) return;
             // Source is cleared before the callback, so a callback that opens a new selector is
             // not wiped, and a second close does nothing.
             var source = Source;
             Source = null;
-            source.OnSelectorClose(x);
+            source.OnSelectorClose(optionIndex);
         }
 
         private void Update()
@@ -150,8 +150,8 @@ namespace BrivoRo.Animo.Unity.UI
             int? hovered = null;
             for (var i = 0; i < Buttons.Count; i++)
             {
-                var b = Buttons[i];
-                if (b.IsHovered)
+                var button = Buttons[i];
+                if (button.IsHovered)
                     hovered = i;
             }
 
@@ -190,9 +190,9 @@ namespace BrivoRo.Animo.Unity.UI
             // Buttons only grow and are never destroyed; extras are hidden by Update.
             while (Buttons.Count < selectorCount)
             {
-                var newComponent = Instantiate(FirstButton, FirstButton.transform.parent);
-                newComponent.IsShowing = false;
-                Buttons.Add(newComponent);
+                var newButton = Instantiate(FirstButton, FirstButton.transform.parent);
+                newButton.IsShowing = false;
+                Buttons.Add(newButton);
             }
         }
 

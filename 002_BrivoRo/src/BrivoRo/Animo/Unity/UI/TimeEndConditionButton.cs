@@ -94,15 +94,15 @@ namespace BrivoRo.Animo.Unity.UI
 			// Shows the largest option not above the current limit, so with options 100 and 500 a
 			// limit of 300 shows the 100 icon; a null limit fails every comparison and shows the
 			// last option; a limit under the smallest shows the first. Needs at least one entry.
-			var displayImage = TimeConditions[0];
+			var shownCondition = TimeConditions[0];
 			foreach (var condition in TimeConditions)
 			{
 				if (condition.StepCount > _currentLimit)
 					break;
-				displayImage = condition;
+				shownCondition = condition;
 			}
 
-			SelectedImage.sprite = displayImage.Icon;
+			SelectedImage.sprite = shownCondition.Icon;
 		}
 	}
 }

@@ -26,20 +26,20 @@ namespace BrivoRo.Animo.Unity.UI
 			for (int i = 0; i < ToolButtons.Count; i++)
 			{
 				var btn = ToolButtons[i];
-				int num = i + 1;
+				int buttonNumber = i + 1;
 				if(btn.IsToolSelected)
-					selected = num;
+					selected = buttonNumber;
 				// Keeps the first hovered button unless the selected one is also hovered, which
 				// then wins.
-				if(btn.IsHovered && (hovered == 0 || selected == num)) 
+				if(btn.IsHovered && (hovered == 0 || selected == buttonNumber)) 
 					hovered = i + 1;
 			}
 
 			if (selected != 0)
 			{
-				var t = ToolButtons[selected - 1].transform;
+				var buttonTransform = ToolButtons[selected - 1].transform;
 				// Moves the selected button to the last sibling so it draws over the others.
-				t.SetSiblingIndex(t.parent.childCount - 1);
+				buttonTransform.SetSiblingIndex(buttonTransform.parent.childCount - 1);
 			}
 
 			Animator.TrySetInteger(Anim_SelectedNumber, selected);
