@@ -46,11 +46,11 @@ public class CollectCrystalsAvoidFlowersQuestBehaviour : QuestBehaviour<CollectC
         QuestAsset.SelectedCrystals.GetObjects(Island.OriginalGrid, originalCrystals);
         foreach (var originalCrystal in originalCrystals)
         {
-            var acutalCrystal = new CrystalObject {VariantId = originalCrystal.VariantId};
-            if (Grid.PlaceOnImmediate(acutalCrystal, originalCrystal.Transform) ||
-                TryFixOverlaps(acutalCrystal, originalCrystal.Cell) &&
-                Grid.PlaceOnImmediate(acutalCrystal, originalCrystal.Transform))
-                ActualCrystals.Add(acutalCrystal);
+            var actualCrystal = new CrystalObject {VariantId = originalCrystal.VariantId};
+            if (Grid.PlaceOnImmediate(actualCrystal, originalCrystal.Transform) ||
+                TryFixOverlaps(actualCrystal, originalCrystal.Cell) &&
+                Grid.PlaceOnImmediate(actualCrystal, originalCrystal.Transform))
+                ActualCrystals.Add(actualCrystal);
         }
 
         foreach (var original in ActualFlowers)

@@ -40,14 +40,14 @@ public class CrystalQuestBehaviour : QuestBehaviour<CollectCrystalsQuest>
         QuestAsset.SelectedCrystals.GetObjects(Island.OriginalGrid, originalCrystals);
         foreach (var originalCrystal in originalCrystals)
         {
-            var acutalCrystal = new CrystalObject { VariantId = originalCrystal.VariantId };
+            var actualCrystal = new CrystalObject { VariantId = originalCrystal.VariantId };
             // The crystal is placed at its original transform. If that fails, overlaps at its cell
             // are cleared and placement is retried once. A crystal that still cannot be placed is
             // dropped.
-            if (Grid.PlaceOnImmediate(acutalCrystal, originalCrystal.Transform) ||
-                TryFixOverlaps(acutalCrystal, originalCrystal.Cell) &&
-                Grid.PlaceOnImmediate(acutalCrystal, originalCrystal.Transform))
-                ActualCrystals.Add(acutalCrystal);
+            if (Grid.PlaceOnImmediate(actualCrystal, originalCrystal.Transform) ||
+                TryFixOverlaps(actualCrystal, originalCrystal.Cell) &&
+                Grid.PlaceOnImmediate(actualCrystal, originalCrystal.Transform))
+                ActualCrystals.Add(actualCrystal);
         }
     }
 
