@@ -58,10 +58,10 @@ public class ChopAutonimoQuestBehaviour : QuestBehaviour<ChopAutonimoQuest>
         }
         ActualTools.Clear();
 
-        using var auto = PooledList<GridObject>.Acquire(out var list);
-        QuestAsset.SelectedTools.GetObjects(Island.OriginalGrid, list);
+        using var originalToolsLease = PooledList<GridObject>.Acquire(out var originalTools);
+        QuestAsset.SelectedTools.GetObjects(Island.OriginalGrid, originalTools);
         GridObject actualTool;
-        foreach (var original in list)
+        foreach (var original in originalTools)
         {
             actualTool = original.Info.CreateObject();
             actualTool.VariantId = original.VariantId;

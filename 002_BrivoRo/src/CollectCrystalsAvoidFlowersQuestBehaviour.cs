@@ -41,7 +41,7 @@ public class CollectCrystalsAvoidFlowersQuestBehaviour : QuestBehaviour<CollectC
                 actualCrystal.DestroyImmediate();
         }
         ActualCrystals.Clear();
-        using var auto1 =
+        using var originalCrystalsLease =
             PooledList<CrystalObject>.Acquire(out var originalCrystals);
         QuestAsset.SelectedCrystals.GetObjects(Island.OriginalGrid, originalCrystals);
         foreach (var originalCrystal in originalCrystals)
@@ -67,7 +67,7 @@ public class CollectCrystalsAvoidFlowersQuestBehaviour : QuestBehaviour<CollectC
                 original.DestroyImmediate();
         }
         ActualFlowers.Clear();
-        using var auto2 =
+        using var originalsLease =
             PooledList<FlowerObject>.Acquire(out var originals);
         QuestAsset.SelectedFlowers.GetObjects(Island.OriginalGrid, originals);
         foreach (var original in originals)
@@ -86,7 +86,7 @@ public class CollectCrystalsAvoidFlowersQuestBehaviour : QuestBehaviour<CollectC
         if (State != QuestStates.InProgress) return;
 
         CharacterBehaviour finished = null;
-        using var auto =
+        using var collectedIntentsLease =
             PooledList<CollectCrystalIntent>.Acquire(out var collectedIntents);
         foreach (var character in Characters)
         {

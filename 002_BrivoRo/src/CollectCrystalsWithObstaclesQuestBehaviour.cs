@@ -35,7 +35,7 @@ public class CollectCrystalsWithObstaclesQuestBehaviour : QuestBehaviour<Collect
         }
 
         ActualCrystals.Clear();
-        using var auto =
+        using var originalCrystalsLease =
             PooledList<CrystalObject>.Acquire(out var originalCrystals);
         QuestAsset.SelectedCrystals.GetObjects(Island.OriginalGrid, originalCrystals);
         foreach (var originalCrystal in originalCrystals)
@@ -54,7 +54,7 @@ public class CollectCrystalsWithObstaclesQuestBehaviour : QuestBehaviour<Collect
         }
 
         ActualObstacles.Clear();
-        using var auto2 =
+        using var obstaclesLease =
             PooledList<GridObject>.Acquire(out var obstacles);
         QuestAsset.SelectedObstacles.GetObjects(Island.OriginalGrid, obstacles);
         foreach (var original in obstacles)
@@ -76,7 +76,7 @@ public class CollectCrystalsWithObstaclesQuestBehaviour : QuestBehaviour<Collect
         }
 
         ActualTools.Clear();
-        using var auto3 =
+        using var toolsLease =
             PooledList<GridObject>.Acquire(out var tools);
         QuestAsset.SelectedTools.GetObjects(Island.OriginalGrid, tools);
         foreach (var original in tools)
@@ -96,7 +96,7 @@ public class CollectCrystalsWithObstaclesQuestBehaviour : QuestBehaviour<Collect
         if (State != QuestStates.InProgress) return;
 
         CharacterBehaviour finished = null;
-        using var auto =
+        using var collectedIntentsLease =
             PooledList<CollectCrystalIntent>.Acquire(out var collectedIntents);
         foreach (var character in Characters)
         {

@@ -35,7 +35,7 @@ public class CrystalQuestBehaviour : QuestBehaviour<CollectCrystalsQuest>
                 actualCrystal.DestroyImmediate();
         }
         ActualCrystals.Clear();
-        using var auto =
+        using var originalCrystalsLease =
             PooledList<CrystalObject>.Acquire(out var originalCrystals);
         QuestAsset.SelectedCrystals.GetObjects(Island.OriginalGrid, originalCrystals);
         foreach (var originalCrystal in originalCrystals)
@@ -57,7 +57,7 @@ public class CrystalQuestBehaviour : QuestBehaviour<CollectCrystalsQuest>
         if (State != QuestStates.InProgress) return;
 
         CharacterBehaviour finished = null;
-        using var auto =
+        using var collectedIntentsLease =
             PooledList<CollectCrystalIntent>.Acquire(out var collectedIntents);
         foreach (var character in Characters)
         {
