@@ -53,18 +53,18 @@ public class CollectCrystalsAvoidFlowersQuestBehaviour : QuestBehaviour<CollectC
                 ActualCrystals.Add(actualCrystal);
         }
 
-        foreach (var original in ActualFlowers)
+        foreach (var actualFlower in ActualFlowers)
         {
             // A transformed flower is replaced by its TransformedInto object, so that result is
             // destroyed instead. Without this, the transformed object would stay on the grid after
             // the reset.
-            if (original != null && original.WasDestroyedOrTransformed)
+            if (actualFlower != null && actualFlower.WasDestroyedOrTransformed)
             {
-                if (original.TransformedInto is { WasDestroyedOrTransformed: false})
-                    original.TransformedInto.DestroyImmediate();
+                if (actualFlower.TransformedInto is { WasDestroyedOrTransformed: false})
+                    actualFlower.TransformedInto.DestroyImmediate();
             }
-            else if (original is { WasDestroyedOrTransformed: false})
-                original.DestroyImmediate();
+            else if (actualFlower is { WasDestroyedOrTransformed: false})
+                actualFlower.DestroyImmediate();
         }
         ActualFlowers.Clear();
         using var originalsLease =
