@@ -63,7 +63,7 @@ public class BuildSnowpalQuestBehaviour : QuestBehaviour<BuildSnowpalQuest>
 
         if (State != QuestStates.InProgress) return;
 
-        CharacterBehaviour s_CharBeh = null;
+        CharacterBehaviour finished = null;
         using var pooledCausedIntents = PooledList<BrivoRo.Animo.Intents.OnCreatedIntent>.Acquire(out var causedIntentsList);
         foreach (var character in Characters) {
             if (character == null) {
@@ -89,12 +89,12 @@ public class BuildSnowpalQuestBehaviour : QuestBehaviour<BuildSnowpalQuest>
                 CreatedSnowPals.Add((SnowPalObject) intent.Source);
                 // The last character that built a snow pal is passed to Complete for the camera
                 // focus.
-                s_CharBeh = character;
+                finished = character;
             }
         }
 
         if (Progress.IsGreaterThanOrApproxEqualTo(1))
-            Complete(s_CharBeh);
+            Complete(finished);
     }
 
     /// <summary>
