@@ -75,7 +75,7 @@ public class ChopAutonimoQuestBehaviour : QuestBehaviour<ChopAutonimoQuest>
         }
 
         if (ActualAutonimo is { WasDestroyedOrTransformed: false })
-            ((GridObject)ActualAutonimo).DestroyImmediate();
+            ActualAutonimo.DestroyImmediate();
         ActualAutonimo = null;
         var npcOriginal = QuestAsset.SelectedAutonimo.GetObject(Island.OriginalGrid);
         var npcActual = new CharacterObject(npcOriginal.CharacterId, npcOriginal.VariantId)
