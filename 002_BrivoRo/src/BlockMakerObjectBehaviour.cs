@@ -9,9 +9,9 @@ public class BlockMakerObjectBehaviour : HoldableObjectBehaviour
     protected override void Update()
     {
         base.Update();
-        var block = (BlockMakerObject)GridObject;
+        var blockMaker = (BlockMakerObject)GridObject;
         // The miss animation runs while a block-making intent was issued but didn't succeed.
-        var makeBlockIntent = block.FindIssuedIntent<MakeBlockIntent>();
+        var makeBlockIntent = blockMaker.FindIssuedIntent<MakeBlockIntent>();
         Animator.TrySetBool(Anim_DidUseMiss, makeBlockIntent != null && !makeBlockIntent.DidSucceed);
     }
 }
