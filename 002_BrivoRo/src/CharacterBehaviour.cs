@@ -67,10 +67,10 @@ public class CharacterBehaviour : ActorBehaviour
         get
         {
             if (IsAutonimo) return false;
-            var level = Level?.LevelType;
-            if (level.HasValue && level is not (LevelTypes.QuestIsland or LevelTypes.MainIsland)) return false;
-            var training = LevelManager.Instance.Level;
-            return training == null || training.LevelType != LevelTypes.TrainingCloud;
+            var levelType = Level?.LevelType;
+            if (levelType.HasValue && levelType is not (LevelTypes.QuestIsland or LevelTypes.MainIsland)) return false;
+            var activeLevel = LevelManager.Instance.Level;
+            return activeLevel == null || activeLevel.LevelType != LevelTypes.TrainingCloud;
         }
     }
     public bool IsAsleep
@@ -173,9 +173,9 @@ public class CharacterBehaviour : ActorBehaviour
         // under the character's cell.
         if (isUserSource && IsEligibleForQuest)
         {
-            var quest = Grid.GetObjectAt<QuestMarkerObject>(GridObject.Cell);
-            if (Level.Controller.GetItemBehaviour(quest, false) is QuestMarkerBehaviour questBehaviour)
-                CurrentQuest = questBehaviour.OnCharacterPlaced(this);
+            var questMarker = Grid.GetObjectAt<QuestMarkerObject>(GridObject.Cell);
+            if (Level.Controller.GetItemBehaviour(questMarker, false) is QuestMarkerBehaviour questMarkerBehaviour)
+                CurrentQuest = questMarkerBehaviour.OnCharacterPlaced(this);
         }
 
         if (IsAutonimo) return;
