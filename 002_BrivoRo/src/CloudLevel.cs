@@ -86,9 +86,8 @@ public class CloudLevel : LevelObserver
             Animator.TrySetBool(Anim_ShouldReset, false);
         }
         
-        var ruleSet = LevelData;
         // Works on a copy so the wiggles never change the saved grid.
-        var grid = ruleSet.SavedGrid.Copy();
+        var grid = LevelData.SavedGrid.Copy();
 
         // Shuffling only happens during play, so editing always shows the saved layout.
         if (Level.IsPlaying)
