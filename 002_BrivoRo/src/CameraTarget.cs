@@ -78,8 +78,7 @@ public class CameraTarget : MonoBehaviour
         Ray ray = Camera.ScreenPointToRay(new Vector3(position.x, position.y, 0));
         if (!plane.Raycast(ray, out float distance)) return null;
 
-        Vector3 planePoint = ray.GetPoint(distance);
-        return planePoint;
+        return ray.GetPoint(distance);
     }
     
     public void OnDragCompleted() => _isDragging = false;
