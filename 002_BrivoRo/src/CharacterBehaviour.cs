@@ -198,7 +198,7 @@ public class CharacterBehaviour : ActorBehaviour
             
         if (CurrentQuest != null)
         {
-            CurrentQuest.Value.Item1.OnAnimoPickup(this, isUserSource);
+            CurrentQuest.Value.quest.OnAnimoPickup(this, isUserSource);
             CurrentQuest = null;
         }
     }
@@ -235,7 +235,7 @@ public class CharacterBehaviour : ActorBehaviour
             Character.NextAction = CharacterObject.Actions.IdleTurn;
         else if (CommonSaveData.IsCharacterResetting(Character.CharacterId))
             Character.NextAction = CharacterObject.Actions.IdleTurn;
-        else if (CurrentQuest != null && CurrentQuest.Value.Item1.State == QuestStates.WaitingForPartner)
+        else if (CurrentQuest != null && CurrentQuest.Value.quest.State == QuestStates.WaitingForPartner)
             Character.NextAction = CharacterObject.Actions.IdleTurn;
         else if (IsAsleep)
             Character.NextAction = CharacterObject.Actions.IdleTurn;
