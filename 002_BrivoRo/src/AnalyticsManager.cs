@@ -60,7 +60,7 @@ public static class AnalyticsManager
 
 
 
-    public static Report StartReport(string startTraining) => new (startTraining);
+    public static Report StartReport(string eventId) => new (eventId);
     /// <summary>
     /// The parameter dictionary comes from a pool, so every Report must be disposed after use;
     /// calling Send after Dispose is not guarded here.
