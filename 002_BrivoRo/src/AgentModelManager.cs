@@ -87,13 +87,13 @@ public class AgentModelManager : IDisposable
             if (!_converterDictionary.TryGetValue(agentId, out var converter) || converter == null)
             {
                 // Setup ONNX Model Converter settings.
-                const bool treatErrorsAsWarnings1 = true;
+                const bool treatErrorsAsWarnings = true;
                 const bool adjustQuadStrips = false;
                 const bool readWeightsIntoCPUCache = true;
                 
                 // One converter is kept per agent and reused across later checkpoint changes.
                 _converterDictionary.Add(agentId, converter = new ONNXModelConverter(
-                    treatErrorsAsWarnings1, adjustQuadStrips, readWeightsIntoCPUCache));
+                    treatErrorsAsWarnings, adjustQuadStrips, readWeightsIntoCPUCache));
             }
 
             try
@@ -154,7 +154,7 @@ public class AgentModelManager : IDisposable
         _currentCpId[agentId] = newCheckpointId;
 
         // Get existing runner, and cleanup
-        if (_runnerCache.TryGetValue(agentId, out var _r)) _r?.Dispose();
+        if (_runnerCache.TryGetValue(agentId, out var existingRunner)) existingRunner?.Dispose();
 
         // No model needed.
         if (runner == null) _runnerCache.Remove(agentId);
@@ -182,22 +182,22 @@ public class AgentModelManager : IDisposable
     /// </summary>
     public bool ClearAgentModel(int characterId)
     {
-        var hasModel = _runnerCache.TryGetValue(characterId, out var r);
+        var hasModel = _runnerCache.TryGetValue(characterId, out var runner);
         if (!hasModel) return false;
         
         var success = _runnerCache.Remove(characterId);
         if (!success) return false;
         
-        r?.Dispose();
+        runner?.Dispose();
         return true;
     }
 
     public ModelRunner GetAgentModel(int? characterId)
     {
         // A null id yields no model.
-        if (characterId is not { } _id)
+        if (characterId is not { } id)
             return null;
         
-        return _runnerCache.TryGetValue(_id, out var model) ? model : null;
+        return _runnerCache.TryGetValue(id, out var model) ? model : null;
     }
 }
