@@ -183,13 +183,13 @@ public class AudioManager : MonoBehaviour
 
         // Compares the emitter's current event GUID with the wanted one; a null wanted event also
         // counts as changed.
-        var musicOverriden = id != musicEvent?.Guid;
+        var musicOverridden = id != musicEvent?.Guid;
         // Music without an event is treated as no music, so the null cast below is not reached.
         hasMusic &= musicEvent != null;
 
         // (playing, wanted, changed): update the parameter, restart with the new event, stop, or
         // start when idle.
-        switch ((isPlaying, hasMusic, musicOverriden))
+        switch ((isPlaying, hasMusic, musicOverridden))
         {
             case (true, true, false):
                 if (musicParamValue != null)
