@@ -105,9 +105,8 @@ public static class AnalyticsManager
             
             // A default-constructed struct has a null event id, which this check catches.
             if (string.IsNullOrEmpty(_eventId)) throw new InvalidOperationException("Report is disposed or not initialized");
-            var dict = _parameters.Dict;
             
-            Analytics.CustomData(_eventId, dict);
+            Analytics.CustomData(_eventId, _parameters.Dict);
         }
 
 
