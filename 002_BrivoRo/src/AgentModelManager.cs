@@ -102,7 +102,6 @@ public class AgentModelManager : IDisposable
                 var fname = db.Paths.GetAgentModelFilePath(agentId);
                 
                 // Create new ML-Agents for that agent
-                ModelRunner agentRunner = null;
 
                 // Read sensor data from database
                 var agentData = db.Agents.Get(cpId.AgentId);
@@ -131,8 +130,7 @@ public class AgentModelManager : IDisposable
                 var runner = new ModelRunner(agentIdStr, model, WorkerFactory.Device.CPU);
                 runner.Initialize(obsSpecs, actionSpec);
             
-                agentRunner = runner;
-                UpdateModel(cpId, agentRunner);
+                UpdateModel(cpId, runner);
             }
             catch (Exception ex)
             {
