@@ -763,9 +763,9 @@ public class CommonSaveData
         return Instance.ManualConditionUnlocks.Contains(unlockConditionId);
     }
 
-    public static void SetManualUnlockClear(string questId, bool isUnlocked)
+    public static void SetManualUnlockClear(string unlockConditionId, bool isUnlocked)
     {
-        if (isUnlocked ? Instance.ManualConditionUnlocks.Add(questId) : Instance.ManualConditionUnlocks.Remove(questId))
+        if (isUnlocked ? Instance.ManualConditionUnlocks.Add(unlockConditionId) : Instance.ManualConditionUnlocks.Remove(unlockConditionId))
 	        Save();
     }
 
