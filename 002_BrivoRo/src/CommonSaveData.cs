@@ -673,46 +673,46 @@ public class CommonSaveData
     // Added List of Ids to support counting multiple attempts for a single qualified id. 
     // This happens when a quest has multiple characters that all can complete it. 
     // Sometimes when two character of that group are added, both complete the quest. 
-    public static void SetQuestCompleted(string questId, List<CharacterBehaviour> characterIds, bool isCompleted)
+    public static void SetQuestCompleted(string questId, List<CharacterBehaviour> characters, bool isCompleted)
     {
         var animoCompletedQuests = Instance.AnimoCompletedQuests;
 
-        animoCompletedQuests.TryGetValue(questId, out var completedQuestIds);
+        animoCompletedQuests.TryGetValue(questId, out var completedCharacterIds);
         
         var changed = false;
         if (isCompleted)
         {
-            if (completedQuestIds == null)
-                completedQuestIds = animoCompletedQuests[questId] = new List<int>();
+            if (completedCharacterIds == null)
+                completedCharacterIds = animoCompletedQuests[questId] = new List<int>();
 
-            foreach (var charBehaviour in characterIds)
+            foreach (var charBehaviour in characters)
             {
                 if (charBehaviour == null)
                     continue;
                 
                 var charId = charBehaviour.Character.CharacterId;
-                // Despite its name, this is true when the character is not yet in the list, and
-                // only then is the character added.
-                var hasBeenCollected = !completedQuestIds.Contains(charId);
-                if (!hasBeenCollected)
+                // True when the character is not yet in the list, and only then is the character
+                // added.
+                var isNewCompletion = !completedCharacterIds.Contains(charId);
+                if (!isNewCompletion)
                     continue;
                 
-                completedQuestIds.Add(charId);
+                completedCharacterIds.Add(charId);
                 changed = true;
             }
         }
-        else if (completedQuestIds != null)
+        else if (completedCharacterIds != null)
         {
-            foreach (var charBehaviour in characterIds)
+            foreach (var charBehaviour in characters)
             {
                 if (charBehaviour == null)
                     continue;
 
                 var charId = charBehaviour.Character.CharacterId;
-                changed |= completedQuestIds.Remove(charId);
+                changed |= completedCharacterIds.Remove(charId);
             }
 
-            if (changed && completedQuestIds.Count == 0)
+            if (changed && completedCharacterIds.Count == 0)
                 animoCompletedQuests.Remove(questId);
         }
         
