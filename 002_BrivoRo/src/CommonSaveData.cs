@@ -782,16 +782,16 @@ public class CommonSaveData
         if (storyState == null)
 	        return true;
 
-        var library = PrefabLibrary.Instance.StoryStates;
+        var storyStates = PrefabLibrary.Instance.StoryStates;
         // StoryStates are ordered, and a state holds only if it and every earlier state meet their
         // conditions.
-        if (!library.Contains(storyState))
+        if (!storyStates.Contains(storyState))
         {
             Debug.LogError("State not in prefab library: " + storyState.name);
             return storyState.AreConditionsMet();
         }
         
-        foreach (var state in library)
+        foreach (var state in storyStates)
         {
             var isConditionMet = state.AreConditionsMet();
             if (!isConditionMet)
@@ -811,10 +811,10 @@ public class CommonSaveData
     /// </summary>
     public static StoryState GetCurrentStoryState()
     {
-        var library = PrefabLibrary.Instance.StoryStates;
+        var storyStates = PrefabLibrary.Instance.StoryStates;
         
         StoryState currentState = null;
-        foreach (var state in library)
+        foreach (var state in storyStates)
         {       
             var isConditionMet = state.AreConditionsMet();
             if (!isConditionMet)
@@ -829,12 +829,12 @@ public class CommonSaveData
     public static StoryState GetPreviousStoryState()
     {
         // Efficiency is unimportant as this is only triggered by dev cheats.
-        var library = PrefabLibrary.Instance.StoryStates;
+        var storyStates = PrefabLibrary.Instance.StoryStates;
 
         StoryState lastState = null;
         StoryState prevState = null;
         
-        foreach (var state in library)
+        foreach (var state in storyStates)
         {       
             var isConditionMet = state.AreConditionsMet();
             if (!isConditionMet)
