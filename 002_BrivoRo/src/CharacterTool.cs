@@ -70,7 +70,7 @@ public class CharacterTool : LevelEditorTool
                 // Skips characters already on this grid or placed at another location.
                 if ((Level.Grid.GetCharacter(asset.Id)) != null) continue;
                 var (_, location) = LevelManager.GetAgentLocation(asset.Id);
-                if (location is {} quest)
+                if (location is {})
                 {
                     continue;
                 }
