@@ -1,5 +1,4 @@
 using System;
-using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Objects.Character;
 using UnityEngine;
 

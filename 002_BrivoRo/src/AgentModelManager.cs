@@ -8,7 +8,6 @@ using BrivoRo.Animo.Objects.Character;
 using BrivoRo.MicroMLAgents.Actuators;
 using BrivoRo.MicroMLAgents.Inference;
 using BrivoRo.MicroMLAgents.Sensors;
-using Unity.Barracuda;
 using Unity.Barracuda.ONNX;
 using UnityEngine;
 using WorkerFactory = Unity.Barracuda.WorkerFactory;

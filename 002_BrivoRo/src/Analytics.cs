@@ -1,5 +1,4 @@
 using System;
-using BrivoRo.Animo;
 using BrivoRo.Animo.Data;
 
  /// <summary>

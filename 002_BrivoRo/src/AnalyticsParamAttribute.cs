@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 
 public class AnalyticsParamAttribute : Attribute {
   public readonly string UnityAnalyticsName;

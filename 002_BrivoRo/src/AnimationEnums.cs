@@ -1,4 +1,3 @@
-using BrivoRo.Animo;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects.Dog;
 using BrivoRo.Animo.Objects.SnowPal;

@@ -1,9 +1,6 @@
-using BrivoRo;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.Playables;
 using UnityEngine.Timeline;
-using UnityEngine.SceneManagement;
 
 public class AnimoMarker : Marker, INotification
 {

@@ -5,7 +5,6 @@ using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Data;
 using BrivoRo.Animo.Data.Database;
 using UnityEngine;
-using UnityEngine.Serialization;
 using UnityEngine.SceneManagement;
 using System.IO;
 

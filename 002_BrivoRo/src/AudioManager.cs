@@ -2,7 +2,6 @@ using System;
 using FMODUnity;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Object = UnityEngine.Object;
 
 public class AudioManager : MonoBehaviour
 {

@@ -1,8 +1,6 @@
 using FMODUnity;
 using System;
 using System.Collections.Generic;
-using BrivoRo.Animo;
-using BrivoRo.Animo.Intents;
 using BrivoRo.Animo.Objects.Axe;
 using BrivoRo.Animo.Objects.Ball;
 using BrivoRo.Animo.Objects.Flower;

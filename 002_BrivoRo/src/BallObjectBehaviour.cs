@@ -1,6 +1,5 @@
 using System;
 using BrivoRo.Animo.Objects.Ball;
-using UnityEngine;
 
 /// <summary>
 /// Ties the ball simulation type to the projectile view.

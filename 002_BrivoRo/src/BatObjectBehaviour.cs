@@ -1,9 +1,7 @@
 using FMODUnity;
 using System;
 using System.Collections.Generic;
-using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
-using BrivoRo.Animo.Intents;
 using BrivoRo.Animo.Objects.Bat;
 using UnityEngine;
 

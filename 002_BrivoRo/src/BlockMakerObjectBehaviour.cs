@@ -1,4 +1,3 @@
-using BrivoRo.Animo.Intents;
 using System;
 using BrivoRo.Animo.Objects.BlockMaker;
 

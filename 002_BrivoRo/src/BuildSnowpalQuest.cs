@@ -1,8 +1,5 @@
 using BrivoRo.Animo;
 using BrivoRo.Animo.Objects.LargeSnowball;
-using BrivoRo.Animo.Objects.SnowPal;
-using BrivoRo.Animo.Tools;
-using UnityEngine;
 
 public class BuildSnowpalQuest : QuestAsset<BuildSnowpalQuestBehaviour>
 {

@@ -1,14 +1,8 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
-using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
-using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.LargeSnowball;
 using BrivoRo.Animo.Objects.SnowPal;
 using BrivoRo.Animo.Tools;
-using BrivoRo.Animo.Unity;
-using UnityEngine;
 
 public class BuildSnowpalQuestBehaviour : QuestBehaviour<BuildSnowpalQuest>
 {

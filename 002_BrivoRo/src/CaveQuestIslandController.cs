@@ -1,4 +1,3 @@
-using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.Fire;

@@ -1,21 +1,13 @@
 using System;
 using System.Collections.Generic;
-using FMODUnity;
-using Febucci.UI;
-using TMPro;
 using BrivoRo.Animo;
 using BrivoRo.Animo.HeuristicAI;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Intents;
-using BrivoRo.Animo.Objects.Character;
-using BrivoRo.Animo.Unity;
 using BrivoRo.Animo.Unity.UI;
 using UnityEngine;
 using UnityEngine.Serialization;
-using System.Linq;
-using Cinemachine;
-using BrivoRo.Animo.Objects.Flower;
 
 [Serializable]
 public class CharacterAnimation : ActorAnimation

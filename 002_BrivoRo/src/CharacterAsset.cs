@@ -1,4 +1,3 @@
-using BrivoRo.Animo.Constants;
 using UnityEngine;
 using UnityEngine.Serialization;
 

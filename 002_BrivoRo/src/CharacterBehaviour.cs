@@ -1,18 +1,13 @@
 using System;
 using System.Collections.Generic;
-using Febucci.UI;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Data;
-using BrivoRo.Animo.Learning;
-using BrivoRo.Animo.Learning.Sensors;
 using BrivoRo.Animo.Learning.Sensors.Grid;
 using BrivoRo.Animo.Numerics;
-using BrivoRo.Animo.Objects;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.QuestMarker;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.Serialization;
 using Vector3 = UnityEngine.Vector3;
 

@@ -1,8 +1,6 @@
 using System;
 
-using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Tools;
-using UnityEngine;
 
 /// <summary>
 /// Places the chosen character on a clicked tile, then switches back to the select tool with it

@@ -1,5 +1,4 @@
 using BrivoRo.Animo;
-using BrivoRo.Animo.Constants;
 using UnityEngine;
 
 /// <summary>

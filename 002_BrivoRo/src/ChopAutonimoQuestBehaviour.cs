@@ -1,12 +1,9 @@
 using System.Collections.Generic;
-using System.Linq;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Objects.Axe;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Tools;
-using UnityEngine;
 
-using static BrivoRo.Animo.Tools.EnumerableExtensions;
 
 /// <summary>
 /// Quest where a character has to slash the selected Autonimo. Progress reaches 0.5 once the first

@@ -1,5 +1,4 @@
 using UnityEngine;
-using static AnimoTimelineReceiver;
 
 public class Cinematic : MonoBehaviour
 {

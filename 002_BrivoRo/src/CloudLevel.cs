@@ -1,11 +1,8 @@
 using System;
-using BrivoRo;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Data;
 using BrivoRo.Animo.Numerics;
 using UnityEngine;
-using UnityEngine.Events;
-using Debug = UnityEngine.Debug;
 
 /// <summary>
 /// Training cloud that keeps its level in the database, resets it between episodes and follows the

@@ -1,7 +1,5 @@
 using BrivoRo.Animo;
 using BrivoRo.Animo.Objects.Crystal;
-using BrivoRo.Animo.Tools;
-using static BrivoRo.Animo.Tools.EnumerableExtensions;
 
 /// <summary>
 /// Extension of the vanilla CrystalQuest, now with obstacles and tools.

@@ -1,5 +1,3 @@
-using UnityEngine;
-
 using BrivoRo.Animo.Unity.UI;
 
 /// <summary>

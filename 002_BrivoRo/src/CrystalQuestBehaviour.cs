@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
-using BrivoRo.Animo;
 using BrivoRo.Animo.Objects.Crystal;
 using BrivoRo.Animo.Tools;
 using static BrivoRo.Animo.Tools.EnumerableExtensions;

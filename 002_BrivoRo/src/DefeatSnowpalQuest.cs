@@ -1,11 +1,5 @@
 using BrivoRo.Animo;
 using BrivoRo.Animo.Objects.SnowPal;
-using BrivoRo.Animo.Objects.LargeSnowball;
-using BrivoRo.Animo.Intents;
-using BrivoRo.Animo.Tools;
-using System;
-using UnityEngine;
-using Random = UnityEngine.Random;
 
 
 /// <summary>
