@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using BrivoRo.Animo.Constants;
-using BrivoRo.Animo.Learning;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.Crystal;

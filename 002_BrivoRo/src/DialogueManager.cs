@@ -1,16 +1,13 @@
 using FMODUnity;
 using System;
-using JetBrains.Annotations;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Serialization;
-using UnityEngine.UI;
 using UnityEngine.Events;
 using System.Collections;
 using System.Collections.Generic;
 using BrivoRo.Animo;
 using BrivoRo.Animo.Numerics;
-using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Objects.DestructibleProp;
 using BrivoRo.Animo.Tools;
 using BrivoRo.Animo.Game.UI;

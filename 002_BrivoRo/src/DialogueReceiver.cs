@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.Playables;
-using UnityEngine.Serialization;
 
 /// <summary>
 /// Pauses its timeline at a dialogue marker and resumes once that dialogue is neither playing nor

@@ -1,4 +1,3 @@
-using BrivoRo.Animo.Intents;
 using BrivoRo.Animo.Objects.Ball;
 using BrivoRo.Animo.Objects.Dog;
 using BrivoRo.Animo.Tools;

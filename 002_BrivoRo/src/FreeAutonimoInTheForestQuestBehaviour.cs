@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using BrivoRo.Animo;
-using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Tools;
 

@@ -1,6 +1,5 @@
 using BrivoRo.Animo;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 
 /// <summary>
 /// Copies the world position and rotation of a grid object's behaviour every frame; does nothing

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using UnityEngine;
 
 /// <summary>
 /// Keeps the two quests on this island pointed at one shared creature object, and locks each quest

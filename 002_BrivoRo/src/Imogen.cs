@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using TMPro;
 using BrivoRo.Animo.Unity.UI;
 using UnityEngine;
 

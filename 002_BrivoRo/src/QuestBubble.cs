@@ -1,4 +1,3 @@
-using BrivoRo.Animo.Unity;
 using UnityEngine;
 using UnityEngine.Serialization;
 using BrivoRo.Animo.Unity.UI;

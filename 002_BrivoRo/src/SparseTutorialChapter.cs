@@ -9,7 +9,6 @@ using BrivoRo.Animo.Tools;
 using BrivoRo.Animo.Objects.Crystal;
 using BrivoRo.Animo.Rewards.Categories;
 
-using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects;
 using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Rewards;

@@ -1,4 +1,3 @@
-using BrivoRo.Animo.Constants;
 using BrivoRo.Animo.Numerics;
 using UnityEngine;
 

@@ -1,10 +1,8 @@
 using System.Collections.Generic;
-using FMODUnity;
 using Quest;
 using BrivoRo.Animo;
 using TMPro;
 using UnityEngine;
-using BrivoRo.Animo.Unity.UI;
 
 /// <summary>
 /// Holds the training cloud levels, opens and closes them together and finds the index of a cloud

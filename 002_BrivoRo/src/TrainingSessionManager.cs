@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using BrivoRo.Animo.Data;
-using BrivoRo.Animo.Objects.Character;
 using BrivoRo.Animo.Serialization;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Quest;
 using Quest.Quests;
 using UnityEngine;
 using BrivoRo.Animo;

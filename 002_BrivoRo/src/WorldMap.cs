@@ -1,4 +1,3 @@
-using System;
 using System.Threading.Tasks;
 using BrivoRo.Animo.Unity.UI;
 using BrivoRo.Animo.Tools;

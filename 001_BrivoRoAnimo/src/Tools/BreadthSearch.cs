@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using BrivoRo.Animo.Numerics;
 
 namespace BrivoRo.Animo.Tools
