@@ -182,7 +182,7 @@ using BrivoRo.Animo.Data;
      report.Send();
    }
 
-   public static void QuestCompeted(string questId) {
+   public static void QuestCompleted(string questId) {
      using var report = AnalyticsManager.StartReport("questCompeted");
      report.AddParameter(AnalyticStringParameterIds.QuestId, questId);
      report.Send();

@@ -168,7 +168,7 @@ public abstract class QuestBehaviour : MonoBehaviour
         var firstChar = responsibleChar != null ? responsibleChar : Characters[0];
         
         Result = QuestResults.Complete;
-        Analytics.QuestCompeted(QuestId);
+        Analytics.QuestCompleted(QuestId);
         // Saved before the clear so the characters that completed the quest are stored with it.
         CommonSaveData.SetQuestCompleted(QuestId, Characters, true);
         CommonSaveData.SetCosmeticUnlocked(Options.UnlockedCosmetic.CosmeticId, true);
