@@ -691,8 +691,6 @@ public class CommonSaveData
                     continue;
                 
                 var charId = charBehaviour.Character.CharacterId;
-                // True when the character is not yet in the list, and only then is the character
-                // added.
                 var isNewCompletion = !completedCharacterIds.Contains(charId);
                 if (!isNewCompletion)
                     continue;
